@@ -1,0 +1,144 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using ELDEREX;
+using System;
+using System.Collections.Generic;
+
+namespace Nautilus
+{
+    /// <summary>
+    /// Component mesh Population.
+    /// </summary>
+    public class PopulateImageComponent : GH_Component
+    {
+        private GH_Document GrasshopperDocument;
+        private IGH_Component Component;
+
+        /// <summary>
+        /// Public Constructor
+        /// </summary>
+        public PopulateImageComponent()
+          : base("Populate an Image", "PopImg",
+              "Populate an image with points depending on a radius for the black and a radius for the white",
+              "Nautilus", "Populate")
+        { }
+
+        /// <summary>
+        /// Adds the ability to hide a component on the canvas
+        /// </summary>
+        public override GH_Exposure Exposure => GH_Exposure.primary;
+
+        /// <summary>
+        /// Registers all the input parameters for this component.
+        /// </summary>
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
+        {
+            pManager.AddGenericParameter("Image", "I", "Location/Path of image file (BMP, GIF, EXIF, JPG, PNG and TIFF), or Image, or Mesh (from image)", GH_ParamAccess.item);
+            pManager.AddNumberParameter("nRadiusBlack", "nRb", "Normalized radius for the black, if 1 it equals the width of the image [1e-4, 1]", GH_ParamAccess.item, 1e-3);
+            pManager.AddNumberParameter("nRadiusWhite", "nRw", "Normalized radius for the white, if 1 it equals the width of the image [1e-4, 1]", GH_ParamAccess.item, 1e-2);
+            pManager.AddBooleanParameter("MaxContrast", "mC", "If true maximalise the contrast", GH_ParamAccess.item, false);
+            pManager.AddNumberParameter("Division", "D", "Circles overpopulation factor [1, 20]", GH_ParamAccess.item, 5.0);
+            pManager.AddIntegerParameter("SortCircles", "S", "Sort the list of overlapping circles, 0 no change in the list, -1 sort radius descending,  1 sort radius ascending, , 2 sort X of the center ascending, 3 sort Y of the center ascending", GH_ParamAccess.item, 0);
+            pManager.AddIntegerParameter("Max", "Max", "Maximum number of points per pixel", GH_ParamAccess.item, 100);
+            pManager.AddIntegerParameter("Seed", "S", "Seed for the random ", GH_ParamAccess.item, 1);
+
+        }
+
+        /// <summary>
+        /// Registers all the output parameters for this component.
+        /// </summary>
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
+        {
+            pManager.AddMeshParameter("Image", "I", "Image as mesh", GH_ParamAccess.item);
+            pManager.AddCircleParameter("Circles", "C", "Circles", GH_ParamAccess.list);
+            pManager.AddCircleParameter("CirclesSorted", "Cs", "Circles", GH_ParamAccess.list);
+            pManager.AddNumberParameter("Radius B", "Rb", "Radius for the black in real size", GH_ParamAccess.item);
+            pManager.AddNumberParameter("Radius W", "Rw", "Radius for the white in real radius", GH_ParamAccess.item);
+        }
+
+        /// <summary>
+        /// This is the method that actually does the work.
+        /// </summary>
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            Component = this;
+            GrasshopperDocument = OnPingDocument();
+
+            int dex = 5;
+            // With no source wired into the sort input, a sort selector is attached to it so the
+            // user gets a pick list.
+            if (Component.Params.Input[dex].SourceCount == 0) { InputTools.SelectSortType(ref Component, ref GrasshopperDocument, dex, 11); }
+            // The sort type is fixed at zero, so the selector value and input 5 are never read and
+            // the sorted output keeps the shuffled order.
+            int sort_type = 0;
+
+            IGH_Goo ghb = null;
+
+            // Without an image nothing is computed and every output stays empty.
+            if (!DA.GetData(0, ref ghb)) { return; }
+            System.Drawing.Image image = null;
+            string error = null;
+            // The image may come as a path, an image or a mesh; any conversion failure is reported
+            // as an error and stops the solve.
+            if (!Tools.ObjectToImage(ghb, ref image, ref error)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error); return; }
+
+            double nRb = 1e-3;
+            DA.GetData(1, ref nRb);
+            // Both normalized radii are clamped to [1e-4, 1], so a value of zero or below becomes
+            // 1e-4 rather than a zero radius.
+            if (nRb < 1e-4) { nRb = 1e-4; }
+            if (nRb > 1.0) { nRb = 1.0; }
+            double nRw = 1e-2;
+            DA.GetData(2, ref nRw);
+            if (nRw < 1e-4) { nRw = 1e-4; }
+            if (nRw > 1.0) { nRw = 1.0; }
+            bool mC = false;
+            DA.GetData(3, ref mC);
+            double division = 5;
+            DA.GetData(4, ref division);
+            // The overpopulation factor is clamped to [1, 20]; for example 0.5 becomes 1 and 35
+            // becomes 20.
+            if (division < 1.0) { division = 1; }
+            if (division > 20.0) { division = 20; }
+            int nMax = 100;
+            // Max and Seed are read from indexes 6 and 7 because index 5 is taken by the sort
+            // input.
+            DA.GetData(6, ref nMax);
+            int nSeed = 1;
+            DA.GetData(7, ref nSeed);
+            ImageGreyScale greyscale = new ImageGreyScale(image);
+            // Contrast is maximized before the radii are scaled and before population, so the
+            // circles follow the stretched brightness.
+            if (mC) { greyscale.MaximizeContrast(); }
+            // Radii are scaled by the image width; with width 800 and nRb 1e-3 the black radius is
+            // 0.8 and with nRw 1e-2 the white radius is 8.
+            double radiusBlack = nRb * greyscale.GetWidth();
+            double radiusWhite = nRw * greyscale.GetWidth();
+            List<Rhino.Geometry.Circle> circles = greyscale.OverPopulateGradiant(radiusBlack, radiusWhite, division, nMax, nSeed);
+            // The circles are shuffled before the cloud is built, so the order of both circle
+            // outputs depends on this shuffle.
+            circles.Shuffle();
+            // The cloud is built from the shuffled list, so the second output is its own
+            // arrangement of the same circles.
+            CloudCircles2D cloud = new CloudCircles2D(circles, sort_type);
+
+            DA.SetData(0, greyscale.GetMesh());
+            DA.SetDataList(1, circles);
+            DA.SetDataList(2, cloud.GetAllCircles());
+            DA.SetData(3, radiusBlack);
+            DA.SetData(4, radiusWhite);
+
+
+        }
+
+        /// <summary>
+        /// Provides an Icon for the component.
+        /// </summary>
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.PopulateImageComponent;
+
+        /// <summary>
+        /// Gets the unique ID for this component. Do not change this ID after release.
+        /// </summary>
+        public override Guid ComponentGuid => new Guid("4BFDD0CA-C35F-4B8D-BEC2-B95A03FA32C7");
+    }
+}
