@@ -1,0 +1,19 @@
+// Stand-in for the host's display, render and material types (Rhino.Display, Rhino.Render) that Rhino3dm lacks.
+// Drawing does nothing here: there is no viewport.
+using System.Drawing;
+using Rhino.Geometry;
+
+namespace Rhino.Display
+{
+    public class DisplayMaterial
+    {
+        public DisplayMaterial() { }
+        public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
+        public Color Diffuse { get; set; }
+    }
+
+    public class DisplayPipeline
+    {
+        public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
+    }
+}
