@@ -17,3 +17,10 @@ namespace Rhino.Display
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
     }
 }
+
+namespace Rhino.Render
+{
+    public class RenderMaterial
+    {
+    }
+}
