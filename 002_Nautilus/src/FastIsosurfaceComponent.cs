@@ -101,9 +101,9 @@ namespace Nautilus
             DA.GetData(index, ref capping_mode);
             BoxSideCapMode cap_mode = BoxSideCapMode.None;
             if (capping_mode == 1)
-                cap_mode = BoxSideCapMode.CapLowerSides;
+                cap_mode = BoxSideCapMode.CapLowerValues;
             else if (capping_mode == 2)
-                cap_mode = BoxSideCapMode.CapHigherSides;
+                cap_mode = BoxSideCapMode.CapHigherValues;
 
             // 3. Select Algorithm and Compute
             Mesh resultMesh = null;

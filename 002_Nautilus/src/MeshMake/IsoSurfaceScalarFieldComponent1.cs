@@ -133,8 +133,8 @@ namespace Nautilus.MeshMake
 
             // Capping values other than 1 or 2 fall back to None and raise no message.
             BoxSideCapMode bc = BoxSideCapMode.None;
-            if (cp == 1) bc = BoxSideCapMode.LowerClosed;
-            else if (cp == 2) bc = BoxSideCapMode.UpperClosed;
+            if (cp == 1) bc = BoxSideCapMode.CapLowerValues;
+            else if (cp == 2) bc = BoxSideCapMode.CapHigherValues;
             Mesh isoMesh = null;
             switch (type)
             {
