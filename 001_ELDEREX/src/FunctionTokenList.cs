@@ -552,7 +552,7 @@ namespace ELDEREX
             // operation would fail at evaluation.
             foreach (FunctionTokenMatch m in lst_tokensRPN)
             {
-                if (!m.IsMatch || m.operationOnStack == null || m.TokenType == TokenType.Empty)
+                if (!m.IsMatch || m.operationOnStack == null || m.TokenType == TokenType.NotDefined)
                 {
                     throw (new InvalidOperationException("Erreur dans la fonction en RPN, balise non reconnue : " + m.Value + "."));
                 }

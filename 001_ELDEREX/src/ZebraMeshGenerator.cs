@@ -128,7 +128,7 @@ namespace ELDEREX
                 }
 
                 // Check hole edges if in angular mode
-                if (Mode == ZebraMappingMode.Angular)
+                if (Mode == ZebraMappingMode.Radial)
                 {
                     for (int f = 0; f < current.Faces.Count; f++)
                     {
@@ -237,7 +237,7 @@ namespace ELDEREX
             List<TriangleData> result = new List<TriangleData>();
             double r = HoleRadius;
 
-            if (Mode == ZebraMappingMode.Angular)
+            if (Mode == ZebraMappingMode.Radial)
             {
                 // A vertex sitting almost exactly on the pole is rotated into the pPole slot of
                 // CutCorner, so the wedge next to it is dropped and a small hole opens there.
@@ -322,7 +322,7 @@ namespace ELDEREX
 
         private double EvaluateWeight(Point2d uv)
         {
-            if (Mode == ZebraMappingMode.Angular)
+            if (Mode == ZebraMappingMode.Radial)
             {
                 if (Math.Abs(uv.X) < 1e-12 && Math.Abs(uv.Y) < 1e-12)
                     return 0.0;

@@ -78,7 +78,7 @@ namespace Nautilus
                 MeshPoint meshpoint = mesht.ClosestMeshPoint(point, 0);
                 if (meshpoint!=null)
                 {
-                    PointType pointType = PointType.FACE;
+                    PointType pointType = PointType.Face;
                     int index = meshpoint.FaceIndex;
                     double u = meshpoint.T[0];
                     double v = meshpoint.T[1];
@@ -90,7 +90,7 @@ namespace Nautilus
                     {
                         if (v == 1.0 || v == 0.0 || w == 1.0 || w == 0.0)
                         {
-                            pointType = PointType.VERTEX;
+                            pointType = PointType.Vertex;
                             // The corner is picked by a near-zero distance check; if neither A nor
                             // B matches, C is taken without testing.
                             if (meshpoint.Point.DistanceTo(mesht.Vertices[mesht.Faces[meshpoint.FaceIndex].A]) < 0.00000001)

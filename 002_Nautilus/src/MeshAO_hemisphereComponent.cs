@@ -124,7 +124,7 @@ namespace Nautilus
 
             if (RUN)
             {
-                tab_aos = MeshTools.MeshAmbientOcclusionHemisphere(mesh, N);
+                tab_aos = MeshToolsMeasure.MeshAmbientOcclusionHemisphere(mesh, N);
             }
 
 

@@ -120,7 +120,7 @@ namespace Nautilus
 
             if (RUN)
             {
-                tab_aos = MeshTools.MeshAmbientOcclusionSphere(mesh, N);
+                tab_aos = MeshToolsMeasure.MeshAmbientOcclusionSphere(mesh, N);
             }
 
 

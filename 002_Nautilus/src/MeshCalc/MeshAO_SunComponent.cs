@@ -139,7 +139,7 @@ namespace Nautilus.MeshCalc
 
             if (RUN)
             {
-                tab_aos = MeshTools.MeshAmbientOcclusionSun(mesh, vecLocal,angle, N);
+                tab_aos = MeshToolsMeasure.MeshAmbientOcclusionSun(mesh, vecLocal,angle, N);
             }
 
 

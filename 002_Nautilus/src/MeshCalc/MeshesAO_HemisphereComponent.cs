@@ -136,7 +136,7 @@ namespace Nautilus.MeshCalc
                             // All vertices are marked as not naked, so smoothing treats boundary
                             // vertices like interior ones.
                             List<bool> naked = Enumerable.ToList(new bool[meshesToItterate.Branch(i)[j].Vertices.Count]);
-                            double[] output = MeshTools.SmoothWeightsRodolpheVaillant(meshesToItterate.Branch(i)[j], Enumerable.ToList(ao2), naked, Smoothing_type.Loop, smoothing);
+                            double[] output = MeshTools.SmoothWeightsRodolpheVaillant(meshesToItterate.Branch(i)[j], Enumerable.ToList(ao2), naked, Smoothing_type.eUNIFORM, smoothing);
 
                             // With several meshes in a branch each gets its own sub-path by index
                             // j; a single mesh keeps the branch path.
