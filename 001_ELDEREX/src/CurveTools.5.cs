@@ -14,7 +14,7 @@ namespace ELDEREX
     /// Mesh-edge path building, polygonal spirals, curve/polyline conversion and grouping of flat
     /// curves into outline-plus-contents clusters.
     /// </summary>
-    public static class CurveTools
+    public static partial class CurveTools
     {
         /// <summary>
         /// Traveling Salesman Problem the mesh, returning the offset polyline, the offsetpoints, and lists of indexes.
