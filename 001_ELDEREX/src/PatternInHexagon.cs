@@ -52,7 +52,7 @@ namespace ELDEREX
            // giving a total stroke of branchWidth; Abs keeps a negative width from shrinking
            // instead.
            var Output2 = Clipper2Rhino.OffsetToCurves(combinedCurves_A.ConvertCurvesToPolyline(toleranceClipper), plane,
-                delta: Math.Abs(branchWidth / 2), epsilon: toleranceClipper, join: JoinType.Round, EndType.Round);
+                offset: Math.Abs(branchWidth / 2), tolerance: toleranceClipper, closedFilletType: JoinType.Round, EndType.Round);
 
             return (combinedCurves_A, Output2);
         }
@@ -234,11 +234,11 @@ namespace ELDEREX
 
             // Lines are flattened at a fifth of the tolerance so sampling error stays under the
             // clipping tolerance; both outputs are kept, trimmed pieces first.
-            var coupe = Converter.Clipper2Rhino.BooleanClosedOpen(ClipType.Intersection,
-                 Clipper2Rhino.ConvertCurvesToPolyline(lines, tolerance / 5).ToList(), new List<Polyline> { pl }, plane, tolerance);
+            var coupe = Clipper2Rhino.BooleanClosedOpen(ClipType.Intersection,
+                 Clipper2Rhino.ConvertCurvesToPolyline(lines, tolerance / 5).ToList(), new List<Polyline> { pl }, plane, tolerance, FillRule.NonZero);
             var komb = new List<Curve>();
-            komb.AddRange(coupe.Output2);
-            komb.AddRange(coupe.Output1);
+            komb.AddRange(coupe.openCurves);
+            komb.AddRange(coupe.closedCurves);
 
             return komb;
         }

@@ -39,7 +39,7 @@ namespace ELDEREX
 
             // Half the branch width per side gives a stroke of branchWidth in total.
             var Output2 = Clipper2Rhino.OffsetToCurves(Output1.ConvertCurvesToPolyline(toleranceClipper), plane,
-                delta: Math.Abs(branchWidth / 2), epsilon: toleranceClipper);
+                offset: Math.Abs(branchWidth / 2), tolerance: toleranceClipper, closedFilletType: JoinType.Round, openFilletType: EndType.Round);
 
             return (Output1, Output2);
         }

@@ -256,7 +256,7 @@ namespace ELDEREX
             var closedShapes = Clipper2ZLib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
-            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);
+            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2, true);
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace ELDEREX
             var closedShapes = Clipper2ZLib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
-            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);
+            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2, true);
         }
 
 
