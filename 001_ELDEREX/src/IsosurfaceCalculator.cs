@@ -40,6 +40,7 @@ namespace ELDEREX
             readonly List<Point3d> vertices = new List<Point3d>();
             readonly Dictionary<long, int> map = new Dictionary<long, int>();
             readonly Mesh mesh = new Mesh();
+            readonly bool flip;
             bool merge = true;
 
             public Grid(Func<int, double> value, Box box, int nx, int ny, int nz, double iso, BoxSideCapMode cap)
@@ -58,9 +59,9 @@ namespace ELDEREX
                 // Without capping only the cells between real samples are used.
                 lo = cap == BoxSideCapMode.None ? 1 : 0;
                 hi = cap == BoxSideCapMode.None ? new[] { nx - 1, ny - 1, nz - 1 } : new[] { nx, ny, nz };
-                if (cap == BoxSideCapMode.CapHigherValues) flip = true;
+                // A closed higher region keeps its normals outside.
+                flip = cap == BoxSideCapMode.CapHigherValues;
             }
-            readonly bool flip;
 
             public static Grid FromField(Func<Point3d, double> field, Box box, int nx, int ny, int nz, double iso, BoxSideCapMode cap)
             {
