@@ -20,13 +20,13 @@ namespace Nautilus
         {
         }
 
-        protected override void RegisterInputParams(Grasshopper.Kernel.GH_InputParamManager pManager)
+        protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             // Default keywords match common single line font names.
             pManager.AddTextParameter("Filter", "Fl", "Filter", GH_ParamAccess.list,new List<string>() { "MecSoft", "RhSS", "SLF" ,"Skinny"}); 
         }
 
-        protected override void RegisterOutputParams(Grasshopper.Kernel.GH_OutputParamManager pManager)
+        protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             pManager.AddTextParameter("Fonts", "allF", "Fonts installed", GH_ParamAccess.list);
             pManager.AddTextParameter("Fonts Filtered", "filF", "Fonts filtered with Filter (single line fonts)", GH_ParamAccess.list);
