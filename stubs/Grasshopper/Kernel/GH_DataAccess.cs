@@ -158,7 +158,11 @@ namespace Grasshopper.Kernel
             var access = Params.Input.Select(p => p.Access).ToList();
             var matched = Enumerable.Range(0, input.Count).Where(i => access[i] != GH_ParamAccess.tree && input[i].PathCount > 0).ToList();
             int branches = matched.Count == 0 ? 1 : matched.Max(i => input[i].PathCount);
-            var multi = new bool[Params.Output.Count];
+            var items = matched.Where(i => access[i] == GH_ParamAccess.item).ToList();
+            List<IGH_Goo> Branch(int i, int b) => input[i].Branches[Math.Min(b, input[i].PathCount - 1)];
+            var counts = Enumerable.Range(0, branches).Select(b => items.Count == 0 ? 1 : items.Max(i => Branch(i, b).Count)).ToList();
+            // List outputs get one branch per iteration, numbered within the branch when any branch iterates more than once.
+            bool numbered = counts.Any(n => n > 1);
             int iteration = 0;
             BeforeSolveInstance();
             for (int b = 0; b < branches; b++)
@@ -166,9 +170,8 @@ namespace Grasshopper.Kernel
                 var master = matched.FirstOrDefault(i => input[i].PathCount == branches);
                 GH_Path path = matched.Count == 0 ? new GH_Path(0) : input[master].get_Path(b);
                 var branch = new List<IGH_Goo>[input.Count];
-                foreach (int i in matched) branch[i] = input[i].Branches[Math.Min(b, input[i].PathCount - 1)];
-                var items = matched.Where(i => access[i] == GH_ParamAccess.item).ToList();
-                int count = items.Count == 0 ? 1 : items.Max(i => branch[i].Count);
+                foreach (int i in matched) branch[i] = Branch(i, b);
+                int count = counts[b];
                 for (int k = 0; k < count; k++, iteration++)
                 {
                     var da = new GH_StandInDataAccess(this, iteration);
@@ -191,7 +194,7 @@ namespace Grasshopper.Kernel
                             foreach (var kv in da.OutTrees[o]) data.AppendRange(kv.Value, kv.Key);
                         if (da.Out[o] == null) continue;
                         if (Params.Output[o].Access == GH_ParamAccess.item) data.AppendRange(da.Out[o], path);
-                        else data.AppendRange(da.Out[o], count > 1 ? path.AppendElement(k) : path);
+                        else data.AppendRange(da.Out[o], numbered ? path.AppendElement(k) : path);
                     }
                 }
             }
