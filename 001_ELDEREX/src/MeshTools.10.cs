@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Rhino;
 using Rhino.Geometry;
 using Bridaren.Kernel1D;
 using Rhino.Geometry.Collections;

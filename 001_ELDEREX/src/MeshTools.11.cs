@@ -1,3 +1,4 @@
+using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
