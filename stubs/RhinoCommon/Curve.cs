@@ -446,6 +446,26 @@ public static class CurveStandIn
             return plane.IsValid;
         }
 
+        /// <summary>Split where the curve meets the planar faces of the cutter (crosses their loops when it lies in the face plane); other faces are ignored.</summary>
+        public Curve[] Split(Brep cutter, double tolerance, double angleToleranceRadians)
+        {
+            var ts = new List<double>();
+            foreach (BrepFace face in cutter.Faces)
+            {
+                if (!face.TryGetPlane(out Plane fp, tolerance)) continue;
+                var loops = face.Loops.OrderBy(l => l.LoopType != BrepLoopType.Outer).Select(l => l.To3dCurve()).Where(c => c != null).ToList();
+                if (curve.IsInPlane(fp, tolerance))
+                    foreach (Curve l in loops) ts.AddRange(Rhino.Geometry.Intersect.Intersection.CurveCurve(curve, l, tolerance, tolerance).Select(e => e.ParameterA));
+                else
+                    foreach (var e in Rhino.Geometry.Intersect.Intersection.CurvePlane(curve, fp, tolerance))
+                        if (loops.Count > 0 && loops[0].Contains(e.PointA, fp, tolerance) != PointContainment.Outside && loops.Skip(1).All(h => h.Contains(e.PointA, fp, tolerance) != PointContainment.Inside))
+                            ts.Add(e.ParameterA);
+            }
+            double eps = 1e-9 * curve.Domain.Length;
+            ts = ts.Where(t => t > curve.Domain.Min + eps && t < curve.Domain.Max - eps).OrderBy(t => t).ToList();
+            return ts.Count == 0 ? new Curve[0] : curve.Split(ts) ?? new Curve[0];
+        }
+
         public PolylineCurve PullToMesh(Mesh mesh, double tolerance)
             => new PolylineCurve(CurveMath.Points(curve, CurveMath.Approx(curve, tolerance)).Select(p => CurveMath.MeshClosest(mesh, p)));
     }

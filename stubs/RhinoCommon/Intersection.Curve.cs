@@ -1,5 +1,5 @@
 // Stand-in for RhinoCommon's curve intersections that Rhino3dm lacks: Intersection.CurveCurve,
-// CurveLine, CurvePlane, CurveSelf and their result, CurveIntersections. Candidates come from the
+// CurveLine, CurvePlane, CurveSelf, CurveSurface and their result, CurveIntersections. Candidates come from the
 // polyline approximations (RTree of segment boxes), and each is refined on the curves by Newton.
 using System;
 using System.Collections;
@@ -105,6 +105,45 @@ public static class IntersectionCurveStandIn
                 o.Add(Constructors.PointEvent(p, t, plane.PointAt(u, v), u, v, true));
             }
             return new CurveIntersections(o);
+        }
+
+        /// <summary>Candidates where the curve polyline passes a cell of a surface grid, refined by Newton on C(t) = S(u, v).</summary>
+        public static CurveIntersections CurveSurface(Curve curve, Surface surface, double tolerance, double overlapTolerance)
+        {
+            Interval du = surface.Domain(0), dv = surface.Domain(1);
+            int n = 32;
+            var tree = new RTree();
+            for (int i = 0; i < n; i++)
+                for (int j = 0; j < n; j++)
+                {
+                    var bb = new BoundingBox(new[] { 0, 1 }.SelectMany(a => new[] { 0, 1 }.Select(b => surface.PointAt(du.ParameterAt((i + a) / (double)n), dv.ParameterAt((j + b) / (double)n)))));
+                    bb.Inflate(bb.Diagonal.Length * 0.25 + tolerance); tree.Insert(bb, i * n + j);
+                }
+            var ts = CurveMath.Approx(curve, Math.Max(tolerance, curve.GetBoundingBox(false).Diagonal.Length * 1e-3));
+            var pts = CurveMath.Points(curve, ts);
+            var o = new List<IntersectionEvent>();
+            for (int k = 0; k + 1 < pts.Length; k++)
+                tree.Search(new BoundingBox(new[] { pts[k], pts[k + 1] }), (x, e) =>
+                {
+                    double t = 0.5 * (ts[k] + ts[k + 1]), u = du.ParameterAt((e.Id / n + 0.5) / n), v = dv.ParameterAt((e.Id % n + 0.5) / n);
+                    Vector3d f = Vector3d.Unset;
+                    for (int it = 0; it < 40; it++)
+                    {
+                        Vector3d[] dc = curve.DerivativeAt(t, 1);
+                        if (!surface.Evaluate(u, v, 1, out Point3d sp, out Vector3d[] ds)) return;
+                        f = dc[0] - new Vector3d(sp);
+                        Vector3d a = dc[1], b = -ds[0], c = -ds[1];
+                        double det = a * Vector3d.CrossProduct(b, c);
+                        if (f.Length <= 1e-3 * tolerance || Math.Abs(det) < 1e-300) break;
+                        t = Math.Max(curve.Domain.Min, Math.Min(curve.Domain.Max, t - f * Vector3d.CrossProduct(b, c) / det));
+                        u = Math.Max(du.Min, Math.Min(du.Max, u - a * Vector3d.CrossProduct(f, c) / det));
+                        v = Math.Max(dv.Min, Math.Min(dv.Max, v - a * Vector3d.CrossProduct(b, f) / det));
+                    }
+                    Point3d p = curve.PointAt(t);
+                    if (!f.IsValid || p.DistanceTo(surface.PointAt(u, v)) > tolerance || o.Any(ev => ev.PointA.DistanceTo(p) <= tolerance)) return;
+                    o.Add(Constructors.PointEvent(p, t, surface.PointAt(u, v), u, v, true));
+                });
+            return new CurveIntersections(o.OrderBy(e => e.ParameterA));
         }
 
         public static CurveIntersections CurveSelf(Curve curve, double tolerance)
