@@ -15,13 +15,13 @@ public static class MeshCreateStandIn
         {
             int nx = Math.Max(1, xCount), ny = Math.Max(1, yCount), nz = Math.Max(1, zCount);
             Plane pl = box.Plane;
-            double x0 = box.X.Min, y0 = box.Y.Min, z0 = box.Z.Min;
-            Vector3d X = pl.XAxis * Math.Abs(box.X.Length), Y = pl.YAxis * Math.Abs(box.Y.Length), Z = pl.ZAxis * Math.Abs(box.Z.Length);
-            Point3d o = pl.PointAt(x0, y0, z0);
+            // One lattice for all sides, so that shared edges get identical points.
+            Point3d L(int i, int j, int k) => pl.PointAt(box.X.Min + Math.Abs(box.X.Length) * i / nx,
+                box.Y.Min + Math.Abs(box.Y.Length) * j / ny, box.Z.Min + Math.Abs(box.Z.Length) * k / nz);
             var m = new Mesh();
-            Grid(m, o, Y, X, ny, nx); Grid(m, o + Z, X, Y, nx, ny);
-            Grid(m, o, X, Z, nx, nz); Grid(m, o + Y, Z, X, nz, nx);
-            Grid(m, o, Z, Y, nz, ny); Grid(m, o + X, Y, Z, ny, nz);
+            Grid(m, (u, v) => L(v, u, 0), ny, nx); Grid(m, (u, v) => L(u, v, nz), nx, ny);
+            Grid(m, (u, v) => L(u, 0, v), nx, nz); Grid(m, (u, v) => L(v, ny, u), nz, nx);
+            Grid(m, (u, v) => L(0, v, u), nz, ny); Grid(m, (u, v) => L(nx, u, v), ny, nz);
             m.Normals.ComputeNormals(); m.FaceNormals.ComputeFaceNormals();
             return m;
         }
@@ -30,7 +30,7 @@ public static class MeshCreateStandIn
         {
             int nx = Math.Max(1, xCount), ny = Math.Max(1, yCount);
             var m = new Mesh();
-            Grid(m, plane.PointAt(xInterval.T0, yInterval.T0), plane.XAxis * xInterval.Length, plane.YAxis * yInterval.Length, nx, ny);
+            Grid(m, (i, j) => plane.PointAt(xInterval.ParameterAt((double)i / nx), yInterval.ParameterAt((double)j / ny)), nx, ny);
             for (int j = 0; j <= ny; j++) for (int i = 0; i <= nx; i++) m.TextureCoordinates.Add((double)i / nx, (double)j / ny);
             m.Normals.ComputeNormals(); m.FaceNormals.ComputeFaceNormals();
             return m;
@@ -161,11 +161,11 @@ public static class MeshCreateStandIn
 
     static bool Touches(MeshSearch s, int tri, Point3d p) => s.P(tri, 0) == p || s.P(tri, 1) == p || s.P(tri, 2) == p;
 
-    /// A grid of nu x nv quads from o along du and dv (normal du x dv).
-    static void Grid(Mesh m, Point3d o, Vector3d du, Vector3d dv, int nu, int nv)
+    /// A grid of nu x nv quads at the given lattice points (normal along u x v).
+    static void Grid(Mesh m, Func<int, int, Point3d> at, int nu, int nv)
     {
         int c = m.Vertices.Count;
-        for (int j = 0; j <= nv; j++) for (int i = 0; i <= nu; i++) m.Vertices.Add(o + du * ((double)i / nu) + dv * ((double)j / nv));
+        for (int j = 0; j <= nv; j++) for (int i = 0; i <= nu; i++) m.Vertices.Add(at(i, j));
         for (int j = 0; j < nv; j++)
             for (int i = 0; i < nu; i++) m.Faces.AddFace(c + j * (nu + 1) + i, c + j * (nu + 1) + i + 1, c + (j + 1) * (nu + 1) + i + 1, c + (j + 1) * (nu + 1) + i);
     }

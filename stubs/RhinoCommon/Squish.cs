@@ -23,7 +23,7 @@ namespace Rhino.Geometry
 
     public class Squisher
     {
-        /// Flattened copy of the mesh in its mean plane (quads are split into triangles first, as the flattener needs).
+        /// Flattened copy of the mesh in its mean plane (the flattener works on a triangulated copy).
         public Mesh SquishMesh(SquishParameters squishParameters, Mesh meshToSquish)
         {
             var method = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("ELDEREX.ARAPMeshFlattener", false)).FirstOrDefault(t => t != null)
@@ -37,7 +37,13 @@ namespace Rhino.Geometry
             var centre = v.Length == 0 ? Point3d.Origin : new Point3d(v.Average(p => p.X), v.Average(p => p.Y), v.Average(p => p.Z));
             var args = method.GetParameters().Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray();
             args[0] = m; args[1] = new Plane(centre, n);
-            return (Mesh)method.Invoke(null, args);
+            var flat = (Mesh)method.Invoke(null, args);
+            if (flat == null || flat.Vertices.Count != meshToSquish.Vertices.Count) return flat;
+            // The flat positions go back onto the input's own faces, so quads and topology edge indices stay as they were.
+            var res = meshToSquish.DuplicateMesh();
+            for (int i = 0; i < res.Vertices.Count; i++) res.Vertices.SetVertex(i, flat.Vertices.Point3dAt(i));
+            res.RebuildNormals();
+            return res;
         }
     }
 }
