@@ -22,5 +22,10 @@ namespace Rhino.Render
 {
     public class RenderMaterial
     {
+        public Rhino.DocObjects.Material SimulatedMaterial { get; private set; }
+        public static RenderMaterial CreateBasicMaterial(Rhino.DocObjects.Material material, RhinoDoc doc)
+        {
+            return new RenderMaterial { SimulatedMaterial = material == null ? new Rhino.DocObjects.Material() : new Rhino.DocObjects.Material(material) };
+        }
     }
 }
