@@ -127,11 +127,11 @@ public static class BrepStandIn
             for (int i = 0; i < loops.Count; i++)
             {
                 if (parents[i].Count % 2 == 1) continue;
-                var trims = new List<Curve> { loops[i].c };
+                var b = Brep.CreateTrimmedPlane(loops[i].p, loops[i].c);
+                if (b == null) continue;
                 for (int j = 0; j < loops.Count; j++)
-                    if (parents[j].Count == parents[i].Count + 1 && parents[j].Contains(i)) trims.Add(loops[j].c);
-                var b = Brep.CreateTrimmedPlane(loops[i].p, trims);
-                if (b != null) result.Add(b);
+                    if (parents[j].Count == parents[i].Count + 1 && parents[j].Contains(i)) b.Loops.AddPlanarFaceLoop(0, BrepLoopType.Inner, new[] { loops[j].c });
+                result.Add(b);
             }
             return result.Count > 0 ? result.ToArray() : null;
         }

@@ -77,8 +77,12 @@ internal static class BrepCuts
     public static Curve[] Join(List<Line> lines, double tolerance)
     {
         if (lines.Count == 0) return new Curve[0];
-        return Curve.JoinCurves(lines.Select(l => (Curve)new LineCurve(l)), Math.Max(tolerance, 1e-9)) ?? new Curve[0];
+        var joined = Curve.JoinCurves(lines.Select(l => (Curve)new LineCurve(l)), Math.Max(tolerance, 1e-9)) ?? new Curve[0];
+        return joined.Where(c => c.GetBoundingBox(false).Diagonal.Length > Math.Max(tolerance, 1e-9)).ToArray();
     }
+
+    // Points on the plane up to rounding count as on its positive side, so that a cut through grid points or vertices stays clean.
+    static double Snap(double d) { return Math.Abs(d) < 1e-10 ? 1e-10 : d; }
 
     // Outline polygons of a planar face crossed with a plane; the crossings, sorted along the cut line, pair into segments.
     public static List<Line> PlanarFace(BrepFace face, Plane facePlane, Plane cut, double tolerance)
@@ -95,7 +99,7 @@ internal static class BrepCuts
             var pl = SurfaceTools.Sample(c);
             for (int i = 0; i < pl.Count - 1; i++)
             {
-                double da = cut.DistanceTo(pl[i]), db = cut.DistanceTo(pl[i + 1]);
+                double da = Snap(cut.DistanceTo(pl[i])), db = Snap(cut.DistanceTo(pl[i + 1]));
                 if ((da >= 0) != (db >= 0)) hits.Add(pl[i] + (pl[i + 1] - pl[i]) * (da / (da - db)));
             }
         }
@@ -112,7 +116,7 @@ internal static class BrepCuts
         var d = new double[n + 1, n + 1];
         for (int i = 0; i <= n; i++)
             for (int j = 0; j <= n; j++)
-                d[i, j] = cut.DistanceTo(face.PointAt(du.ParameterAt((double)i / n), dv.ParameterAt((double)j / n)));
+                d[i, j] = Snap(cut.DistanceTo(face.PointAt(du.ParameterAt((double)i / n), dv.ParameterAt((double)j / n))));
         Point3d Edge(int i1, int j1, int i2, int j2)
         {
             double t = d[i1, j1] / (d[i1, j1] - d[i2, j2]);
@@ -133,7 +137,8 @@ internal static class BrepCuts
                     if ((d[i1, j1] >= 0) == (d[i2, j2] >= 0)) continue;
                     pts.Add(i1 < i2 || (i1 == i2 && j1 < j2) ? Edge(i1, j1, i2, j2) : Edge(i2, j2, i1, j1));
                 }
-                for (int k = 0; k + 1 < pts.Count; k += 2) result.Add(new Line(pts[k], pts[k + 1]));
+                for (int k = 0; k + 1 < pts.Count; k += 2)
+                    if (pts[k].DistanceTo(pts[k + 1]) > 1e-12) result.Add(new Line(pts[k], pts[k + 1]));
             }
         return result;
     }
