@@ -1,7 +1,8 @@
-// Stand-in for host namespaces that the code names only in `using` directives; kept empty on purpose
+// Stand-in for host namespaces that the code names only in `using` directives. A namespace of a referenced
+// assembly exists only through a type in it, so each holds one internal marker and nothing public
 // (RhinoCommon's ChangeQueue declares types such as Mesh and Light that would clash in those files).
-namespace Rhino.Commands { }
-namespace Rhino.NodeInCode { }
-namespace Rhino.Input.Custom { }
-namespace Rhino.PlugIns { }
-namespace Rhino.Render.ChangeQueue { }
+namespace Rhino.Commands { internal static class NamespaceMarker { } }
+namespace Rhino.NodeInCode { internal static class NamespaceMarker { } }
+namespace Rhino.Input.Custom { internal static class NamespaceMarker { } }
+namespace Rhino.PlugIns { internal static class NamespaceMarker { } }
+namespace Rhino.Render.ChangeQueue { internal static class NamespaceMarker { } }
