@@ -1,6 +1,6 @@
 // Stand-in for the host's Brep and BrepFace members that Rhino3dm lacks. Closest point, area, point
 // containment, planar Breps, pipes on straight rails and planar caps are computed; the heavy kernel
-// operations (Boolean intersection, Brep split, face split, coplanar merge, join) act plainly.
+// operations (Boolean intersection, coplanar merge, join, lofts and edge surfaces) act plainly. Splits: BrepSplit.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,9 +82,6 @@ public static class BrepStandIn
             }
             return capped > 0 ? result : null;
         }
-
-        // Plain: no Brep splitting kernel here, so no pieces.
-        public Brep[] Split(Brep cutter, double intersectionTolerance) { return new Brep[0]; }
 
         // Plain: faces are left as they are.
         public bool MergeCoplanarFaces(double tolerance) { return false; }
@@ -181,11 +178,5 @@ public static class BrepStandIn
             var b = SweepTools.AlongRail(rail, circle);
             return b == null ? new Brep[0] : new[] { b };
         }
-    }
-
-    extension(BrepFace face)
-    {
-        // Plain: the face is not cut; a copy of it is returned.
-        public Brep Split(IEnumerable<Curve> curves, double tolerance) { return face.DuplicateFace(false); }
     }
 }
