@@ -1,4 +1,4 @@
-using Clipper2ZLib;
+using Clipper2Lib;
 using Grasshopper;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
@@ -763,7 +763,7 @@ namespace ELDEREX
             return ListPaths2DToPolylines(paths64, Plane.WorldXY, tolerance, true);
         }
 
-        public static List<Curve> Offset(IEnumerable<Curve> curves, Plane plane, double offset, double tolerance, Clipper2ZLib.JoinType closedFilletType = JoinType.Round, Clipper2ZLib.EndType openFilletType = EndType.Round)
+        public static List<Curve> Offset(IEnumerable<Curve> curves, Plane plane, double offset, double tolerance, Clipper2Lib.JoinType closedFilletType = JoinType.Round, Clipper2Lib.EndType openFilletType = EndType.Round)
         {
             return OffsetToCurves(ConvertCurvesToPolyline(curves, tolerance), plane, offset, tolerance, closedFilletType, openFilletType);
         }
@@ -809,7 +809,7 @@ namespace ELDEREX
         public static bool IsPointInRegionStrict(Point3d pt3D, PathD outer, List<PathD> holes)
         {
             // Convert the 3D Rhino point to a 2D Clipper point (PointD) by ignoring the Z-coordinate.
-            PointD ptD = new PointD(pt3D.X, pt3D.Y, 0);
+            PointD ptD = new PointD(pt3D.X, pt3D.Y);
 
             // Reuse the existing PointD-based strict test.
             return IsPointInRegionStrict(ptD, outer, holes);
@@ -855,7 +855,7 @@ namespace ELDEREX
         public static bool IsPointInRegionStrict(Point3d pt, PathsD paths)
         {
             // Convert the 3D Rhino point to a 2D Clipper point (PointD) by ignoring the Z-coordinate.
-            PointD ptD = new PointD(pt.X, pt.Y, 0);
+            PointD ptD = new PointD(pt.X, pt.Y);
 
             // Reuse the existing PointD-based strict test.
             return IsPointInRegionStrict(ptD, paths);
@@ -1071,7 +1071,7 @@ namespace ELDEREX
                     PathD pathD = new PathD();
                     foreach (Point64 pt64 in path64)
                     {
-                        pathD.Add(new PointD(pt64.X * tolerance, pt64.Y * tolerance, 0));
+                        pathD.Add(new PointD(pt64.X * tolerance, pt64.Y * tolerance));
                     }
                     pathsD.Add(pathD);
                 }
@@ -1302,12 +1302,12 @@ namespace ELDEREX
             // Integer coordinates are plane parameters divided by the tolerance, so the tolerance
             // is the size of one integer unit. With tolerance 0.01, a point at s = 1.234 becomes X
             // = 123 (Point64 rounds the value), and converting back gives 1.23.
-            return new Point64(s / tolerance, t / tolerance, 0);
+            return new Point64(s / tolerance, t / tolerance);
         }
         public static PointD Point3dToPointD(this Point3d pt, Plane pln)
         {
             pln.ClosestParameter(pt, out double s, out double t);
-            return new PointD(s, t, 0);
+            return new PointD(s, t);
         }
         public static List<Polyline> Boolean(ClipType clipType, List<Polyline> polyA, List<Polyline> polyB, Plane pln, double tolerance, FillRule fillRule)
         {

@@ -1,4 +1,4 @@
-using Clipper2ZLib;
+using Clipper2Lib;
 using Grasshopper;
 using Grasshopper.Kernel.Data;
 using Rhino;

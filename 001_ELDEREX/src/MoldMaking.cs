@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Rhino.Geometry;
-using Clipper2ZLib;
+using Clipper2Lib;
 
 namespace ELDEREX;
 

@@ -7,7 +7,7 @@ namespace ELDEREX
     using Rhino.Geometry;
     using ELDEREX.Converter;
     using ELDEREX.Misc;
-    using Clipper2ZLib;
+    using Clipper2Lib;
 
     /// <summary>
     /// This class is used to create a pattern in a hexagon.

@@ -6,7 +6,7 @@ namespace ELDEREX
     using ELDEREX.Misc;
     using Rhino;
     using Rhino.Geometry;
-    using Clipper2ZLib;
+    using Clipper2Lib;
     using System;
 
     /// <summary>

@@ -6,7 +6,7 @@ namespace ELDEREX
     using Rhino;
     using Rhino.Geometry;
 
-    using Clipper2ZLib;
+    using Clipper2Lib;
     using ELDEREX.Converter;
     using ELDEREX.Misc;
 
@@ -253,7 +253,7 @@ namespace ELDEREX
             clipper.Execute(ClipType.Union, FillRule.Positive, resultTree);
 
             // Convert PolyTree to double-precision rectangles
-            var closedShapes = Clipper2ZLib.Clipper.PolyTreeToPaths64(resultTree);
+            var closedShapes = Clipper2Lib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
             return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);
@@ -295,7 +295,7 @@ namespace ELDEREX
             clipper.Execute(ClipType.Union, FillRule.Positive, resultTree);
 
             // Convert PolyTree to double-precision rectangles
-            var closedShapes = Clipper2ZLib.Clipper.PolyTreeToPaths64(resultTree);
+            var closedShapes = Clipper2Lib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
             return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
-using Clipper2ZLib;
+using Clipper2Lib;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino;

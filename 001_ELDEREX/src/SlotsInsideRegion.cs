@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Clipper2ZLib;
+using Clipper2Lib;
 using Grasshopper;
 using Grasshopper.Kernel;
 using Rhino;

@@ -10,7 +10,6 @@ using System.Linq.Expressions;
 using System.Windows.Forms;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using RectpackSharp;
 
 
 namespace Nautilus

@@ -1,4 +1,4 @@
-using Clipper2ZLib;
+using Clipper2Lib;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;

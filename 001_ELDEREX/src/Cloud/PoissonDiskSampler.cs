@@ -2,7 +2,7 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Clipper2ZLib;
+using Clipper2Lib;
 
 namespace ELDEREX.Cloud
 {

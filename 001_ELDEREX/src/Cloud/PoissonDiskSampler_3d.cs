@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using ELDEREX.Cloud;
-using Clipper2ZLib;
+using Clipper2Lib;
 using ELDEREX;
 
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ELDEREX.Cloud;
-using Clipper2ZLib;
+using Clipper2Lib;
 using ELDEREX;
 using System.Diagnostics.CodeAnalysis;
 

@@ -396,7 +396,7 @@ namespace ELDEREX.Make
                 
                 // The outline is offset by the negated interior distance with round joins. The
                 // result is used as holes in both regions.
-                var joinedBulgeOffset = Clipper2Rhino.Offset(new List<Curve> { joinedBulgeOffsetForward }, planeOffset, -InteriorOffset_mm, Tolerance, Clipper2ZLib.JoinType.Round, Clipper2ZLib.EndType.Polygon);
+                var joinedBulgeOffset = Clipper2Rhino.Offset(new List<Curve> { joinedBulgeOffsetForward }, planeOffset, -InteriorOffset_mm, Tolerance, Clipper2Lib.JoinType.Round, Clipper2Lib.EndType.Polygon);
                 // Targets the region added above in this call, which is the current boundary's
                 // region.
                 regions_completeConnector_planar[regions_completeConnector_planar.Count - 1].AddHoles(joinedBulgeOffset.ToList());

@@ -10,7 +10,6 @@ using Grasshopper.Kernel.Data;
 using ELDEREX;
 using static System.Math;
 using static ELDEREX.GrasshopperTools;
-using System.Windows.Media.Media3D;
 using System.Numerics;
 using Rhino.Geometry;
 

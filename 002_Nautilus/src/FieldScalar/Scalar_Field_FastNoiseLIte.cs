@@ -7,7 +7,6 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
 using System.Numerics;
-using System.Windows.Media.Media3D;
 using static System.Math;
 using static ELDEREX.GrasshopperTools;
 using ELDEREX;

@@ -5,7 +5,6 @@ using Grasshopper.Kernel;
 using ELDEREX;
 using static System.Math;
 using static ELDEREX.GrasshopperTools;
-using System.Windows.Media.Media3D;
 
 
 using System.Numerics;
