@@ -633,7 +633,7 @@ namespace ELDEREX
             }
             alpha = q;
             closestPtOnSegment = new Point64(seg1.X + Math.Round(q * dx, MidpointRounding.ToEven),
-                seg1.Y + Math.Round(q * dy, MidpointRounding.ToEven), 0.0);
+                seg1.Y + Math.Round(q * dy, MidpointRounding.ToEven));
 
             return closestPtOnSegment;
         }

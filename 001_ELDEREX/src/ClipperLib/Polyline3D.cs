@@ -96,7 +96,7 @@ namespace ClipperLib
 
         public static IntPoint ToIntPoint2D(Point3d point, Plane plane, double tolerance)
         {
-            Point64 pt = point.Point3dToPoint64(plane, tolerance);
+            Point64 pt = Clipper2Rhino.Point3dToPoint64(point, plane, tolerance);
             return new IntPoint(pt.X, pt.Y);
         }
 
