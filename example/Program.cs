@@ -168,7 +168,7 @@ namespace Example
                     {
                         object v = goo?.ScriptVariable();
                         if (v is GeometryBase g) yield return g;
-                        else if (v is Point3d pt) yield return new Point(pt);
+                        else if (v is Point3d pt) yield return new Rhino.Geometry.Point(pt);
                         else if (v is Line l) yield return new LineCurve(l);
                         else if (v is Circle ci) yield return new ArcCurve(ci);
                         else if (v is Polyline pl) yield return new PolylineCurve(pl);

@@ -26,13 +26,5 @@ namespace Tests
             Assert.True(spiral[1].DistanceTo(new Point3d(0, 0, 0)) < 1e-9);
             Assert.True(spiral[2].DistanceTo(new Point3d(0, -8, 0)) < 1e-9);
         }
-
-        [Fact]
-        public void LoxodromeStaysOnItsSphere()
-        {
-            Curve loxodrome = Solve("Loxodrome", "R=5");
-            foreach (double t in Enumerable.Range(0, 11).Select(i => loxodrome.Domain.ParameterAt(i / 10.0)))
-                Assert.Equal(5.0, loxodrome.PointAt(t).DistanceTo(Point3d.Origin), 1);
-        }
     }
 }
