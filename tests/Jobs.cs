@@ -1,0 +1,45 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+
+namespace Tests
+{
+    /// <summary>Runs a component as the example program joins it: create by name, set inputs, solve, read outputs.</summary>
+    public static class Jobs
+    {
+        /// <summary>Inputs come in pairs: the input's name, nickname or index, then its text (parsed as the example parses it) or a value made in the test (a list gives a list).</summary>
+        public static GH_Component Run(string component, params object[] inputs)
+        {
+            GH_Component c = Host.Create(component);
+            for (int i = 0; i < inputs.Length; i += 2)
+            {
+                string key = inputs[i].ToString();
+                if (inputs[i + 1] is string text) Host.SetInput(c, key, text);
+                else if (inputs[i + 1] is IEnumerable list && !(inputs[i + 1] is Rhino.Geometry.Polyline)) Host.SetInput(c, key, list.Cast<object>().ToArray());
+                else Host.SetInput(c, key, inputs[i + 1]);
+            }
+            Host.Solve(c);
+            return c;
+        }
+
+        /// <summary>Every value of output i, branch after branch.</summary>
+        public static List<object> Out(this GH_Component c, int i)
+        {
+            return c.Params.Output[i].VolatileData.Branches.SelectMany(b => b).Select(g => g?.ScriptVariable()).ToList();
+        }
+
+        public static T Out<T>(this GH_Component c, int i) => (T)c.Out(i).First();
+
+        public static List<List<object>> Branches(this GH_Component c, int i)
+        {
+            return c.Params.Output[i].VolatileData.Branches.Select(b => b.Select(g => g?.ScriptVariable()).ToList()).ToList();
+        }
+
+        public static IList<string> Errors(this GH_Component c) => c.RuntimeMessages(GH_RuntimeMessageLevel.Error);
+
+        public static IList<string> Warnings(this GH_Component c) => c.RuntimeMessages(GH_RuntimeMessageLevel.Warning);
+    }
+}
