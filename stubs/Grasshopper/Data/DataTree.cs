@@ -34,9 +34,7 @@ namespace Grasshopper
         public List<T> Branch(GH_Path path) => m_data.Get(path);
         public GH_Path Path(int index) => m_data.Map.Keys[index];
         public bool PathExists(GH_Path path) => path != null && m_data.Map.ContainsKey(path);
-        public bool PathExists(params int[] path) => PathExists(new GH_Path(path));
         public List<T> EnsurePath(GH_Path path) => m_data.Ensure(path);
-        public List<T> EnsurePath(params int[] path) => m_data.Ensure(new GH_Path(path));
 
         public void Add(T data) => m_data.Ensure(m_data.DefaultPath).Add(data);
         public void Add(T data, GH_Path path) => m_data.Ensure(path).Add(data);

@@ -66,11 +66,8 @@ namespace Grasshopper.Kernel
         }
 
         public static bool ToPoint3d(object data, ref Point3d target, GH_Conversion conversion_level) => Cast(data, ref target);
-        public static bool ToVector3d(object data, ref Vector3d target, GH_Conversion conversion_level) => Cast(data, ref target);
         public static bool ToCurve(object data, ref Curve target, GH_Conversion conversion_level) => Cast(data, ref target);
         public static bool ToCircle(object data, ref Circle target, GH_Conversion conversion_level) => Cast(data, ref target);
-        public static bool ToLine(object data, ref Line target, GH_Conversion conversion_level) => Cast(data, ref target);
-        public static bool ToBrep(object data, ref Brep target, GH_Conversion conversion_level) => Cast(data, ref target);
 
         private static bool ToGoo<T>(string kind, object data, ref T target) where T : class, IGH_Goo
         {

@@ -164,7 +164,6 @@ namespace Grasshopper.Kernel
             // List outputs get one branch per iteration, numbered within the branch when any branch iterates more than once.
             bool numbered = counts.Any(n => n > 1);
             int iteration = 0;
-            BeforeSolveInstance();
             for (int b = 0; b < branches; b++)
             {
                 var master = matched.FirstOrDefault(i => input[i].PathCount == branches);
@@ -198,7 +197,6 @@ namespace Grasshopper.Kernel
                     }
                 }
             }
-            AfterSolveInstance();
         }
     }
 }
