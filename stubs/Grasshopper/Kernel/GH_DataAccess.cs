@@ -125,18 +125,17 @@ namespace Grasshopper.Kernel
     public abstract partial class GH_Component
     {
         // The data an input brings to the solution: its own, else its sources' (outputs of the objects wired in),
-        // else its registered default.
+        // else, when nothing is wired, its registered default.
         private GH_Structure<IGH_Goo> CollectInput(IGH_Param p)
         {
             if (p.VolatileData.DataCount > 0) return p.VolatileData;
+            if (p.SourceCount == 0) return p.PersistentData;
             var s = new GH_Structure<IGH_Goo>();
             foreach (var src in p.Sources)
                 foreach (var path in src.VolatileData.Paths)
                     foreach (var goo in src.VolatileData.get_Branch(path))
                         s.Append(p is GH_Param gp ? gp.ToGoo(goo) : goo, path);
-            if (s.DataCount > 0) return s;
-            if (p.Access != GH_ParamAccess.tree && p.VolatileData.PathCount > 0) return p.VolatileData;
-            return p.PersistentData.DataCount > 0 ? p.PersistentData : p.VolatileData;
+            return s;
         }
 
         public void ComputeData()
@@ -185,7 +184,7 @@ namespace Grasshopper.Kernel
                     }
                     if (skip) continue;
                     try { SolveInstance(da); }
-                    catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, (e.InnerException ?? e).Message); }
+                    catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message); }
                     for (int o = 0; o < Params.Output.Count; o++)
                     {
                         var data = Params.Output[o].VolatileData;
