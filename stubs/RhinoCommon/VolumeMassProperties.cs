@@ -12,7 +12,7 @@ namespace Rhino.Geometry
         public static VolumeMassProperties Compute(Mesh mesh, bool volume, bool firstMoments, bool secondMoments, bool productMoments)
         {
             if (mesh == null) return null;
-            var s = new MeshSearch(mesh);
+            var s = MeshSearch.Of(mesh);
             double vol = 0; var c = new Vector3d();
             for (int t = 0; t < s.TF.Length; t++)
             {
