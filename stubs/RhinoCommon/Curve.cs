@@ -30,7 +30,9 @@ internal static class CurveMath
         return Integrate(f, a, m, l, depth + 1) + Integrate(f, m, b, r, depth + 1);
     }
 
-    internal static double Length(Curve c, double a, double b) => a == b ? 0 : Integrate(t => c.DerivativeAt(t, 1)[1].Length, a, b);
+    /// <summary>Arc length between a and b within one smooth piece (a chord on a linear curve).</summary>
+    internal static double Length(Curve c, double a, double b)
+        => a == b ? 0 : c.Degree == 1 ? Math.Sign(b - a) * c.PointAt(a).DistanceTo(c.PointAt(b)) : Integrate(t => c.DerivativeAt(t, 1)[1].Length, a, b);
 
     /// <summary>Span breaks of the curve, each curved span cut in four: smooth pieces.</summary>
     internal static List<double> Pieces(Curve c)
