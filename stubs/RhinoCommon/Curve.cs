@@ -189,34 +189,6 @@ internal static class CurveMath
         return t;
     }
 
-    internal static Point3d MeshClosest(Mesh m, Point3d p)
-    {
-        Point3d best = Point3d.Unset; double bd = double.MaxValue;
-        foreach (MeshFace f in m.Faces)
-            for (int k = 0; k < (f.IsQuad ? 2 : 1); k++)
-            {
-                Point3d q = TriangleClosest(p, m.Vertices[f.A], m.Vertices[k == 0 ? f.B : f.C], m.Vertices[k == 0 ? f.C : f.D]);
-                if (q.DistanceToSquared(p) < bd) { bd = q.DistanceToSquared(p); best = q; }
-            }
-        return best;
-    }
-
-    /// <summary>Closest point of a triangle (Voronoi regions of vertices, edges, face).</summary>
-    internal static Point3d TriangleClosest(Point3d p, Point3d a, Point3d b, Point3d c)
-    {
-        Vector3d ab = b - a, ac = c - a, ap = p - a, bp = p - b, cp = p - c;
-        double d1 = ab * ap, d2 = ac * ap, d3 = ab * bp, d4 = ac * bp, d5 = ab * cp, d6 = ac * cp;
-        if (d1 <= 0 && d2 <= 0) return a;
-        if (d3 >= 0 && d4 <= d3) return b;
-        if (d6 >= 0 && d5 <= d6) return c;
-        double vc = d1 * d4 - d3 * d2, vb = d5 * d2 - d1 * d6, va = d3 * d6 - d5 * d4;
-        if (vc <= 0 && d1 >= 0 && d3 <= 0) return a + d1 / (d1 - d3) * ab;
-        if (vb <= 0 && d2 >= 0 && d6 <= 0) return a + d2 / (d2 - d6) * ac;
-        if (va <= 0 && d4 - d3 >= 0 && d5 - d6 >= 0) return b + (d4 - d3) / (d4 - d3 + d5 - d6) * (c - b);
-        double den = 1 / (va + vb + vc);
-        return a + ab * (vb * den) + ac * (vc * den);
-    }
-
     /// <summary>Polygon of a curve in plane coordinates.</summary>
     internal static List<Point3d> InPlane(Curve c, Plane pl, double tol)
     {
@@ -469,7 +441,7 @@ public static class CurveStandIn
         }
 
         public PolylineCurve PullToMesh(Mesh mesh, double tolerance)
-            => new PolylineCurve(CurveMath.Points(curve, CurveMath.Approx(curve, tolerance)).Select(p => CurveMath.MeshClosest(mesh, p)));
+            => new PolylineCurve(CurveMath.Points(curve, CurveMath.Approx(curve, tolerance)).Select(p => mesh.ClosestPoint(p)));
     }
 
     extension(Curve)

@@ -115,20 +115,21 @@ public static class CurveCreateStandIn
 
     extension(NurbsCurve)
     {
-        /// <summary>Helix or spiral about an axis: turnCount turns (sign = sense about axisDir), rising pitch per turn, radius radius0 to radius1.</summary>
+        /// <summary>Helix or spiral about an axis: turnCount turns (sign = sense about axisDir; when 0, the axis length over pitch), rising pitch per turn, radius radius0 to radius1.</summary>
         public static NurbsCurve CreateSpiral(Point3d axisStart, Vector3d axisDir, Point3d radiusPoint, double pitch, double turnCount, double radius0, double radius1)
         {
             Vector3d z = axisDir;
-            if (!z.Unitize() || turnCount == 0) return null;
+            double turns = turnCount != 0 ? turnCount : pitch != 0 ? axisDir.Length / pitch : 0;
+            if (!z.Unitize() || turns == 0) return null;
             Point3d o = axisStart + z * ((radiusPoint - axisStart) * z);
             Vector3d x = radiusPoint - o;
             if (!x.Unitize()) return null;
             Vector3d y = Vector3d.CrossProduct(z, x);
-            int n = Math.Max(8, (int)Math.Ceiling(Math.Abs(turnCount) * 48));
+            int n = Math.Max(8, (int)Math.Ceiling(Math.Abs(turns) * 48));
             var pts = Enumerable.Range(0, n + 1).Select(k =>
             {
-                double f = (double)k / n, a = 2 * Math.PI * turnCount * f, r = radius0 + (radius1 - radius0) * f;
-                return o + z * (pitch * Math.Abs(turnCount) * f) + r * (Math.Cos(a) * x + Math.Sin(a) * y);
+                double f = (double)k / n, a = 2 * Math.PI * turns * f, r = radius0 + (radius1 - radius0) * f;
+                return o + z * (pitch * Math.Abs(turns) * f) + r * (Math.Cos(a) * x + Math.Sin(a) * y);
             });
             return Interpolate(pts, 3);
         }
