@@ -37,13 +37,13 @@ namespace Rhino.FileIO
 
         static XColor ToX(Color c) { return XColor.FromArgb(c.A, c.R, c.G, c.B); }
 
-        public void DrawText(int pageNumber, string text, double x, double y, float heightPoints, Font onfont, Color fillColor, Color strokeColor, float strokeWidth, float angleDegrees, TextHorizontalAlignment horizontalAlignment, TextVerticalAlignment verticalAlignment)
+        public void DrawText(int pageNumber, string text, double x, double y, float heightPoints, Font font, Color fillColor, Color strokeColor, float strokeWidth, float angleDegrees, TextHorizontalAlignment horizontalAlignment, TextVerticalAlignment verticalAlignment)
         {
             if (string.IsNullOrEmpty(text)) return;
             Draw(pageNumber, (g, s, h) =>
             {
-                var style = (onfont != null && onfont.Bold ? XFontStyle.Bold : XFontStyle.Regular) | (onfont != null && onfont.Italic ? XFontStyle.Italic : XFontStyle.Regular);
-                var font = new XFont(onfont?.FamilyName ?? "Arial", heightPoints, style);
+                var style = (font != null && font.Bold ? XFontStyle.Bold : XFontStyle.Regular) | (font != null && font.Italic ? XFontStyle.Italic : XFontStyle.Regular);
+                var xfont = new XFont(font?.FamilyName ?? "Arial", heightPoints, style);
                 var format = new XStringFormat
                 {
                     Alignment = horizontalAlignment == TextHorizontalAlignment.Center ? XStringAlignment.Center : horizontalAlignment == TextHorizontalAlignment.Right ? XStringAlignment.Far : XStringAlignment.Near,
@@ -51,7 +51,7 @@ namespace Rhino.FileIO
                 };
                 var at = new XPoint(x * s, h - y * s);
                 if (angleDegrees != 0) g.RotateAtTransform(-angleDegrees, at);
-                g.DrawString(text, font, new XSolidBrush(ToX(fillColor)), at, format);
+                g.DrawString(text, xfont, new XSolidBrush(ToX(fillColor)), at, format);
             });
         }
 
