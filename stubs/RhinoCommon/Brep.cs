@@ -1,6 +1,6 @@
-// Stand-in for the host's Brep and BrepFace members that Rhino3dm lacks. Closest point, area, point
-// containment, planar Breps, pipes on straight rails and planar caps are computed; the heavy kernel
-// operations (Boolean intersection, coplanar merge, join, lofts and edge surfaces) act plainly. Splits: BrepSplit.cs.
+// Stand-in for the host's Brep members that Rhino3dm lacks. Closest point, area, point containment, planar
+// Breps, joins along coincident edges, pipes on straight rails and planar caps are computed; the heavy kernel
+// operations (Boolean intersection, coplanar merge, lofts and edge surfaces) act plainly. Splits: BrepSplit.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,13 +56,15 @@ public static class BrepStandIn
             return area;
         }
 
-        // A closed Brep holds the point when it lies behind the outward normal at its closest point.
+        // A closed Brep holds the point when a ray from it crosses the Brep an odd number of times.
         public bool IsPointInside(Point3d point, double tolerance, bool strictlyInside)
         {
             if (!brep.IsSolid || !SurfaceTools.BrepClosest(brep, point, out Point3d c, out int f, out double u, out double v, out Vector3d n)) return false;
-            if (c.DistanceTo(point) <= tolerance) return !strictlyInside;
-            bool inside = (point - c) * n < 0;
-            return brep.SolidOrientation == BrepSolidOrientation.Inward ? !inside : inside;
+            if (c.DistanceTo(point) <= Math.Max(tolerance, 1e-12)) return !strictlyInside;
+            var box = brep.GetBoundingBox(false);
+            var dir = new Vector3d(0.5773, 0.5779, 0.5767);
+            var ray = new LineCurve(point, point + dir * (box.Diagonal.Length + point.DistanceTo(box.Center) + 1));
+            return BrepCuts.Crossings(ray, brep, Math.Max(tolerance, 1e-9), 400).Count % 2 == 1;
         }
 
         // Caps each closed planar naked loop with a trimmed plane; null when nothing was capped.
@@ -70,17 +72,21 @@ public static class BrepStandIn
         {
             var naked = brep.DuplicateNakedEdgeCurves(true, true);
             if (naked == null || naked.Length == 0) return null;
-            var result = brep.DuplicateBrep();
-            int capped = 0;
+            var pieces = new List<Brep> { brep };
             foreach (var loop in Curve.JoinCurves(naked, tolerance))
             {
                 if (!loop.IsClosed || !loop.TryGetPlane(out Plane plane, tolerance)) continue;
                 var cap = Brep.CreateTrimmedPlane(plane, loop);
-                if (cap == null) continue;
-                result.Append(cap);
-                capped++;
+                if (cap != null) pieces.Add(cap);
             }
-            return capped > 0 ? result : null;
+            if (pieces.Count == 1) return null;
+            var result = BrepJoin.Join(pieces, Math.Max(tolerance, 1e-9));
+            // Outward normals: a point just off the first face, on its normal side, must lie outside.
+            var face = result.Faces[0];
+            double mu = face.Domain(0).Mid, mv = face.Domain(1).Mid;
+            var probe = face.PointAt(mu, mv) + SurfaceTools.FaceNormal(face, mu, mv) * (1e-4 * result.GetBoundingBox(false).Diagonal.Length);
+            if (result.IsSolid && SurfaceTools.FaceContains(face, mu, mv) && result.IsPointInside(probe, 0, true)) result.Flip();
+            return result;
         }
 
         // Plain: faces are left as they are.
@@ -89,14 +95,15 @@ public static class BrepStandIn
 
     extension(Brep)
     {
-        // Plain: the Breps are appended into one, edges are not merged.
+        // Faces rebuilt into one Brep whose coincident edges (same ends and middle within tolerance) are shared,
+        // returned as its connected pieces. Edges meeting in a T stay naked.
         public static Brep[] JoinBreps(IEnumerable<Brep> brepsToJoin, double tolerance)
         {
             var list = brepsToJoin?.Where(b => b != null).ToList();
             if (list == null || list.Count == 0) return null;
-            var joined = list[0].DuplicateBrep();
-            for (int i = 1; i < list.Count; i++) joined.Append(list[i]);
-            return new[] { joined };
+            var joined = BrepJoin.Join(list, Math.Max(tolerance, 1e-9));
+            var parts = joined.GetConnectedComponents();
+            return parts != null && parts.Length > 0 ? parts : new[] { joined };
         }
 
         // Closed planar curves nested by containment: even depth is an outline, odd depth a hole of its parent.
@@ -178,5 +185,93 @@ public static class BrepStandIn
             var b = SweepTools.AlongRail(rail, circle);
             return b == null ? new Brep[0] : new[] { b };
         }
+    }
+}
+
+internal static class BrepJoin
+{
+    // Every face with its surface and trims goes into a new Brep; vertices and edges that coincide are shared.
+    public static Brep Join(IList<Brep> breps, double tol)
+    {
+        var r = new Brep();
+        var verts = new List<Point3d>();
+        int V(Point3d p)
+        {
+            for (int i = 0; i < verts.Count; i++) if (verts[i].DistanceTo(p) <= tol) return i;
+            r.Vertices.Add(p, tol); verts.Add(p); return verts.Count - 1;
+        }
+        var edges = new List<(int a, int b, Curve c, Vector3d tangent)>();
+        foreach (var brep in breps)
+            foreach (BrepFace face in brep.Faces)
+            {
+                var nf = r.Faces.Add(r.AddSurface((Surface)face.UnderlyingSurface().Duplicate()));
+                nf.OrientationIsReversed = face.OrientationIsReversed;
+                foreach (BrepLoop loop in face.Loops)
+                {
+                    var nl = r.Loops.Add(loop.LoopType, nf);
+                    foreach (BrepTrim trim in loop.Trims)
+                    {
+                        int c2 = r.AddTrimCurve(trim.DuplicateCurve());
+                        if (trim.Edge == null)
+                        {
+                            r.Trims.AddSingularTrim(r.Vertices[V(trim.StartVertex.Location)], nl, trim.IsoStatus, c2).SetTolerances(0, 0);
+                            continue;
+                        }
+                        var e3 = trim.Edge.DuplicateCurve();
+                        int va = V(e3.PointAtStart), vb = V(e3.PointAtEnd);
+                        Point3d mid = e3.PointAt(e3.Domain.Mid);
+                        int ei = edges.FindIndex(e => ((e.a == va && e.b == vb) || (e.a == vb && e.b == va)) && Distance(e.c, mid) <= tol);
+                        bool same = true;
+                        if (ei < 0) { r.Edges.Add(va, vb, r.AddEdgeCurve(e3), tol); edges.Add((va, vb, e3, e3.TangentAtStart)); ei = edges.Count - 1; }
+                        else same = va != vb ? edges[ei].a == va : edges[ei].tangent * e3.TangentAtStart > 0;
+                        var nt = r.Trims.Add(r.Edges[ei], trim.IsReversed() == same, nl, c2);
+                        nt.IsoStatus = trim.IsoStatus;
+                        nt.SetTolerances(0, 0);
+                        nt.TrimType = trim.TrimType == BrepTrimType.Seam ? BrepTrimType.Seam : BrepTrimType.Boundary;
+                    }
+                }
+            }
+        foreach (BrepTrim t in r.Trims)
+            if (t.Edge != null && t.TrimType != BrepTrimType.Seam && t.Edge.TrimCount > 1) t.TrimType = BrepTrimType.Mated;
+        // Orient the faces consistently: across an edge of two faces, their trims must run opposite ways.
+        var done = new bool[r.Faces.Count];
+        for (int start = 0; start < r.Faces.Count; start++)
+        {
+            if (done[start]) continue;
+            done[start] = true;
+            var queue = new Queue<int>(new[] { start });
+            while (queue.Count > 0)
+            {
+                var f = r.Faces[queue.Dequeue()];
+                foreach (BrepLoop loop in f.Loops)
+                    foreach (BrepTrim t in loop.Trims)
+                    {
+                        var ti = t.Edge?.TrimIndices();
+                        if (ti == null || ti.Length != 2) continue;
+                        var other = r.Trims[ti[0] == t.TrimIndex ? ti[1] : ti[0]];
+                        var g = other.Face;
+                        if (g.FaceIndex == f.FaceIndex || done[g.FaceIndex]) continue;
+                        if ((t.IsReversed() != f.OrientationIsReversed) == (other.IsReversed() != g.OrientationIsReversed)) g.OrientationIsReversed = !g.OrientationIsReversed;
+                        done[g.FaceIndex] = true;
+                        queue.Enqueue(g.FaceIndex);
+                    }
+            }
+        }
+        return r;
+    }
+
+    // Distance from a point to a curve: nearest of 64 samples, refined by ternary search around it.
+    static double Distance(Curve c, Point3d p)
+    {
+        Interval d = c.Domain;
+        int best = 0; double bd = double.MaxValue;
+        for (int i = 0; i <= 64; i++) { double x = c.PointAt(d.ParameterAt(i / 64.0)).DistanceTo(p); if (x < bd) { bd = x; best = i; } }
+        double lo = d.ParameterAt(Math.Max(0, best - 1) / 64.0), hi = d.ParameterAt(Math.Min(64, best + 1) / 64.0);
+        for (int it = 0; it < 60; it++)
+        {
+            double m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3;
+            if (c.PointAt(m1).DistanceTo(p) < c.PointAt(m2).DistanceTo(p)) hi = m2; else lo = m1;
+        }
+        return Math.Min(bd, c.PointAt(0.5 * (lo + hi)).DistanceTo(p));
     }
 }

@@ -197,11 +197,8 @@ internal static class SurfaceTools
         return c;
     }
 
-    public static Vector3d FaceNormal(BrepFace face, double u, double v)
-    {
-        var n = face.NormalAt(u, v);
-        return face.OrientationIsReversed ? -n : n;
-    }
+    // BrepFace.NormalAt already follows the face orientation.
+    public static Vector3d FaceNormal(BrepFace face, double u, double v) { return face.NormalAt(u, v); }
 
     // Closest point over all faces, nearest bounding boxes first.
     public static bool BrepClosest(Brep brep, Point3d p, out Point3d closest, out int faceIndex, out double u, out double v, out Vector3d normal)
