@@ -89,8 +89,45 @@ public static class BrepStandIn
             return result;
         }
 
-        // Plain: faces are left as they are.
-        public bool MergeCoplanarFaces(double tolerance) { return false; }
+        // Planar faces that share an edge and lie in one plane become one face (outline from their outer edges).
+        public bool MergeCoplanarFaces(double tolerance)
+        {
+            tolerance = Math.Max(tolerance, 1e-9);
+            int n = brep.Faces.Count;
+            var group = Enumerable.Range(0, n).ToArray();
+            int Find(int i) => group[i] == i ? i : group[i] = Find(group[i]);
+            var planes = new Plane[n];
+            var planar = new bool[n];
+            for (int i = 0; i < n; i++) planar[i] = brep.Faces[i].TryGetPlane(out planes[i], tolerance);
+            foreach (BrepEdge e in brep.Edges)
+            {
+                var ti = e.TrimIndices();
+                if (ti.Length != 2) continue;
+                int a = brep.Trims[ti[0]].Face.FaceIndex, b = brep.Trims[ti[1]].Face.FaceIndex;
+                if (a != b && planar[a] && planar[b] && Math.Abs(planes[a].ZAxis * planes[b].ZAxis) > 1 - 1e-9 && Math.Abs(planes[a].DistanceTo(planes[b].Origin)) <= tolerance)
+                    group[Find(a)] = Find(b);
+            }
+            var groups = Enumerable.Range(0, n).GroupBy(Find).ToList();
+            if (groups.All(g => g.Count() == 1)) return false;
+            var pieces = new List<Brep>();
+            foreach (var g in groups)
+            {
+                if (g.Count() == 1) { pieces.Add(brep.Faces[g.Key].DuplicateFace(false)); continue; }
+                var outline = new List<Curve>();
+                foreach (int fi in g)
+                    foreach (BrepLoop loop in brep.Faces[fi].Loops)
+                        foreach (BrepTrim t in loop.Trims)
+                            if (t.Edge != null && t.Edge.TrimIndices().Count(k => Find(brep.Trims[k].Face.FaceIndex) == g.Key) == 1) outline.Add(t.Edge.DuplicateCurve());
+                var merged = Brep.CreatePlanarBreps(Curve.JoinCurves(outline, tolerance), tolerance);
+                if (merged == null) return false;
+                pieces.AddRange(merged);
+            }
+            var result = BrepJoin.Join(pieces, tolerance);
+            for (int i = n - 1; i >= 0; i--) brep.Faces.RemoveAt(i);
+            brep.Compact();
+            brep.Append(result);
+            return true;
+        }
     }
 
     extension(Brep)
@@ -201,6 +238,8 @@ internal static class BrepJoin
             r.Vertices.Add(p, tol); verts.Add(p); return verts.Count - 1;
         }
         var edges = new List<(int a, int b, Curve c, Vector3d tangent)>();
+        var ends = new List<Point3d>();
+        foreach (var brep in breps) foreach (BrepEdge e in brep.Edges) { ends.Add(e.PointAtStart); ends.Add(e.PointAtEnd); }
         foreach (var brep in breps)
             foreach (BrepFace face in brep.Faces)
             {
@@ -210,17 +249,17 @@ internal static class BrepJoin
                 {
                     var nl = r.Loops.Add(loop.LoopType, nf);
                     foreach (BrepTrim trim in loop.Trims)
+                    foreach (var (c2Curve, e3) in Pieces(face, trim, ends, tol))
                     {
-                        int c2 = r.AddTrimCurve(trim.DuplicateCurve());
-                        if (trim.Edge == null)
+                        int c2 = r.AddTrimCurve(c2Curve);
+                        if (e3 == null)
                         {
                             r.Trims.AddSingularTrim(r.Vertices[V(trim.StartVertex.Location)], nl, trim.IsoStatus, c2).SetTolerances(0, 0);
                             continue;
                         }
-                        var e3 = trim.Edge.DuplicateCurve();
                         int va = V(e3.PointAtStart), vb = V(e3.PointAtEnd);
                         Point3d mid = e3.PointAt(e3.Domain.Mid);
-                        int ei = edges.FindIndex(e => ((e.a == va && e.b == vb) || (e.a == vb && e.b == va)) && Distance(e.c, mid) <= tol);
+                        int ei = edges.FindIndex(e => ((e.a == va && e.b == vb) || (e.a == vb && e.b == va)) && Closest(e.c.PointAt, e.c.Domain, mid, out double t) <= tol);
                         bool same = true;
                         if (ei < 0) { r.Edges.Add(va, vb, r.AddEdgeCurve(e3), tol); edges.Add((va, vb, e3, e3.TangentAtStart)); ei = edges.Count - 1; }
                         else same = va != vb ? edges[ei].a == va : edges[ei].tangent * e3.TangentAtStart > 0;
@@ -260,18 +299,37 @@ internal static class BrepJoin
         return r;
     }
 
-    // Distance from a point to a curve: nearest of 64 samples, refined by ternary search around it.
-    static double Distance(Curve c, Point3d p)
+    // Trim and edge curves of a trim, cut where an edge end of the other faces lies inside its (open) edge, so that edges meeting in a T can be shared.
+    static List<(Curve, Curve)> Pieces(BrepFace face, BrepTrim trim, List<Point3d> ends, double tol)
     {
-        Interval d = c.Domain;
+        var c2 = trim.DuplicateCurve();
+        var e3 = trim.Edge?.DuplicateCurve();
+        var whole = new List<(Curve, Curve)> { (c2, e3) };
+        if (e3 == null || e3.IsClosed) return whole;
+        var box = e3.GetBoundingBox(false); box.Inflate(tol);
+        var cuts = new List<(double t, Point3d p)>();
+        foreach (var p in ends)
+            if (box.Contains(p) && p.DistanceTo(e3.PointAtStart) > tol && p.DistanceTo(e3.PointAtEnd) > tol && Closest(e3.PointAt, e3.Domain, p, out double t) <= tol && cuts.All(c => c.p.DistanceTo(p) > tol))
+                cuts.Add((t, p));
+        if (cuts.Count == 0) return whole;
+        var e3Parts = e3.Split(cuts.Select(c => c.t).OrderBy(t => t));
+        var c2Parts = c2.Split(cuts.Select(c => { Closest(x => { var q = c2.PointAt(x); return face.PointAt(q.X, q.Y); }, c2.Domain, c.p, out double s); return s; }).OrderBy(x => x));
+        if (e3Parts == null || c2Parts == null || e3Parts.Length != cuts.Count + 1 || c2Parts.Length != e3Parts.Length) return whole;
+        return c2Parts.Select((c, k) => (c, e3Parts[trim.IsReversed() ? e3Parts.Length - 1 - k : k])).ToList();
+    }
+
+    // Distance from a point to a parametrised curve: nearest of 64 samples, refined by ternary search around it.
+    static double Closest(Func<double, Point3d> at, Interval d, Point3d p, out double t)
+    {
         int best = 0; double bd = double.MaxValue;
-        for (int i = 0; i <= 64; i++) { double x = c.PointAt(d.ParameterAt(i / 64.0)).DistanceTo(p); if (x < bd) { bd = x; best = i; } }
+        for (int i = 0; i <= 64; i++) { double x = at(d.ParameterAt(i / 64.0)).DistanceTo(p); if (x < bd) { bd = x; best = i; } }
         double lo = d.ParameterAt(Math.Max(0, best - 1) / 64.0), hi = d.ParameterAt(Math.Min(64, best + 1) / 64.0);
         for (int it = 0; it < 60; it++)
         {
             double m1 = lo + (hi - lo) / 3, m2 = hi - (hi - lo) / 3;
-            if (c.PointAt(m1).DistanceTo(p) < c.PointAt(m2).DistanceTo(p)) hi = m2; else lo = m1;
+            if (at(m1).DistanceTo(p) < at(m2).DistanceTo(p)) hi = m2; else lo = m1;
         }
-        return Math.Min(bd, c.PointAt(0.5 * (lo + hi)).DistanceTo(p));
+        t = 0.5 * (lo + hi);
+        return at(t).DistanceTo(p);
     }
 }
