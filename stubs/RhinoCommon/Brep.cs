@@ -1,6 +1,6 @@
 // Stand-in for the host's Brep members that Rhino3dm lacks. Closest point, area, point containment, planar
-// Breps, joins along coincident edges, pipes on straight rails and planar caps are computed; the heavy kernel
-// operations (Boolean intersection, coplanar merge, lofts and edge surfaces) act plainly. Splits: BrepSplit.cs.
+// Breps, joins along coincident edges, coplanar merges, pipes on straight rails and planar caps are computed; the heavy kernel
+// operations (Boolean intersection, lofts and edge surfaces) act plainly. Splits: BrepSplit.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
