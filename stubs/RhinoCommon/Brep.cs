@@ -205,9 +205,6 @@ public static class BrepStandIn
             return SurfaceTools.Coons(list)?.ToBrep();
         }
 
-        // Plain: no solid Boolean kernel here, so an empty result.
-        public static Brep[] CreateBooleanIntersection(Brep firstBrep, Brep secondBrep, double tolerance, bool manifoldOnly) { return new Brep[0]; }
-
         // Exact on a straight rail (a cylinder); other rails get a circle carried along the rail.
         public static Brep[] CreatePipe(Curve rail, double radius, bool localBlending, PipeCapMode cap, bool fitRail, double absoluteTolerance, double angleToleranceRadians)
         {

@@ -8,8 +8,12 @@ using Rhino.Geometry;
 internal static class PlanarSplit
 {
     // Pieces of a planar face cut by curves; null when the face is not planar or nothing cuts it.
-    public static List<Brep> Face(BrepFace face, IEnumerable<Curve> cutters, double tol)
+    public static List<Brep> Face(BrepFace face, IEnumerable<Curve> cutters, double tol) { return Face(face, cutters, tol, out List<Point3d> probes); }
+
+    // probes: a point inside each piece.
+    public static List<Brep> Face(BrepFace face, IEnumerable<Curve> cutters, double tol, out List<Point3d> probes)
     {
+        probes = new List<Point3d>();
         tol = Math.Max(tol, 1e-9);
         if (!face.TryGetPlane(out Plane plane, tol)) return null;
         Point3d To2d(Point3d p) { plane.ClosestParameter(p, out double x, out double y); return new Point3d(x, y, 0); }
@@ -39,18 +43,19 @@ internal static class PlanarSplit
         var faces = Arrangement(segs, tol, InDomain);
         if (faces.Count < 2) return null;
         var result = new List<Brep>();
-        foreach (var f in faces)
+        foreach (var (f, probe) in faces)
         {
             var b = Brep.CreateTrimmedPlane(plane, new PolylineCurve(f[0].Select(p => plane.PointAt(p.X, p.Y))));
             if (b == null) continue;
             for (int h = 1; h < f.Count; h++) b.Loops.AddPlanarFaceLoop(0, BrepLoopType.Inner, new[] { new PolylineCurve(f[h].Select(p => plane.PointAt(p.X, p.Y))) });
             result.Add(b);
+            probes.Add(plane.PointAt(probe.X, probe.Y));
         }
         return result;
     }
 
     // Bounded faces (outline first, then holes) of the arrangement of 2D segments whose inside lies in the domain.
-    static List<List<List<Point3d>>> Arrangement(List<(Point3d a, Point3d b)> segs, double tol, Func<double, double, bool> inDomain)
+    static List<(List<List<Point3d>>, Point3d)> Arrangement(List<(Point3d a, Point3d b)> segs, double tol, Func<double, double, bool> inDomain)
     {
         var verts = new List<Point3d>();
         int Vertex(Point3d p)
@@ -121,18 +126,24 @@ internal static class PlanarSplit
         // Keep faces inside the domain (probe just left of the first edge); inner cycles become holes of the smallest face around them.
         bool Probe(List<Point3d> c, out double x, out double y)
         {
-            Vector3d e = c[1] - c[0]; double len = e.Length;
-            Point3d m = c[0] + e * 0.5;
-            double off = Math.Min(len * 1e-3, tol);
-            x = m.X - e.Y / len * off; y = m.Y + e.X / len * off;
-            return SurfaceTools.InPolygon(c, x, y);
+            x = y = 0;
+            foreach (double f in new[] { 0.25, 0.05, 0.01, 0.001 })
+                for (int k = 0; k + 1 < c.Count; k++)
+                {
+                    Vector3d e = c[k + 1] - c[k]; double len = e.Length;
+                    if (len <= tol) continue;
+                    Point3d m = c[k] + e * 0.5;
+                    x = m.X - e.Y * f; y = m.Y + e.X * f;
+                    if (SurfaceTools.InPolygon(c, x, y)) return true;
+                }
+            return false;
         }
-        var faces = new List<List<List<Point3d>>>();
+        var faces = new List<(List<List<Point3d>>, Point3d)>();
         foreach (var c in ccw)
-            if (Probe(c, out double x, out double y) && inDomain(x, y)) faces.Add(new List<List<Point3d>> { c });
+            if (Probe(c, out double x, out double y) && inDomain(x, y)) faces.Add((new List<List<Point3d>> { c }, new Point3d(x, y, 0)));
         double Area(List<Point3d> c) => Math.Abs(c.Zip(c.Skip(1), (p, q) => p.X * q.Y - q.X * p.Y).Sum());
         foreach (var h in cw.OrderByDescending(Area).Skip(1))
-            faces.Where(f => SurfaceTools.InPolygon(f[0], h[0].X, h[0].Y)).OrderBy(f => Area(f[0])).FirstOrDefault()?.Add(h);
+            faces.Select(f => f.Item1).Where(f => SurfaceTools.InPolygon(f[0], h[0].X, h[0].Y)).OrderBy(f => Area(f[0])).FirstOrDefault()?.Add(h);
         return faces;
     }
 }
@@ -176,6 +187,37 @@ public static class BrepSplitStandIn
                 }
             }
             return front == null || back == null ? new Brep[0] : new[] { front, back };
+        }
+    }
+}
+
+public static class BrepBooleanStandIn
+{
+    extension(Brep)
+    {
+        // Coplanar planar faces only: the pieces of the first Brep's faces, cut by the second's outlines, that lie on the second.
+        // Other Breps have no Boolean kernel here: empty result.
+        public static Brep[] CreateBooleanIntersection(Brep firstBrep, Brep secondBrep, double tolerance, bool manifoldOnly)
+        {
+            var kept = new List<Brep>();
+            tolerance = Math.Max(tolerance, 1e-9);
+            if (firstBrep == null || secondBrep == null) return new Brep[0];
+            foreach (BrepFace fa in firstBrep.Faces)
+                foreach (BrepFace fb in secondBrep.Faces)
+                {
+                    if (!fa.TryGetPlane(out Plane pa, tolerance) || !fb.TryGetPlane(out Plane pb, tolerance) || Math.Abs(pa.ZAxis * pb.ZAxis) < 1 - 1e-9 || Math.Abs(pb.DistanceTo(pa.Origin)) > tolerance) continue;
+                    var cutters = fb.Loops.Select(l => l.To3dCurve()).Where(c => c != null).ToList();
+                    var pieces = PlanarSplit.Face(fa, cutters, tolerance, out List<Point3d> probes);
+                    if (pieces == null)
+                    {
+                        // Uncut: the face lies wholly on the other one or wholly off it.
+                        if (SurfaceTools.Sample(fa.OuterLoop.To3dCurve()).All(p => SurfaceTools.FaceClosest(fb, p, out double u0, out double v0).DistanceTo(p) <= tolerance)) kept.Add(fa.DuplicateFace(false));
+                        continue;
+                    }
+                    for (int i = 0; i < pieces.Count; i++)
+                        if (SurfaceTools.FaceClosest(fb, probes[i], out double u, out double v).DistanceTo(probes[i]) <= tolerance) kept.Add(pieces[i]);
+                }
+            return kept.Count == 0 ? new Brep[0] : Brep.JoinBreps(kept, tolerance);
         }
     }
 }
