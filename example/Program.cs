@@ -33,17 +33,24 @@ namespace Example
             return plugin.GetTypes().Where(t => t.IsPublic && !t.IsAbstract && t.IsSubclassOf(typeof(GH_Component)) && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.Name);
         }
 
+        static readonly Dictionary<string, Type> Named = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+
         public static GH_Component Create(string nameOrNickname, Assembly plugin = null)
         {
             plugin = plugin ?? LoadPlugin();
-            Type byClass = ComponentTypes(plugin).FirstOrDefault(t => t.Name == nameOrNickname);
-            if (byClass != null) return (GH_Component)Activator.CreateInstance(byClass);
-            foreach (Type t in ComponentTypes(plugin))
-            {
-                var c = (GH_Component)Activator.CreateInstance(t);
-                if (string.Equals(c.Name, nameOrNickname, StringComparison.OrdinalIgnoreCase) || string.Equals(c.NickName, nameOrNickname, StringComparison.OrdinalIgnoreCase)) return c;
-            }
-            throw new ArgumentException("No component named " + nameOrNickname);
+            lock (Named)
+                if (Named.Count == 0)
+                    foreach (Type t in ComponentTypes(plugin))
+                    {
+                        var c = (GH_Component)Activator.CreateInstance(t);
+                        foreach (string key in new[] { c.NickName, c.Name, t.Name }) Named[key] = t;
+                    }
+            Type type;
+            if (!Named.TryGetValue(nameOrNickname, out type)) throw new ArgumentException("No component named " + nameOrNickname);
+            // As on the host's canvas, the component lives on a document, where it may place controls for its unwired inputs.
+            var component = (GH_Component)Activator.CreateInstance(type);
+            new GH_Document().AddObject(component, false);
+            return component;
         }
 
         public static IGH_Param FindInput(GH_Component c, string key)
