@@ -29,7 +29,7 @@ internal static class CurveClip
     }
 
     internal static PathsD Paths(IEnumerable<Curve> curves, Plane pl, double tol)
-        => new PathsD(curves.Where(c => c != null && c.IsClosed).Select(c => Path(c, pl, tol, out bool _)));
+        => new PathsD(curves.Where(c => c != null && c.IsClosed).Select(c => Path(c, pl, tol * 0.25, out bool _)));
 
     internal static Curve ToCurve(IEnumerable<PointD> path, Plane pl)
     {
