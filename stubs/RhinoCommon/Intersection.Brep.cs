@@ -1,6 +1,7 @@
 // Stand-in for the host's Brep and surface rows of Rhino.Geometry.Intersect.Intersection. Plain but computed:
 // planar faces are cut through their outline polygons, other faces by marching squares over a parameter grid;
-// Brep/Brep meets planar faces only; curve/Brep crossings are sign changes of the distance to the Brep along the curve.
+// Brep/Brep meets planar faces with planar or curved ones (two curved faces give nothing); curve/Brep
+// crossings are sign changes of the distance to the Brep along the curve.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,28 +30,40 @@ public static class IntersectionBrepStandIn
             intersectionCurves = new Curve[0];
             if (brepA == null || brepB == null) return false;
             var lines = new List<Line>();
+            double tol = Math.Max(tolerance, 1e-9);
             foreach (BrepFace fa in brepA.Faces)
-            {
-                if (!fa.TryGetPlane(out Plane pa, Math.Max(tolerance, 1e-9))) continue;
                 foreach (BrepFace fb in brepB.Faces)
                 {
                     BoundingBox ba = fa.GetBoundingBox(false), bb = fb.GetBoundingBox(false);
-                    if (ba.Min.X > bb.Max.X + tolerance || bb.Min.X > ba.Max.X + tolerance || ba.Min.Y > bb.Max.Y + tolerance || bb.Min.Y > ba.Max.Y + tolerance
-                        || ba.Min.Z > bb.Max.Z + tolerance || bb.Min.Z > ba.Max.Z + tolerance || !fb.TryGetPlane(out Plane pb, Math.Max(tolerance, 1e-9))) continue;
-                    var sa = BrepCuts.PlanarFace(fa, pa, pb, tolerance);
-                    var sb = BrepCuts.PlanarFace(fb, pb, pa, tolerance);
-                    foreach (var la in sa)
+                    if (ba.Min.X > bb.Max.X + tol || bb.Min.X > ba.Max.X + tol || ba.Min.Y > bb.Max.Y + tol || bb.Min.Y > ba.Max.Y + tol || ba.Min.Z > bb.Max.Z + tol || bb.Min.Z > ba.Max.Z + tol) continue;
+                    bool flatA = fa.TryGetPlane(out Plane pa, tol), flatB = fb.TryGetPlane(out Plane pb, tol);
+                    if (flatA && flatB)
                     {
-                        Vector3d dir = la.Direction; dir.Unitize();
-                        foreach (var lb in sb)
+                        // Both planar: the common part of each face's cut by the other's plane.
+                        var sb = BrepCuts.PlanarFace(fb, pb, pa, tolerance);
+                        foreach (var la in BrepCuts.PlanarFace(fa, pa, pb, tolerance))
                         {
-                            double a0 = 0, a1 = la.Length, b0 = (lb.From - la.From) * dir, b1 = (lb.To - la.From) * dir;
-                            double lo = Math.Max(a0, Math.Min(b0, b1)), hi = Math.Min(a1, Math.Max(b0, b1));
-                            if (hi - lo > tolerance) lines.Add(new Line(la.From + dir * lo, la.From + dir * hi));
+                            Vector3d dir = la.Direction; dir.Unitize();
+                            foreach (var lb in sb)
+                            {
+                                double b0 = (lb.From - la.From) * dir, b1 = (lb.To - la.From) * dir;
+                                double lo = Math.Max(0, Math.Min(b0, b1)), hi = Math.Min(la.Length, Math.Max(b0, b1));
+                                if (hi - lo > tolerance) lines.Add(new Line(la.From + dir * lo, la.From + dir * hi));
+                            }
+                        }
+                    }
+                    else if (flatA || flatB)
+                    {
+                        // One planar: the curved face cut by the plane, kept where it lies on the planar face.
+                        BrepFace curved = flatA ? fb : fa, flat = flatA ? fa : fb;
+                        Plane p = flatA ? pa : pb;
+                        foreach (var l in BrepCuts.CurvedFace(curved, p))
+                        {
+                            Point3d m = p.ClosestPoint(l.PointAt(0.5));
+                            if (SurfaceTools.FaceClosest(flat, m, out double u, out double v).DistanceTo(m) <= tol) lines.Add(l);
                         }
                     }
                 }
-            }
             intersectionCurves = BrepCuts.Join(lines, tolerance);
             return true;
         }
