@@ -1,4 +1,5 @@
-// Stand-in for the host's SubD.ToBrep: plain, the control net as a mesh turned into a Brep (both in Rhino3dm).
+// Stand-in for the host's SubD.ToBrep: plain, the control net after one subdivision step (closer to the limit
+// surface) as a mesh turned into a Brep, all through Rhino3dm.
 using Rhino.Geometry;
 
 public static class SubDStandIn
@@ -7,7 +8,9 @@ public static class SubDStandIn
     {
         public Brep ToBrep()
         {
-            var mesh = Mesh.CreateFromSubDControlNet(subd);
+            var refined = (SubD)subd.Duplicate();
+            if (!refined.Subdivide(1)) refined = subd;
+            var mesh = Mesh.CreateFromSubDControlNet(refined);
             return mesh == null ? null : Brep.CreateFromMesh(mesh, true);
         }
     }
