@@ -10,7 +10,7 @@ public static class BrepStandIn
 {
     extension(Brep brep)
     {
-        // Trimmed faces are honoured; the normal points out of the face side.
+        // Trimmed faces are honoured; the normal follows the face orientation.
         public bool ClosestPoint(Point3d testPoint, out Point3d closestPoint, out ComponentIndex ci, out double s, out double t, double maximumDistance, out Vector3d normal)
         {
             ci = ComponentIndex.Unset;
