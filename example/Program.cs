@@ -129,7 +129,8 @@ namespace Example
             if (hash > 0) { only = int.Parse(path.Substring(hash + 1)); path = path.Substring(0, hash); }
             if (path.EndsWith(".3dm", StringComparison.OrdinalIgnoreCase))
             {
-                var objects = File3dm.Read(path).Objects.Select(o => (object)o.Geometry).ToList();
+                var objects = new List<object>();
+                foreach (File3dmObject o in File3dm.Read(path).Objects) objects.Add(o.Geometry);
                 return only >= 0 ? new[] { objects[only] } : objects;
             }
             return new object[] { new Bitmap(path) };
