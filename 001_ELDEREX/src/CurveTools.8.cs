@@ -450,7 +450,7 @@ namespace ELDEREX
             return (polys);
         }
 
-        public static List<Polyline> SmoothNetworkOfLines(List<Line> arg_lines, double tolerance, int recursion, double factor)
+        public static List<Polyline> SmoothNetworkOfLines(List<Line> arg_lines, double tolerance, int recursion = 2, double factor = 1)
         {
             List<Line> lines = new List<Line>();
             {

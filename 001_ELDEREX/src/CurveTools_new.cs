@@ -210,7 +210,7 @@ namespace ELDEREX
         /// <param name="crvs"></param>
         /// <param name="tolerance"></param>
         /// <returns></returns>
-        public static IEnumerable<Polyline> ConvertCurvesToPolyline(IEnumerable<Curve> crvs, double tolerance)
+        public static IEnumerable<Polyline> ConvertCurvesToPolyline(this IEnumerable<Curve> crvs, double tolerance)
         {
             foreach (var c in crvs)
             {
@@ -351,7 +351,7 @@ namespace ELDEREX
         /// </summary>
         /// <param name="polyline"></param>
         /// <returns></returns>
-        public static Plane GetOrientedPlaneFromClosedPolyline(Polyline polyline)
+        public static Plane GetOrientedPlaneFromClosedPolyline(this Polyline polyline)
         {
             // The last vertex is assumed to repeat the first and is skipped, so the input must be
             // closed with at least three distinct points.

@@ -2,6 +2,7 @@ using System;
 using System.Numerics;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
+using Plane = Rhino.Geometry.Plane;
 using Grasshopper.Kernel.Data;
 
 namespace ELDEREX

@@ -83,7 +83,7 @@ namespace ELDEREX
                     Point3d tmpPoint = (pointsOnCurve[i % NumberOfDivision] + pointsOnCurve[j % NumberOfDivision]) * 0.5;
                     // The distance between the pair sets how far the vertex is lifted. When i
                     // equals j the distance is 0, so diagonal vertices lie on the curve itself.
-                    double distance_test = DistanceDelegate.CalculateDistance(pointsOnCurve[i], pointsOnCurve[j], distanceFunc, minkowskiOrder);
+                    double distance_test = distanceFunc(pointsOnCurve[i], pointsOnCurve[j], minkowskiOrder);
 
                     int indexCreationPoint = j + i * NumberOfDivision;
                     tab_UVForMesh[indexCreationPoint] = new Point2f((float)(paramatersUnitized[i]), (float)(paramatersUnitized[j]));

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Rhino;
 using Rhino.Geometry;
 using Rhino.DocObjects;
+using Environment = System.Environment;
 
 
 namespace ELDEREX

@@ -468,7 +468,7 @@ namespace ELDEREX
 
 
         #region Scaling
-        public static List<double> Scale(List<double> values, double scaledMin, double scaledMax)
+        public static List<double> Scale(List<double> values, double scaledMin = 0, double scaledMax = 1)
         {
             double min = values.Min();
             double max = values.Max();

@@ -34,7 +34,7 @@ namespace ELDEREX
             for (int i = 0; i < mesh.Vertices.Count; i++)
             {
                 int topologyIndex = mesh.TopologyVertices.TopologyVertexIndex(i);
-                int[] connectedTopologyIndices = mesh.TopologyVertices.ConnectedTopologyVertices(topologyIndex, sortEnds: true);
+                int[] connectedTopologyIndices = mesh.TopologyVertices.ConnectedTopologyVertices(topologyIndex, sorted: true);
                 int[] neighbourIndices = new int[connectedTopologyIndices.Length];
                 for (int j = 0; j < connectedTopologyIndices.Length; j++)
                 {

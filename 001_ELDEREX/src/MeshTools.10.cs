@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Rhino.Geometry;
-using Bridaren.Kernel1D;
+using Rhino;
 using Rhino.Geometry.Collections;
 
 namespace ELDEREX
@@ -674,7 +674,7 @@ namespace ELDEREX
 
 
 
-			Bridaren.Kernel1D.Function1DAbstract kernel = new KernelGaussian();
+			Function1DAbstract kernel = new KernelGaussian();
 			// The search radius is the kernel radius times this factor: the Gaussian has unbounded
 			// support so it is searched out to 5 radii, while the other kernels use 1.1 radii to
 			// take in their full support with some margin.
@@ -714,7 +714,7 @@ namespace ELDEREX
 			// Parcourt chaque point et trouve les vertex de mesh dans le rayon du kernel
 			for (int i = 0; i < arg_lst_points.Count; i++)
 			{
-				List<int> lstPointIndex = cpt3d.GetIndexes(arg_lst_points[i], lst_kernelRadius[i] * kernelRadMult);
+				List<int> lstPointIndex = cpt3d.GetIndexes(arg_lst_points[i], lst_kernelRadius[i] * kernelRadMult).ToList();
 				foreach (int idx in lstPointIndex)
 				{
 					// Distance is divided by the kernel radius, so the kernel is evaluated in

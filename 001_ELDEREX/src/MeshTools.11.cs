@@ -1,4 +1,5 @@
 using Rhino.Geometry;
+using Rhino;
 using System;
 using System.Collections.Generic;
 using System.Linq;

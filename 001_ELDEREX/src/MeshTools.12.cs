@@ -498,7 +498,7 @@ namespace ELDEREX
         /// </summary>
         /// <param name="mesh"></param>
         /// <returns></returns>
-        public static List<List<int>> ListOfNakedVertexOnMeshConsistantOrientation(Mesh mesh)
+        public static List<List<int>> ListOfNakedVertexOnMeshConsistantOrientation(this Mesh mesh)
         {
             // check mesh is not united 
             if (mesh.Vertices.Count != mesh.TopologyVertices.Count) 

@@ -6,8 +6,6 @@ using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static ELDEREX.GH.Primitives.GhGeometryBase;
-using static ELDEREX.MathsNumerical;
 using static ELDEREX.Point3dTools;
 
 namespace ELDEREX

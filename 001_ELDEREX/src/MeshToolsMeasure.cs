@@ -693,7 +693,7 @@ namespace ELDEREX
         }
 
 
-        public static Point3d FaceCenter(Rhino.Geometry.Mesh mesh, int faceIndex)
+        public static Point3d FaceCenter(this Rhino.Geometry.Mesh mesh, int faceIndex)
         {
             Point3d point = new Point3d(0, 0, 0);
             // The vertices are added to the origin one at a time because the sum mixes Point3d and

@@ -5,8 +5,6 @@ namespace ELDEREX
     using System;
     using Rhino;
     using Rhino.Geometry;
-    using ELDEREX.Converter;
-    using ELDEREX.Misc;
     using Clipper2ZLib;
 
     /// <summary>
@@ -234,11 +232,11 @@ namespace ELDEREX
 
             // Lines are flattened at a fifth of the tolerance so sampling error stays under the
             // clipping tolerance; both outputs are kept, trimmed pieces first.
-            var coupe = Converter.Clipper2Rhino.BooleanClosedOpen(ClipType.Intersection,
-                 Clipper2Rhino.ConvertCurvesToPolyline(lines, tolerance / 5).ToList(), new List<Polyline> { pl }, plane, tolerance);
+            var coupe = Clipper2Rhino.BooleanClosedOpen(ClipType.Intersection,
+                 Clipper2Rhino.ConvertCurvesToPolyline(lines, tolerance / 5).ToList(), new List<Polyline> { pl }, plane, tolerance, FillRule.NonZero);
             var komb = new List<Curve>();
-            komb.AddRange(coupe.Output2);
-            komb.AddRange(coupe.Output1);
+            komb.AddRange(coupe.openCurves);
+            komb.AddRange(coupe.closedCurves);
 
             return komb;
         }

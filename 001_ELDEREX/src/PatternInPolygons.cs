@@ -2,8 +2,6 @@ namespace ELDEREX
 {
     using System.Collections.Generic;
     using System.Linq;
-    using ELDEREX.Converter;
-    using ELDEREX.Misc;
     using Rhino;
     using Rhino.Geometry;
     using Clipper2ZLib;

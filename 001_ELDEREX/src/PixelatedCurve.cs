@@ -7,8 +7,6 @@ namespace ELDEREX
     using Rhino.Geometry;
 
     using Clipper2ZLib;
-    using ELDEREX.Converter;
-    using ELDEREX.Misc;
 
     /// <summary>
     /// Represents a 2D binary pixelated approximation of a planar curve.
@@ -134,7 +132,7 @@ namespace ELDEREX
             this.nY = (int)Math.Ceiling(boundingBox.Diagonal.Y / this.dx);
 
             // Round the bounding box min corner to align with grid
-            this.firstPixelCoordinate = boundingBox.Corner(minimum: true, bottom: true, left: true);
+            this.firstPixelCoordinate = boundingBox.Corner(true, true, true);
             // The origin is snapped to a multiple of dx so grids of the same cell size share pixel
             // lines.
             this.firstPixelCoordinate.X = Math.Round(this.firstPixelCoordinate.X / this.dx, 0) * this.dx;

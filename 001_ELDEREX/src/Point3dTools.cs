@@ -1,5 +1,4 @@
 using Clipper2Lib;
-using ELDEREX.CodeHelp;
 using Rhino.Collections;
 using Rhino.Geometry;
 using System;

@@ -5,7 +5,7 @@ using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Drawing.Imaging;
 using System.IO;
-using static Tools;
+using static ELDEREX.Tools;
 
 namespace ELDEREX
 {

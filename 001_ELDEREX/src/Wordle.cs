@@ -300,7 +300,7 @@ namespace ELDEREX
                     Rhino.Geometry.BoundingBox bb = mesh.GetBoundingBox(false);
                     dt_transforms.Add(tfm, path);
                     dt_boolParams.Add(bools, path);
-                    Rhino.Geometry.Vector3d vector3d = bb.Center - (bb.Diagonal) / 2;
+                    Rhino.Geometry.Point3d vector3d = bb.Center - (bb.Diagonal) / 2;
                     dt_pointParams.Add((Rhino.Geometry.Point3d)vector3d, path);
                 }
             }

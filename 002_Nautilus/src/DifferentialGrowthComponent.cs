@@ -194,7 +194,7 @@ namespace Nautilus
                 Stopwatch stopWatch = Stopwatch.StartNew();
                 // The result is passed by ref into the persistent list, so whatever that call
                 // leaves in it is what later solves output.
-                DifferentialGrowth.DiffGrowthList(startMesh, steer_settings, recursion, method, time_limit, gH_Field, ref outMeshes);
+                DifferentialGrowth.DiffGrowthList(startMesh, steer_settings, recursion, method, time_limit, gH_Field, out outMeshes);
                 stopWatch.Stop();
                 // ElapsedMilliseconds / 1000 is integer division, so the time is truncated to
                 // whole seconds: 2999 ms gives 2.

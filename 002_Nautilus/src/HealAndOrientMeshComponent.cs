@@ -4,7 +4,6 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Windows.Forms;
-using VoronoiLibrary;
 using Grasshopper.GUI;
 using Grasshopper;
 using Rhino;

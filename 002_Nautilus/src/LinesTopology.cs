@@ -149,11 +149,11 @@ namespace Nautilus
             // false uses LineTopologyOld.
             if (method)
             {
-                CurveTools.LineTopology(lines, Tolerance, ref points, ref CurvePoint, ref PointPoint, ref PointCurve);
+                CurveTools.LineTopology(lines, Tolerance, out points, out CurvePoint, out PointPoint, out PointCurve);
             }
             else
             {
-                CurveTools.LineTopologyOld(lines, Tolerance, ref points, ref CurvePoint, ref PointPoint, ref PointCurve);
+                CurveTools.LineTopologyOld(lines, Tolerance, out points, out CurvePoint, out PointPoint, out PointCurve);
             }
             
             DA.SetDataList(0, points);

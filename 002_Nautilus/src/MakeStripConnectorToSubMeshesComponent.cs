@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using ELDEREX;
-using ELDEREX.Uron;
 using ELDEREX.Make;
 using Grasshopper.Kernel;
 using GHTypes = Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
-using GHP = ELDEREX.GH_Persistent;
 using Grasshopper;
 
 namespace Nautilus

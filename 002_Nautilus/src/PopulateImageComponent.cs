@@ -120,7 +120,7 @@ namespace Nautilus
             circles.Shuffle();
             // The cloud is built from the shuffled list, so the second output is its own
             // arrangement of the same circles.
-            CloudCircles2D cloud = new CloudCircles2D(circles, sort_type);
+            CloudCircles2D cloud = new CloudCircles2D(circles, sort_type, 0);
 
             DA.SetData(0, greyscale.GetMesh());
             DA.SetDataList(1, circles);

@@ -198,7 +198,7 @@ namespace Nautilus
                 case 1: // ELDEREX method
 
                     // Circles is filled by reference, one per vertex, by the ray method.
-                    Vertex_Distances = MeshAnalysis.SimpleRayTracingThickness(Mesh, ErrorMargin, ref Circles);
+                    Vertex_Distances = MeshAnalysis.SimpleRayTracingThickness(Mesh, ErrorMargin, out Circles);
 
                     // Both arrays share one reference here, so no clamping applies to the colour
                     // in this mode.

@@ -41,13 +41,13 @@ namespace ELDEREX.Noise
             Box srcbox = new Box(bb);
             double fillingSizeOfBoundingBox = 1000000;
             tab_pts = Point3dTools.PopulateBoxWithCubicGrid(
-                srcbox: srcbox,
+                box: srcbox,
                 stepSize: stepSize,
-                fillingSizeOfBoundingBox: fillingSizeOfBoundingBox,
-                outNumberOfPointsAlongEachDimension_x: out nAlongX,
-                outNumberOfPointsAlongEachDimension_y: out nAlongY,
-                outNumberOfPointsAlongEachDimension_z: out nAlongZ,
-                outBox: out outBox
+                limit: fillingSizeOfBoundingBox,
+                inx: out nAlongX,
+                iny: out nAlongY,
+                inz: out nAlongZ,
+                boxUsed: out outBox
             );
             corner = outBox.GetCorners()[0];
             // This produces one vector per grid point, in the same order as tab_pts.

@@ -7,7 +7,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
-using Nautilus.Helpsers;
 
 
 using Grasshopper;
@@ -15,7 +14,6 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Plugin;
 using ELDEREX;
 using System.Drawing;
-using ELDEREX.UI.Goo;
 
 
 using ELDEREX.Make;

@@ -6,12 +6,10 @@ using System.Security.Policy;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
-using Nautilus.Helpsers;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Plugin;
 using ELDEREX;
 using System.Drawing;
-using ELDEREX.UI.Goo;
 
 namespace Nautilus.Make
 {

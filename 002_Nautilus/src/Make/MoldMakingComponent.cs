@@ -104,7 +104,7 @@ namespace Nautilus.Make
             // The slice height and the maximum number of slices are set here; the slope, filet and
             // smooth radii are passed when the drape is made.
             var moldMaking = new MoldMaking(addMesh, plane, sliceHeight, tolerance, nbSlices);
-            Mesh drape = moldMaking.GetDelaunayMeshWithOriginalMesh(deg, tolerance, radiusFilet, radiusSmooth, null);
+            Mesh drape = moldMaking.GetDelaunayMeshWithOriginalMesh(deg, tolerance, radiusFilet, radiusSmooth, null).Item1;
 
             // The licence treatment for level 1 is applied to the drape mesh before it is output.
             DA.SetData(0, ELDEREX.SingletonLicence.Instance.ApplyLicenceToMesh(drape, 1));

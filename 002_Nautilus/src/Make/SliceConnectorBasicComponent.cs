@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using Nautilus.Helpsers;
 
 
 using Grasshopper.Kernel.Parameters;

@@ -7,14 +7,12 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
-using Nautilus.Helpsers;
 
 
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Plugin;
 using ELDEREX;
 using System.Drawing;
-using ELDEREX.UI.Goo;
 using static ELDEREX.MakeSlits;
 using Grasshopper;
 

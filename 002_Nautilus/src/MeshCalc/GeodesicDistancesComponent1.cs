@@ -54,10 +54,10 @@ namespace Nautilus.MeshCalc
             DA.GetData(3, ref timeLimit);
 
             var geo = new GeodesicWaveFront(
-                inputMesh: mesh,
-                sourcePoints: source,
-                maxIterations: maxNumberOfIteration,
-                timeLimit: timeLimit
+                _mesh: mesh,
+                _points: source,
+                _limitx: maxNumberOfIteration,
+                timeLimitInSeconds: timeLimit
             );
 
             // The mesh the solver used internally is returned, so the distances index its

@@ -13,11 +13,8 @@ using System.Security.AccessControl;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Rhino.DocObjects.Tables;
-using ELDEREX.Needham;
 using System.Drawing.Drawing2D;
-using ELDEREX.Dictionaries;
 using System.CodeDom;
-using Octree = ELDEREX.Needham.Octree;
 
 namespace Nautilus.Various
 {

@@ -97,7 +97,7 @@ namespace Nautilus.Make.Slices
             {
                 // 40 segments around the cylinder and 1 along its height. The very small cutter
                 // tolerance is separate from the user Tolerance.
-                ELDEREX.MeshCutter cutter = new ELDEREX.MeshCutter(Rhino.Geometry.Mesh.CreateFromCylinder(new Rhino.Geometry.Cylinder(Circles[i], DistMax), 1, 40), tol: 1e-9);
+                ELDEREX.MeshCutter cutter = new ELDEREX.MeshCutter(Rhino.Geometry.Mesh.CreateFromCylinder(new Rhino.Geometry.Cylinder(Circles[i], DistMax), 1, 40), arg_epsilon: 1e-9);
 
                 List<Rhino.Geometry.Polyline> polylinesOutput = new List<Rhino.Geometry.Polyline>();
 
