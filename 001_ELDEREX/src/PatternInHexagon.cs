@@ -5,7 +5,13 @@ namespace ELDEREX
     using System;
     using Rhino;
     using Rhino.Geometry;
+<<<<<<< HEAD
     using Clipper2ZLib;
+=======
+    using ELDEREX.Converter;
+    using ELDEREX.Misc;
+    using Clipper2Lib;
+>>>>>>> main
 
     /// <summary>
     /// This class is used to create a pattern in a hexagon.
@@ -50,7 +56,7 @@ namespace ELDEREX
            // giving a total stroke of branchWidth; Abs keeps a negative width from shrinking
            // instead.
            var Output2 = Clipper2Rhino.OffsetToCurves(combinedCurves_A.ConvertCurvesToPolyline(toleranceClipper), plane,
-                delta: Math.Abs(branchWidth / 2), epsilon: toleranceClipper, join: JoinType.Round, EndType.Round);
+                offset: Math.Abs(branchWidth / 2), tolerance: toleranceClipper, closedFilletType: JoinType.Round, EndType.Round);
 
             return (combinedCurves_A, Output2);
         }
