@@ -155,20 +155,6 @@ namespace ELDEREX
         }
 
         /// <summary>
-        /// Truncates the azimuth and the polar angle of the direction to multiples of angleStep
-        /// (radians) and returns the unit vector of the snapped angles.
-        /// </summary>
-        public static Vector3d UnitElementInVector(this Vector3d v, double angleStep)
-        {
-            v.Unitize();
-            double azimuth = Math.Atan2(v.Y, v.X);
-            double polar = Math.Acos(Math.Max(-1.0, Math.Min(1.0, v.Z)));
-            azimuth -= azimuth % angleStep;
-            polar -= polar % angleStep;
-            return new Vector3d(Math.Sin(polar) * Math.Cos(azimuth), Math.Sin(polar) * Math.Sin(azimuth), Math.Cos(polar));
-        }
-
-        /// <summary>
         /// Draws 2n uniform numbers at once; the lock lets several threads share one Random.
         /// </summary>
         private static double[] NextDoubles(Random random, int n)
