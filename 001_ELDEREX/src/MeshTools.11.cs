@@ -1,5 +1,6 @@
 using Rhino;
 using Rhino.Geometry;
+using Rhino;
 using System;
 using System.Collections.Generic;
 using System.Linq;
