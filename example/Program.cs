@@ -224,6 +224,14 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
             foreach (GH_RuntimeMessageLevel level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                 foreach (string m in c.RuntimeMessages(level)) Console.WriteLine(level + ": " + m);
 
+            // The controls the component placed on the document for its unwired inputs, with their values.
+            foreach (IGH_DocumentObject o in c.OnPingDocument().Objects)
+                if (o is IGH_Param control && o != c)
+                {
+                    string wired = string.Join(", ", c.Params.Input.Where(p => p.Sources.Contains(control)).Select(p => "input " + p.Name).Concat(control.Sources.Select(s => "from " + s.Name)));
+                    Console.WriteLine("Control " + o.GetType().Name + " '" + control.Name + "' = " + string.Join("; ", control.VolatileData.Branches.SelectMany(b => b).Select(Host.Describe)) + " (" + wired + ")");
+                }
+
             if (outFile != null)
             {
                 var file = new File3dm();
@@ -237,6 +245,7 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
         static int List(Assembly plugin)
         {
             int failed = 0, count = 0;
+            var ids = new Dictionary<Guid, string>();
             foreach (Type t in Host.ComponentTypes(plugin))
             {
                 try
@@ -244,6 +253,9 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
                     var c = (GH_Component)Activator.CreateInstance(t);
                     Bitmap icon = c.Icon_24x24;
                     Console.WriteLine(string.Join(" | ", c.Name, c.NickName, c.SubCategory, c.Exposure, t.Name, icon == null ? "no icon" : "icon " + icon.Width + "x" + icon.Height));
+                    // The host registers one component per id.
+                    if (ids.ContainsKey(c.ComponentGuid)) { failed++; Console.WriteLine(t.Name + " | FAILED: same id as " + ids[c.ComponentGuid]); }
+                    ids[c.ComponentGuid] = t.Name;
                     count++;
                 }
                 catch (Exception e) { failed++; Console.WriteLine(t.Name + " | FAILED: " + (e.InnerException ?? e).Message); }
