@@ -25,7 +25,7 @@ namespace ELDEREX.MakeSlice
             Plane outplane = plane;
             if (project.Length > double.Epsilon)
             {
-                var angle = Vector3d.VectorAngle(project, plane.XAxis, plane.ZAxis);
+                var angle = Vector3d.VectorAngle(plane.XAxis, project, plane.ZAxis);
                 outplane.Rotate(angle, plane.ZAxis);
             }
             return outplane;

@@ -85,13 +85,11 @@ namespace Nautilus.Make
             ELDEREX.Make.SliceConnectorClick connector = new ELDEREX.Make.SliceConnectorClick(Width, SlotWidth, Thickness, GripLateralMovement, GripDepth, GripHeight, GripAngleDeg, GripUnderAngleDeg, SheetThickness, SheetDistance, OffsetInSheet);
 
             DA.SetData(0, connectorVersion);
-            // Outputs are registered as lists but filled with SetData. Each output therefore gets
-            // its whole collection as one item rather than as separate elements.
-            DA.SetData(1, connectorVersion.GetCurve2D());
-            DA.SetData(2, connectorVersion.GetObject3D(Plane.WorldXY));
-            DA.SetData(3, connectorVersion.GetHole2D());
+            DA.SetDataList(1, connectorVersion.GetCurve2D());
+            DA.SetDataList(2, connectorVersion.GetObject3D(Plane.WorldXY));
+            DA.SetDataList(3, connectorVersion.GetHole2D());
             // Output 5 is registered but never set in this method, so it stays empty.
-            DA.SetData(4, connector.GetCurve2D());
+            DA.SetDataList(4, connector.GetCurve2D());
         }
 
         protected override System.Drawing.Bitmap Icon => Resources.NewComponent;

@@ -30,6 +30,7 @@ namespace Grasshopper
         public IList<GH_Path> Paths => m_data.Map.Keys.ToList();
         public List<List<T>> Branches => m_data.Map.Values.ToList();
 
+        public List<T> Branch(int index) => m_data.Map.Values[index];
         public List<T> Branch(params int[] path) => m_data.Get(new GH_Path(path));
         public List<T> Branch(GH_Path path) => m_data.Get(path);
         public GH_Path Path(int index) => m_data.Map.Keys[index];

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Tests
+{
+    public class MakeJobsTests
+    {
+        static Mesh BoxMesh(double x, double y, double z) => Mesh.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, x), new Interval(0, y), new Interval(0, z)), 1, 1, 1);
+        static Curve Rect(Plane p, double x0, double x1, double y0, double y1) => new Rectangle3d(p, new Interval(x0, x1), new Interval(y0, y1)).ToNurbsCurve();
+        static BoundingBox Box(object g) => ((GeometryBase)g).GetBoundingBox(true);
+        static bool Near(BoundingBox b, double x0, double y0, double z0, double x1, double y1, double z1) => b.Min.DistanceTo(new Point3d(x0, y0, z0)) < 1e-6 && b.Max.DistanceTo(new Point3d(x1, y1, z1)) < 1e-6;
+
+        static List<Curve> CubeFaces()
+        {
+            var c = new BoundingBox(0, 0, 0, 40, 30, 20).GetCorners();
+            int[][] faces = { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } };
+            return faces.Select(f => (Curve)new PolylineCurve(new[] { c[f[0]], c[f[1]], c[f[2]], c[f[3]], c[f[0]] })).ToList();
+        }
+
+        static object Connected(object populate, object orient)
+        {
+            var con = Jobs.Run("ConnectorBasic", "SheetDistance", "10").Out(0)[0];
+            return Jobs.Run("ConnectedSlices", "Geometry", BoxMesh(20, 20, 30), "First Plane", new Plane(new Point3d(0, 0, 5), Vector3d.ZAxis), "Connector", con, "Populate", populate, "Connector Orient", orient);
+        }
+
+        [Fact]
+        public void ConnectedSlicesCutsEverySheetDistanceAndJoinsNeighbours()
+        {
+            var c = (Grasshopper.Kernel.GH_Component)Connected(Jobs.Run("ConnectorAround", "D", "5", "Max", "3").Out(0)[0], Jobs.Run("Orient", "Vector", "0,1,0").Out(0)[0]);
+            var slices = c.Branches(0);
+            Assert.Equal(3, slices.Count);
+            for (int i = 0; i < 3; i++) Assert.True(Near(Box(slices[i][0]), 0, 0, 5 + 10 * i, 20, 20, 5 + 10 * i));
+            var breps = c.Branches(2);
+            Assert.Equal(2, breps.Count);
+            Assert.All(breps, b => Assert.Equal(3, b.Count));
+            // Each connector spans the sheet distance plus a sheet thickness and turns its width (6) along the vector Y.
+            Assert.All(breps[0], b => { var bb = Box(b); Assert.Equal(4.5, bb.Min.Z, 6); Assert.Equal(15.5, bb.Max.Z, 6); Assert.Equal(1, bb.Max.X - bb.Min.X, 6); Assert.Equal(6, bb.Max.Y - bb.Min.Y, 6); });
+        }
+
+        [Theory]
+        [InlineData("ConnectorRadius", "Orient")]
+        [InlineData("ConnectorAround", "OrientOnCurve")]
+        public void ConnectorRulesPlaceConnectorsInsideBothSlices(string populate, string orient)
+        {
+            var c = (Grasshopper.Kernel.GH_Component)Connected(Jobs.Run(populate, "D", "5").Out(0)[0], Jobs.Run(orient).Out(0)[0]);
+            var breps = c.Branches(2)[0];
+            Assert.NotEmpty(breps);
+            Assert.All(breps, b => { var bb = Box(b); Assert.True(bb.Min.X > 0 && bb.Min.Y > 0 && bb.Max.X < 20 && bb.Max.Y < 20); });
+        }
+
+        [Fact]
+        public void ConnectorShapesGiveTheirOutlines()
+        {
+            var basic = Jobs.Run("ConnectorBasic");
+            Assert.True(Near(Box(basic.Out(1)[0]), -3, -100.5, 0, 3, 0.5, 0));
+            Assert.True(Near(Box(basic.Out(3)[0]), -1.55, -0.55, 0, 1.55, 0.55, 0));
+            var click = Jobs.Run("Click");
+            Assert.True(Near(Box(click.Out(3)[0]), -1.55, -0.55, 0, 1.55, 0.55, 0));
+            Assert.Equal(1, Box(click.Out(2)[0]).Diagonal.Y, 6);
+            var both = Jobs.Run("ConnectorClic");
+            for (int i = 1; i <= 4; i++) Assert.Single(both.Out(i));
+            Assert.True(((Curve)both.Out(1)[0]).IsClosed);
+            Assert.True(Near(Box(both.Out(4)[0]), -3, -101.5, 0, 3, 1.5, 0));
+        }
+
+        [Fact]
+        public void SlicerStacksSlicesWithDowelHoles()
+        {
+            var c = Jobs.Run("StackSlicer", "Geometry", BoxMesh(20, 10, 6));
+            var slices = c.Branches(0);
+            Assert.Equal(6, slices.Count);
+            for (int i = 0; i < 6; i++) Assert.True(Near(Box(slices[i][0]), 0, 0, i + 0.5, 20, 10, i + 0.5));
+            var line = c.Out<Line>(3);
+            Assert.Equal(0.5, line.From.Z, 6);
+            Assert.Equal(5.5, line.To.Z, 6);
+            // The dowel hole of radius 4 is centred on the dowel line.
+            var hole = Box(slices[0][1]);
+            Assert.Equal(8, hole.Diagonal.X, 2);
+            Assert.Equal(line.From.X, hole.Center.X, 2);
+        }
+
+        [Fact]
+        public void ContoursWithThicknessIntersectTheLayers()
+        {
+            var c = Jobs.Run("Contours", "Geometry", BoxMesh(20, 10, 6));
+            Assert.Empty(c.Errors());
+            Assert.Equal(2, c.Out(0).Count); // the layer at y = -0.49 misses the box
+            Assert.True(Near(Box(c.Out(1)[0]), 0, 0, 0, 20, 0, 6));
+        }
+
+        [Fact]
+        public void ObjectToCylindersCutsTheMeshInsideTheCircle()
+        {
+            var m = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,0,3").Out<Mesh>(0);
+            var b = m.GetBoundingBox(true);
+            Assert.True(b.Min.X >= 2 - 1e-6 && b.Max.X <= 8 + 1e-6 && b.Min.Z >= -1e-6 && b.Max.Z <= 6 + 1e-6);
+        }
+
+        [Fact]
+        public void DrapeMakingSlicesWithTheDraftAngle()
+        {
+            var c = Jobs.Run("DrapeMaking", "Objects", new[] { BoxMesh(20, 10, 6) });
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Warnings());
+            var slices = c.Out(2);
+            Assert.Equal(7, slices.Count);
+            Assert.True(Near(Box(slices[6]), 0, 0, 6, 20, 10, 6));
+            // Each unit lower, the outline grows by about tan(5°).
+            Assert.Equal(-0.5, Box(slices[0]).Min.X, 1);
+            var drape = c.Out<Mesh>(0).GetBoundingBox(true);
+            Assert.Equal(6, drape.Max.Z, 6);
+        }
+
+        [Fact]
+        public void AddContourExtendsTheDrapeToTheBorder()
+        {
+            var drape = Jobs.Run("DrapeMaking", "Objects", new[] { BoxMesh(20, 10, 6) }).Out(0)[0];
+            var m = Jobs.Run("AddContourToDelaunayMesh", "Delaunay Mesh", drape, "Border", Rect(Plane.WorldXY, -5, 25, -5, 15)).Out<Mesh>(0);
+            Assert.True(Near(m.GetBoundingBox(true), -5, -5, 0, 25, 15, 6));
+        }
+
+        [Fact]
+        public void DraftHeightfieldCoversTheObjectBelowIt()
+        {
+            var c = Jobs.Run("DraftGrid", "Objects", new[] { BoxMesh(20, 10, 6) });
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
+            var b = c.Out<Mesh>(0).GetBoundingBox(true);
+            Assert.True(b.Min.X <= 0 && b.Max.X >= 20 && b.Max.Z <= 6 + 1e-6 && b.Max.Z > 5);
+        }
+
+        [Fact]
+        public void BayonetHolesAreSpreadEvenlyAroundTheCentre()
+        {
+            var holes = Jobs.Run("Bayonet").Out(0).Select(Box).ToList();
+            Assert.Equal(3, holes.Count);
+            for (int i = 0; i < 3; i++)
+            {
+                var a = 2 * Math.PI * i / 3;
+                Assert.True(holes[i].Contains(new Point3d(50 * Math.Cos(a), 50 * Math.Sin(a), 0)));
+            }
+        }
+
+        [Fact]
+        public void FingerJointsGiveATabbedContourPerFace()
+        {
+            var fj = Jobs.Run("FJRegular").Out(0)[0];
+            foreach (var name in new[] { "FingerJoint", "FingerJoint2", "Tabs2" })
+            {
+                var c = name == "Tabs2" ? Jobs.Run(name, "Curves", CubeFaces()) : Jobs.Run(name, "Curves", CubeFaces(), "FingerObject", fj);
+                var planes = c.Out(2).Cast<Plane>().ToList();
+                Assert.Equal(6, planes.Count);
+                foreach (var contour in c.Out(0).Cast<Curve>())
+                {
+                    Assert.True(contour.IsClosed && contour.TryGetPolyline(out Polyline pl) && pl.Count > 20);
+                    Assert.True(planes.Any(p => contour.IsInPlane(p, 1e-6)));
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("FJRegular", 3)]
+        [InlineData("FJ2", 2)]
+        [InlineData("FJBits", 8)]
+        public void FingerObjectsSetTheNumberOfFingers(string name, int fingers)
+        {
+            var fj = Jobs.Run(name).Out(0)[0];
+            var c = Jobs.Run("FingerJoint", "Curves", CubeFaces(), "FingerObject", fj, "Boolean", "false");
+            // Without boolean the branch of a face holds its outline then its tabs: on the 20 long edge
+            // x = 40 of face 3, the 5 / 7 long edges of width 2 give 11 segments (5 tabs) or the pattern's own count.
+            var tabs = c.Branches(0)[0].Count - 1;
+            Assert.True(tabs >= fingers);
+        }
+
+        [Fact]
+        public void FingerBitsListsEachCodeOnce()
+        {
+            var c = Jobs.Run("FJBits", "nBits", "4");
+            var codes = c.Out(2).Cast<string>().ToList();
+            Assert.Equal(codes.Count, (int)c.Out<int>(1));
+            Assert.Equal(codes.Count, codes.Distinct().Count());
+            Assert.All(codes, s => Assert.Equal(4, s.Length));
+        }
+
+        [Fact]
+        public void FingerAngleGivesTheAngleOfEachSharedEdge()
+        {
+            var c = Jobs.Run("FingerAngle", "Curves", CubeFaces(), "FingerObject", Jobs.Run("FJRegular").Out(0)[0]);
+            var edges = c.Out(0);
+            Assert.NotEmpty(edges);
+            Assert.All(c.Out(1), a => Assert.Equal(Math.PI / 2, (double)a, 6));
+        }
+
+        [Theory]
+        [InlineData("RegionSlitsExt")]
+        [InlineData("RegionSlitsExtV2")]
+        public void RegionSlitsKeepEachSheetWithItsThickness(string name)
+        {
+            var a = Rect(Plane.WorldZX, 0, 20, 0, 40);
+            var b = Rect(new Plane(new Point3d(20, 0, 0), Vector3d.XAxis), -10, 10, 0, 20);
+            var c = Jobs.Run(name, "Curves", new[] { a, b }, "Thicknesses", "2");
+            Assert.Equal(2, c.Branches(0).Count);
+            Assert.Equal(new object[] { 2.0, 2.0 }, c.Out(1));
+            Assert.Empty(Jobs.Run(name, "Curves", new[] { a, b }).Out(0)); // no thickness, no result
+        }
+
+        static Mesh TwoStrips()
+        {
+            var m = new Mesh();
+            for (int p = 0; p < 2; p++)
+            {
+                int s = m.Vertices.Count;
+                for (int j = 0; j <= 2; j++) for (int i = 0; i <= 4; i++) m.Vertices.Add(30 * p + 10 * Math.Cos(Math.PI * i / 4), 10 * Math.Sin(Math.PI * i / 4), 5.0 * j);
+                for (int j = 0; j < 2; j++) for (int i = 0; i < 4; i++) { int a = s + j * 5 + i; m.Faces.AddFace(a, a + 1, a + 6); m.Faces.AddFace(a, a + 6, a + 5); }
+            }
+            m.Normals.ComputeNormals();
+            return m;
+        }
+
+        static List<double> EdgeLengths(Mesh m) => m.Faces.SelectMany(f => new[] { m.Vertices[f.A].DistanceTo(m.Vertices[f.B]), m.Vertices[f.B].DistanceTo(m.Vertices[f.C]), m.Vertices[f.C].DistanceTo(m.Vertices[f.A]) }).OrderBy(x => x).Select(x => (double)x).ToList();
+
+        [Theory]
+        [InlineData("Unroll Mesh")]
+        [InlineData("Unroll Mesh and planes")]
+        public void UnrollGivesFlatMeshesWithTheSameEdgeLengths(string name)
+        {
+            var c = Jobs.Run(name, "Mesh", TwoStrips());
+            var from = c.Out(0).Cast<Mesh>().ToList();
+            Assert.Equal(2, from.Count);
+            var flat = c.Out(1).Cast<Mesh>().ToList();
+            Assert.Single(flat); // the licence drops the first piece
+            Assert.True(flat[0].GetBoundingBox(true).Diagonal.Z < 1e-6);
+            var l0 = EdgeLengths(from[1]); var l1 = EdgeLengths(flat[0]);
+            Assert.Equal(l0.Count, l1.Count);
+            for (int i = 0; i < l0.Count; i++) Assert.Equal(l0[i], l1[i], 3);
+            Assert.False(c.Out<bool>(5));
+        }
+
+        [Fact]
+        public void ReRollMapsAFlatCurveBackOntoTheMesh()
+        {
+            var u = Jobs.Run("Unroll Mesh", "Mesh", TwoStrips());
+            var from = u.Out(0).Cast<Mesh>().Last(); var flat = u.Out<Mesh>(1);
+            var circle = new Circle(flat.GetBoundingBox(true).Center, 2).ToNurbsCurve();
+            var c = Jobs.Run("ReRoll", "MeshFrom", from, "MeshFlattened", flat, "Borders", new[] { circle });
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
+            var m = c.Out<Mesh>(0);
+            Assert.True(m.GetBoundingBox(true).Diagonal.Z > 1); // back in 3d, on the strip
+            // On the strip's flat facets: between the facet chord (10 cos 22.5°) and the radius 10.
+            Assert.All(m.Vertices.Select(v => (Point3d)v), v => Assert.InRange(Math.Sqrt((v.X - 30) * (v.X - 30) + v.Y * v.Y), 9.2, 10.001));
+        }
+    }
+}
