@@ -104,7 +104,7 @@ namespace Nautilus.CurveOnMesh
                         // Points farther than the bounding box diagonal find no face, so FaceIndex
                         // is negative and the zero vectors are kept.
                         MeshPoint meshp = mesh.ClosestMeshPoint(pt, dMax);
-                        int faceIndice = meshp.FaceIndex;
+                        int faceIndice = meshp != null ? meshp.FaceIndex : -1;
                         Vector3d vectorabp = Vector3d.Zero;
                         Vector3d normalAvg = Vector3d.Zero;
                         Vector3d crossAvg = Vector3d.Zero;
@@ -134,7 +134,7 @@ namespace Nautilus.CurveOnMesh
                     {
                         Point3d pt = lst_points[j];
                         MeshPoint meshp = mesh.ClosestMeshPoint(pt, dMax);
-                        int faceIndice = meshp.FaceIndex;
+                        int faceIndice = meshp != null ? meshp.FaceIndex : -1;
                         Vector3d vectorabp = Vector3d.Zero;
                         Vector3d normalAvg = Vector3d.Zero;
                         Vector3d crossAvg = Vector3d.Zero;
