@@ -170,6 +170,8 @@ namespace Tests
             AssertColoured(c.Out<Mesh>(0));
             var inverted = Nums(Jobs.Run("Fast Noise Lite on Mesh", "Mesh", Grid(3), "Frequency", "0.3", "Invert", "true"), 1);
             Assert.Equal(noise.Select(n => -n).ToArray(), inverted);
+            // The Rotation 3d input (default 1, ImproveXYPlanes) reaches the noise: None gives other values.
+            Assert.NotEqual(noise, Nums(Jobs.Run("Fast Noise Lite on Mesh", "Mesh", Grid(3), "Frequency", "0.3", "Rotation 3d", "0"), 1));
         }
 
         [Fact]

@@ -140,8 +140,6 @@ namespace Nautilus
                 InputTools.List(ref Component, ref GrasshopperDocument, (int) i_Rotation, 11, list);
             }
 
-            // The rotation index is read here, but the switch further down uses its own local
-            // index_rotation3d, so this value does not reach the noise.
             DA.GetData(i_Rotation, ref index_Rotation);
 
             // Frequency
@@ -424,8 +422,7 @@ namespace Nautilus
             double warpAplitude = 1;
             noise.SetDomainWarpAmp((float) warpAplitude);
 
-            // Fixed at 0, so 3D rotation is always None regardless of the Rotation input.
-            int index_rotation3d = 0;
+            int index_rotation3d = index_Rotation;
             switch (index_rotation3d)
             {
                 case 0:
