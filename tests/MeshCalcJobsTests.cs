@@ -52,6 +52,16 @@ namespace Tests
             Assert.Equal(lines.Select(l => l.From.Y).ToList(), idx.Select(e => mesh.TopologyEdges.EdgeLine(e).From.Y).ToList());
         }
 
+        [Theory]
+        [InlineData("true", new double[] { 3, 2, 1, 0 })]
+        [InlineData("false", new double[] { 0, 1, 2, 3 })]
+        public void EdgeRingFromAnInnerEdgeRunsBothWaysInTheOrderReverseSets(string reverse, double[] rows)
+        {
+            // Edge 7 runs from (0,1) to (1,1), between two quads: the ring reaches both borders.
+            var c = Jobs.Run("Edges Ring From Multiple Meshes", "Meshes", Grid(3), "EdgeIndex", "7", "Reverse", reverse);
+            Assert.Equal(rows, c.Out(0).Cast<Line>().Select(l => l.From.Y).ToArray());
+        }
+
         [Fact]
         public void EdgeRingTreeGivesABranchPerMeshAndIndexAndSkipsBadIndexes()
         {

@@ -153,7 +153,7 @@ namespace ELDEREX
 
                 // if the loop was not comple or closed anyway we do the other part of the loop
                 // we have to revers all list to have it in desired order
-                if (nbLoop < nMax && connectedFace.Length > 1)
+                if (nbLoop < nMax && mesh.TopologyEdges.GetConnectedFaces(firstEdgeIndex).Length > 1)
                 {
                     // Reversing puts the first direction's edges end-first, so the second
                     // direction can append onto the start edge and the result reads as one
