@@ -151,6 +151,7 @@ namespace Tests
                 var c = name == "Tabs2" ? Jobs.Run(name, "Curves", CubeFaces()) : Jobs.Run(name, "Curves", CubeFaces(), "FingerObject", fj);
                 var planes = c.Out(2).Cast<Plane>().ToList();
                 Assert.Equal(6, planes.Count);
+                if (name != "Tabs2") FingersAlongEdge(c); // Tabs2's licence check drops branch 1
                 foreach (var contour in c.Out(0).Cast<Curve>())
                 {
                     Assert.True(contour.IsClosed && contour.TryGetPolyline(out Polyline pl) && pl.Count > 20);
@@ -159,18 +160,36 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData("FJRegular", 3)]
-        [InlineData("FJ2", 2)]
-        [InlineData("FJBits", 8)]
-        public void FingerObjectsSetTheNumberOfFingers(string name, int fingers)
+        // Along the edge y = z = 0 shared by the bottom face (branch 0) and the front face (branch 2): '1' where
+        // the bottom's finger sticks out under the front face, '2' where the front's finger sticks out under the bottom.
+        static string FingersAlongEdge(Grasshopper.Kernel.GH_Component c)
         {
-            var fj = Jobs.Run(name).Out(0)[0];
-            var c = Jobs.Run("FingerJoint", "Curves", CubeFaces(), "FingerObject", fj, "Boolean", "false");
-            // Without boolean the branch of a face holds its outline then its tabs: on the 20 long edge
-            // x = 40 of face 3, the 5 / 7 long edges of width 2 give 11 segments (5 tabs) or the pattern's own count.
-            var tabs = c.Branches(0)[0].Count - 1;
-            Assert.True(tabs >= fingers);
+            Curve bottom = (Curve)c.Branches(0)[0][0], front = (Curve)c.Branches(0)[2][0];
+            bool In(Curve r, Point3d p, Plane pl) => r.Contains(p, pl, 1e-3) == PointContainment.Inside;
+            var s = "";
+            for (double x = 0.25; x < 40; x += 0.5)
+            {
+                bool b = In(bottom, new Point3d(x, -0.1, 0), Plane.WorldXY), f = In(front, new Point3d(x, 0, -0.1), Plane.WorldZX);
+                // Where one face has a finger, the other has a slot as deep: no overlap, no gap.
+                Assert.NotEqual(b, f);
+                Assert.Equal(b, In(bottom, new Point3d(x, 0.1, 0), Plane.WorldXY));
+                Assert.Equal(f, In(front, new Point3d(x, 0, 0.1), Plane.WorldZX));
+                s += b ? "1" : "2";
+            }
+            return s;
+        }
+
+        [Theory]
+        [InlineData("FJRegular", 10)]
+        [InlineData("FJ2", 2)]
+        [InlineData("FJBits", 8)] // one finger per bit
+        public void FingerObjectsGiveInterlockingFingers(string name, int frontFingers)
+        {
+            var c = Jobs.Run("FingerJoint", "Curves", CubeFaces(), "FingerObject", Jobs.Run(name).Out(0)[0]);
+            var bb = Box(c.Branches(0)[0][0]);
+            Assert.True(Near(bb, -0.5, -0.5, 0, 40.5, 30.5, 0)); // fingers stick out by the length 0.5
+            var runs = FingersAlongEdge(c).Split(new[] { '1' }, StringSplitOptions.RemoveEmptyEntries).Length;
+            Assert.Equal(frontFingers, runs);
         }
 
         [Fact]
@@ -195,14 +214,47 @@ namespace Tests
         [Theory]
         [InlineData("RegionSlitsExt")]
         [InlineData("RegionSlitsExtV2")]
-        public void RegionSlitsKeepEachSheetWithItsThickness(string name)
+        public void RegionSlitsCutHalfWayIntoEachCrossingSheet(string name)
         {
-            var a = Rect(Plane.WorldZX, 0, 20, 0, 40);
-            var b = Rect(new Plane(new Point3d(20, 0, 0), Vector3d.XAxis), -10, 10, 0, 20);
+            var a = Rect(Plane.WorldZX, 0, 20, 0, 40); // y = 0, z 0..20, x 0..40
+            var b = Rect(new Plane(new Point3d(20, 0, 0), Vector3d.XAxis), -10, 10, 0, 20); // x = 20, crossing a along z
             var c = Jobs.Run(name, "Curves", new[] { a, b }, "Thicknesses", "2");
-            Assert.Equal(2, c.Branches(0).Count);
+            var sheets = c.Branches(0);
+            Assert.Equal(2, sheets.Count);
             Assert.Equal(new object[] { 2.0, 2.0 }, c.Out(1));
+            Curve sa = (Curve)sheets[0][0], sb = (Curve)sheets[1][0];
+            // Each is slit on one half of the crossing, as wide as the other's thickness (2), the other from the other side.
+            var pb = new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
+            bool Cut(Curve r, Point3d p, Plane pl) => r.Contains(p, pl, 1e-3) == PointContainment.Outside;
+            bool aLow = Cut(sa, new Point3d(20.9, 0, 5), Plane.WorldZX), aHigh = Cut(sa, new Point3d(20.9, 0, 15), Plane.WorldZX);
+            Assert.NotEqual(aLow, aHigh);
+            Assert.False(Cut(sa, new Point3d(21.1, 0, 5), Plane.WorldZX) || Cut(sa, new Point3d(21.1, 0, 15), Plane.WorldZX));
+            Assert.Equal(aHigh, Cut(sb, new Point3d(20, 0.9, 5), pb));
+            Assert.Equal(aLow, Cut(sb, new Point3d(20, 0.9, 15), pb));
             Assert.Empty(Jobs.Run(name, "Curves", new[] { a, b }).Out(0)); // no thickness, no result
+        }
+
+        [Fact]
+        public void StripConnectorPutsRivetsOnTheNakedRims()
+        {
+            Mesh Tube(double z0, double z1)
+            {
+                var m = new Mesh();
+                for (int j = 0; j <= 2; j++) for (int i = 0; i < 16; i++) m.Vertices.Add(20 * Math.Cos(Math.PI * i / 8), 20 * Math.Sin(Math.PI * i / 8), z0 + (z1 - z0) * j / 2);
+                for (int j = 0; j < 2; j++) for (int i = 0; i < 16; i++) m.Faces.AddFace(j * 16 + i, j * 16 + (i + 1) % 16, (j + 1) * 16 + (i + 1) % 16, (j + 1) * 16 + i);
+                m.Normals.ComputeNormals();
+                return m;
+            }
+            var c = Jobs.Run("StripConnector", "Main Mesh", Tube(0, 40), "Sub Meshes", new[] { Tube(-60, 0), Tube(40, 100) }, "Rivets Planes", new[] { new Plane(new Point3d(20, 0, 10), Vector3d.XAxis) });
+            Assert.Equal(2, c.Out(0).Count);
+            var plates = c.Branches(3);
+            Assert.Equal(2, plates.Count);
+            Assert.Equal(1, Box(plates[0][0]).Min.Z, 3); // one sheet thickness inside each rim
+            Assert.Equal(39, Box(plates[1][0]).Max.Z, 3);
+            var rivets = c.Branches(4);
+            Assert.Equal(2, rivets.Count);
+            for (int r = 0; r < 2; r++)
+                Assert.All(rivets[r].Cast<Point3d>(), p => { Assert.Equal(40 * r, p.Z, 6); Assert.InRange(Math.Sqrt(p.X * p.X + p.Y * p.Y), 19, 20.001); });
         }
 
         static Mesh TwoStrips()

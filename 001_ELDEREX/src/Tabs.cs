@@ -7,7 +7,8 @@ namespace ELDEREX
 {
     /// <summary>
     /// Finger-joint profiles for PlanarPolygonWithTabs. Curves are drawn in WorldXY in the frame of
-    /// an edge: X runs along the edge from 0 to its length, Y points into the face. The face that
+    /// an edge: X runs along the edge from 0 to its length, Y points out of the face (as
+    /// EdgeTabs.GetPLane gives it). The face that
     /// is the edge's RightFace gets fingers on the intervals given by GetFingers; the LeftFace,
     /// which walks the edge the other way, gets fingers on the remaining intervals. Fingers stick
     /// out of the edge by the depth and slots for the other face's fingers go as deep into it.
@@ -65,13 +66,13 @@ namespace ELDEREX
         }
 
         /// <summary>
-        /// Profile of the edge from -half to 2*half, and if closed the region on the face side up
-        /// to y = 2*half, large enough to hold the face for the intersection of all edges.
+        /// Profile of the edge from -half to 2*half, and if closed the region on the face side down
+        /// to y = -2*half, large enough to hold the face for the intersection of all edges.
         /// </summary>
         private Curve Profile(List<Interval> fingers, List<Interval> slots, double depth, double half, bool closed)
         {
             Polyline polyline = new Polyline { new Point3d(-half, 0, 0) };
-            foreach (var step in fingers.Select(i => (i, -depth)).Concat(slots.Select(i => (i, depth))).OrderBy(s => s.Item1.T0))
+            foreach (var step in fingers.Select(i => (i, depth)).Concat(slots.Select(i => (i, -depth))).OrderBy(s => s.Item1.T0))
             {
                 polyline.Add(new Point3d(step.Item1.T0, 0, 0));
                 polyline.Add(new Point3d(step.Item1.T0, step.Item2, 0));
@@ -81,8 +82,8 @@ namespace ELDEREX
             polyline.Add(new Point3d(2 * half, 0, 0));
             if (closed)
             {
-                polyline.Add(new Point3d(2 * half, 2 * half, 0));
-                polyline.Add(new Point3d(-half, 2 * half, 0));
+                polyline.Add(new Point3d(2 * half, -2 * half, 0));
+                polyline.Add(new Point3d(-half, -2 * half, 0));
                 polyline.Add(polyline[0]);
             }
             polyline.DeleteShortSegments(1e-9);
@@ -117,7 +118,7 @@ namespace ELDEREX
             var cutters = GetCutters(depth, length, edgeNo, true, lateral);
             if (useLast)
             {
-                cutters.Item1.Add(Rectangle(-depth, 0, -depth, depth / 2));
+                cutters.Item1.Add(Rectangle(-depth, 0, -depth / 2, depth));
             }
             return new Tuple<List<Curve>, List<Curve>, bool>(cutters.Item1, cutters.Item2, useLast);
         }
@@ -130,7 +131,7 @@ namespace ELDEREX
         private Tuple<List<Curve>, List<Curve>> GetCutters(double depth, double length, int edgeNo, bool right, bool lateral)
         {
             GetIntervals(length, edgeNo, right, out List<Interval> fingers, out List<Interval> slots);
-            List<Curve> tabs = fingers.Select(i => Rectangle(i.T0, i.T1, -depth, depth / 2)).ToList();
+            List<Curve> tabs = fingers.Select(i => Rectangle(i.T0, i.T1, -depth / 2, depth)).ToList();
             List<Curve> cutters = lateral ? slots.Select(i => Rectangle(i.T0, i.T1, -depth, depth)).ToList() : new List<Curve>();
             return new Tuple<List<Curve>, List<Curve>>(tabs, cutters);
         }
