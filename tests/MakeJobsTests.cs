@@ -202,13 +202,20 @@ namespace Tests
             Assert.All(codes, s => Assert.Equal(4, s.Length));
         }
 
-        [Fact]
-        public void FingerAngleGivesTheAngleOfEachSharedEdge()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void FingerAngleGivesTheAngleOfEachCubeEdge(int orient)
         {
-            var c = Jobs.Run("FingerAngle", "Curves", CubeFaces(), "FingerObject", Jobs.Run("FJRegular").Out(0)[0]);
-            var edges = c.Out(0);
-            Assert.NotEmpty(edges);
-            Assert.All(c.Out(1), a => Assert.Equal(Math.PI / 2, (double)a, 6));
+            var faces = CubeFaces();
+            faces[1].Reverse(); // one face turned the wrong way: Orient 1 and 2 make them consistent
+            var c = Jobs.Run("FingerAngle", "Curves", faces, "FingerObject", Jobs.Run("FJRegular").Out(0)[0], "Orient", orient.ToString());
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Warnings());
+            var lengths = c.Out(0).Cast<Curve>().Select(e => Math.Round(e.GetLength())).OrderBy(x => x).ToList();
+            Assert.Equal(new double[] { 20, 20, 20, 20, 30, 30, 30, 30, 40, 40, 40, 40 }, lengths);
+            // Convex right angles; Orient 2 reverses every face, which reads them as concave.
+            Assert.All(c.Out(1), a => Assert.Equal(orient == 2 ? -Math.PI / 2 : Math.PI / 2, (double)a, 9));
         }
 
         [Theory]
