@@ -92,11 +92,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ObjectToCylindersCutsTheMeshInsideTheCircle()
+        public void ObjectToCylindersKeepsTheCylinderPartInsideTheObject()
         {
-            var m = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,0,3").Out<Mesh>(0);
+            // The cylinder on the circle at z = -2 reaches the top of the box; the box cuts it at z = 0.
+            var m = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,-2,3").Out<Mesh>(0);
             var b = m.GetBoundingBox(true);
-            Assert.True(b.Min.X >= 2 - 1e-6 && b.Max.X <= 8 + 1e-6 && b.Min.Z >= -1e-6 && b.Max.Z <= 6 + 1e-6);
+            Assert.True(Near(b, 2, 2, 0, 8, 8, 6));
         }
 
         [Fact]
