@@ -158,6 +158,8 @@ namespace Tests
                     Assert.True(contour.IsClosed && contour.TryGetPolyline(out Polyline pl) && pl.Count > 20);
                     Assert.True(planes.Any(p => contour.IsInPlane(p, 1e-6)));
                 }
+                if (name == "FingerJoint2") // each contour extruded by the finger object's thickness (1)
+                    Assert.Equal(6, c.Out(3).Count(b => { var d = ((Brep)b).GetBoundingBox(true).Diagonal; return ((Brep)b).IsSolid && Math.Abs(Math.Min(d.X, Math.Min(d.Y, d.Z)) - 1) < 1e-6; }));
             }
         }
 
