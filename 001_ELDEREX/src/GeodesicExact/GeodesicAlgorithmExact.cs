@@ -140,9 +140,10 @@ namespace ELDEREX.GeodesicExact
                     double sinAngle = Math.Sqrt(Math.Max(0.0, 1.0 - cosAngle * cosAngle));
 
                     Point2d P2 = new Point2d(d02 * cosAngle, d02 * sinAngle);
-                    Point2d W = new Point2d(x, 0);
+                    // The source unfolds below the edge, at height h under its foot (x, 0).
+                    Point2d W = new Point2d(x, -Math.Sqrt(Math.Max(0.0, w_param * w_param - x * x)));
 
-                    // 2. Unfolded distance from the window point to the apex P2
+                    // 2. Unfolded distance from the source to the apex P2
                     double distWP2 = W.DistanceTo(P2);
 
                     // Propagate to other edges of the face
@@ -152,10 +153,9 @@ namespace ELDEREX.GeodesicExact
                         if (e2Idx == interval.EdgeIndex) continue;
 
                         GeodesicEdge e2 = _mesh.Edges[e2Idx];
-                        // Only x and distWP2 are passed on, so the new window's end distances are
-                        // measured from the foot point (x, 0) in the unfolded plane.
-                        double dv0 = GetVertexDistanceFromSource(e2.V0, v0, v1, v2, x, distWP2, edgeLen);
-                        double dv1 = GetVertexDistanceFromSource(e2.V1, v0, v1, v2, x, distWP2, edgeLen);
+                        // The new window's end distances are measured from the unfolded source W.
+                        double dv0 = GetVertexDistanceFromSource(e2.V0, v0, v1, v2, W, distWP2, edgeLen);
+                        double dv1 = GetVertexDistanceFromSource(e2.V1, v0, v1, v2, W, distWP2, edgeLen);
 
                         GeodesicInterval newInt = new GeodesicInterval
                         {
@@ -191,10 +191,10 @@ namespace ELDEREX.GeodesicExact
                 if (_mesh.Vertices[i].Distance < double.MaxValue) distances[i] = _mesh.Vertices[i].Distance;
         }
 
-        private double GetVertexDistanceFromSource(int vertIdx, int vA, int vB, int vC, double x, double distToC, double cLength)
+        private double GetVertexDistanceFromSource(int vertIdx, int vA, int vB, int vC, Point2d w, double distToC, double cLength)
         {
-            if (vertIdx == vA) return Math.Abs(x);
-            if (vertIdx == vB) return Math.Abs(cLength - x);
+            if (vertIdx == vA) return w.DistanceTo(Point2d.Origin);
+            if (vertIdx == vB) return w.DistanceTo(new Point2d(cLength, 0));
             if (vertIdx == vC) return distToC;
             // Any vertex that is not one of the three triangle corners gets 0.
             return 0.0;
