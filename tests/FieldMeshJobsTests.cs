@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
 using Xunit;
@@ -114,6 +115,139 @@ namespace Tests
             var pts = c.Out(0).Cast<Point3d>().ToList();
             for (int i = 0; i < pts.Count; i++)
                 for (int j = i + 1; j < pts.Count; j++) Assert.True(pts[i].DistanceTo(pts[j]) >= r - 1e-9);
+        }
+
+        // A cube mesh pushed out onto a sphere.
+        static Mesh Ball(double radius, int n)
+        {
+            var m = Mesh.CreateFromBox(new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)), n, n, n);
+            for (int i = 0; i < m.Vertices.Count; i++) { var v = (Vector3d)(Point3d)m.Vertices[i]; v.Unitize(); m.Vertices.SetVertex(i, (Point3d)(v * radius)); }
+            m.Vertices.CombineIdentical(true, true);
+            m.RebuildNormals();
+            return m;
+        }
+
+        [Fact]
+        public void DelaunayTriangulatesOnTheFittedPlaneAndKeepsTheInputPoints()
+        {
+            // A 10 x 10 square on the plane z = x / 2, with inner points; one inner point given twice.
+            var rnd = new Random(5);
+            var pts = new List<Point3d> { new Point3d(0, 0, 0), new Point3d(10, 0, 5), new Point3d(10, 10, 5), new Point3d(0, 10, 0) };
+            for (int i = 0; i < 10; i++) { double x = 1 + 8 * rnd.NextDouble(), y = 1 + 8 * rnd.NextDouble(); pts.Add(new Point3d(x, y, x / 2)); }
+            var normal = new Vector3d(-0.5, 0, 1); normal.Unitize();
+            var all = pts.Concat(new[] { pts[4] }).ToList();
+            var c = Jobs.Run("DelaunayBW", "P", all);
+            Assert.True(c.Out<Plane>(0).ZAxis.IsParallelTo(normal) != 0);
+            Assert.Equal(pts.Cast<object>(), c.Out(1));
+            var mesh = c.Out<Mesh>(2);
+            // 14 points, 4 on the hull: 2 x 14 - 2 - 4 triangles, covering the tilted square.
+            Assert.Equal(22, mesh.Faces.Count);
+            Assert.Equal(3 * 22, mesh.Vertices.Count);
+            double area = 0;
+            foreach (MeshFace f in mesh.Faces) area += Vector3d.CrossProduct(mesh.Vertices[f.B] - mesh.Vertices[f.A], mesh.Vertices[f.C] - mesh.Vertices[f.A]).Length / 2;
+            Assert.Equal(100 * Math.Sqrt(1.25), area, 4);
+            // No point inside the circumcircle of any triangle (vertices are single precision).
+            foreach (MeshFace f in mesh.Faces)
+            {
+                var circle = new Circle((Point3d)mesh.Vertices[f.A], (Point3d)mesh.Vertices[f.B], (Point3d)mesh.Vertices[f.C]);
+                Assert.All(pts, p => Assert.True(p.DistanceTo(circle.Center) > circle.Radius - 1e-5));
+            }
+        }
+
+        [Fact]
+        public void DelaunayNeedsThreePoints()
+        {
+            var c = Jobs.Run("DelaunayBW", "P", "0,0,0;1,0,0");
+            Assert.Empty(c.Out(2));
+        }
+
+        [Fact]
+        public void CurvatureOfASphere()
+        {
+            var c = Jobs.Run("CurvatureEdge", "Mesh", new object[] { Ball(5, 12) }, "Radius", "1.7");
+            Assert.Empty(c.Warnings());
+            var mean = c.Out(1).Cast<double>().ToList();
+            var gauss = c.Out(2).Cast<double>().ToList();
+            Assert.Equal(Ball(5, 12).Vertices.Count, mean.Count);
+            Assert.All(mean, h => Assert.Equal(0.2, Math.Abs(h), 2));
+            Assert.All(gauss, k => Assert.Equal(0.04, k, 2));
+            Assert.All(c.Out(0).Cast<int>(), n => Assert.True(n >= 6));
+        }
+
+        [Fact]
+        public void CurvatureRadiusIsCappedAtATenthOfTheDiagonal()
+        {
+            var c = Jobs.Run("CurvatureEdge", "Mesh", new object[] { Ball(5, 4) }, "Radius", "3");
+            double cap = Math.Sqrt(300) / 10;
+            Assert.Equal(new[] { "Radius is surely too large and has been set to 1/10 of diagonal length Radius=" + cap + " instead of =3" }, c.Warnings());
+        }
+
+        [Theory]
+        [InlineData(0, "false", 9, 4)] // quads round a face centre
+        [InlineData(1, "false", 9, 8)] // triangles round a face centre
+        [InlineData(2, "false", 8, 6)] // corner triangles and the inner fan
+        [InlineData(0, "true", 9, 4)]
+        public void ValleyOnEdgesWeighsTheMarkedEdges(int method, string negate, int vertices, int faces)
+        {
+            Mesh quad = Grid(1);
+            var marked = new[] { true, false, false, false };
+            var c = Jobs.Run("ColorMeshValleyOnEdges", "Mesh", new object[] { quad }, "UseEdge", marked.Cast<object>().ToList(), "Negate", negate, "Method", method.ToString());
+            Assert.Empty(c.Errors());
+            var mesh = c.Out<Mesh>(0);
+            var w = c.Out(1).Cast<double>().ToList();
+            Assert.Equal(vertices, mesh.Vertices.Count);
+            Assert.Equal(faces, mesh.Faces.Count);
+            // Weight 1 on the ends and the middle of each marked edge; grey colours from the weights.
+            var ends = new List<int>();
+            for (int e = 0; e < 4; e++)
+                if (marked[e] != (negate == "true")) { var ij = quad.TopologyEdges.GetTopologyVertices(e); ends.AddRange(new[] { ij.I, ij.J, 4 + e }); }
+            for (int i = 0; i < w.Count; i++)
+            {
+                Assert.Equal(ends.Contains(i) ? 1.0 : 0.0, w[i]);
+                Assert.Equal(ends.Contains(i) ? 255 : 0, (int)mesh.VertexColors[i].R);
+            }
+        }
+
+        [Fact]
+        public void ValleyOnEdgesNeedsOneValuePerEdge()
+        {
+            var c = Jobs.Run("ColorMeshValleyOnEdges", "Mesh", new object[] { Grid(1) }, "UseEdge", "true;false");
+            Assert.Equal(new[] { "Not the same number of edges and values for edge, there must be 4 values" }, c.Errors());
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ReactionAutomatonAdvancesFacesByTheirNeighbours(bool vonNeumann)
+        {
+            Mesh grid = Grid(4);
+            var c = Jobs.Run("ReactionAutomatonFs", "Mesh", new object[] { grid }, "States", "3", "Th", "1", "Nhd", vonNeumann.ToString(),
+                "N", "4", "nR", "1", "Seed", "7", "C", "true");
+            var records = c.Branches(1).Select(b => b.Select(Convert.ToInt32).ToArray()).ToList();
+            // The start and one record per step after it.
+            Assert.Equal(4, records.Count);
+            for (int r = 1; r < records.Count; r++)
+                for (int f = 0; f < 16; f++)
+                {
+                    var near = new HashSet<int>();
+                    if (vonNeumann) { foreach (int e in grid.TopologyEdges.GetEdgesForFace(f)) near.UnionWith(grid.TopologyEdges.GetConnectedFaces(e)); }
+                    else foreach (int v in grid.Faces.GetTopologicalVertices(f)) near.UnionWith(grid.TopologyVertices.ConnectedFaces(v));
+                    near.Remove(f);
+                    int next = (records[r - 1][f] + 1) % 3;
+                    Assert.Equal(near.Any(n => records[r - 1][n] == next) ? next : records[r - 1][f], records[r][f]);
+                }
+            // Time 0: the starting states, one mesh per state present.
+            var meshes = c.Out(0).Cast<Mesh>().ToList();
+            Assert.Equal(records[0].Distinct().Count(), meshes.Count);
+            Assert.Equal(16, meshes.Sum(m => m.Faces.Count));
+        }
+
+        [Fact]
+        public void ReactionAutomatonWaitsForCalculation()
+        {
+            var c = Jobs.Run("ReactionAutomatonFs", "Mesh", new object[] { Grid(2) });
+            Assert.Empty(c.Out(0));
+            Assert.Empty(c.Out(1));
         }
     }
 }

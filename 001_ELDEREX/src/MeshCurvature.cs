@@ -263,10 +263,10 @@ namespace ELDEREX
 
             double[,] S = new double[2, 2];
             //// Shape Operator matrix S = I^-1 * II
-            S[0, 0] = (Nn * F - M * G) / denom;
-            S[0, 1] = (L * F - M * E) / denom;
-            S[1, 0] = (M * G - Nn * F) / denom;
-            S[1, 1] = (L * G - M * F) / denom;
+            S[0, 0] = (L * G - M * F) / denom;
+            S[0, 1] = (M * G - Nn * F) / denom;
+            S[1, 0] = (M * E - L * F) / denom;
+            S[1, 1] = (Nn * E - M * F) / denom;
 
             double trace = S[0, 0] + S[1, 1];
             double det = S[0, 0] * S[1, 1] - S[0, 1] * S[1, 0];
