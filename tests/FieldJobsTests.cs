@@ -173,6 +173,8 @@ namespace Tests
             Assert.True(a.Max() - a.Min() > 0.1);
             Assert.Equal(a, Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "1", "Target", "2,5"), pts));
             Assert.NotEqual(a, Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "2", "Target", "2,5"), pts));
+            // The Rotation 3d input reaches the generator.
+            Assert.NotEqual(a, Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "1", "Target", "2,5", "R", "0"), pts));
         }
 
         [Fact]

@@ -401,9 +401,7 @@ namespace Nautilus.FieldScalar
             // The warp amplitude is fixed at 1 and is not exposed as an input.
             double domainWarpAmp = 1;
             noise.SetDomainWarpAmp((float)domainWarpAmp);
-            // This local is always 0, so the Rotation 3d input read earlier never reaches the
-            // generator.
-            int rotationType3d = 0;
+            int rotationType3d = rotation3d;
             switch (rotationType3d)
             {
                 case 0:
