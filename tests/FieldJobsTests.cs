@@ -34,6 +34,9 @@ namespace Tests
         {
             var c = Jobs.Run("Scalar Field From Equation", "Eq", "x*y+z");
             Assert.Equal(new[] { 5.0, 0.0, 6.0 }, Evaluate(c, P(1, 2, 3), P(0), P(2, 2, 2)));
+            // Many points at once: the evaluation runs in parallel and keeps the order.
+            var many = Enumerable.Range(0, 2000).Select(i => P(i, 0.5, i % 7)).ToArray();
+            Assert.Equal(many.Select(p => p.X * p.Y + p.Z), Evaluate(c, many));
             // The registered default equation sin(x)+sin(y)+sin(z).
             Near(1.0, Evaluate(Jobs.Run("SFFromEquation"), P(Math.PI / 2))[0]);
         }

@@ -245,7 +245,9 @@ namespace Tests
         [Fact]
         public void ReactionAutomatonWaitsForCalculation()
         {
-            var c = Jobs.Run("ReactionAutomatonFs", "Mesh", new object[] { Grid(2) });
+            var c = Jobs.Run("ReactionAutomatonFs", "Mesh", new object[] { Grid(2) }, "N", "500", "nR", "4");
+            // More than 100 iterations per record is warned of.
+            Assert.Equal(new[] { "Number of records will be more than " }, c.Warnings());
             Assert.Empty(c.Out(0));
             Assert.Empty(c.Out(1));
         }
