@@ -108,8 +108,8 @@ namespace ELDEREX
             ExtractColorBuffers();
         }
         /// <summary>
-        /// Both buffers use the processed image's size. If an effect changes the image size,
-        /// reading the raw image with these bounds would go past its edges or miss pixels.
+        /// Both buffers use the processed image's size. If an effect changes the image size, the
+        /// raw image is read at the pixel under each processed pixel centre.
         /// </summary>
         private void ExtractColorBuffers()
         {
@@ -124,10 +124,10 @@ namespace ELDEREX
             {
                 for (int y = 0; y < h; y++)
                 {
-                    var pixelRow = accessor.GetRowSpan(y);
+                    var pixelRow = accessor.GetRowSpan((2 * y + 1) * accessor.Height / (2 * h));
                     for (int x = 0; x < w; x++)
                     {
-                        var p = pixelRow[x];
+                        var p = pixelRow[(2 * x + 1) * accessor.Width / (2 * w)];
                         RawImageColors[x, y] = Color.FromArgb(p.A, p.R, p.G, p.B);
                     }
                 }

@@ -1,0 +1,169 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using ELDEREX;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Tests
+{
+    public class ImageColorsTests
+    {
+        // A 4x2 picture: top row red, green, blue, white; bottom row black, grey 100, (200,50,25), (10,20,30).
+        static readonly Color[,] Px =
+        {
+            { Color.FromArgb(255, 0, 0), Color.FromArgb(0, 255, 0), Color.FromArgb(0, 0, 255), Color.FromArgb(255, 255, 255) },
+            { Color.FromArgb(0, 0, 0), Color.FromArgb(100, 100, 100), Color.FromArgb(200, 50, 25), Color.FromArgb(10, 20, 30) },
+        };
+
+        static string Picture(string name = "imagecolors.png", Func<int, int, Color> pixel = null)
+        {
+            string path = Path.Combine(Path.GetTempPath(), name);
+            using (var b = new Bitmap(4, 2))
+            {
+                for (int y = 0; y < 2; y++) for (int x = 0; x < 4; x++) b.SetPixel(x, y, pixel == null ? Px[y, x] : pixel(x, y));
+                b.Save(path, name.EndsWith(".png") ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            return path;
+        }
+
+        static Color Rgb(Color c) => Color.FromArgb(c.R, c.G, c.B);
+
+        static PlaneImageSampler Sampler(params object[] ops) => Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "8", "TrImg", ops).Out<PlaneImageSampler>(1);
+
+        [Fact]
+        public void ImageToMeshPutsOneVertexPerPixelCornerWithThePixelColour()
+        {
+            var c = Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "8");
+            Assert.Empty(c.Errors());
+            Mesh m = c.Out<Mesh>(0);
+            // 5 x 3 corners over an 8 x 4 rectangle (height from the 2:1 picture), one quad per pixel.
+            Assert.Equal(15, m.Vertices.Count);
+            Assert.Equal(8, m.Faces.Count);
+            Assert.Equal(new Point3d(0, 4, 0), (Point3d)m.Vertices[0]);
+            Assert.Equal(new Point3d(8, 0, 0), (Point3d)m.Vertices[14]);
+            Assert.Equal(Px[0, 0], Rgb(m.VertexColors[0]));
+            Assert.Equal(Px[1, 2], Rgb(m.VertexColors[5 + 2]));
+            Assert.Equal(Px[1, 3], Rgb(m.VertexColors[14]));
+            Assert.Equal(8, c.Out<PlaneImageSampler>(1).Width);
+        }
+
+        [Fact]
+        public void ImageToMeshPixelModeGivesEachPixelItsOwnQuad()
+        {
+            // A red JPEG this time: the loader reads it as well; its colours are only near the pixels.
+            var c = Jobs.Run("Image to Mesh", "Path", Picture("imagecolors.jpg", (x, y) => Color.Red), "Width", "0", "Height", "2", "Mode", "1");
+            Mesh m = c.Out<Mesh>(0);
+            Assert.Equal(32, m.Vertices.Count);
+            Assert.Equal(8, m.Faces.Count);
+            // Pixel (0,0) is the top-left 1 x 1 square of the 4 x 2 rectangle.
+            Assert.Equal(new Point3d(0, 1, 0), (Point3d)m.Vertices[0]);
+            Assert.Equal(new Point3d(1, 2, 0), (Point3d)m.Vertices[2]);
+            Assert.True(m.VertexColors[0].R > 200 && m.VertexColors[0].G < 60);
+        }
+
+        [Fact]
+        public void ImageToMeshReportsWhatItCannotUse()
+        {
+            Assert.Equal(new[] { "File does not exist." }, Jobs.Run("Image to Mesh", "Path", "/nonexistent/picture.png").Errors());
+            var c = Jobs.Run("Image to Mesh", "Path", Picture(), "TrImg", "not an operation", "Displace", "nor options");
+            Assert.Equal(2, c.Warnings().Count);
+            Assert.Equal(15, c.Out<Mesh>(0).Vertices.Count);
+            Assert.Equal(new[] { "At least one dimension (targetWidth or targetHeight) must be greater than zero." }, Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "0").Errors());
+        }
+
+        // Each operation component's output, given to Image to Mesh, changes the pixels as the operation says.
+        [Theory]
+        [InlineData("Brightness", "F", "0.5", 2, 1, 100, 25, 13)]   // each channel halved (rounded)
+        [InlineData("Contrast", "Factor", "2", 1, 1, 73, 73, 73)]   // 2 (v - 0.5) + 0.5: 100 -> 72.5
+        [InlineData("Grayscale", "Amount", "1", 2, 1, 80, 80, 80)]  // Rec. 709 luma of (200,50,25)
+        [InlineData("InvertImg", "Inv", "true", 2, 1, 55, 205, 230)]
+        [InlineData("InvertImg", "Inv", "false", 2, 1, 200, 50, 25)]
+        [InlineData("SaturImg", "F", "0", 0, 0, 54, 54, 54)]         // no saturation: red to its luma
+        public void OperationComponentsChangeThePixels(string component, string input, string value, int x, int y, int r, int g, int b)
+        {
+            PlaneImageSampler s = Sampler(Jobs.Run(component, input, value).Out(0)[0]);
+            Assert.Equal(Color.FromArgb(r, g, b), Rgb(s.ProcessedImageColors[x, y]));
+            Assert.Equal(Px[y, x], Rgb(s.RawImageColors[x, y]));
+        }
+
+        [Fact]
+        public void QuantizeLeavesAtMostTheGivenNumberOfColours()
+        {
+            PlaneImageSampler s = Sampler(Jobs.Run("Quantize", "Colors", "2").Out(0)[0]);
+            Assert.Equal(2, s.ProcessedImageColors.Cast<Color>().Distinct().Count());
+            // Out of range counts are clamped to 1..256 before the operation is made.
+            PlaneImageSampler one = Sampler(Jobs.Run("Quantize", "Colors", "0").Out(0)[0]);
+            Assert.Single(one.ProcessedImageColors.Cast<Color>().Distinct());
+        }
+
+        [Theory]
+        [InlineData("2", "0", 2, 1)]  // width given: height from the 2:1 ratio
+        [InlineData("0", "4", 8, 4)]
+        [InlineData("3", "3", 3, 3)]  // both given: stretched
+        [InlineData("0", "0", 4, 2)]  // neither: unchanged
+        public void ResizeSetsThePixelSize(string width, string height, int w, int h)
+        {
+            var c = Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "8", "TrImg", new[] { Jobs.Run("Resize", "Width", width, "Height", height).Out(0)[0] });
+            PlaneImageSampler s = c.Out<PlaneImageSampler>(1);
+            Assert.Equal(w, s.ImageWidthPx);
+            Assert.Equal(h, s.ImageHeightPx);
+            Assert.Equal((w + 1) * (h + 1), c.Out<Mesh>(0).Vertices.Count);
+            // The raw colours are read at the same spot of the unresized picture.
+            Assert.Equal(Px[1, 3], Rgb(s.RawImageColors[w - 1, h - 1]));
+        }
+
+        // Vertex 0 samples the red pixel (Rec. 601 luma 0.299), vertex 4 the white one.
+        [Theory]
+        [InlineData("1", "false", -2.01, 5.0, 0)]
+        [InlineData("1", "true", 2.01, -5.0, 0)]
+        [InlineData("2", "false", 5.0, 5.0, 0)]   // alpha: the picture is opaque
+        [InlineData("0", "false", 0.0, 0.0, 0)]
+        [InlineData("7", "false", -2.01, 5.0, 1)] // unknown source: brightness, with a warning
+        public void DisplacementOptionsRaiseTheMeshByTheSource(string source, string invert, double z0, double z4, int warnings)
+        {
+            var d = Jobs.Run("Construct Displacement Options", "Src", source, "Scale", "10", "Offset", "0.5", "Inv", invert);
+            Assert.Equal(warnings, d.Warnings().Count);
+            Mesh m = Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "8", "Displace", d.Out(0)[0]).Out<Mesh>(0);
+            Assert.Equal(z0, m.Vertices[0].Z, 6);
+            Assert.Equal(z4, m.Vertices[4].Z, 6);
+        }
+
+        [Fact]
+        public void MeshRemoveColorKeepsTheMeshWithoutColours()
+        {
+            Mesh coloured = Jobs.Run("Image to Mesh", "Path", Picture(), "Width", "8").Out<Mesh>(0);
+            Mesh m = Jobs.Run("Mesh Remove Color", "M", coloured).Out<Mesh>(0);
+            Assert.Equal(0, m.VertexColors.Count);
+            Assert.Equal(15, m.Vertices.Count);
+            Assert.Equal(8, m.Faces.Count);
+        }
+
+        [Fact]
+        public void ZebraBandsRepeatTheColoursInBlocks()
+        {
+            var c = Jobs.Run("ZebraTex", "B", "2", "Res", "10");
+            // 10 / (2 colours x 2 bands) = blocks of 2, so 8 colours: black black white white, twice.
+            var expected = new[] { 0, 0, 255, 255, 0, 0, 255, 255 };
+            Assert.Equal(expected, c.Out(0).Cast<Color>().Select(x => (int)x.R));
+            var bmp = c.Out<Bitmap>(1);
+            Assert.Equal(new Size(8, 50), bmp.Size);
+            Assert.Equal(expected, Enumerable.Range(0, 8).Select(x => (int)bmp.GetPixel(x, 49).R));
+        }
+
+        [Fact]
+        public void ZebraCheckerShiftsEachRowOfBlocks()
+        {
+            var c = Jobs.Run("ZebraTex", "C", "red;blue;lime", "B", "1", "Res", "6", "Band", "false");
+            // Blocks of 2 over a 6 x 6 square; row block 1 starts one colour later than row block 0.
+            Assert.Equal(36, c.Out(0).Count);
+            var bmp = c.Out<Bitmap>(1);
+            Assert.Equal(new Size(6, 6), bmp.Size);
+            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(2, 0).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(0, 2).ToArgb());
+            Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(5, 1).ToArgb());
+        }
+    }
+}
