@@ -165,5 +165,74 @@ namespace Tests
             Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(0, 2).ToArgb());
             Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(5, 1).ToArgb());
         }
+
+        // Slats seen from (4,-100,1) through a picture standing at y = 100 (x 0..8, z 0..4), left half black, right half white:
+        // the slat at x 2.5 looks onto black (x 1), the one at x 5 onto white (x 6).
+        static object BlackWhiteSampler()
+        {
+            string path = Picture("blackwhite.png", (x, y) => x < 2 ? Color.Black : Color.White);
+            return Jobs.Run("Image to Mesh", "Path", path, "Plane", "0,100,0,1,0,0,0,0,1", "Width", "8").Out(1)[0];
+        }
+
+        [Fact]
+        public void AnamorphicSlat2OffsetsDarkSamplesByTheFullThickness()
+        {
+            var c = Jobs.Run("AnamorphicSlat2Component", "ImgSampler", BlackWhiteSampler(), "VP", "4,-100,1", "Pts", "2.5,0,1;5,0,1;2.5,0,-1", "H", "1", "N", "3");
+            Assert.Empty(c.Errors());
+            // Black: offset 5 (Thick); white: the minimum 1; always along -X (image normal x Z). The slat below the picture sees nothing and is left out.
+            Assert.Equal(new[] { 0.0, 0, 0, 1, 1, 1 }, c.Out(2).Cast<double>().Select(x => Math.Round(x, 9)));
+            var pts = c.Branches(1);
+            Assert.Equal(2, pts.Count);
+            Assert.Equal(new Point3d(-2.5, 0, 1.5), (Point3d)pts[0][1]);
+            Assert.Equal(new Point3d(4, 0, 2), (Point3d)pts[1][2]);
+            Assert.Equal(2, c.Out(0).Count);
+            Assert.Equal(new Point3d(4, 0, 1), c.Out<Curve>(0).PointAtStart + new Vector3d(6.5, 0, 0));
+            Assert.Equal(-Vector3d.XAxis, ((Plane)c.Out(3)[1]).ZAxis);
+        }
+
+        [Fact]
+        public void AnamorphicSlatWidensDarkSlatsToTheirAngularGap()
+        {
+            var c = Jobs.Run("AnamorphicSlatComponent", "ImgSampler", BlackWhiteSampler(), "VP", "4,-100,1", "Pts", "5,0,1;2.5,0,1", "H", "1", "N", "3", "Max Angle (deg)", "0");
+            Assert.Empty(c.Errors());
+            // Sorted left to right as seen from the view point: x 2.5 (black) first.
+            Assert.Equal(new[] { 0.0, 0, 0, 1, 1, 1 }, c.Out(3).Cast<double>().Select(x => Math.Round(x, 9)));
+            Assert.Equal(new Point3d(2.5, 0, 1.5), (Point3d)c.Branches(2)[0][1]);
+            // Black: the arc between the two slats at 100.01 from the view point; white: the minimum thickness 1.
+            double gap = Math.Atan(1.5 / 100) + Math.Atan(1 / 100.0);
+            var left = c.Out(0).Cast<Curve>().ToList();
+            var right = c.Out(1).Cast<Curve>().ToList();
+            Assert.Equal(Math.Sqrt(1.5 * 1.5 + 100 * 100) * gap, left[0].PointAtEnd.DistanceTo(right[0].PointAtEnd), 9);
+            Assert.Equal(1.0, left[1].PointAtStart.DistanceTo(right[1].PointAtStart), 9);
+            Assert.Equal(2, c.Out(4).Count);
+        }
+
+        [Fact]
+        public void AnamorphicSlatTurnsSlatsWithinTheMaxAngleAndKeepsTheirSeenWidth()
+        {
+            object sampler = BlackWhiteSampler();
+            var c = Jobs.Run("AnamorphicSlatComponent", "ImgSampler", sampler, "VP", "4,-100,1", "Pts", "5,0,1;2.5,0,1", "H", "1", "N", "2", "Max Angle (deg)", "30", "Random Seed", "3");
+            var again = Jobs.Run("AnamorphicSlatComponent", "ImgSampler", sampler, "VP", "4,-100,1", "Pts", "5,0,1;2.5,0,1", "H", "1", "N", "2", "Max Angle (deg)", "30", "Random Seed", "3");
+            Plane p = (Plane)c.Out(4)[0];
+            Assert.Equal(p.XAxis, ((Plane)again.Out(4)[0]).XAxis);
+            // The lateral is the horizontal tangent to the view (about +X here) turned by at most 30 degrees.
+            Vector3d tangent = Vector3d.CrossProduct(new Vector3d(-1.5, 100, 0) / Math.Sqrt(1.5 * 1.5 + 100 * 100), Vector3d.ZAxis);
+            double turn = Vector3d.VectorAngle(tangent, p.XAxis);
+            Assert.True(turn > 1e-6 && turn <= Math.PI / 6 + 1e-9);
+            // Turned slats are widened so that their width across the view still covers the gap.
+            double gap = Math.Sqrt(1.5 * 1.5 + 100 * 100) * (Math.Atan(1.5 / 100) + Math.Atan(1 / 100.0));
+            Vector3d width = c.Out<Curve>(1).PointAtStart - c.Out<Curve>(0).PointAtStart;
+            Assert.Equal(gap, Math.Abs(width * tangent), 9);
+        }
+
+        [Theory]
+        [InlineData("AnamorphicSlatComponent")]
+        [InlineData("AnamorphicSlat2Component")]
+        public void AnamorphicSlatsNeedAnImageSampler(string component)
+        {
+            var c = Jobs.Run(component, "ImgSampler", "a picture.png", "VP", "4,-100,1", "Pts", "5,0,1");
+            Assert.Equal(new[] { "Invalid PlaneImageSampler instance." }, c.Errors());
+            Assert.Empty(c.Out(0));
+        }
     }
 }
