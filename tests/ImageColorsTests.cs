@@ -234,5 +234,135 @@ namespace Tests
             Assert.Equal(new[] { "Invalid PlaneImageSampler instance." }, c.Errors());
             Assert.Empty(c.Out(0));
         }
+
+        [Fact]
+        public void ColoursToSquareImageWritesThemRowByRow()
+        {
+            string path = (string)Jobs.Run("ColImg", "C", "red;lime;blue;white").Out(0)[0];
+            using (var bmp = new Bitmap(path))
+            {
+                Assert.Equal(new Size(2, 2), bmp.Size);
+                Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(1, 0).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(0, 1).ToArgb());
+            }
+            // A count that is not a square gives no picture.
+            Assert.Empty(Jobs.Run("ColImg", "C", "red;lime;blue").Out(0));
+        }
+
+        [Fact]
+        public void MeshColoursToSquareImageTakesTheVertexColoursInOrder()
+        {
+            var m = new Mesh();
+            foreach (var (x, y, col) in new[] { (0, 0, Color.Red), (1, 0, Color.Lime), (0, 1, Color.Blue), (1, 1, Color.Yellow) })
+            {
+                m.Vertices.Add(x, y, 0);
+                m.VertexColors.Add(col);
+            }
+            m.Faces.AddFace(0, 1, 3, 2);
+            using (var bmp = new Bitmap((string)Jobs.Run("SqMeshImg", "mC", m).Out(0)[0]))
+            {
+                Assert.Equal(new Size(2, 2), bmp.Size);
+                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.Yellow.ToArgb(), bmp.GetPixel(1, 1).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void PointsToSquareImageMapsMinusOneToOneOnZeroTo255()
+        {
+            string path = (string)Jobs.Run("PtImg", "P", "1,-1,-1;-1,1,-1;-1,-1,1;0,0,0").Out(0)[0];
+            using (var bmp = new Bitmap(path))
+            {
+                Assert.Equal(new Size(2, 2), bmp.Size);
+                Assert.Equal(Color.FromArgb(255, 0, 0), bmp.GetPixel(0, 0));
+                Assert.Equal(Color.FromArgb(0, 255, 0), bmp.GetPixel(1, 0));
+                Assert.Equal(Color.FromArgb(0, 0, 255), bmp.GetPixel(0, 1));
+                Assert.Equal(Color.FromArgb(128, 128, 128), bmp.GetPixel(1, 1));
+            }
+        }
+
+        [Theory]
+        [InlineData("2", "2", new[] { 2, 2 })]
+        [InlineData("3", "5", new[] { 3, 1 })]  // the last tile of a row is narrower
+        [InlineData("0", "1", new[] { 2, 2 })] // sizes below 2 are raised to 2
+        public void TilesImageCutsThePictureRowByRow(string w, string h, int[] widths)
+        {
+            var tiles = Jobs.Run("TilesImg", "I", Picture(), "W", w, "H", h).Out(0).Cast<Bitmap>().ToList();
+            Assert.Equal(widths, tiles.Select(t => t.Width));
+            Assert.Equal(Px[0, 1], Rgb(tiles[0].GetPixel(1, 0)));
+            Assert.Equal(Px[1, widths[0]], Rgb(tiles[1].GetPixel(0, 1)));
+        }
+
+        [Fact]
+        public void ImageInputsReportAMissingFile()
+        {
+            foreach (string component in new[] { "TilesImg", "Pict2Ascii", "ImageSkeleton" })
+                Assert.Equal(new[] { "Image file not found: /nonexistent.png" }, Jobs.Run(component, 0, "/nonexistent.png").Errors());
+        }
+
+        [Fact]
+        public void Pict2AsciiGivesOneCharacterPerPixelDarkestDensest()
+        {
+            var c = Jobs.Run("Pict2Ascii", "Image", Picture(), "P", "4");
+            // Brightness (max + min) / 2 on the 70-character ramp: red 0.5 'n', white ' ', black '$', grey 100 'U', ...
+            Assert.Equal("nnn " + Environment.NewLine + "$Uz&" + Environment.NewLine, c.Out(0)[0]);
+            Assert.Equal(new Point3d(0, 1, 0), (Point3d)c.Out(1)[0]);
+            Assert.Equal(new Point3d(3, 0, 0), (Point3d)c.Out(1)[7]);
+            Assert.Equal("$", c.Out(2)[4]);
+            // The 10-character ramp; ratio 0.5 squeezes the two rows into one.
+            var ten = Jobs.Run("Pict2Ascii", "Image", Picture("blackwhite.png", (x, y) => x < 2 ? Color.Black : Color.White), "S", "false", "P", "4", "R", "0.5");
+            Assert.Equal("@@  " + Environment.NewLine, ten.Out(0)[0]);
+        }
+
+        static string Bar(string name, int w, int h)
+        {
+            string path = Path.Combine(Path.GetTempPath(), name);
+            using (var b = new Bitmap(w, h))
+            {
+                for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.SetPixel(x, y, x >= w / 6 && x < w - w / 6 && y >= 3 && y < h - 3 ? Color.Black : Color.White);
+                b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void ImageSkeletonFindsTheMidlineOfABar()
+        {
+            // A black bar, x 5..24 and y 3..7, on white: its skeleton runs along y 5, with short branches to the corners.
+            var c = Jobs.Run("ImageSkeleton", "I", Bar("bar.png", 30, 11));
+            Assert.Equal(1.0, c.Out(3)[0]);
+            var points = c.Out(2).Cast<Point3d>().ToList();
+            Assert.All(Enumerable.Range(7, 16), x => Assert.Contains(new Point3d(x, 5, 0), points));
+            Assert.All(points, p => Assert.InRange(p.Y, 3, 7));
+            Assert.Contains(new Line(new Point3d(10, 5, 0), new Point3d(11, 5, 0)), c.Out(1).Cast<Line>());
+            var img = c.Out<Bitmap>(0);
+            Assert.Equal(new Size(30, 11), img.Size);
+            // The points and lines count y up from the picture's bottom edge (y = height - row); the picture marks the same pixels in black.
+            Assert.Equal(points.Count, Enumerable.Range(0, 30 * 11).Count(i => img.GetPixel(i % 30, i / 30).R == 0));
+            Assert.All(points, p => Assert.Equal(0, img.GetPixel((int)p.X, 11 - (int)p.Y).R));
+            // Wider pictures are shrunk to the maximum width (at least 50 pixels).
+            var wide = Jobs.Run("ImageSkeleton", "I", Bar("widebar.png", 100, 11), "W", "10");
+            Assert.Equal(0.5, (double)wide.Out(3)[0], 6);
+            Assert.Equal(new Size(50, 5), wide.Out<Bitmap>(0).Size);
+        }
+
+        [Fact]
+        public void ImagesToPdfLaysTheImagesOutOnPages()
+        {
+            string pdf = Path.Combine(Path.GetTempPath(), "imagecolors.pdf");
+            File.Delete(pdf);
+            string png = Picture();
+            // Calc off: nothing written.
+            Assert.Empty(Jobs.Run("ImgsToPdf", "I", png + ";" + png, "C", "one;two", "F", pdf).Out(0));
+            Assert.False(File.Exists(pdf));
+            var c = Jobs.Run("ImgsToPdf", "I", png + ";" + Picture("imagecolors.jpg") + ";" + png, "C", "one;two", "F", pdf, "nC", "1", "nR", "2", "Calc", "true");
+            Assert.Equal(true, c.Out(0)[0]);
+            string text = File.ReadAllText(pdf);
+            // Two images per page: 2 pages, 3 pictures.
+            Assert.StartsWith("%PDF", text);
+            Assert.Contains("/Count 2", text);
+            Assert.Equal(3, text.Split(new[] { "/Subtype /Image" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(new[] { "No valid images could be processed." }, Jobs.Run("ImgsToPdf", "I", "/nonexistent.png", "C", "one", "F", pdf, "Calc", "true").Warnings());
+        }
     }
 }
