@@ -364,5 +364,121 @@ namespace Tests
             Assert.Equal(3, text.Split(new[] { "/Subtype /Image" }, StringSplitOptions.None).Length - 1);
             Assert.Equal(new[] { "No valid images could be processed." }, Jobs.Run("ImgsToPdf", "I", "/nonexistent.png", "C", "one", "F", pdf, "Calc", "true").Warnings());
         }
+
+        static Mesh Box(double x0, double y0, double z0, double x1, double y1, double z1) => Mesh.CreateFromBox(new Box(new BoundingBox(x0, y0, z0, x1, y1, z1)), 1, 1, 1);
+
+        [Theory]
+        [InlineData("true", 4.5, 6.0)]     // widened to the 3:4 pixel ratio around the whole box
+        [InlineData("false", 4.0, 16 / 3.0)] // cropped to it
+        public void ScreenFromObjectsStandsScreensBeforeAndBehindTheObjects(string all, double width, double height)
+        {
+            var c = Jobs.Run("Screen", "Objects", new[] { Box(-1, -2, -3, 1, 2, 3) }, "V", "1,0,0", "Pixels Width", "3", "Pixels Height", "4", "All", all);
+            Mesh front = c.Out<Mesh>(0), back = c.Out<Mesh>(1);
+            Assert.Equal(12, front.Vertices.Count);
+            Assert.Equal(6, front.Faces.Count);
+            // Looking along +X at a box 2 deep: the front screen just before x = -1, the back one just after x = 1.
+            BoundingBox f = front.GetBoundingBox(true), b = back.GetBoundingBox(true);
+            Assert.Equal(-2 / 1.999, f.Min.X, 9);
+            Assert.Equal(2 / 1.999, b.Max.X, 9);
+            Assert.Equal(width, f.Max.Y - f.Min.Y, 9);
+            Assert.Equal(height, f.Max.Z - f.Min.Z, 9);
+        }
+
+        // Two boxes in one mesh, crossed along +X by the rays: x -1..1 (y -2..2) and x 2..5 (y 0..2).
+        static Mesh TwoBoxes()
+        {
+            Mesh m = Box(-1, -2, -3, 1, 2, 3);
+            m.Append(Box(2, 0, -3, 5, 2, 3));
+            return m;
+        }
+
+        // A screen at x = -10 facing +X, vertices (y, z) = (-1,-1), (1,-1), (-1,1), (1,1).
+        static Mesh Screen() => Mesh.CreateFromPlane(new Plane(new Point3d(-10, 0, 0), Vector3d.YAxis, Vector3d.ZAxis), new Interval(-1, 1), new Interval(-1, 1), 1, 1);
+
+        // Without a licence every third thickness (index 0, 3, ...) is given as 0, with the error the component writes.
+        [Theory]
+        [InlineData("0", 5.0)] // inside parts only
+        [InlineData("1", 5.0)] // entry to exit pairs
+        [InlineData("2", 6.0)] // first to last hit
+        [InlineData("3", 4.0)] // 4 hits x thickness 1
+        [InlineData("4", 4.0)] // 4 hits square to the ray x thickness 1
+        public void XrayMeasuresTheThicknessAlongTheView(string measure, double through)
+        {
+            var c = Jobs.Run("X-Ray", "Objects", new[] { TwoBoxes() }, "Mscr", Screen(), "M", measure);
+            Assert.Equal(new[] { "Licence < 1 => Component will output partial results" }, c.Errors());
+            Assert.Equal(new[] { 0, through, 2, 0 }, c.Out(1).Cast<double>().Select(x => Math.Round(x, 9)));
+            // The screen is coloured from black (thinnest) to white (thickest), before the licence thinning.
+            var colours = c.Out<Mesh>(0).VertexColors;
+            Assert.Equal(Color.Black.ToArgb(), colours[0].ToArgb());
+            Assert.Equal(Color.White.ToArgb(), colours[3].ToArgb());
+        }
+
+        [Fact]
+        public void XrayAddsTheObjectsAndFollowsTheGivenView()
+        {
+            // The screen tilted 45 degrees about Y (its normal (1,0,-1)), looked through along +X as given: 2 through the first box, plus 3 through the second at y = 1.
+            Mesh tilted = Mesh.CreateFromPlane(new Plane(new Point3d(-10, 0, 0), Vector3d.YAxis, new Vector3d(1, 0, 1)), new Interval(-1, 1), new Interval(-1, 1), 1, 1);
+            var c = Jobs.Run("X-Ray", "Objects", new[] { Box(-1, -2, -3, 1, 2, 3), Box(2, 0, -3, 5, 2, 3) }, "Mscr", tilted, "V", "1,0,0");
+            Assert.Equal(new[] { 0, 5.0, 2, 0 }, c.Out(1).Cast<double>().Select(x => Math.Round(x, 9)));
+        }
+
+        [Fact]
+        public void XrayAroundCastsAlongEachScreenVertexNormal()
+        {
+            // Three vertices around the cube -1..1, looking at its centre from +X, from the XY diagonal and from +Z.
+            var screen = new Mesh();
+            screen.Vertices.Add(10, 0, 0);
+            screen.Vertices.Add(10, 10, 0);
+            screen.Vertices.Add(0, 0, 10);
+            screen.Faces.AddFace(0, 1, 2);
+            screen.Normals.Add(-1, 0, 0);
+            screen.Normals.Add(new Vector3f(-1, -1, 0) / (float)Math.Sqrt(2));
+            screen.Normals.Add(0, 0, -1);
+            // The cube without face normals, as read from a .3dm file.
+            Mesh cube = Box(-1, -1, -1, 1, 1, 1);
+            cube.FaceNormals.Clear();
+            var c = Jobs.Run("X-RayAround", "Objects", new[] { cube }, "Mscr", screen);
+            Assert.Equal(new[] { 0, Math.Round(2 * Math.Sqrt(2), 6), 2 }, c.Out(1).Cast<double>().Select(x => Math.Round(x, 6)));
+        }
+
+        static Mesh UVPlane() => Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10), 2, 2);
+
+        [Theory]
+        [InlineData("UVfromMeshToMeshComponentObsolete")]
+        [InlineData("UVfromMeshToMeshesComponent")]
+        public void UVFromMeshToMeshSamplesTheNearestFace(string component)
+        {
+            // The source spans 0..10 with UV 0..1; the target lies 0.1 above it over x 2.5..7.5, y 0..5.
+            Mesh to = Mesh.CreateFromPlane(new Plane(new Point3d(0, 0, 0.1), Vector3d.ZAxis), new Interval(2.5, 7.5), new Interval(0, 5), 2, 1);
+            var c = Jobs.Run(component, "MfromUV", UVPlane(), "Mto", to);
+            Mesh m = c.Out<Mesh>(0);
+            Assert.Single(c.Out(0));
+            Assert.Equal(6, m.TextureCoordinates.Count);
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.Equal(to.Vertices[i].X / 10, m.TextureCoordinates[i].X, 5);
+                Assert.Equal(to.Vertices[i].Y / 10, m.TextureCoordinates[i].Y, 5);
+            }
+        }
+
+        [Fact]
+        public void UVFromMeshToMeshesGivesFarFacesTheDefaultUV()
+        {
+            Mesh far = Mesh.CreateFromPlane(new Plane(new Point3d(0, 0, 5), Vector3d.ZAxis), new Interval(2.5, 7.5), new Interval(0, 5), 2, 1);
+            var meshes = Jobs.Run("UVfromMeshToMeshesComponent", "MfromUV", UVPlane(), "Mto", far, "UV", "0.3,0.4,0").Out(0).Cast<Mesh>().ToList();
+            // No face within the limit 1: the source's section stays empty, the far faces come last with UV (0.3, 0.4).
+            Assert.Equal(new[] { 0, 6 }, meshes.Select(m => m.Vertices.Count));
+            Assert.All(meshes[1].TextureCoordinates, t => Assert.Equal(new Point2f(0.3f, 0.4f), t));
+        }
+
+        [Theory]
+        [InlineData("UVfromMeshToMeshComponentObsolete")]
+        [InlineData("UVfromMeshToMeshesComponent")]
+        public void UVFromMeshNeedsTextureCoordinates(string component)
+        {
+            Mesh bare = Box(0, 0, 0, 1, 1, 1);
+            bare.TextureCoordinates.Clear();
+            Assert.Equal(new[] { "Mesh has no textures coordinates" }, Jobs.Run(component, "MfromUV", bare, "Mto", UVPlane()).Errors());
+        }
     }
 }

@@ -176,6 +176,8 @@ namespace Nautilus
             {
                 Mesh currentMesh = meshes[i_mesh];
                 bool meshIsClosed = currentMesh.IsClosed;
+                if (currentMesh.FaceNormals.Count < currentMesh.Faces.Count)
+                    currentMesh.FaceNormals.ComputeFaceNormals();
                 // True-solid measuring needs a closed mesh, so an open mesh switches to the
                 // surfacic method; method is not reset, so every later mesh uses method 4 too.
                 if (method == 0 && !meshIsClosed)
