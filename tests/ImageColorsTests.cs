@@ -186,7 +186,7 @@ namespace Tests
             Assert.Equal(new Point3d(-2.5, 0, 1.5), (Point3d)pts[0][1]);
             Assert.Equal(new Point3d(4, 0, 2), (Point3d)pts[1][2]);
             Assert.Equal(2, c.Out(0).Count);
-            Assert.Equal(new Point3d(4, 0, 1), c.Out<Curve>(0).PointAtStart + new Vector3d(6.5, 0, 0));
+            Assert.Equal(new Point3d(-2.5, 0, 1), c.Out<Curve>(0).PointAtStart);
             Assert.Equal(-Vector3d.XAxis, ((Plane)c.Out(3)[1]).ZAxis);
         }
 
