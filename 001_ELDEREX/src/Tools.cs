@@ -306,7 +306,7 @@ namespace ELDEREX
             lock (randomForNames) return new string(Enumerable.Range(0, n).Select(i => chars[randomForNames.Next(chars.Length)]).ToArray());
         }
 
-        public static string NautilusComponentFilename(GH_Component component, int n) => component.Name.Replace(" ", "") + "_" + RandomString(n);
+        public static string NautilusComponentFilename(GH_Component component, int n) => component.Name.Replace(" ", "") + "_" + component.InstanceGuid.ToString("N").Substring(0, n);
         #endregion
     }
 }
