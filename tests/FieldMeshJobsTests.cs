@@ -55,6 +55,8 @@ namespace Tests
             var pts = c.Out(1).Cast<Point3d>().ToList();
             Assert.Equal(49, d.Count);
             for (int i = 0; i < d.Count; i++) Assert.Equal(pts[i].DistanceTo(source), d[i], 6);
+            // The edges of the triangulated grid: 2 x 6 x 7 sides and 36 diagonals.
+            Assert.Equal(120, c.Out(2).Count);
         }
 
         [Fact]
