@@ -38,6 +38,7 @@ namespace Example
         public static GH_Component Create(string nameOrNickname, Assembly plugin = null)
         {
             plugin = plugin ?? LoadPlugin();
+            Rhino.UI.EtoPlatform.Start();
             lock (Named)
                 if (Named.Count == 0)
                     foreach (Type t in ComponentTypes(plugin))
@@ -151,6 +152,8 @@ namespace Example
                 case Line l: return "Line(" + Describe(l.From) + " -> " + Describe(l.To) + ")";
                 case Circle ci: return "Circle(C " + Describe(ci.Center) + ", R " + Describe(ci.Radius) + ")";
                 case Interval iv: return "Interval(" + Describe(iv.T0) + ", " + Describe(iv.T1) + ")";
+                case Box bx: return "Box(C " + Describe(bx.Center) + ", size " + Fmt(bx.X.Length, bx.Y.Length, bx.Z.Length) + ")";
+                case Rhino.Render.RenderMaterial rm: return "Material(diffuse " + Describe(rm.SimulatedMaterial.DiffuseColor) + ", reflectivity " + Describe(rm.SimulatedMaterial.Reflectivity) + ")";
                 case Mesh m: return "Mesh(" + m.Vertices.Count + " vertices, " + m.Faces.Count + " faces)";
                 case Curve cv:
                     BoundingBox cb = cv.GetBoundingBox(true);
@@ -188,10 +191,11 @@ namespace Example
     {
         const string Usage = @"Usage:
   Example.exe --list
-  Example.exe <component name, nickname or class> [Input=value ...] [--out file.3dm]
+  Example.exe <component name, nickname or class> [Input=value ...] [--out file.3dm] [--dialog path]
 Inputs are named by name, nickname or index. Values: numbers, integers, true/false, text,
 points and vectors as x,y,z; items of a list separated by ';', branches of a tree by '|';
-@file.3dm (every object) or @file.3dm#N for geometry; @image.png for an image.";
+@file.3dm (every object) or @file.3dm#N for geometry; @image.png for an image.
+--dialog path: a file dialog the component opens answers with this path.";
 
         public static int Main(string[] args)
         {
@@ -204,6 +208,7 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
             for (int i = 1; i < args.Length; i++)
             {
                 if (args[i] == "--out") { outFile = args[++i]; continue; }
+                if (args[i] == "--dialog") { Rhino.UI.EtoPlatform.DialogPath = args[++i]; continue; }
                 int eq = args[i].IndexOf('=');
                 if (eq < 1) { Console.WriteLine(Usage); return 1; }
                 Host.SetInput(c, args[i].Substring(0, eq), args[i].Substring(eq + 1));

@@ -90,7 +90,7 @@ namespace Nautilus
                         ScriptInputs scriptInputs = new ScriptInputs("ScriptConf", "#", true);
                         scriptInputs.ReadXml(saveFileDialog.FileName, configCode);
                         List<string> informations = null;
-                        scriptInputs.SetInputsJustGuid(ref GrasshopperDocument, ref informations);
+                        scriptInputs.SetInputsJustGuid(ref GrasshopperDocument, out informations);
                         // The list built on the previous line is replaced by whatever
                         // SetInputsJustGuid returns.
                         lst_informations = informations;

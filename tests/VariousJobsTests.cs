@@ -1,0 +1,82 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using Rhino.Render;
+using Xunit;
+
+namespace Tests
+{
+    public class VariousJobsTests
+    {
+        static Material Made(Grasshopper.Kernel.GH_Component c) => c.Out<RenderMaterial>(0).SimulatedMaterial;
+
+        [Fact]
+        public void MaterialSimpleTakesColourAndClampedFractions()
+        {
+            Material m = Made(Jobs.Run("Material Simple", "Diffuse Color", "0,255,0", "Reflection", "1.4", "Smoothness", "0.25"));
+            Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), m.DiffuseColor.ToArgb());
+            Assert.Equal(1, m.Reflectivity);
+            Assert.Equal(0.25, m.ReflectionGlossiness, 9);
+            Assert.Equal(0, m.Transparency);
+        }
+
+        [Fact]
+        public void MaterialOptionsClampsEachInputToItsRange()
+        {
+            Material m = Made(Jobs.Run("Material Options", "Reflectivity", "-1", "Reflection Glossiness", "0.7", "Transparency", "0.5", "Index Of Refraction", "5"));
+            Assert.Equal(Color.Red.ToArgb(), m.DiffuseColor.ToArgb());
+            Assert.Equal(0, m.Reflectivity);
+            Assert.Equal(0.7, m.ReflectionGlossiness, 9);
+            Assert.Equal(0.5, m.Transparency, 9);
+            Assert.Equal(3, m.IndexOfRefraction, 9);
+            Assert.Equal(1.56, m.FresnelIndexOfRefraction, 9);
+        }
+
+        [Fact]
+        public void MaterialTexturesSetsOnlyTexturesWhoseFileExists()
+        {
+            string png = Path.Combine(Path.GetTempPath(), "various-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bmp = new Bitmap(2, 2)) bmp.Save(png);
+            Material m = Made(Jobs.Run("Material Textures", "Diffuse Path", png, "Bump Path", png + ".missing"));
+            Assert.Equal(png, m.GetTexture(TextureType.Bitmap).FileName);
+            Assert.Null(m.GetTexture(TextureType.Bump));
+        }
+
+        [Fact]
+        public void OrientedBoxFitsARotatedRectangleAndFewPointsGetAWorldBox()
+        {
+            // The corners of a 4 x 2 rectangle turned by 30° around (10,5,0), as a mesh: its vertices are the points.
+            var quad = new Mesh();
+            foreach (var p in new[] { new Point3d(-2, -1, 0), new Point3d(2, -1, 0), new Point3d(2, 1, 0), new Point3d(-2, 1, 0) }) quad.Vertices.Add(p);
+            quad.Faces.AddFace(0, 1, 2, 3);
+            quad.Transform(Transform.Rotation(Math.PI / 6, Point3d.Origin));
+            quad.Transform(Transform.Translation(10, 5, 0));
+            var c = Jobs.Run("OBB PCA", "Objects", new object[] { quad });
+            Box box = c.Out<Box>(0);
+            Assert.True(box.Center.DistanceTo(new Point3d(10, 5, 0)) < 1e-6);
+            Assert.Equal(new[] { 0.0, 2, 4 }, new[] { box.X.Length, box.Y.Length, box.Z.Length }.Select(l => Math.Round(l, 6)).OrderBy(l => l));
+            Vector3d along = box.X.Length > box.Y.Length ? box.Plane.XAxis : box.Plane.YAxis;
+            Assert.Equal(1, Math.Abs(along * new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0)), 6);
+            Assert.Empty(c.Out(1));
+
+            Box two = Jobs.Run("OBB PCA", "Objects", "0,0,0;2,3,0").Out<Box>(0);
+            Assert.Equal(new Interval(0, 2), two.X);
+            Assert.Equal(new Interval(0, 3), two.Y);
+        }
+
+        [Fact]
+        public void DataGoesToTheBranchOfItsNumberOrStopsOnCountMismatch()
+        {
+            var c = Jobs.Run("Data In Numbered Branch", "Objects", "a;b;c;d", "Indexes", "2;0;2;-1");
+            Assert.Equal(new[] { "{-1}", "{0}", "{2}" }, c.Params.Output[0].VolatileData.Paths.Select(p => p.ToString()));
+            Assert.Equal(new[] { new object[] { "d" }, new object[] { "b" }, new object[] { "a", "c" } }, c.Branches(0).Select(b => b.ToArray()));
+
+            var bad = Jobs.Run("Data In Numbered Branch", "Objects", "a;b;c", "Indexes", "2;0");
+            Assert.Equal(new[] { "Not the same number of element in objects list and indexes list, 3 objects and 2 indexes" }, bad.Errors());
+            Assert.Empty(bad.Out(0));
+        }
+    }
+}
