@@ -129,7 +129,9 @@ namespace Tests
         [Fact]
         public void WordGameRunsAsItsOwnStart()
         {
-            var run = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WordGame.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
+            // As the README starts it: Mono's C# shell calls its Main.
+            string lib = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ELDEREX.dll");
+            var run = Process.Start(new ProcessStartInfo("csharp", "-r:" + lib + " -e 'ELDEREX.Text.Program.Main();'") { UseShellExecute = false, RedirectStandardOutput = true });
             string[] lines = run.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
             run.WaitForExit();
             // Rack C, blank, T: CAT (C 3 + T 1, the blank as A) and AT; S,A at (7,7),(7,8) on the board.
