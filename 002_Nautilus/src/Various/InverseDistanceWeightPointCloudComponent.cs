@@ -41,7 +41,7 @@ namespace Nautilus.Various
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
-            pManager.AddVectorParameter("Vectors", "Vp", "Vector for each point", GH_ParamAccess.tree);
+            pManager.AddNumberParameter("Vectors", "Vp", "Weight for each point", GH_ParamAccess.tree);
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -78,7 +78,7 @@ namespace Nautilus.Various
 
 
             // The result goes out through SetDataList although the output is registered with tree
-            // access, so it arrives as a flat list; the order and meaning of each vector are set
+            // access, so it arrives as a flat list; the order and meaning of each weight are set
             // by InverseDistanceWeighting_Cloud.
             DA.SetDataList(0, InverseDistanceWeighting.InverseDistanceWeighting_Cloud(
                 inputPoints, power, radius, inputGridPoints, parallel));
