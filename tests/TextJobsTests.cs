@@ -7,6 +7,7 @@ using System.Xml;
 using Example;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Rhino.Geometry;
 using Rhino.UI;
 using Xunit;
 
@@ -124,6 +125,53 @@ namespace Tests
             var log = Jobs.Run("NautilusLog", "Clear", "false");
             Assert.Contains(log.Out(0), l => ((string)l).StartsWith("ScriptINputs:writepdf Error writing PDF file"));
             Assert.Empty(Jobs.Run("NautilusLog").Out(0));
+        }
+
+        [Theory]
+        [InlineData(1, 1, 1)]
+        [InlineData(10, -1, 1)]
+        [InlineData(100, 1, -1)]
+        [InlineData(1000, -1, -1)]
+        public void CistercianPutsEachDigitInItsQuarter(int number, int side, int end)
+        {
+            // Height 2, the glyph's box centred on the origin: a one is a stroke of a third of the height
+            // from the stem's end, right of it for units and hundreds, left for tens and thousands.
+            var c = Jobs.Run("Cistercian", "Integer", number.ToString(), "Height", "2", "Underline", "false");
+            var curves = c.Out(0).Cast<Curve>().ToList();
+            Assert.Equal(4, curves.Count);
+            Assert.All(curves.Take(3), s => Assert.Equal(-side / 3.0, s.PointAtStart.X, 9));
+            Assert.Equal(2, curves.Take(3).Sum(s => s.PointAtStart.DistanceTo(s.PointAtEnd)), 9);
+            var stroke = new[] { curves[3].PointAtStart, curves[3].PointAtEnd }.OrderBy(p => p.X * side).ToArray();
+            Assert.True(stroke[0].DistanceTo(new Point3d(-side / 3.0, end, 0)) < 1e-9);
+            Assert.True(stroke[1].DistanceTo(new Point3d(side / 3.0, end, 0)) < 1e-9);
+        }
+
+        [Fact]
+        public void CistercianUnderlinesAndThickensIntoOutlines()
+        {
+            // The underline lies a tenth of the height below the stem, two thirds of the height long.
+            var lines = Jobs.Run("Cistercian", "Integer", "9999", "Underline", "true").Out(0).Cast<Curve>().ToList();
+            Assert.Equal(16, lines.Count);
+            Assert.True(lines[0].PointAtStart.DistanceTo(new Point3d(-1 / 3.0, -0.55, 0)) < 1e-9 && lines[0].PointAtEnd.DistanceTo(new Point3d(1 / 3.0, -0.55, 0)) < 1e-9);
+            // Thickened, the connected strokes of a one (height 1, stem at -1/6) give one closed outline,
+            // half the thickness out on each side and round at the ends.
+            var thick = Jobs.Run("Cistercian", "Integer", "1", "Underline", "false", "Thickness", "0.1").Out(0).Cast<Curve>().ToList();
+            Assert.Single(thick);
+            Assert.True(thick[0].IsClosed);
+            BoundingBox box = thick[0].GetBoundingBox(true);
+            Assert.Equal(-1 / 6.0 - 0.05, box.Min.X, 2);
+            Assert.Equal(1 / 6.0 + 0.05, box.Max.X, 2);
+            Assert.Equal(1.1, box.Diagonal.Y, 2);
+        }
+
+        [Theory]
+        [InlineData("B_2;A_10;A_9;B;A_x", "_", "A_9;A_10;A_x;B;B_2", "2;1;4;3;0")]
+        [InlineData("P-3;P-12;P-1", "-", "P-1;P-3;P-12", "2;0;1")]
+        public void TextsSortByPrefixThenByTheNumberAfterTheLastSeparator(string texts, string separator, string sorted, string indexes)
+        {
+            var c = Jobs.Run("SortTextInt", "Texts", texts, "Separator", separator);
+            Assert.Equal(sorted.Split(';'), c.Out(0).Cast<string>());
+            Assert.Equal(indexes.Split(';').Select(int.Parse), c.Out(1).Cast<int>());
         }
 
         [Fact]

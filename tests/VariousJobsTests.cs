@@ -67,6 +67,44 @@ namespace Tests
             Assert.Equal(new Interval(0, 3), two.Y);
         }
 
+        [Theory]
+        [InlineData("true")]
+        [InlineData("false")]
+        public void PointCloudWeightIsOneOverTheSumOfInverseDistances(string parallel)
+        {
+            // Radius 1.2 is below an eighth of the cloud's box: only points within it count; none gives infinity.
+            var c = Jobs.Run("InvDistPoints", "Pr", "0,0,0;2,0,0;100,0,0", "Pg", "0,0,0;1,0,0;0.25,0,0;50,0,0", "Radius", "1.2", "Pw", "2", "P", parallel);
+            Assert.Equal(new object[] { 1.0, 0.5, 1 / 16.0, double.PositiveInfinity }, c.Out(0));
+        }
+
+        [Fact]
+        public void PointCloudPowerIsClampedAndALargeRadiusTakesEveryPoint()
+        {
+            // Power 0 becomes 0.01; radius 1.2 is above an eighth of the box (0.25): both points count.
+            var c = Jobs.Run("InvDistPoints", "Pr", "0,0,0;2,0,0", "Pg", "0.25,0,0", "Radius", "1.2", "Pw", "0");
+            Assert.Equal(1 / (System.Math.Pow(0.25, -0.01) + System.Math.Pow(1.75, -0.01)), (double)c.Out(0)[0], 9);
+        }
+
+        [Fact]
+        public void MinimumRectangleOfATurnedRectangleInItsPlane()
+        {
+            // Corners of a 3 x 1 rectangle turned by 30° in the YZ plane around (0,2,1), and its centre.
+            var plane = Plane.WorldYZ;
+            plane.Origin = new Point3d(0, 2, 1);
+            var xf = Transform.PlaneToPlane(Plane.WorldXY, plane) * Transform.Rotation(Math.PI / 6, Point3d.Origin);
+            var pts = new[] { new Point3d(-1.5, -0.5, 0), new Point3d(1.5, -0.5, 0), new Point3d(1.5, 0.5, 0), new Point3d(-1.5, 0.5, 0), Point3d.Origin }.Select(p => { p.Transform(xf); return (object)p; }).ToList();
+            var c = Jobs.Run("MinRect", "Objects", pts, "Plane", plane);
+            Polyline hull, rect;
+            Assert.True(c.Out<Curve>(0).TryGetPolyline(out hull));
+            Assert.True(c.Out<Curve>(1).TryGetPolyline(out rect));
+            Assert.Equal(5, hull.Count);
+            Assert.Equal(8, rect.Length, 6);
+            Assert.All(rect, p => Assert.True(pts.Take(4).Any(q => ((Point3d)q).DistanceTo(p) < 1e-6)));
+            Assert.True(c.Out<Plane>(2).Origin.DistanceTo(plane.Origin) < 1e-6);
+            Assert.True(c.Out<Plane>(2).ZAxis.IsParallelTo(Vector3d.XAxis) != 0);
+            Assert.Equal(new[] { 1.0, 3.0 }, new[] { (double)c.Out(3)[0], (double)c.Out(4)[0] }.Select(l => Math.Round(l, 6)).OrderBy(l => l));
+        }
+
         [Fact]
         public void DataGoesToTheBranchOfItsNumberOrStopsOnCountMismatch()
         {

@@ -202,8 +202,9 @@ namespace ELDEREX
         /// <returns></returns>
         public int[] GetIndexes(Point3d pt, double radius)
         {
-            // Larger radius returns exhaustive search.
-            if (radius < bb.Diagonal.Length / 8.0f)
+            // Larger radius returns exhaustive search. The search fills this cloud's fields, so
+            // parallel callers take turns.
+            if (radius < bb.Diagonal.Length / 8.0f) lock (tree)
             {
                 history = new List<int>();
                 allPointsFound = new List<List<int>>();
