@@ -1582,7 +1582,8 @@ namespace ELDEREX
             foreach (Polyline polyline in paths)
             {
                 // Closed offset paths count as inner only when the first polyline, the outer
-                // contour, contains their first point and no hole does (a hole shrinks outward).
+                // contour, contains their first point and no hole does: growing the region shrinks its
+                // holes, and those are no inner offsets.
                 if (IsInsidePolygonWindingNumber(polyline[0], arg_lst_polylines[0].ToList()) != 0 && arg_lst_polylines.Skip(1).All(h => IsInsidePolygonWindingNumber(polyline[0], h.ToList()) == 0))
                 {
                     lstPolylineInner.Add(polyline);
