@@ -5,13 +5,7 @@ namespace ELDEREX
     using System;
     using Rhino;
     using Rhino.Geometry;
-<<<<<<< HEAD
-    using Clipper2ZLib;
-=======
-    using ELDEREX.Converter;
-    using ELDEREX.Misc;
     using Clipper2Lib;
->>>>>>> main
 
     /// <summary>
     /// This class is used to create a pattern in a hexagon.
