@@ -123,12 +123,15 @@ namespace Tests
         }
 
         [Fact]
-        public void DraftHeightfieldCoversTheObjectBelowIt()
+        public void DraftHeightfieldFallsAwayAtTheDraftAngle()
         {
-            var c = Jobs.Run("DraftGrid", "Objects", new[] { BoxMesh(20, 10, 6) });
+            var c = Jobs.Run("DraftGrid", "Objects", new[] { BoxMesh(20, 10, 6) }, "Draft Angle Degree", "45");
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
-            var b = c.Out<Mesh>(0).GetBoundingBox(true);
-            Assert.True(b.Min.X <= 0 && b.Max.X >= 20 && b.Max.Z <= 6 + 1e-6 && b.Max.Z > 5);
+            var m = c.Out<Mesh>(0);
+            // At 45° the height falls by one per unit away from the box, down to 0 six units away.
+            Assert.True(Near(m.GetBoundingBox(true), -6, -6, 0, 26, 16, 6));
+            for (int x = -3; x <= 5; x++)
+                Assert.Contains(m.Vertices.Select(v => (Point3d)v), v => v.DistanceTo(new Point3d(x, 5, Math.Min(6, 6 + x))) < 1e-6);
         }
 
         [Fact]
