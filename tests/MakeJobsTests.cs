@@ -95,7 +95,9 @@ namespace Tests
         public void ObjectToCylindersKeepsTheCylinderPartInsideTheObject()
         {
             // The cylinder on the circle at z = -2 reaches the top of the box; the box cuts it at z = 0.
-            var m = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,-2,3").Out<Mesh>(0);
+            var c = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,-2,3");
+            Assert.Empty(c.Errors());
+            var m = c.Out<Mesh>(0);
             var b = m.GetBoundingBox(true);
             Assert.True(Near(b, 2, 2, 0, 8, 8, 6));
         }
@@ -314,6 +316,23 @@ namespace Tests
             Assert.True(m.GetBoundingBox(true).Diagonal.Z > 1); // back in 3d, on the strip
             // On the strip's flat facets: between the facet chord (10 cos 22.5°) and the radius 10.
             Assert.All(m.Vertices.Select(v => (Point3d)v), v => Assert.InRange(Math.Sqrt((v.X - 30) * (v.X - 30) + v.Y * v.Y), 9.2, 10.001));
+        }
+
+        [Theory]
+        [InlineData("ConnectedSlices", "Error", "Input geometry could not be converted to a mesh.")]
+        [InlineData("Contours", "Error", "Brep is null or not solid")]
+        [InlineData("StackSlicer", "Error", "Input geometry could not be converted to a mesh.")]
+        [InlineData("RegionSlitsExt", "Warning", "Curve n°1 has a problem, null, not valid or planar")]
+        public void InvalidInputGivesTheComponentsMessage(string name, string level, string message)
+        {
+            var open = new Mesh();
+            open.Vertices.Add(0, 0, 0); open.Vertices.Add(1, 0, 0); open.Vertices.Add(0, 1, 0); open.Faces.AddFace(0, 1, 2);
+            var skew = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 1, 1), new Point3d(0, 1, 0), new Point3d(0, 0, 0) });
+            var c = name == "ConnectedSlices" ? Jobs.Run(name, "Geometry", new Point(new Point3d(1, 2, 3)), "Connector", Jobs.Run("ConnectorBasic").Out(0)[0], "Populate", Jobs.Run("ConnectorAround").Out(0)[0], "Connector Orient", Jobs.Run("Orient").Out(0)[0])
+                : name == "Contours" ? Jobs.Run(name, "Geometry", open)
+                : name == "StackSlicer" ? Jobs.Run(name, "Geometry", Rect(Plane.WorldXY, 0, 1, 0, 1))
+                : Jobs.Run(name, "Curves", new[] { Rect(Plane.WorldXY, 0, 1, 0, 1), skew }, "Thicknesses", "1");
+            Assert.Contains(message, level == "Error" ? c.Errors() : c.Warnings());
         }
     }
 }
