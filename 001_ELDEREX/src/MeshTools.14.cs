@@ -153,7 +153,7 @@ namespace ELDEREX
 
                 // if the loop was not comple or closed anyway we do the other part of the loop
                 // we have to revers all list to have it in desired order
-                if (nbLoop < nMax && connectedFace.Length > 1)
+                if (nbLoop < nMax && mesh.TopologyEdges.GetConnectedFaces(firstEdgeIndex).Length > 1)
                 {
                     // Reversing puts the first direction's edges end-first, so the second
                     // direction can append onto the start edge and the result reads as one
@@ -325,11 +325,11 @@ namespace ELDEREX
             // to  be sur if it is closed curve
             if (lst_topologyEdgesIndexes.Count == 1)
             {
-                IndexPair idPt = mesh.TopologyEdges.GetTopologyVertices(lst_topologyEdgesIndexes[0]);
+                IndexPair idPtSingle = mesh.TopologyEdges.GetTopologyVertices(lst_topologyEdgesIndexes[0]);
 
                 // don't know if is a relevant choice ? I to J of J to I
-                lstVerticesIndexes.Add(idPt.I);
-                lstVerticesIndexes.Add(idPt.J);
+                lstVerticesIndexes.Add(idPtSingle.I);
+                lstVerticesIndexes.Add(idPtSingle.J);
 
             }
 
