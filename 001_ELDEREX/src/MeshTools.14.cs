@@ -325,11 +325,11 @@ namespace ELDEREX
             // to  be sur if it is closed curve
             if (lst_topologyEdgesIndexes.Count == 1)
             {
-                IndexPair idPt = mesh.TopologyEdges.GetTopologyVertices(lst_topologyEdgesIndexes[0]);
+                IndexPair idPtOne = mesh.TopologyEdges.GetTopologyVertices(lst_topologyEdgesIndexes[0]);
 
                 // don't know if is a relevant choice ? I to J of J to I
-                lstVerticesIndexes.Add(idPt.I);
-                lstVerticesIndexes.Add(idPt.J);
+                lstVerticesIndexes.Add(idPtOne.I);
+                lstVerticesIndexes.Add(idPtOne.J);
 
             }
 
