@@ -100,5 +100,114 @@ namespace Tests
             }
             finally { if (!had) File.Delete(path); }
         }
+
+        static Mesh Tris(int n) { Mesh m = Grid(n); m.Faces.ConvertQuadsToTriangles(); m.Normals.ComputeNormals(); return m; }
+
+        [Fact]
+        public void IcosahedronMeshesSubdivideOnTheSphere()
+        {
+            // 100 faces asked: one subdivision of the icosahedron, 80 faces; 0.5 on radius 10: two, 320 faces.
+            Mesh m = Jobs.Run("Icosahedron Mesh", "Plane", "1,2,3", "Radius", "-10", "Number of faces", "100").Out<Mesh>(0);
+            Assert.Equal(80, m.Faces.Count);
+            Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.Equal(10, p.DistanceTo(new Point3d(1, 2, 3)), 4));
+            Assert.True(m.IsClosed);
+            Mesh p2 = Jobs.Run("Icosahedron Mesh Precision", "Radius", "10", "Tolerance", "0.5").Out<Mesh>(0);
+            Assert.Equal(320, p2.Faces.Count);
+        }
+
+        [Fact]
+        public void TwistedTorusKeepsItsTubeRadius()
+        {
+            Mesh m = Jobs.Run("Twisted Torus", "Plane", "0,0,5", "Main Radius", "10", "2", "8", "Second Radius", "2", "4", "6", "Number of twists", "1").Out<Mesh>(0);
+            Assert.True(m.Faces.Count >= 48);
+            foreach (Point3d p in m.Vertices.ToPoint3dArray())
+            {
+                double r = System.Math.Sqrt(p.X * p.X + p.Y * p.Y);
+                Assert.Equal(2, System.Math.Sqrt((r - 10) * (r - 10) + (p.Z - 5) * (p.Z - 5)), 6);
+            }
+        }
+
+        [Fact]
+        public void MeshExplodeGivesOneMeshPerFace()
+        {
+            List<object> faces = Jobs.Run("Mesh Explode", "Mesh", Grid(2)).Out(0);
+            Assert.Equal(4, faces.Count);
+            Assert.All(faces.Cast<Mesh>(), f => { Assert.Equal(1, f.Faces.Count); Assert.Equal(System.Math.Sqrt(2), f.GetBoundingBox(true).Diagonal.Length, 9); });
+        }
+
+        [Fact]
+        public void NakedEdgesAndVerticesFollowTheBorderLoop()
+        {
+            var c = Jobs.Run("Mesh Naked Edges", "Mesh", Grid(2));
+            Assert.Equal(8, c.Out(0).Count);
+            Assert.Equal(8, c.Out(2).Cast<bool>().Count(b => b));
+            Assert.Equal(12, c.Out(2).Count);
+            Assert.Equal(8 * 1.0, c.Out(0).Cast<Line>().Sum(l => l.Length), 9);
+            var v = Jobs.Run("Mesh Naked Vertices", "Mesh", Grid(2));
+            Assert.Equal(8, v.Out(0).Count);
+            Assert.DoesNotContain(new Point3d(1, 1, 0), v.Out(0).Cast<Point3d>());
+            List<bool> naked = v.Out(2).Cast<bool>().ToList();
+            Assert.Equal(9, naked.Count);
+            Assert.Equal(8, naked.Count(b => b));
+            Assert.False(naked[4]);
+        }
+
+        [Fact]
+        public void ClosedMeshHasNoNakedEdges()
+        {
+            Mesh ico = Jobs.Run("Icosahedron Mesh", "Number of faces", "20").Out<Mesh>(0);
+            var c = Jobs.Run("Mesh Naked Edges", "Mesh", ico);
+            Assert.Empty(c.Out(0));
+            Assert.Empty(c.Out(2));
+        }
+
+        [Theory]
+        [InlineData("MeshSplitDisjointMeshesComponent")]
+        [InlineData("MeshSplitDisjointMeshesGrokComponent")]
+        public void ExplodeAtUnweldedEdgesGivesPartsAndFaceMaterials(string component)
+        {
+            Mesh m = Grid(1);
+            m.Append(Tri(new Point3d(1, 0, 0), new Point3d(2, 0, 0), new Point3d(1, 1, 0)));
+            var c = Jobs.Run(component, "Mesh", m);
+            List<Mesh> parts = c.Out(0).Cast<Mesh>().ToList();
+            Assert.Equal(2, parts.Count);
+            Assert.Equal(2, parts.Sum(x => x.Faces.Count));
+            List<int> mats = c.Out(1).Cast<int>().ToList();
+            Assert.Equal(2, mats.Count);
+            Assert.NotEqual(mats[0], mats[1]);
+        }
+
+        [Fact]
+        public void WeldAveragesVerticesWithinTolerance()
+        {
+            Mesh m = Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 1, 0));
+            m.Append(Tri(new Point3d(1, 0.0004, 0), new Point3d(1, 1, 0), new Point3d(0, 1, 0)));
+            Mesh w = Jobs.Run("Weld and Average the Vertices of a Mesh", "Mesh", m, "Tolerance", "0.001").Out<Mesh>(0);
+            Assert.Equal(4, w.Vertices.Count);
+            Assert.Contains(w.Vertices.ToPoint3dArray(), p => p.DistanceTo(new Point3d(1, 0.0002, 0)) < 1e-6);
+            Assert.Equal(4, Jobs.Run("Weld and Average the Vertices of a Mesh", "Mesh", m, "Tolerance", "0.0001").Out<Mesh>(0).Vertices.Count - 1);
+        }
+
+        [Fact]
+        public void HealAndOrientUnifiesFaceDirections()
+        {
+            var m = new Mesh();
+            m.Vertices.Add(0, 0, 0); m.Vertices.Add(1, 0, 0); m.Vertices.Add(1, 1, 0); m.Vertices.Add(0, 1, 0);
+            m.Faces.AddFace(0, 1, 2); m.Faces.AddFace(0, 3, 2);
+            Mesh h = Jobs.Run("Heal And Orient a Mesh", 0, m).Out<Mesh>(0);
+            h.FaceNormals.ComputeFaceNormals();
+            Assert.Equal(2, h.Faces.Count);
+            Assert.True(h.FaceNormals[0].Z * h.FaceNormals[1].Z > 0);
+        }
+
+        [Fact]
+        public void MeshBumpMovesVerticesAlongNormalsByScaledWeights()
+        {
+            var w = Enumerable.Repeat("0", 9).ToArray(); w[4] = "2";
+            Mesh m = Jobs.Run("Mesh Bump", "Mesh", Grid(2), "Weights on Vertices", string.Join(";", w), "MinBump", "0", "MaxBump", "0.5").Out<Mesh>(0);
+            Assert.Equal(9, m.Vertices.Count);
+            Assert.Equal(new Point3d(1, 1, 0.5), (Point3d)m.Vertices[4]);
+            Assert.Equal(0, m.Vertices[0].Z, 9);
+        }
     }
 }
