@@ -209,5 +209,86 @@ namespace Tests
             Assert.Equal(new Point3d(1, 1, 0.5), (Point3d)m.Vertices[4]);
             Assert.Equal(0, m.Vertices[0].Z, 9);
         }
+
+        static Curve Rect(double w, double h) => new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(w, 0, 0), new Point3d(w, h, 0), new Point3d(0, h, 0), new Point3d(0, 0, 0) }).ToNurbsCurve();
+
+        static void Box(Mesh m, double x0, double y0, double z0, double x1, double y1, double z1, double tol = 1e-6)
+        {
+            BoundingBox b = m.GetBoundingBox(true);
+            Assert.True(b.Min.DistanceTo(new Point3d(x0, y0, z0)) < tol && b.Max.DistanceTo(new Point3d(x1, y1, z1)) < tol, b.Min + " .. " + b.Max);
+        }
+
+        [Fact]
+        public void RegionThickenedIsCentredOnTheRegion()
+        {
+            Mesh m = Jobs.Run("Region To Thickned Mesh", "Curves", new List<Curve> { Rect(4, 2) }, "Thickness", "1").Out<Mesh>(0);
+            Box(m, 0, 0, -0.5, 4, 2, 0.5);
+            Assert.True(m.IsClosed);
+        }
+
+        [Fact]
+        public void MeshCageExtrudesTheFanOfThePolyline()
+        {
+            Mesh m = Jobs.Run("Mesh Cage", "Polyline", Rect(4, 2), 2, "0.5").Out<Mesh>(0);
+            Assert.Equal(10, m.Vertices.Count);
+            Assert.Equal(12, m.Faces.Count);
+            Box(m, 0, 0, 0, 4, 2, 0.5);
+            Assert.Contains(m.Vertices.ToPoint3dArray(), p => p.DistanceTo(new Point3d(2, 1, 0.5)) < 1e-6);
+        }
+
+        [Fact]
+        public void ImageColorOnFaceGivesOneColouredQuadPerPixel()
+        {
+            var bmp = new System.Drawing.Bitmap(2, 1);
+            bmp.SetPixel(0, 0, System.Drawing.Color.Red); bmp.SetPixel(1, 0, System.Drawing.Color.Blue);
+            Mesh m = Jobs.Run("Image From Object Color On Face", "I", bmp).Out<Mesh>(0);
+            Assert.Equal(2, m.Faces.Count);
+            Assert.Equal(8, m.VertexColors.Count);
+            var reds = Enumerable.Range(0, 8).Where(i => m.VertexColors[i].ToArgb() == System.Drawing.Color.Red.ToArgb()).Select(i => m.Vertices[i].X).ToList();
+            Assert.Equal(4, reds.Count);
+            Assert.True(reds.Max() < Enumerable.Range(0, 8).Where(i => m.VertexColors[i].ToArgb() == System.Drawing.Color.Blue.ToArgb()).Max(i => m.Vertices[i].X));
+        }
+
+        [Fact]
+        public void ImageColorOnFaceReportsAMissingFile()
+        {
+            var c = Jobs.Run("Image From Object Color On Face", "I", "/nonexistent/x.png");
+            Assert.Contains("Image file not found: /nonexistent/x.png", c.Errors());
+        }
+
+        static Mesh Hill() { Mesh m = Grid(4); m.Vertices.SetVertex(12, 2, 2, 1); m.Normals.ComputeNormals(); return m; }
+
+        [Theory]
+        [InlineData("true")]
+        [InlineData("false")]
+        public void LaplacianSmoothingFlattensTheHillAndKeepsTheBorder(string cotan)
+        {
+            var c = Jobs.Run("Laplacian Smoothing", "Mesh", Hill(), "Itterations", "1", "Cotan", cotan);
+            Mesh m = c.Out<Mesh>(0);
+            List<Vector3d> d = c.Out(1).Cast<Vector3d>().ToList();
+            Assert.Equal(25, d.Count);
+            Assert.True(m.Vertices[12].Z < 1 && d[12].Z < 0);
+            Assert.Equal(Vector3d.Zero, d[0]);
+            Assert.Equal(Vector3d.Zero, d[4]);
+        }
+
+        [Fact]
+        public void LoopSubdivisionQuadruplesTheFaces()
+        {
+            Mesh ico = Jobs.Run("Icosahedron Mesh", "Number of faces", "20").Out<Mesh>(0);
+            var c = Jobs.Run("Subdivide (Loop)", "Mesh", ico, "Level", "1", "Options", "0");
+            Mesh m = c.Out<Mesh>(0);
+            Assert.Equal(80, m.Faces.Count);
+            Assert.Equal(42, m.Vertices.Count);
+            Assert.Equal(42, c.Out(1).Count);
+            Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.InRange(p.DistanceTo(Point3d.Origin), 7, 10.0001));
+        }
+
+        [Fact]
+        public void LoopSubdivisionRefusesTooFewWeights()
+        {
+            var c = Jobs.Run("Subdivide (Loop)", "Mesh", Tris(1), "Weights", "1;2");
+            Assert.Contains("Not enough weights compared to the number of vertices 2 vs 4", c.Errors());
+        }
     }
 }
