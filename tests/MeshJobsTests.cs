@@ -290,5 +290,97 @@ namespace Tests
             var c = Jobs.Run("Subdivide (Loop)", "Mesh", Tris(1), "Weights", "1;2");
             Assert.Contains("Not enough weights compared to the number of vertices 2 vs 4", c.Errors());
         }
+
+        static string All(string v, int n) => string.Join(";", Enumerable.Repeat(v, n));
+
+        [Fact]
+        public void IsoSplittingCutsTheMeshAtTheIsoValue()
+        {
+            var c = Jobs.Run("Mesh Iso Splitting to Meshes", "Mesh", Grid(2), "Weights Vertices", "0;1;2;0;1;2;0;1;2", "Iso Values", "1", "Periodic", "false", "Parallel", "false");
+            List<Mesh> parts = c.Out(0).Cast<Mesh>().OrderBy(m => m.GetBoundingBox(true).Min.X).ToList();
+            Assert.Equal(2, parts.Count);
+            Box(parts[0], 0, 0, 0, 1, 2, 0);
+            Box(parts[1], 1, 0, 0, 2, 2, 0);
+        }
+
+        [Fact]
+        public void IsoSplittingChecksTheWeightCount()
+        {
+            var c = Jobs.Run("Mesh Iso Splitting to Meshes", "Mesh", Grid(2), "Weights Vertices", "0;1");
+            Assert.Contains("Weight count (2) does not match vertex count (9)!", c.Errors());
+        }
+
+        [Fact]
+        public void LakeFillsThePitToItsRim()
+        {
+            Mesh pit = Grid(4); pit.Vertices.SetVertex(12, 2, 2, -1);
+            var c = Jobs.Run("Lake", "Mesh", pit);
+            Mesh top = c.Out<Mesh>(0), bottom = c.Out<Mesh>(1);
+            Assert.All(top.Vertices.ToPoint3dArray(), p => Assert.Equal(0, p.Z, 9));
+            Assert.Equal(-1, bottom.GetBoundingBox(true).Min.Z, 9);
+            Box(top, 1, 1, 0, 3, 3, 0);
+            Assert.Equal(1.0, (double)c.Out(3)[0], 9);
+        }
+
+        [Fact]
+        public void SplitOnEdgesStaysOnTheMeshAndNeedsOneFlagPerEdge()
+        {
+            Mesh m = Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 12), "Ratio", "0.5").Out<Mesh>(0);
+            Assert.True(m.Faces.Count > 4);
+            Box(m, 0, 0, 0, 2, 2, 0);
+            Assert.Empty(Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 3)).Out(0));
+        }
+
+        [Theory]
+        [InlineData("Mesh Valley on Edges")]
+        [InlineData("Mesh Valley on Edges Round")]
+        public void ValleysSinkAlongTheEdgesWithMaterials(string component)
+        {
+            var c = Jobs.Run(component, "Mesh", Tris(2), "UseEdge", All("true", 16), "Depth", "-0.5");
+            Mesh m = c.Out<Mesh>(0);
+            BoundingBox b = m.GetBoundingBox(true);
+            Assert.True(b.Min.Z < -0.1 && b.Max.Z < 1e-6, b.ToString());
+            Assert.InRange(b.Min.X, -1e-6, 0.5); Assert.InRange(b.Max.X, 1.5, 2 + 1e-6);
+            Assert.True(c.Out(1).Cast<int>().Distinct().Count() >= 2);
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
+        }
+
+        [Fact]
+        public void SteppedBumpRisesInSteps()
+        {
+            var c = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "0;0;0;0;1;0;0;0;0", "MinBump", "0", "MaxBump", "1", "nSteps", "2");
+            Mesh m = c.Out<Mesh>(0);
+            BoundingBox b = m.GetBoundingBox(true);
+            Assert.True(b.Max.Z > 0.4 && b.Max.Z < 1.0001, b.ToString());
+            var w = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "1;2");
+            Assert.Contains(w.Warnings(), x => x.StartsWith("The number of weights must be the same as the number of vertices Number Weights =2 vs Number of Vertices=9"));
+        }
+
+        [Fact]
+        public void SubdivideWithMaterialsSeparatesThemUnderTheLicenceThinning()
+        {
+            var c = Jobs.Run("Subdivide With Materials", "Mesh", Grid(2), "Materials", "0;0;1;1", "Level", "0", "Factor", "1");
+            // Unlicensed: the first of every three parts is dropped, and every 11th face of the whole mesh.
+            List<Mesh> parts = c.Out(0).Cast<Mesh>().ToList();
+            Assert.Single(parts);
+            Assert.Equal(2, parts[0].Faces.Count);
+            Assert.Equal(1, parts[0].GetBoundingBox(true).Min.Y, 6);
+            Assert.Equal(3, c.Out<Mesh>(1).Faces.Count);
+        }
+
+        [Fact]
+        public void ClustersGrowFromTheirSeeds()
+        {
+            var c = Jobs.Run("Cluster Mesh Extended", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0");
+            List<int> mats = c.Out(1).Cast<int>().ToList();
+            Assert.Equal(16, mats.Count);
+            Assert.NotEqual(mats[0], mats[15]);
+            Assert.Equal(16, c.Out(0).Cast<Mesh>().Sum(m => m.Faces.Count));
+            var g = Jobs.Run("Cluster Mesh", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0");
+            Assert.Equal(2, g.Out(1).Count);
+            Assert.Equal(16, g.Out(1).Cast<Mesh>().Sum(m => m.Faces.Count));
+            var s = Jobs.Run("Cluster then Smooth", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0", "Level", "0");
+            Assert.Single(s.Out(0)); // two clusters, the first dropped by the licence
+        }
     }
 }
