@@ -382,5 +382,78 @@ namespace Tests
             var s = Jobs.Run("Cluster then Smooth", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0", "Level", "0");
             Assert.Single(s.Out(0)); // two clusters, the first dropped by the licence
         }
+
+        [Fact]
+        public void EllipsoidsFitTheirPolylinesUnderTheLicenceThinning()
+        {
+            var c = Jobs.Run("Ellipsoid from Polyline", "Curves", new List<Curve> { Rect(4, 2), Rect(4, 2) }, "Precision", "0.05");
+            // Two polylines, the first of every three ellipsoids dropped without a licence.
+            Mesh m = c.Out<Mesh>(0);
+            Assert.Single(c.Out(0));
+            BoundingBox b = m.GetBoundingBox(true);
+            // The smallest ellipse around a 4 x 2 rectangle has half axes 2√2 and √2; its height is the smaller.
+            Assert.Equal(4 * System.Math.Sqrt(2), b.Max.X - b.Min.X, 1);
+            Assert.Equal(2 * System.Math.Sqrt(2), b.Max.Y - b.Min.Y, 1);
+            Assert.Equal(2 * System.Math.Sqrt(2), b.Max.Z - b.Min.Z, 1);
+            Assert.Equal(2, b.Center.X, 1);
+            Assert.Contains("Licence < 1 => Component will output partial results", c.Warnings());
+        }
+
+        [Fact]
+        public void SuppressInnerPointsKeepsOnlyTheBorder()
+        {
+            var fan = new Mesh();
+            fan.Vertices.Add(0, 0, 0.5);
+            for (int i = 0; i < 6; i++) fan.Vertices.Add(new Point3d(System.Math.Cos(i * System.Math.PI / 3), System.Math.Sin(i * System.Math.PI / 3), 0) * 2);
+            for (int i = 0; i < 6; i++) fan.Faces.AddFace(0, 1 + i, 1 + (i + 1) % 6);
+            fan.Normals.ComputeNormals();
+            var c = Jobs.Run("Mesh Suppress Inner Points 3", "Mesh", fan, "Main Mesh", fan);
+            Mesh m = c.Out<Mesh>(0);
+            // The hexagon without its centre: four triangles, the first dropped without a licence.
+            Assert.Equal(3, m.Faces.Count);
+            Assert.InRange(m.Vertices.Count, 5, 6);
+            Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.Equal(2, new Vector3d(p.X, p.Y, 0).Length, 1));
+            Assert.NotNull(c.Out(1)[0] as Surface);
+        }
+
+        [Fact]
+        public void SmoothHolesPullsTheBorderInward()
+        {
+            var c = Jobs.Run("Mesh Smooth Holes", "Mesh", Grid(4));
+            Mesh m = c.Out<Mesh>(0);
+            Assert.Single(c.Out(1));
+            Assert.True(c.Out<Curve>(1).IsClosed);
+            List<Vector3d> d = c.Out(2).Cast<Vector3d>().ToList();
+            Assert.True(d[0].X > 0.1 && System.Math.Abs(d[0].X - d[0].Y) < 1e-9);
+            Assert.True(((Point3d)m.Vertices[0]).DistanceTo(Point3d.Origin + d[0]) < 1e-6);
+            Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.Equal(0, p.Z, 9));
+        }
+
+        [Fact]
+        public void DifferentialGrowthComputesOnlyWhenAsked()
+        {
+            var field = new Grasshopper.Kernel.Types.GH_Field();
+            Mesh uv = Tris(2); // weights are the U texture coordinates: 1 lets every edge longer than the split length split
+            for (int i = 0; i < uv.Vertices.Count; i++) uv.TextureCoordinates.Add(1, 1);
+            Assert.Empty(Jobs.Run("Differential Growth", "Mesh", Tris(2), "Field", field, "Calculation", "false").Out(0));
+            var c = Jobs.Run("Differential Growth", "Mesh", uv, "Field", field, "Recursion", "2", "Time Limit", "20", "Fac Noise", "0", "Calculation", "true");
+            Assert.Empty(c.Errors());
+            List<Mesh> steps = c.Out(0).Cast<Mesh>().ToList();
+            Assert.Equal(2, steps.Count);
+            Assert.True(steps[0].Vertices.Count > 9 && steps[1].Vertices.Count > steps[0].Vertices.Count);
+            Assert.Same(steps[1], c.Out<Mesh>(2));
+        }
+
+        [Fact]
+        public void IsosurfaceOfAnExpressionFieldIsItsSphere()
+        {
+            var c = Jobs.Run("Isosurface Scalar Field", "Box", new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)),
+                "ScalarField", "x*x+y*y+z*z", "NX", "9", "NY", "9", "NZ", "9", "Iso", "0.25", "Type", "0");
+            Mesh m = c.Out<Mesh>(0);
+            Assert.True(m.Faces.Count > 20);
+            Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.InRange(p.DistanceTo(Point3d.Origin), 0.45, 0.51));
+            Assert.Equal(0, c.Out<Mesh>(1).Faces.Count);
+            Box(c.Out<Mesh>(2), -1, -1, -1, 1, 1, 1);
+        }
     }
 }
