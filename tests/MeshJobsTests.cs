@@ -45,6 +45,15 @@ namespace Tests
             Assert.True(bb.Max.Y - bb.Min.Y >= 0.5 && bb.Max.Z - bb.Min.Z >= 0.5);
         }
 
+        [Theory]
+        [InlineData("Fast Isosurface")]
+        [InlineData("Isosurface Scalar Field")]
+        public void IsosurfacesRefuseAnUnknownType(string component)
+        {
+            var c = Jobs.Run(component, "Box", new Box(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1), new Interval(0, 1)), 1, "0;0;0;0;1;1;1;1", "NX", "2", "NY", "2", "NZ", "2", "Type", "5");
+            Assert.Contains("Invalid algorithm type specified.", c.Errors());
+        }
+
         [Fact]
         public void FastIsosurfaceWarnsOnShortValues()
         {
@@ -198,6 +207,11 @@ namespace Tests
             h.FaceNormals.ComputeFaceNormals();
             Assert.Equal(2, h.Faces.Count);
             Assert.True(h.FaceNormals[0].Z * h.FaceNormals[1].Z > 0);
+            // A guide facing down turns an upward mesh over.
+            Mesh guide = Grid(2); guide.Flip(true, true, true); guide.Translate(0, 0, 0.1);
+            Mesh o = Jobs.Run("Heal And Orient a Mesh", 0, Grid(2), "Guide Geometry", guide).Out<Mesh>(0);
+            o.FaceNormals.ComputeFaceNormals();
+            Assert.All(Enumerable.Range(0, 4), i => Assert.True(o.FaceNormals[i].Z < -0.99));
         }
 
         [Fact]
@@ -414,6 +428,13 @@ namespace Tests
             Assert.InRange(m.Vertices.Count, 5, 6);
             Assert.All(m.Vertices.ToPoint3dArray(), p => Assert.Equal(2, new Vector3d(p.X, p.Y, 0).Length, 1));
             Assert.NotNull(c.Out(1)[0] as Surface);
+        }
+
+        [Fact]
+        public void SuppressInnerPointsNeedsACurvedMainMesh()
+        {
+            var c = Jobs.Run("Mesh Suppress Inner Points 3", "Mesh", Grid(2), "Main Mesh", Grid(2));
+            Assert.Contains("Could not generate optimized surface.", c.Warnings());
         }
 
         [Fact]
