@@ -38,6 +38,7 @@ namespace Example
         public static GH_Component Create(string nameOrNickname, Assembly plugin = null)
         {
             plugin = plugin ?? LoadPlugin();
+            Rhino.UI.EtoPlatform.Start();
             lock (Named)
                 if (Named.Count == 0)
                     foreach (Type t in ComponentTypes(plugin))
@@ -151,6 +152,8 @@ namespace Example
                 case Line l: return "Line(" + Describe(l.From) + " -> " + Describe(l.To) + ")";
                 case Circle ci: return "Circle(C " + Describe(ci.Center) + ", R " + Describe(ci.Radius) + ")";
                 case Interval iv: return "Interval(" + Describe(iv.T0) + ", " + Describe(iv.T1) + ")";
+                case Box bx: return "Box(C " + Describe(bx.Center) + ", size " + Fmt(bx.X.Length, bx.Y.Length, bx.Z.Length) + ")";
+                case Rhino.Render.RenderMaterial rm: return "Material(diffuse " + Describe(rm.SimulatedMaterial.DiffuseColor) + ", reflectivity " + Describe(rm.SimulatedMaterial.Reflectivity) + ")";
                 case Mesh m: return "Mesh(" + m.Vertices.Count + " vertices, " + m.Faces.Count + " faces)";
                 case Curve cv:
                     BoundingBox cb = cv.GetBoundingBox(true);
@@ -188,10 +191,11 @@ namespace Example
     {
         const string Usage = @"Usage:
   Example.exe --list
-  Example.exe <component name, nickname or class> [Input=value ...] [--out file.3dm]
+  Example.exe <component name, nickname or class> [Input=value ...] [--out file.3dm] [--dialog path]
 Inputs are named by name, nickname or index. Values: numbers, integers, true/false, text,
 points and vectors as x,y,z; items of a list separated by ';', branches of a tree by '|';
-@file.3dm (every object) or @file.3dm#N for geometry; @image.png for an image.";
+@file.3dm (every object) or @file.3dm#N for geometry; @image.png for an image.
+--dialog path: a file dialog the component opens answers with this path.";
 
         public static int Main(string[] args)
         {
@@ -204,6 +208,7 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
             for (int i = 1; i < args.Length; i++)
             {
                 if (args[i] == "--out") { outFile = args[++i]; continue; }
+                if (args[i] == "--dialog") { Rhino.UI.EtoPlatform.DialogPath = args[++i]; continue; }
                 int eq = args[i].IndexOf('=');
                 if (eq < 1) { Console.WriteLine(Usage); return 1; }
                 Host.SetInput(c, args[i].Substring(0, eq), args[i].Substring(eq + 1));
@@ -224,6 +229,14 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
             foreach (GH_RuntimeMessageLevel level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                 foreach (string m in c.RuntimeMessages(level)) Console.WriteLine(level + ": " + m);
 
+            // The controls the component placed on the document for its unwired inputs, with their values.
+            foreach (IGH_DocumentObject o in c.OnPingDocument().Objects)
+                if (o is IGH_Param control && o != c)
+                {
+                    string wired = string.Join(", ", c.Params.Input.Where(p => p.Sources.Contains(control)).Select(p => "input " + p.Name).Concat(control.Sources.Select(s => "from " + s.Name)));
+                    Console.WriteLine("Control " + o.GetType().Name + " '" + control.Name + "' = " + string.Join("; ", control.VolatileData.Branches.SelectMany(b => b).Select(Host.Describe)) + " (" + wired + ")");
+                }
+
             if (outFile != null)
             {
                 var file = new File3dm();
@@ -237,6 +250,7 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
         static int List(Assembly plugin)
         {
             int failed = 0, count = 0;
+            var ids = new Dictionary<Guid, string>();
             foreach (Type t in Host.ComponentTypes(plugin))
             {
                 try
@@ -244,6 +258,9 @@ points and vectors as x,y,z; items of a list separated by ';', branches of a tre
                     var c = (GH_Component)Activator.CreateInstance(t);
                     Bitmap icon = c.Icon_24x24;
                     Console.WriteLine(string.Join(" | ", c.Name, c.NickName, c.SubCategory, c.Exposure, t.Name, icon == null ? "no icon" : "icon " + icon.Width + "x" + icon.Height));
+                    // The host registers one component per id.
+                    if (ids.ContainsKey(c.ComponentGuid)) { failed++; Console.WriteLine(t.Name + " | FAILED: same id as " + ids[c.ComponentGuid]); }
+                    ids[c.ComponentGuid] = t.Name;
                     count++;
                 }
                 catch (Exception e) { failed++; Console.WriteLine(t.Name + " | FAILED: " + (e.InnerException ?? e).Message); }
