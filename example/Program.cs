@@ -136,7 +136,13 @@ namespace Example
             return new object[] { new Bitmap(path) };
         }
 
-        public static void Solve(GH_Component c) => c.ComputeData();
+        public static void Solve(GH_Component c)
+        {
+            int wired = c.Params.Input.Sum(p => p.SourceCount);
+            c.ComputeData();
+            // Controls the component wired to its inputs during the solve expire it, and the host solves it again with their values.
+            if (c.Params.Input.Sum(p => p.SourceCount) > wired) c.ComputeData();
+        }
 
         public static string Describe(object value)
         {

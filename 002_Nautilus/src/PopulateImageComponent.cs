@@ -68,9 +68,8 @@ namespace Nautilus
             // With no source wired into the sort input, a sort selector is attached to it so the
             // user gets a pick list.
             if (Component.Params.Input[dex].SourceCount == 0) { InputTools.SelectSortType(ref Component, ref GrasshopperDocument, dex, 11); }
-            // The sort type is fixed at zero, so the selector value and input 5 are never read and
-            // the sorted output keeps the shuffled order.
             int sort_type = 0;
+            DA.GetData(dex, ref sort_type);
 
             IGH_Goo ghb = null;
 

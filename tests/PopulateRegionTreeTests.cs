@@ -1,0 +1,407 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using ELDEREX;
+using Example;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The Populate, Pattern, Regions, Surface, Spiral and Tree jobs (issue 17).</summary>
+    public class PopulateRegionTreeTests
+    {
+        static Curve Rect(double w, double h) => new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(w, 0, 0), new Point3d(w, h, 0), new Point3d(0, h, 0), new Point3d(0, 0, 0) }).ToNurbsCurve();
+        static Mesh Sheet(double w, double h, int n) => Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, w), new Interval(0, h), n, n);
+        static List<T> Outs<T>(GH_Component c, int i) => c.Out(i).Cast<T>().ToList();
+
+        /// <summary>Creates a component, gives input <paramref name="tree"/> one branch per list, sets the other inputs and solves.</summary>
+        static GH_Component RunTree(string name, int tree, List<object>[] branches, params object[] inputs)
+        {
+            GH_Component c = Host.Create(name);
+            for (int b = 0; b < branches.Length; b++) c.Params.Input[tree].AddVolatileDataList(new GH_Path(b), branches[b]);
+            for (int i = 0; i < inputs.Length; i += 2)
+                if (inputs[i + 1] is string s) Host.SetInput(c, inputs[i].ToString(), s);
+                else if (inputs[i + 1] is System.Collections.IList l) Host.SetInput(c, inputs[i].ToString(), l.Cast<object>().ToArray());
+                else Host.SetInput(c, inputs[i].ToString(), inputs[i + 1]);
+            Host.Solve(c);
+            return c;
+        }
+
+        /// <summary>Copies output <paramref name="o"/> of one component into input <paramref name="i"/> of another, branch by branch.</summary>
+        static void Wire(GH_Component from, int o, GH_Component to, int i)
+        {
+            var data = from.Params.Output[o].VolatileData;
+            for (int b = 0; b < data.PathCount; b++) to.Params.Input[i].AddVolatileDataList(data.Paths[b], data.Branches[b].Select(g => g.ScriptVariable()).ToList());
+        }
+
+        // ---------- Spirals ----------
+
+        [Fact]
+        public void HelixWindsFromR1ToR2AlongTheRail()
+        {
+            var c = Jobs.Run("Helix", "Curve", new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)), "TurnCount", "2", "R1", "1", "R2", "3");
+            var h = c.Out<Curve>(0);
+            Assert.Equal(1, h.PointAtStart.DistanceTo(new Point3d(0, 0, 0)), 6);
+            Assert.Equal(3, h.PointAtEnd.DistanceTo(new Point3d(0, 0, 10)), 6);
+            // The radius grows linearly with the height along the rail.
+            var p = h.PointAt(h.Domain.Mid);
+            Assert.Equal(1 + p.Z / 5, new Point3d(p.X, p.Y, 0).DistanceTo(Point3d.Origin), 2);
+        }
+
+        [Fact]
+        public void HelixWithoutTurnsFollowsTheRailAtTheStartAngle()
+        {
+            var c = Jobs.Run("Helix", "Curve", new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0)), "Pitch", "0", "TurnCount", "0", "R1", "1", "R2", "3");
+            var h = c.Out<Curve>(0);
+            Assert.Equal(1, h.PointAtStart.DistanceTo(new Point3d(0, 0, 0)), 6);
+            Assert.Equal(3, h.PointAtEnd.DistanceTo(new Point3d(10, 0, 0)), 6);
+            Assert.Equal(2, h.PointAt(h.Domain.Mid).DistanceTo(new Point3d(5, 0, 0)), 2);
+        }
+
+        [Fact]
+        public void LoxodromeLiesOnItsSphere()
+        {
+            var c = Jobs.Run("LoxodromeComponent", "Radius", "10", "Number of turns", "1", "Bearing angle", (Math.PI / 4).ToString(System.Globalization.CultureInfo.InvariantCulture), "Number of points", "8");
+            var l = c.Out<Curve>(0);
+            // t from -π: x = R cos t / cosh t, z = R tanh t (k = cot(π/4) = 1).
+            Assert.True(l.PointAtStart.DistanceTo(new Point3d(-10 / Math.Cosh(Math.PI), 0, -10 * Math.Tanh(Math.PI))) < 1e-9);
+            Assert.True(l.PointAtEnd.DistanceTo(new Point3d(10 * Math.Cos(3 * Math.PI / 4) / Math.Cosh(3 * Math.PI / 4), 10 * Math.Sin(3 * Math.PI / 4) / Math.Cosh(3 * Math.PI / 4), 10 * Math.Tanh(3 * Math.PI / 4))) < 1e-9);
+        }
+
+        [Theory]
+        [InlineData("0", "1", "ExternalRadius must be > 0 ")]
+        [InlineData("10", "3.2", "Heading must be < Pi (180°) ")]
+        public void LoxodromeRejectsBadRadiusAndBearing(string radius, string bearing, string warning)
+        {
+            var c = Jobs.Run("LoxodromeComponent", "Radius", radius, "Bearing angle", bearing);
+            Assert.Equal(new[] { warning }, c.Warnings());
+            Assert.Empty(c.Out(0));
+        }
+
+        [Fact]
+        public void LoxodromeOfZeroBearingGivesTheLibraryMessage()
+        {
+            var c = Jobs.Run("LoxodromeComponent", "Bearing angle", "0");
+            Assert.Equal(new[] { "For the loxodrome betat must not less or equal to 0" }, c.Errors());
+        }
+
+        [Fact]
+        public void LoxodromePipedGivesOneCircleAPointThinnestAwayFromTheEquator()
+        {
+            var c = Jobs.Run("LoxodromePipedComponent", "Radius", "20", "Number of turns", "1", "Number of points", "6", "PipeRadius", "3", "Scale", "1");
+            var circles = Outs<Circle>(c, 1);
+            Assert.Equal(6, circles.Count);
+            // t = -π + iπ/3; radius 3·exp(-(t/π)²): largest (3) at t = 0, the fourth point, on the sphere's equator at (20,0,0).
+            Assert.Equal(3, circles[3].Radius, 9);
+            Assert.True(circles[3].Center.DistanceTo(new Point3d(20, 0, 0)) < 1e-9);
+            Assert.Equal(3 * Math.Exp(-1), circles[0].Radius, 9);
+            Assert.All(circles, ci => Assert.Equal(20, ci.Center.DistanceTo(Point3d.Origin), 6));
+        }
+
+        // ---------- Regions ----------
+
+        static RegionCurves Region() => new RegionCurves(Rect(20, 10), new List<Curve> { new Circle(new Point3d(5, 5, 0), 1).ToNurbsCurve() }, Plane.WorldXY);
+
+        [Fact]
+        public void DeconstructRegionCurvesGivesOutlineHolesAndPlane()
+        {
+            var c = Jobs.Run("DeRegion", "RegionCurves", Region());
+            Assert.Equal(2, c.Out(0).Count);
+            Assert.Equal(200, AreaMassProperties.Compute(c.Out<Curve>(1)).Area, 6);
+            Assert.Single(c.Out(2));
+            Assert.Equal(Vector3d.ZAxis, c.Out<Plane>(4).ZAxis);
+        }
+
+        [Fact]
+        public void AddHolesAddsEachHoleAsAForbiddenZone()
+        {
+            var hole = new Circle(new Point3d(15, 5, 0), 1).ToNurbsCurve();
+            var c = Jobs.Run("AddHoles", "RegionCurves", Region(), "Holes", new List<object> { hole });
+            var r = c.Out<RegionCurves>(0);
+            var d = Jobs.Run("DeRegion", "RegionCurves", r);
+            Assert.Equal(2, d.Out(3).Count);
+            Assert.Contains(d.Out(3).Cast<Curve>(), z => AreaMassProperties.Compute(z).Centroid.DistanceTo(new Point3d(15, 5, 0)) < 1e-6);
+        }
+
+        [Theory]
+        [InlineData("AddHoles", GH_RuntimeMessageLevel.Error)]
+        [InlineData("DeRegion", GH_RuntimeMessageLevel.Warning)]
+        [InlineData("RivetsRegion", GH_RuntimeMessageLevel.Warning)]
+        public void RegionComponentsRejectWhatIsNoRegion(string name, GH_RuntimeMessageLevel level)
+        {
+            var c = Jobs.Run(name, "RegionCurves", "not a region");
+            Assert.Equal(new[] { "Input is not a valid RegionCurves object." }, c.RuntimeMessages(level));
+        }
+
+        [Fact]
+        public void RivetsAreCirclesInsideTheRegionAwayFromTheHole()
+        {
+            var c = Jobs.Run("RivetsRegion", "RegionCurves", Region(), "Count", "3", "Radius", "0.5", "Offset", "1");
+            var rivets = Outs<Curve>(c, 1);
+            Assert.NotEmpty(rivets);
+            Assert.True(rivets.Count <= 3);
+            foreach (var r in rivets)
+            {
+                Assert.True(r.TryGetCircle(out Circle ci, 1e-6));
+                Assert.Equal(0.5, ci.Radius, 6);
+                Assert.Equal(PointContainment.Inside, Rect(20, 10).Contains(ci.Center, Plane.WorldXY, 1e-6));
+                Assert.True(ci.Center.DistanceTo(new Point3d(5, 5, 0)) > 1.5);
+            }
+        }
+
+        // ---------- Roofs and medial axis ----------
+
+        [Theory]
+        [InlineData("RegionToRoofComponent")]
+        [InlineData("RegionToRoofComponentObsolete")]
+        [InlineData("RegionToRoofAutomaticComponent")]
+        [InlineData("RegionToRoofAutomaticComponentObsolete")]
+        public void RoofOnARectangleRisesAt45DegreesToHalfItsWidth(string name)
+        {
+            // Unwired, the angle gets a slider of 45°; the host solves again with it.
+            var c = Jobs.Run(name, "Curves", new List<object> { Rect(10, 6) });
+            int roof = c.Params.Output.FindIndex(p => p.Name == "Roof");
+            var b = (Brep)c.Out(roof).Single();
+            Assert.Equal(3, b.GetBoundingBox(true).Max.Z, 3);
+            Assert.Equal(3, c.Out(roof + 1).Count);
+        }
+
+        [Fact]
+        public void MedialAxisOfARectangleMeetsAtHalfTheWidth()
+        {
+            var c = Jobs.Run("RegionToMAT", "Curves", new List<object> { Rect(10, 6) });
+            Assert.Equal(3, ((Brep)c.Out(2).Single()).GetBoundingBox(true).Max.Z, 3);
+            var axis = Outs<Curve>(c, 3);
+            Assert.Contains(axis, a => a.PointAtStart.DistanceTo(new Point3d(7, 3, 3)) < 1e-6 || a.PointAtEnd.DistanceTo(new Point3d(7, 3, 3)) < 1e-6);
+            Assert.Contains(axis, a => a.PointAtStart.DistanceTo(new Point3d(3, 3, 3)) < 1e-6 || a.PointAtEnd.DistanceTo(new Point3d(3, 3, 3)) < 1e-6);
+        }
+
+        // ---------- Trees ----------
+
+        static List<object> Tree() => new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)), new LineCurve(new Point3d(0, 0, 10), new Point3d(5, 0, 15)), new LineCurve(new Point3d(0, 0, 10), new Point3d(-5, 0, 15)) };
+
+        [Fact]
+        public void TreeRadiusSplitsRadiusPowerAtEachForkThinnedByTheLicence()
+        {
+            var c = Jobs.Run("TreeRadiusTop", "Curves", Tree());
+            Assert.Equal(new[] { "Licence < 1 => Component will output partial results" }, c.Errors());
+            Assert.Equal(4, c.Out(3).Count);
+            // Root 1, trunk top 1, two tips (1/2)^(1/2.35); the licence zeroes every third value (indexes 0 and 3).
+            double tip = Math.Pow(0.5, 1 / 2.35);
+            var r = Outs<double>(c, 7);
+            Assert.Equal(new[] { 0, 1, tip, 0 }, r.Select(x => Math.Round(x, 9)).ToArray(), new ToleranceComparer());
+            Assert.Equal(new[] { 0.0, 1, 1 }, Outs<double>(c, 1));
+            Assert.Equal(new[] { 1, tip, 0 }, Outs<double>(c, 2).ToArray(), new ToleranceComparer());
+        }
+
+        class ToleranceComparer : IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-6;
+            public int GetHashCode(double a) => 0;
+        }
+
+        [Fact]
+        public void RadiusInterpolateGoesFromStartToEndRadius()
+        {
+            var c = Jobs.Run("RadiusInterpolate", "Curves", new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)) }, "RadiusStart", "1", "RadiusEnd", "3", "Distance", "2", "Power", "1", "Sfunction", "false");
+            var centers = Outs<Point3d>(c, 0);
+            var radius = Outs<double>(c, 1);
+            Assert.Equal(6, centers.Count);
+            Assert.Equal(1, radius.First(), 6);
+            Assert.Equal(3, radius.Last(), 6);
+            Assert.Equal(2, radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 4)) < 1e-6)] + radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 6)) < 1e-6)] - 2, 6);
+        }
+
+        [Fact]
+        public void TreeRibsAndEnvelopTakeTheTreeTopology()
+        {
+            var t = Jobs.Run("TreeRadiusTop", "Curves", Tree(), "Up", "true");
+            var ribs = Host.Create("TreeRibs");
+            Wire(t, 0, ribs, 0); Wire(t, 3, ribs, 1); Wire(t, 4, ribs, 2); Wire(t, 6, ribs, 3); Wire(t, 7, ribs, 4);
+            Host.Solve(ribs);
+            Assert.Empty(ribs.Errors());
+            Assert.NotEmpty(ribs.Out(0));
+
+            var env = Host.Create("EnvelopLines");
+            Wire(t, 3, env, 0); Wire(t, 4, env, 1); Wire(t, 5, env, 2);
+            Host.SetInput(env, "Widths", "1");
+            Host.Solve(env);
+            Assert.Equal(new[] { "Licence < 1 => Component will output partial results" }, env.Warnings());
+            var m = (Mesh)env.Out(0).First();
+            Assert.True(m.Faces.Count > 0);
+        }
+
+        // ---------- Populate ----------
+
+        [Fact]
+        public void PoissonDiskPointsAreInsideTheRegionAndSpacedByTheRadius()
+        {
+            var c = Jobs.Run("Point2DRegion", "Curves", new List<object> { Rect(10, 6) }, "Radius", "2");
+            var pts = Outs<Point3d>(c, 3);
+            Assert.True(pts.Count > 5);
+            foreach (var p in pts)
+            {
+                Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 6); Assert.Equal(0, p.Z, 9);
+                Assert.True(pts.Where(q => q != p).Min(q => q.DistanceTo(p)) >= 2 - 1e-9);
+            }
+            Assert.Equal(Vector3d.ZAxis, Outs<Plane>(c, 2).Single().ZAxis);
+        }
+
+        [Fact]
+        public void PointsInFieldGetTheRadiusOfTheFieldValue()
+        {
+            var c = Jobs.Run("PointField", "Geometry", Sheet(10, 10, 4), "ScalarField", "1", "nPoints", "10");
+            var pts = Outs<Point3d>(c, 0);
+            Assert.NotEmpty(pts);
+            Assert.All(Outs<double>(c, 2), r => Assert.Equal(2, r, 9));
+            Assert.All(pts, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); Assert.Equal(0, p.Z, 9); });
+            Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 2 - 1e-9));
+        }
+
+        [Fact]
+        public void PointsInFieldOfAnOpenMeshOffTheSurfaceWarns()
+        {
+            var c = Jobs.Run("PointField", "Geometry", Sheet(10, 10, 4), "ScalarField", "0", "nPoints", "3", "On Surface", "false");
+            Assert.Equal(new[] { "Mesh is not closed, so just points for the bounding box" }, c.Warnings());
+            Assert.All(Outs<double>(c, 2), r => Assert.Equal(0.5, r, 9));
+        }
+
+        [Fact]
+        public void HexagonalGridIsCentredWithNeighboursTwoRadiiApart()
+        {
+            var c = Jobs.Run("HexGrid", "Geometry", Sheet(10, 10, 4), "HexagonSize", "3");
+            var pts = Outs<Point3d>(c, 0);
+            Assert.Contains(pts, p => p.DistanceTo(new Point3d(5, 5, 0)) < 1e-9);
+            Assert.All(pts, p => Assert.Equal(6, pts.Where(q => q != p).Min(q => q.DistanceTo(p)), 9));
+            Assert.All(Outs<Circle>(c, 1), ci => Assert.Equal(3, ci.Radius, 9));
+        }
+
+        [Fact]
+        public void FastPopulateGivesTheCountOnTheMeshSameForOneSeed()
+        {
+            var a = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "3"), 0);
+            var b = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "3"), 0);
+            var d = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "4"), 0);
+            Assert.Equal(7, a.Count);
+            Assert.Equal(a, b);
+            Assert.NotEqual(a, d);
+            Assert.All(a, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); Assert.Equal(0, p.Z, 9); });
+        }
+
+        static Bitmap Gradient()
+        {
+            var b = new Bitmap(20, 20);
+            for (int i = 0; i < 20; i++) for (int j = 0; j < 20; j++) { int v = i * 255 / 19; b.SetPixel(i, j, Color.FromArgb(v, v, v)); }
+            return b;
+        }
+
+        [Theory]
+        [InlineData("PopImg")]
+        [InlineData("OverPopImg")]
+        public void PopulateImageSizesCirclesByBrightnessSameForOneSeed(string name)
+        {
+            var c = Jobs.Run(name, "Image", Gradient(), "Max", "2", "Seed", "5");
+            var circles = Outs<Circle>(c, 1);
+            // 20×20 pixels; each pixel's count is far above Max, so Max circles each.
+            Assert.Equal(800, circles.Count);
+            int rb = c.Params.Output.FindIndex(p => p.Name == "Radius B");
+            Assert.Equal(0.02, (double)c.Out(rb)[0], 9);
+            Assert.Equal(0.2, (double)c.Out(rb + 1)[0], 9);
+            Assert.Equal(0.02, circles.Min(ci => ci.Radius), 9);
+            Assert.Equal(0.2, circles.Max(ci => ci.Radius), 9);
+            Assert.All(circles.Where(ci => ci.Center.X < 0.9), ci => Assert.Equal(0.02, ci.Radius, 9));
+            var again = Outs<Circle>(Jobs.Run(name, "Image", Gradient(), "Max", "2", "Seed", "5"), 1);
+            Assert.Equal(circles.Select(ci => ci.Center.ToString()).OrderBy(s => s), again.Select(ci => ci.Center.ToString()).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void PopulateImageSortedByRadiusKeepsTheLargestCirclesApart()
+        {
+            var c = Jobs.Run("PopImg", "Image", Gradient(), "Max", "2", "SortCircles", "-1");
+            var sorted = Outs<Circle>(c, 2);
+            Assert.NotEmpty(sorted);
+            Assert.Equal(0.2, sorted.Max(ci => ci.Radius), 9);
+            for (int i = 0; i < sorted.Count; i++)
+                for (int j = i + 1; j < sorted.Count; j++)
+                    Assert.True(sorted[i].Center.DistanceTo(sorted[j].Center) >= sorted[i].Radius + sorted[j].Radius - 1e-9);
+        }
+
+        [Fact]
+        public void PopulateImageRejectsWhatIsNoImage()
+        {
+            var c = Jobs.Run("PopImg", "Image", "no such picture");
+            Assert.NotEmpty(c.Errors());
+            Assert.Empty(c.Out(1));
+        }
+
+        // ---------- Wordle ----------
+
+        static List<object> Pieces() => new List<object> { Sheet(2, 2, 1), Sheet(1, 3, 1) };
+
+        [Fact]
+        public void WordlePlacesPiecesInsideTheSheetSameForOneSeed()
+        {
+            var c = Jobs.Run("Wordle", "Objects", Pieces(), "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "1000", "Seed", "2");
+            var idx = Outs<int>(c, 0);
+            var pts = Outs<Point3d>(c, 1);
+            Assert.NotEmpty(idx);
+            Assert.Equal(idx.Count, pts.Count);
+            Assert.All(idx, i => Assert.InRange(i, 0, 1));
+            Assert.All(pts, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); });
+            var again = Jobs.Run("Wordle", "Objects", Pieces(), "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "1000", "Seed", "2");
+            Assert.Equal(pts, Outs<Point3d>(again, 1));
+        }
+
+        [Fact]
+        public void WordleLeavesOutObjectsThatAreNoMesh()
+        {
+            var objects = new List<object> { Rect(1, 1), Sheet(2, 2, 1) };
+            var c = Jobs.Run("Wordle", "Objects", objects, "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "1000");
+            Assert.NotEmpty(c.Out(0));
+            Assert.All(Outs<int>(c, 0), i => Assert.Equal(1, i));
+        }
+
+        // ---------- Packing and slots ----------
+
+        [Fact]
+        public void PackOnGridPutsEachBranchInItsCell()
+        {
+            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) }, new List<object> { Rect(1, 1) }, new List<object> { Rect(3, 1) } };
+            var c = RunTree("GridPack", 0, b, "Centered", "false");
+            // Cells 4×2; ratio 1: √(4·2·4)/4 → 2 columns, 2 rows.
+            Assert.Equal(2, (int)c.Out(3)[0]);
+            Assert.Equal(2, (int)c.Out(4)[0]);
+            var geo = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true).Min).ToList();
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 2, 0), new Point3d(4, 2, 0) }, geo);
+        }
+
+        [Fact]
+        public void PackOnSizedGridScalesEachBranchIntoAUnitCell()
+        {
+            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) } };
+            var c = RunTree("SizedGridPack", 0, b, "Centered", "false", "Sort", "false");
+            var boxes = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true)).ToList();
+            Assert.Equal(2, boxes.Count);
+            Assert.All(boxes, bb => Assert.True(Math.Max(bb.Diagonal.X, bb.Diagonal.Y) <= 1 + 1e-9));
+            Assert.Equal(1, boxes[0].Diagonal.X, 9);
+        }
+
+        [Fact]
+        public void SlotsFollowTheGuideInsideTheOffsetRegion()
+        {
+            var c = Jobs.Run("Slots in Region", "Curves", new List<object> { Rect(10, 6) }, "Guide Curves", new List<object> { new LineCurve(new Point3d(1, 3, 0), new Point3d(9, 3, 0)) });
+            var off = c.Out<Curve>(1).GetBoundingBox(true);
+            Assert.True(off.Min.DistanceTo(new Point3d(0.5, 0.5, 0)) < 1e-6 && off.Max.DistanceTo(new Point3d(9.5, 5.5, 0)) < 1e-6);
+            var slots = Outs<Curve>(c, 3);
+            Assert.NotEmpty(slots);
+            Assert.All(slots, s => Assert.True(s.IsClosed));
+            // The first slot is the guide's, of width 1 about y = 3.
+            var bb = slots[0].GetBoundingBox(true);
+            Assert.Equal(2.5, bb.Min.Y, 2); Assert.Equal(3.5, bb.Max.Y, 2);
+        }
+    }
+}
