@@ -217,38 +217,63 @@ namespace Tests
         }
 
         [Fact]
-        public void TreeRibsAndEnvelopTakeTheTreeTopology()
+        public void TreeRibsJoinEachPairOfCurvesAtAFork()
         {
-            var t = Jobs.Run("TreeRadiusTop", "Curves", Tree(), "Up", "true");
-            var ribs = Host.Create("TreeRibs");
-            Wire(t, 0, ribs, 0); Wire(t, 3, ribs, 1); Wire(t, 4, ribs, 2); Wire(t, 6, ribs, 3); Wire(t, 7, ribs, 4);
-            Host.Solve(ribs);
-            Assert.Empty(ribs.Errors());
-            Assert.NotEmpty(ribs.Out(0));
+            var c = Jobs.Run("TreeRibs", "Curves", Tree(), "Points", "0,0,0;0,0,10;5,0,15;-5,0,15", "curvePoints", "0;1|1;2|1;3", "pointCuvres", "0|0;1;2|1|2",
+                "Radius", "1;1;0.7446;0.7446", "NumberOfRibs", "2");
+            // Fork {1} joins curves 0-1, 0-2 and 1-2, two ribs each, set back by a half and a whole of half the shorter branch (√50/2).
+            var ribs = Outs<Curve>(c, 0);
+            Assert.Equal(6, ribs.Count);
+            Assert.Equal(new[] { 0.5, 1, 0.5, 1, 0.5, 1 }, Outs<double>(c, 3));
+            double h = Math.Sqrt(50) / 4;
+            Assert.True(ribs[0].PointAtStart.DistanceTo(new Point3d(0, 0, 10 - h)) < 1e-6);
+            Assert.True(ribs[0].PointAtEnd.DistanceTo(new Point3d(1.25, 0, 11.25)) < 1e-6);
+            Assert.True(ribs[5].PointAtStart.DistanceTo(new Point3d(2.5, 0, 12.5)) < 1e-6);
+            Assert.True(ribs[5].PointAtEnd.DistanceTo(new Point3d(-2.5, 0, 12.5)) < 1e-6);
+            Assert.Equal(1, Outs<double>(c, 1)[0], 9);
+        }
 
-            var env = Host.Create("EnvelopLines");
-            Wire(t, 3, env, 0); Wire(t, 4, env, 1); Wire(t, 5, env, 2);
-            Host.SetInput(env, "Widths", "1");
-            Host.Solve(env);
-            Assert.Equal(new[] { "Licence < 1 => Component will output partial results" }, env.Warnings());
-            var m = (Mesh)env.Out(0).First();
-            Assert.True(m.Faces.Count > 0);
+        [Fact]
+        public void EnvelopLinesWrapsEachLineInAMeshThinnedByTheLicence()
+        {
+            var c = Jobs.Run("EnvelopLines", "Points", "0,0,0;0,0,10;5,0,15;-5,0,15", "LinePoints", "0;1|1;2|1;3", "PointPoints", "1|0;2;3|1|1", "Widths", "1");
+            Assert.Equal(new[] { "Licence < 1 => Component will output partial results" }, c.Warnings());
+            var meshes = c.Branches(0).Select(b => (Mesh)b.Single()).ToList();
+            Assert.Equal(3, meshes.Count);
+            var lines = new[] { new Line(0, 0, 0, 0, 0, 10), new Line(0, 0, 10, 5, 0, 15), new Line(0, 0, 10, -5, 0, 15) };
+            // Each side panel of a line is one mesh of its branch; the licence drops the first of every three.
+            foreach (var m in meshes)
+            {
+                Assert.True(m.Faces.Count > 0);
+                Assert.All(m.Vertices.ToPoint3dArray(), v => Assert.True(lines.Min(l => l.DistanceTo(v, true)) <= 1 + 1e-6));
+            }
+            Assert.Contains(meshes, m => m.Vertices.ToPoint3dArray().Any(v => Math.Abs(v.DistanceTo(new Point3d(5, 0, 15)) - 1) < 1e-6));
         }
 
         // ---------- Populate ----------
 
-        [Fact]
-        public void PoissonDiskPointsAreInsideTheRegionAndSpacedByTheRadius()
+        [Theory]
+        [InlineData("false")]
+        [InlineData("true")]
+        public void PoissonDiskPointsAreInsideTheRegionOutOfItsHoleAndSpacedByTheRadius(string parallel)
         {
-            var c = Jobs.Run("Point2DRegion", "Curves", new List<object> { Rect(10, 6) }, "Radius", "2");
-            var pts = Outs<Point3d>(c, 3);
-            Assert.True(pts.Count > 5);
-            foreach (var p in pts)
+            var hole = new Circle(new Point3d(5, 3, 0), 1.5).ToNurbsCurve();
+            var far = Rect(4, 4); far.Translate(20, 0, 0);
+            var c = Jobs.Run("Point2DRegion", "Curves", new List<object> { Rect(10, 6), hole, far }, "Radius", "1", "Parallel", parallel);
+            var regions = c.Branches(3);
+            Assert.Equal(2, regions.Count);
+            Assert.Equal(2, c.Branches(0).Count);
+            foreach (var pts in regions.Select(b => b.Cast<Point3d>().ToList()))
             {
-                Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 6); Assert.Equal(0, p.Z, 9);
-                Assert.True(pts.Where(q => q != p).Min(q => q.DistanceTo(p)) >= 2 - 1e-9);
+                Assert.True(pts.Count > 5);
+                foreach (var p in pts)
+                {
+                    Assert.True(p.X >= 0 && p.X <= 10 && p.Y >= 0 && p.Y <= 6 || p.X >= 20 && p.X <= 24 && p.Y >= 0 && p.Y <= 4, "out " + p);
+                    // The hole is read as a polyline within the tolerance (0.05).
+                    Assert.True(p.DistanceTo(new Point3d(5, 3, 0)) >= 1.5 - 0.05, "in hole " + p);
+                    Assert.True(pts.Where(q => q != p).Min(q => q.DistanceTo(p)) >= 1 - 1e-9, "close " + p);
+                }
             }
-            Assert.Equal(Vector3d.ZAxis, Outs<Plane>(c, 2).Single().ZAxis);
         }
 
         [Fact]
@@ -278,17 +303,29 @@ namespace Tests
             Assert.Contains(pts, p => p.DistanceTo(new Point3d(5, 5, 0)) < 1e-9);
             Assert.All(pts, p => Assert.Equal(6, pts.Where(q => q != p).Min(q => q.DistanceTo(p)), 9));
             Assert.All(Outs<Circle>(c, 1), ci => Assert.Equal(3, ci.Radius, 9));
+            // Jitter moves each point by at most 0.4 of a step, the same way each time.
+            var j1 = Outs<Point3d>(Jobs.Run("HexGrid", "Geometry", Sheet(10, 10, 4), "HexagonSize", "3", "Jitter", "0.2"), 0);
+            Assert.Equal(j1, Outs<Point3d>(Jobs.Run("HexGrid", "Geometry", Sheet(10, 10, 4), "HexagonSize", "3", "Jitter", "0.2"), 0));
+            Assert.NotEqual(pts, j1);
         }
 
         [Fact]
-        public void FastPopulateGivesTheCountOnTheMeshSameForOneSeed()
+        public void HexagonalGridRejectsWhatIsNoMesh()
         {
-            var a = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "3"), 0);
-            var b = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "3"), 0);
-            var d = Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", "7", "Seed", "4"), 0);
-            Assert.Equal(7, a.Count);
-            Assert.Equal(a, b);
-            Assert.NotEqual(a, d);
+            var c = Jobs.Run("HexGrid", "Geometry", new Circle(5).ToNurbsCurve());
+            Assert.Equal(new[] { "Input geometry could not be converted to a mesh." }, c.Errors());
+        }
+
+        [Theory]
+        [InlineData(7)]   // fewer than 5 per face: each point on a face drawn by area
+        [InlineData(100)] // else each face gets its share of the count
+        public void FastPopulateGivesTheCountOnTheMeshSameForOneSeed(int n)
+        {
+            List<Point3d> Pop(int seed) => Outs<Point3d>(Jobs.Run("FastPopRnd", "Mesh", Sheet(10, 10, 4), "Number of Points", n.ToString(), "Seed", seed.ToString()), 0);
+            var a = Pop(3);
+            Assert.Equal(n, a.Count);
+            Assert.Equal(a, Pop(3));
+            Assert.NotEqual(a, Pop(4));
             Assert.All(a, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); Assert.Equal(0, p.Z, 9); });
         }
 
@@ -351,7 +388,12 @@ namespace Tests
             Assert.NotEmpty(idx);
             Assert.Equal(idx.Count, pts.Count);
             Assert.All(idx, i => Assert.InRange(i, 0, 1));
-            Assert.All(pts, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); });
+            // Each point moves its piece into the sheet, clear of the others.
+            var boxes = idx.Select((i, k) => { var b = ((Mesh)Pieces()[i]).GetBoundingBox(true); b.Transform(Transform.Translation((Vector3d)pts[k])); return b; }).ToList();
+            Assert.All(boxes, b => Assert.True(b.Min.X >= -1e-6 && b.Max.X <= 10 + 1e-6 && b.Min.Y >= -1e-6 && b.Max.Y <= 10 + 1e-6));
+            for (int i = 0; i < boxes.Count; i++)
+                for (int k = i + 1; k < boxes.Count; k++)
+                    Assert.True(boxes[i].Max.X <= boxes[k].Min.X + 1e-6 || boxes[k].Max.X <= boxes[i].Min.X + 1e-6 || boxes[i].Max.Y <= boxes[k].Min.Y + 1e-6 || boxes[k].Max.Y <= boxes[i].Min.Y + 1e-6);
             var again = Jobs.Run("Wordle", "Objects", Pieces(), "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "1000", "Seed", "2");
             Assert.Equal(pts, Outs<Point3d>(again, 1));
         }
@@ -363,6 +405,49 @@ namespace Tests
             var c = Jobs.Run("Wordle", "Objects", objects, "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "1000");
             Assert.NotEmpty(c.Out(0));
             Assert.All(Outs<int>(c, 0), i => Assert.Equal(1, i));
+        }
+
+        [Theory]
+        [InlineData(1, 0, 0)]
+        [InlineData(0, 1, 1)]
+        [InlineData(-1, 0, 2)]
+        public void WordleFieldTakesTheRotationFacingTheField(double x, double y, int rotation)
+        {
+            // One object in four rotations, the first along X, then turning anticlockwise.
+            var turns = Enumerable.Range(0, 4).Select(i => { var m = Sheet(3, 1, 1); m.Rotate(i * Math.PI / 2, Vector3d.ZAxis, Point3d.Origin); return (object)m; }).ToList();
+            var c = RunTree("WordleField", 0, new[] { turns }, "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "500", "Field", FieldOf(new Vector3d(x, y, 0)));
+            var idx = Outs<int>(c, 0);
+            Assert.NotEmpty(idx);
+            Assert.All(idx, i => Assert.Equal(rotation, i));
+        }
+
+        static Grasshopper.Kernel.Types.GH_Field FieldOf(Vector3d direction)
+        {
+            var field = new Grasshopper.Kernel.Types.GH_Field();
+            field.Elements.Add(new FieldFromAgnosticVectorField(p => direction));
+            return field;
+        }
+
+        [Theory]
+        [InlineData(1, 0, 3, 1)]
+        [InlineData(0, 1, 1, 3)]
+        public void WordleFieldRotatePlacesObjectsTurnedAlongTheField(double x, double y, double width, double depth)
+        {
+            var c = Jobs.Run("WordleFieldRotateNo", "Objects", new List<object> { Sheet(3, 1, 1) }, "nRotation", "4", "Sheet", Sheet(10, 10, 4), "nDiv", "20", "Trys", "500", "Seed", "3", "Field", FieldOf(new Vector3d(x, y, 0)));
+            Assert.Equal(4, c.Out(0).Count);
+            var placed = Outs<Mesh>(c, 3);
+            Assert.NotEmpty(placed);
+            Assert.All(Outs<int>(c, 1), i => Assert.Equal(0, i));
+            foreach (var m in placed)
+            {
+                var bb = m.GetBoundingBox(true);
+                Assert.Equal(width, bb.Diagonal.X, 6); Assert.Equal(depth, bb.Diagonal.Y, 6);
+                Assert.True(bb.Min.X >= -1e-6 && bb.Max.X <= 10 + 1e-6 && bb.Min.Y >= -1e-6 && bb.Max.Y <= 10 + 1e-6);
+            }
+            // The transforms carry the object to each placed mesh.
+            var t = Outs<Transform>(c, 2);
+            var moved = Sheet(3, 1, 1); moved.Transform(t[0]);
+            Assert.True(moved.GetBoundingBox(true).Min.DistanceTo(placed[0].GetBoundingBox(true).Min) < 1e-6);
         }
 
         // ---------- Packing and slots ----------
@@ -402,6 +487,9 @@ namespace Tests
             // The first slot is the guide's, of width 1 about y = 3.
             var bb = slots[0].GetBoundingBox(true);
             Assert.Equal(2.5, bb.Min.Y, 2); Assert.Equal(3.5, bb.Max.Y, 2);
+            // Lateral copies every 2 (twice the width) as long as they meet the region: y = 1 and y = 5.
+            Assert.Contains(slots, sl => Math.Abs(sl.GetBoundingBox(true).Max.Y - 5.5) < 1e-2);
+            Assert.All(slots, sl => { var b = sl.GetBoundingBox(true); Assert.True(b.Min.X >= -1e-6 && b.Max.X <= 10 + 1e-6 && b.Min.Y >= -1e-6 && b.Max.Y <= 6 + 1e-6); });
         }
     }
 }

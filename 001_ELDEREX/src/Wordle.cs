@@ -758,10 +758,9 @@ namespace ELDEREX
                     }
                     else
                     {
-                        // The angle from +X in WorldXY, 0 to 2 pi, is shifted back half a step,
-                        // and 2 pi is added to keep it non-negative. Example: with 4 turns, an
-                        // angle of 0.1 gives floor((0.1 - 0.785 + 6.283) / 1.571) = 3.
-                        int index = (int)Math.Floor((Rhino.Geometry.Vector3d.VectorAngle(Rhino.Geometry.Vector3d.XAxis, vector, Rhino.Geometry.Plane.WorldXY) - stepAngle / 2 + 2 * Math.PI) / stepAngle);
+                        // The angle from +X in WorldXY, shifted by half a step so each rotation
+                        // takes the sector centred on it: with 4 turns, an angle of 0.1 gives 0.
+                        int index = (int)Math.Floor((Rhino.Geometry.Vector3d.VectorAngle(Rhino.Geometry.Vector3d.XAxis, vector, Rhino.Geometry.Plane.WorldXY) + stepAngle / 2 + 2 * Math.PI) / stepAngle);
                         index = index % numberOfTurns;
                         output[ix, (int)iy] = index;
                     }
