@@ -171,6 +171,17 @@ namespace Tests
         }
 
         [Fact]
+        public void RoofOnACircleIsAConeOverItsCentre()
+        {
+            // A smooth outline is read as lines (tolerance 1): the roof peaks over the centre at about the radius.
+            var c = Jobs.Run("RegionToRoofComponent", "Curves", new List<object> { new Circle(5).ToNurbsCurve() }, "3", "1");
+            var bb = ((Brep)c.Out(0).Single()).GetBoundingBox(true);
+            Assert.InRange(bb.Max.Z, 4.5, 5);
+            var top = new Point3d(0, 0, bb.Max.Z);
+            Assert.All(Outs<Curve>(c, 1), a => { Assert.True(a.ClosestPoint(top, out double t)); Assert.True(a.PointAt(t).DistanceTo(top) < 0.3); });
+        }
+
+        [Fact]
         public void MedialAxisOfARectangleMeetsAtHalfTheWidth()
         {
             var c = Jobs.Run("RegionToMAT", "Curves", new List<object> { Rect(10, 6) });
@@ -178,6 +189,10 @@ namespace Tests
             var axis = Outs<Curve>(c, 3);
             Assert.Contains(axis, a => a.PointAtStart.DistanceTo(new Point3d(7, 3, 3)) < 1e-6 || a.PointAtEnd.DistanceTo(new Point3d(7, 3, 3)) < 1e-6);
             Assert.Contains(axis, a => a.PointAtStart.DistanceTo(new Point3d(3, 3, 3)) < 1e-6 || a.PointAtEnd.DistanceTo(new Point3d(3, 3, 3)) < 1e-6);
+            // One line every Distance (1) along the 32 long outline, up to the ridge y = 3 between x = 3 and 7.
+            var lines = Outs<Line>(c, 4);
+            Assert.Equal(32, lines.Count);
+            Assert.All(lines, l => { Assert.Equal(0, l.From.Z, 6); Assert.Equal(3, l.To.Z, 6); Assert.Equal(3, l.To.Y, 6); Assert.InRange(l.To.X, 3 - 1e-6, 7 + 1e-6); });
         }
 
         // ---------- Trees ----------

@@ -342,6 +342,7 @@ public static class CurveStandIn
             }
             else if (curve.Degree == 1 && !(curve is LineCurve) && curve.TryGetPolyline(out Polyline pl))
                 for (int i = 0; i + 1 < pl.Count; i++) o.Add(new LineCurve(pl[i], pl[i + 1]));
+            else o.Add(curve.DuplicateCurve());
             return o.ToArray();
         }
 
