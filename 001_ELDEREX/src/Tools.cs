@@ -67,18 +67,7 @@ namespace ELDEREX
             return result;
         }
 
-        /// <summary>
-        /// Same search as TopologyTools.GetNextFalse (first false entry, index left unchanged when
-        /// there is none), kept here so that Tools does not depend on the topology tools.
-        /// </summary>
-        public static bool NextFreeIndex(bool[] taken, ref int index)
-        {
-            for (int i = 0; i < taken.Length; i++)
-            {
-                if (!taken[i]) { index = i; return true; }
-            }
-            return false;
-        }
+        public static bool NextFreeIndex(bool[] taken, ref int index) => TopologyTools.GetNextFalse(taken, ref index);
 
         /// <summary>
         /// Twin of TopologyTools.GetNextFalse: first index holding a negative value, index left
@@ -144,16 +133,7 @@ namespace ELDEREX
         #region Maths
         public static double Clamp(double x, double xmin, double xmax) => MathTools.Clamp(x, xmin, xmax);
 
-        /// <summary>
-        /// Same test as MeshCutter.BoundingBoxClash (closed boxes, touching counts), kept here so
-        /// that Tools does not depend on the mesh cutter.
-        /// </summary>
-        public static bool DoBoundingBoxesOverlap(BoundingBox bb1, BoundingBox bb2)
-        {
-            return bb1.Min.X <= bb2.Max.X && bb2.Min.X <= bb1.Max.X
-                && bb1.Min.Y <= bb2.Max.Y && bb2.Min.Y <= bb1.Max.Y
-                && bb1.Min.Z <= bb2.Max.Z && bb2.Min.Z <= bb1.Max.Z;
-        }
+        public static bool DoBoundingBoxesOverlap(BoundingBox bb1, BoundingBox bb2) => MeshCutter.BoundingBoxClash(bb1, bb2);
 
         /// <summary>
         /// Product of the first two rows of a 3×3 matrix with the vector; Z of the result is 0.
