@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
 
 namespace ELDEREX
 {
@@ -84,7 +86,10 @@ namespace ELDEREX
             list.ListItems.Clear();
             for (int i = 0; i < names.Count; i++)
                 list.ListItems.Add(new GH_ValueListItem(names[i], values[i].ToString(CultureInfo.InvariantCulture)));
-            list.SelectItem(0);
+            // The item of the input's registered default is selected, so that placing the list leaves the result as it was.
+            IGH_Goo registered = (Component.Params.Input[index] as GH_Param)?.PersistentData.Branches.SelectMany(b => b).FirstOrDefault();
+            int value = 0;
+            list.SelectItem(registered != null && registered.CastTo(out value) ? Math.Max(0, Array.IndexOf(values, value)) : 0);
             Wire(Component, GrasshopperDocument, index, CenterX, list);
         }
 
