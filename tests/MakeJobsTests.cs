@@ -292,7 +292,9 @@ namespace Tests
         [InlineData("Unroll Mesh and planes")]
         public void UnrollGivesFlatMeshesWithTheSameEdgeLengths(string name)
         {
-            var c = Jobs.Run(name, "Mesh", TwoStrips());
+            var p = new Point3d(30 + 10 * Math.Cos(Math.PI / 2), 10 * Math.Sin(Math.PI / 2), 5); // a vertex of the second strip
+            object axis = name == "Unroll Mesh" ? (object)new Line(p - 2 * Vector3d.YAxis, p + 2 * Vector3d.YAxis) : new Plane(p, Vector3d.YAxis); // rivet line or plane
+            var c = Jobs.Run(name, "Mesh", TwoStrips(), "Curves", new[] { new LineCurve(p - 5 * Vector3d.ZAxis, p + 5 * Vector3d.ZAxis) }, "2", new[] { axis }, "Points", new[] { p });
             var from = c.Out(0).Cast<Mesh>().ToList();
             Assert.Equal(2, from.Count);
             var flat = c.Out(1).Cast<Mesh>().ToList();
@@ -302,6 +304,16 @@ namespace Tests
             Assert.Equal(l0.Count, l1.Count);
             for (int i = 0; i < l0.Count; i++) Assert.Equal(l0[i], l1[i], 3);
             Assert.False(c.Out<bool>(5));
+            var curve = c.Out<Curve>(2);
+            Assert.Equal(10, curve.GetLength(), 3);
+            Assert.True(curve.GetBoundingBox(true).Diagonal.Z < 1e-6);
+            var q = c.Out<Point3d>(4);
+            // The curve, the point and the rivet or plane follow their piece: same length, at the vertex where p lies.
+            var flatP = flat[0].Vertices.Select(v => (Point3d)v).OrderBy(v => v.DistanceTo(q)).First();
+            Assert.True(flatP.DistanceTo(q) < 1e-3);
+            Assert.True(curve.PointAtLength(5).DistanceTo(flatP) < 1e-3);
+            var r = c.Out(3)[0];
+            Assert.True((r is Plane pl ? pl.Origin : (Point3d)r).DistanceTo(flatP) < 1e-3);
         }
 
         [Fact]

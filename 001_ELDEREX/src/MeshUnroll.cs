@@ -145,6 +145,7 @@ namespace ELDEREX
                         List<PolylineCurve> l_polylineCurves = m.GetProjectedCurve(prec, AbsoluteTolerance, MaximumDistance);
                         if (l_polylineCurves != null)
                         {
+                            foreach (PolylineCurve pc in l_polylineCurves) pc.Translate(accumulableTranslation);
                             if (l_polylineCurves.Count > 0)
                                 unrolledCurves.AddRange(l_polylineCurves, new Grasshopper.Kernel.Data.GH_Path(i));
 
@@ -158,7 +159,7 @@ namespace ELDEREX
                     // Point3d.Unset means the axis does not hit this piece, so nothing is added to
                     // this branch for that axis.
                     if (p_temp != Point3d.Unset)
-                        unrolledRivetsCenters.Add(p_temp, new Grasshopper.Kernel.Data.GH_Path(i));
+                        unrolledRivetsCenters.Add(p_temp + accumulableTranslation, new Grasshopper.Kernel.Data.GH_Path(i));
                 }
                 // Points
                 List<Point3d> points = m.GetPoints(followingGeometryPoints, MaximumDistance);
@@ -166,7 +167,7 @@ namespace ELDEREX
                 {
                     if (points.Count > 0)
                     {
-                        unrolledPoints.AddRange(points, new Grasshopper.Kernel.Data.GH_Path(i));
+                        unrolledPoints.AddRange(points.Select(p => p + accumulableTranslation), new Grasshopper.Kernel.Data.GH_Path(i));
                     }
                 }
 
@@ -208,6 +209,7 @@ namespace ELDEREX
                         List<PolylineCurve> l_polylineCurves = m.GetProjectedCurve(prec, AbsoluteTolerance, MaximumDistance);
                         if (l_polylineCurves != null)
                         {
+                            foreach (PolylineCurve pc in l_polylineCurves) pc.Translate(accumulableTranslation);
                             if (l_polylineCurves.Count > 0)
                                 unrolledCurves.AddRange(l_polylineCurves, new Grasshopper.Kernel.Data.GH_Path(i));
 
@@ -219,7 +221,7 @@ namespace ELDEREX
                 {
                     Plane p_temp = m.GetPlaneIntersection(p, maxDistance);
                     if (p_temp != Plane.Unset)
-                        unrolledPlanes.Add(p_temp, new Grasshopper.Kernel.Data.GH_Path(i));
+                        unrolledPlanes.Add(new Plane(p_temp.Origin + accumulableTranslation, p_temp.XAxis, p_temp.YAxis), new Grasshopper.Kernel.Data.GH_Path(i));
                 }
 
                 b = _m.GetBoundingBox(false);
