@@ -188,12 +188,13 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("FJRegular", 10)]
-        [InlineData("FJ2", 2)]
-        [InlineData("FJBits", 8)] // one finger per bit
-        public void FingerObjectsGiveInterlockingFingers(string name, int frontFingers)
+        [InlineData("FJRegular", 10, "true")]
+        [InlineData("FJRegular", 10, "false")] // edge profiles intersected instead of tabs united
+        [InlineData("FJ2", 2, "true")]
+        [InlineData("FJBits", 8, "true")] // one finger per bit
+        public void FingerObjectsGiveInterlockingFingers(string name, int frontFingers, string method)
         {
-            var c = Jobs.Run("FingerJoint", "Curves", CubeFaces(), "FingerObject", Jobs.Run(name).Out(0)[0]);
+            var c = Jobs.Run("FingerJoint", "Curves", CubeFaces(), "FingerObject", Jobs.Run(name).Out(0)[0], "Method", method);
             var bb = Box(c.Branches(0)[0][0]);
             Assert.True(Near(bb, -0.5, -0.5, 0, 40.5, 30.5, 0)); // fingers stick out by the length 0.5
             var runs = FingersAlongEdge(c).Split(new[] { '1' }, StringSplitOptions.RemoveEmptyEntries).Length;
@@ -201,13 +202,17 @@ namespace Tests
         }
 
         [Fact]
-        public void FingerBitsListsEachCodeOnce()
+        public void FingerBitsListsEachCodeOnceReadEitherWay()
         {
             var c = Jobs.Run("FJBits", "nBits", "4");
             var codes = c.Out(2).Cast<string>().ToList();
-            Assert.Equal(codes.Count, (int)c.Out<int>(1));
-            Assert.Equal(codes.Count, codes.Distinct().Count());
-            Assert.All(codes, s => Assert.Equal(4, s.Length));
+            // 4-bit words up to reversal: (16 + 4) / 2.
+            Assert.Equal(10, c.Out<int>(1));
+            Assert.Equal(10, codes.Count);
+            Assert.Equal(10, codes.Select(s => string.Compare(s, new string(s.Reverse().ToArray())) < 0 ? s : new string(s.Reverse().ToArray())).Distinct().Count());
+            var shuffled = Jobs.Run("FJBits", "nBits", "4", "Shuffle", "true", "Seed", "3").Out(2).Cast<string>().ToList();
+            Assert.Equal(codes.OrderBy(s => s), shuffled.OrderBy(s => s));
+            Assert.Equal(shuffled, Jobs.Run("FJBits", "nBits", "4", "Shuffle", "true", "Seed", "3").Out(2).Cast<string>());
         }
 
         [Theory]
