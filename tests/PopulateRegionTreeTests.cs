@@ -480,14 +480,19 @@ namespace Tests
         }
 
         [Fact]
-        public void PackOnSizedGridScalesEachBranchIntoAUnitCell()
+        public void PackOnSizedGridScalesEachBranchIntoACellOfTheGridSize()
         {
-            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) } };
-            var c = RunTree("SizedGridPack", 0, b, "Centered", "false", "Sort", "false");
-            var boxes = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true)).ToList();
-            Assert.Equal(2, boxes.Count);
-            Assert.All(boxes, bb => Assert.True(Math.Max(bb.Diagonal.X, bb.Diagonal.Y) <= 1 + 1e-9));
-            Assert.Equal(1, boxes[0].Diagonal.X, 9);
+            // Sorted by height over width: the flat square {1} takes the first cell, the tall box {0} the second.
+            var box = Mesh.CreateFromBox(new Box(new BoundingBox(0, 0, 0, 4, 2, 8)), 1, 1, 1);
+            var c = RunTree("SizedGridPack", 0, new[] { new List<object> { box }, new List<object> { Rect(2, 2) } }, "Centered", "false", "GridSize", "2");
+            var geo = c.Branches(0).Select(b => ((GeometryBase)b.Single()).GetBoundingBox(true)).ToList();
+            Assert.True(geo[1].Min.DistanceTo(new Point3d(0, 0, 0)) < 1e-9 && geo[1].Max.DistanceTo(new Point3d(2, 2, 0)) < 1e-9);
+            Assert.True(geo[0].Min.DistanceTo(new Point3d(2, 0, 0)) < 1e-9 && geo[0].Max.DistanceTo(new Point3d(4, 1, 4)) < 1e-9);
+            // Each cell outline shares its branch with its geometry.
+            var cells = c.Branches(1).Select(b => ((Curve)b.Single()).GetBoundingBox(true)).ToList();
+            for (int i = 0; i < 2; i++) Assert.True(cells[i].Min.X <= geo[i].Min.X + 1e-9 && cells[i].Max.X >= geo[i].Max.X - 1e-9 && cells[i].Min.Y <= geo[i].Min.Y + 1e-9 && cells[i].Max.Y >= geo[i].Max.Y - 1e-9);
+            Assert.Equal(2, (int)c.Out(3)[0]);
+            Assert.Equal(1, (int)c.Out(4)[0]);
         }
 
         [Fact]

@@ -114,9 +114,7 @@ namespace ELDEREX
                         // the transform it has unit size in the box's plane.
                         Rectangle3d grid = new Rectangle3d(new Plane(bbox.Center, Vector3d.ZAxis), new Interval(-max / 2, max / 2), new Interval(-max / 2, max / 2));
                         grid.Transform(transform);
-                        // The outline is filed under the path at the grid slot, not at the sorted
-                        // index, so with sorting on it may not share a path with its own geometry.
-                        out_dt_grids.Add(GH_Convert.ToGeometricGoo(grid), dt_boundingBoxes.Path(index_current));
+                        out_dt_grids.Add(GH_Convert.ToGeometricGoo(grid), dt_boundingBoxes.Path(index[index_current]));
 
                         foreach (IGH_GeometricGoo goo in arg_dt_geometries.Branch(index[index_current]))
                         {
