@@ -470,13 +470,16 @@ namespace Tests
         [Fact]
         public void PackOnGridPutsEachBranchInItsCell()
         {
-            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) }, new List<object> { Rect(1, 1) }, new List<object> { Rect(3, 1) } };
+            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) }, new List<object> { Rect(1, 1) } };
             var c = RunTree("GridPack", 0, b, "Centered", "false");
-            // Cells 4×2; ratio 1: √(4·2·4)/4 → 2 columns, 2 rows.
+            // Cells 4×2; ratio 1: √(4·2·3)/4 → 2 columns, 2 rows, the last one half full.
             Assert.Equal(2, (int)c.Out(3)[0]);
             Assert.Equal(2, (int)c.Out(4)[0]);
             var geo = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true).Min).ToList();
-            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 2, 0), new Point3d(4, 2, 0) }, geo);
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 2, 0) }, geo);
+            // Centred, the 1×1 square sits in the middle of its 4×2 cell.
+            var centred = RunTree("GridPack", 0, b);
+            Assert.Equal(new Point3d(1.5, 2.5, 0), ((Curve)centred.Branches(0)[2][0]).GetBoundingBox(true).Min);
         }
 
         [Fact]

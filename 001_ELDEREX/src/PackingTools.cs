@@ -184,10 +184,8 @@ namespace ELDEREX
                     index = i * nx + j;
                     if (index < arg_dt_geometries.BranchCount)
                     {
-                        // Assigned, not maximised; since slots run in row-major order, the last
-                        // placed slot sets the final values.
-                        nXobtained = j + 1;
-                        nYobtained = i + 1;
+                        nXobtained = Math.Max(j + 1, nXobtained);
+                        nYobtained = Math.Max(i + 1, nYobtained);
                         BoundingBox bbox = dt_boundingBoxes.Branch(index)[0];
                         double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
                         double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
