@@ -123,6 +123,7 @@ namespace Tests
             var c = Jobs.Run("AddHoles", "RegionCurves", Region(), "Holes", new List<object> { hole });
             var r = c.Out<RegionCurves>(0);
             var d = Jobs.Run("DeRegion", "RegionCurves", r);
+            Assert.Equal(2, d.Out(2).Count);
             Assert.Equal(2, d.Out(3).Count);
             Assert.Contains(d.Out(3).Cast<Curve>(), z => AreaMassProperties.Compute(z).Centroid.DistanceTo(new Point3d(15, 5, 0)) < 1e-6);
         }
@@ -142,15 +143,18 @@ namespace Tests
         {
             var c = Jobs.Run("RivetsRegion", "RegionCurves", Region(), "Count", "3", "Radius", "0.5", "Offset", "1");
             var rivets = Outs<Curve>(c, 1);
-            Assert.NotEmpty(rivets);
-            Assert.True(rivets.Count <= 3);
+            Assert.Equal(3, rivets.Count);
             foreach (var r in rivets)
             {
                 Assert.True(r.TryGetCircle(out Circle ci, 1e-6));
                 Assert.Equal(0.5, ci.Radius, 6);
-                Assert.Equal(PointContainment.Inside, Rect(20, 10).Contains(ci.Center, Plane.WorldXY, 1e-6));
-                Assert.True(ci.Center.DistanceTo(new Point3d(5, 5, 0)) > 1.5);
+                // Kept the offset (1) away from the outline and the hole.
+                Assert.InRange(ci.Center.X, 1 - 1e-3, 19 + 1e-3); Assert.InRange(ci.Center.Y, 1 - 1e-3, 9 + 1e-3);
+                Assert.True(ci.Center.DistanceTo(new Point3d(5, 5, 0)) > 2 - 1e-2);
             }
+            // The rivets become holes of the region given out.
+            var d = Jobs.Run("DeRegion", "RegionCurves", c.Out<RegionCurves>(0));
+            Assert.Equal(1 + rivets.Count, d.Out(2).Count);
         }
 
         // ---------- Roofs and medial axis ----------
