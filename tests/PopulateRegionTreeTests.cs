@@ -157,6 +157,15 @@ namespace Tests
             Assert.Equal(1 + rivets.Count, d.Out(2).Count);
         }
 
+        [Fact]
+        public void NoRivetsGivesTheRegionBack()
+        {
+            var r = Region();
+            var c = Jobs.Run("RivetsRegion", "RegionCurves", r, "Count", "0");
+            Assert.Same(r, c.Out<RegionCurves>(0));
+            Assert.Empty(c.Out(1));
+        }
+
         // ---------- Roofs and medial axis ----------
 
         [Theory]
@@ -223,16 +232,19 @@ namespace Tests
             public int GetHashCode(double a) => 0;
         }
 
-        [Fact]
-        public void RadiusInterpolateGoesFromStartToEndRadius()
+        [Theory]
+        [InlineData("false", 1.32)] // 1 + 2·0.4²
+        [InlineData("true", 1.64)]  // S-shaped: 1 + 2·0.5·0.8²
+        public void RadiusInterpolateGoesFromStartToEndRadius(string sFunction, double atFour)
         {
-            var c = Jobs.Run("RadiusInterpolate", "Curves", new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)) }, "RadiusStart", "1", "RadiusEnd", "3", "Distance", "2", "Power", "1", "Sfunction", "false");
+            var c = Jobs.Run("RadiusInterpolate", "Curves", new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)) }, "RadiusStart", "1", "RadiusEnd", "3", "Distance", "2", "Power", "2", "Sfunction", sFunction);
             var centers = Outs<Point3d>(c, 0);
             var radius = Outs<double>(c, 1);
-            Assert.Equal(6, centers.Count);
-            Assert.Equal(1, radius.First(), 6);
-            Assert.Equal(3, radius.Last(), 6);
-            Assert.Equal(2, radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 4)) < 1e-6)] + radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 6)) < 1e-6)] - 2, 6);
+            Assert.Equal(new[] { 0.0, 2, 4, 6, 8, 10 }, centers.Select(p => Math.Round(p.Z, 9)));
+            Assert.Equal(1, radius.First(), 9);
+            Assert.Equal(3, radius.Last(), 9);
+            Assert.Equal(atFour, radius[2], 9);
+            Assert.All(Outs<double>(c, 2), a => Assert.Equal(1, a));
         }
 
         [Fact]
