@@ -71,7 +71,7 @@ namespace ELDEREX
         }
 
         /// <summary>
-        /// Item i is named items[i] and gives i; the first item is selected.
+        /// Item i is named items[i] and gives i.
         /// </summary>
         public static void List(ref IGH_Component Component, ref GH_Document GrasshopperDocument, int index, float CenterX, List<string> items)
         {
@@ -84,7 +84,9 @@ namespace ELDEREX
             list.ListItems.Clear();
             for (int i = 0; i < names.Count; i++)
                 list.ListItems.Add(new GH_ValueListItem(names[i], values[i].ToString(CultureInfo.InvariantCulture)));
-            list.SelectItem(0);
+            // The item giving the input's registered default is selected (else the first), so the component keeps its default once wired.
+            string d = Component?.Params.Input[index].PersistentData.AllData(true).FirstOrDefault()?.ToString();
+            list.SelectItem(System.Math.Max(0, System.Array.FindIndex(values, v => v.ToString(CultureInfo.InvariantCulture) == d)));
             Wire(Component, GrasshopperDocument, index, CenterX, list);
         }
 
