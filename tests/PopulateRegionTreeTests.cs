@@ -319,6 +319,19 @@ namespace Tests
         }
 
         [Fact]
+        public void PointsInFieldOfAClosedMeshFillItsVolume()
+        {
+            var box = Mesh.CreateFromBox(new Box(new BoundingBox(0, 0, 0, 4, 4, 4)), 2, 2, 2);
+            var c = Jobs.Run("PointField", "Geometry", box, "ScalarField", "0", "nPoints", "20", "On Surface", "false");
+            Assert.Empty(c.Warnings());
+            var pts = Outs<Point3d>(c, 0);
+            Assert.NotEmpty(pts);
+            Assert.All(pts, p => { Assert.InRange(p.X, 0, 4); Assert.InRange(p.Y, 0, 4); Assert.InRange(p.Z, 0, 4); });
+            Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 0.5 - 1e-9));
+            Assert.Contains(pts, p => p.Z > 0.5 && p.Z < 3.5);
+        }
+
+        [Fact]
         public void PointsInFieldOfAnOpenMeshOffTheSurfaceWarns()
         {
             var c = Jobs.Run("PointField", "Geometry", Sheet(10, 10, 4), "ScalarField", "0", "nPoints", "3", "On Surface", "false");
