@@ -415,7 +415,7 @@ namespace Tests
         public void PopulateImageRejectsWhatIsNoImage()
         {
             var c = Jobs.Run("PopImg", "Image", "no such picture");
-            Assert.NotEmpty(c.Errors());
+            Assert.Equal(new[] { "Image file not found: no such picture" }, c.Errors());
             Assert.Empty(c.Out(1));
         }
 
