@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
 
 namespace ELDEREX
 {
@@ -71,7 +73,7 @@ namespace ELDEREX
         }
 
         /// <summary>
-        /// Item i is named items[i] and gives i.
+        /// Item i is named items[i] and gives i; the first item is selected.
         /// </summary>
         public static void List(ref IGH_Component Component, ref GH_Document GrasshopperDocument, int index, float CenterX, List<string> items)
         {
@@ -84,9 +86,10 @@ namespace ELDEREX
             list.ListItems.Clear();
             for (int i = 0; i < names.Count; i++)
                 list.ListItems.Add(new GH_ValueListItem(names[i], values[i].ToString(CultureInfo.InvariantCulture)));
-            // The item giving the input's registered default is selected (else the first), so the component keeps its default once wired.
-            string d = Component?.Params.Input[index].PersistentData.AllData(true).FirstOrDefault()?.ToString();
-            list.SelectItem(System.Math.Max(0, System.Array.FindIndex(values, v => v.ToString(CultureInfo.InvariantCulture) == d)));
+            // The item of the input's registered default is selected, so that placing the list leaves the result as it was.
+            IGH_Goo registered = (Component.Params.Input[index] as GH_Param)?.PersistentData.Branches.SelectMany(b => b).FirstOrDefault();
+            int value = 0;
+            list.SelectItem(registered != null && registered.CastTo(out value) ? Math.Max(0, Array.IndexOf(values, value)) : 0);
             Wire(Component, GrasshopperDocument, index, CenterX, list);
         }
 
