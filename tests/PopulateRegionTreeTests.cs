@@ -183,6 +183,18 @@ namespace Tests
             Assert.Equal(3, c.Out(roof + 1).Count);
         }
 
+        [Theory]
+        [InlineData("1")] // butt
+        [InlineData("2")] // square
+        public void RoofAroundASquareHoleStaysInsideTheRegion(string type)
+        {
+            var hole = new Polyline(new[] { new Point3d(4, 2, 0), new Point3d(6, 2, 0), new Point3d(6, 4, 0), new Point3d(4, 4, 0), new Point3d(4, 2, 0) }).ToNurbsCurve();
+            var c = Jobs.Run("RegionToRoofComponent", "Curves", new List<object> { Rect(10, 6), hole }, "Roof type", type);
+            var bb = ((Brep)c.Out(0).Single()).GetBoundingBox(true);
+            // The hole is 2 from the long sides: the roof rises to 2 between them.
+            Assert.True(bb.Min.DistanceTo(new Point3d(0, 0, 0)) < 1e-6 && bb.Max.DistanceTo(new Point3d(10, 6, 2)) < 1e-6);
+        }
+
         [Fact]
         public void RoofOnACircleIsAConeOverItsCentre()
         {
