@@ -123,6 +123,7 @@ namespace Tests
             var c = Jobs.Run("AddHoles", "RegionCurves", Region(), "Holes", new List<object> { hole });
             var r = c.Out<RegionCurves>(0);
             var d = Jobs.Run("DeRegion", "RegionCurves", r);
+            Assert.Equal(2, d.Out(2).Count);
             Assert.Equal(2, d.Out(3).Count);
             Assert.Contains(d.Out(3).Cast<Curve>(), z => AreaMassProperties.Compute(z).Centroid.DistanceTo(new Point3d(15, 5, 0)) < 1e-6);
         }
@@ -142,15 +143,27 @@ namespace Tests
         {
             var c = Jobs.Run("RivetsRegion", "RegionCurves", Region(), "Count", "3", "Radius", "0.5", "Offset", "1");
             var rivets = Outs<Curve>(c, 1);
-            Assert.NotEmpty(rivets);
-            Assert.True(rivets.Count <= 3);
+            Assert.Equal(3, rivets.Count);
             foreach (var r in rivets)
             {
                 Assert.True(r.TryGetCircle(out Circle ci, 1e-6));
                 Assert.Equal(0.5, ci.Radius, 6);
-                Assert.Equal(PointContainment.Inside, Rect(20, 10).Contains(ci.Center, Plane.WorldXY, 1e-6));
-                Assert.True(ci.Center.DistanceTo(new Point3d(5, 5, 0)) > 1.5);
+                // Kept the offset (1) away from the outline and the hole.
+                Assert.InRange(ci.Center.X, 1 - 1e-3, 19 + 1e-3); Assert.InRange(ci.Center.Y, 1 - 1e-3, 9 + 1e-3);
+                Assert.True(ci.Center.DistanceTo(new Point3d(5, 5, 0)) > 2 - 1e-2);
             }
+            // The rivets become holes of the region given out.
+            var d = Jobs.Run("DeRegion", "RegionCurves", c.Out<RegionCurves>(0));
+            Assert.Equal(1 + rivets.Count, d.Out(2).Count);
+        }
+
+        [Fact]
+        public void NoRivetsGivesTheRegionBack()
+        {
+            var r = Region();
+            var c = Jobs.Run("RivetsRegion", "RegionCurves", r, "Count", "0");
+            Assert.Same(r, c.Out<RegionCurves>(0));
+            Assert.Empty(c.Out(1));
         }
 
         // ---------- Roofs and medial axis ----------
@@ -168,6 +181,18 @@ namespace Tests
             var b = (Brep)c.Out(roof).Single();
             Assert.Equal(3, b.GetBoundingBox(true).Max.Z, 3);
             Assert.Equal(3, c.Out(roof + 1).Count);
+        }
+
+        [Theory]
+        [InlineData("1")] // butt
+        [InlineData("2")] // square
+        public void RoofAroundASquareHoleStaysInsideTheRegion(string type)
+        {
+            var hole = new Polyline(new[] { new Point3d(4, 2, 0), new Point3d(6, 2, 0), new Point3d(6, 4, 0), new Point3d(4, 4, 0), new Point3d(4, 2, 0) }).ToNurbsCurve();
+            var c = Jobs.Run("RegionToRoofComponent", "Curves", new List<object> { Rect(10, 6), hole }, "Roof type", type);
+            var bb = ((Brep)c.Out(0).Single()).GetBoundingBox(true);
+            // The hole is 2 from the long sides: the roof rises to 2 between them.
+            Assert.True(bb.Min.DistanceTo(new Point3d(0, 0, 0)) < 1e-6 && bb.Max.DistanceTo(new Point3d(10, 6, 2)) < 1e-6);
         }
 
         [Fact]
@@ -219,16 +244,19 @@ namespace Tests
             public int GetHashCode(double a) => 0;
         }
 
-        [Fact]
-        public void RadiusInterpolateGoesFromStartToEndRadius()
+        [Theory]
+        [InlineData("false", 1.32)] // 1 + 2·0.4²
+        [InlineData("true", 1.64)]  // S-shaped: 1 + 2·0.5·0.8²
+        public void RadiusInterpolateGoesFromStartToEndRadius(string sFunction, double atFour)
         {
-            var c = Jobs.Run("RadiusInterpolate", "Curves", new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)) }, "RadiusStart", "1", "RadiusEnd", "3", "Distance", "2", "Power", "1", "Sfunction", "false");
+            var c = Jobs.Run("RadiusInterpolate", "Curves", new List<object> { new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)) }, "RadiusStart", "1", "RadiusEnd", "3", "Distance", "2", "Power", "2", "Sfunction", sFunction);
             var centers = Outs<Point3d>(c, 0);
             var radius = Outs<double>(c, 1);
-            Assert.Equal(6, centers.Count);
-            Assert.Equal(1, radius.First(), 6);
-            Assert.Equal(3, radius.Last(), 6);
-            Assert.Equal(2, radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 4)) < 1e-6)] + radius[centers.FindIndex(p => p.DistanceTo(new Point3d(0, 0, 6)) < 1e-6)] - 2, 6);
+            Assert.Equal(new[] { 0.0, 2, 4, 6, 8, 10 }, centers.Select(p => Math.Round(p.Z, 9)));
+            Assert.Equal(1, radius.First(), 9);
+            Assert.Equal(3, radius.Last(), 9);
+            Assert.Equal(atFour, radius[2], 9);
+            Assert.All(Outs<double>(c, 2), a => Assert.Equal(1, a));
         }
 
         [Fact]
@@ -300,6 +328,19 @@ namespace Tests
             Assert.All(Outs<double>(c, 2), r => Assert.Equal(2, r, 9));
             Assert.All(pts, p => { Assert.InRange(p.X, 0, 10); Assert.InRange(p.Y, 0, 10); Assert.Equal(0, p.Z, 9); });
             Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 2 - 1e-9));
+        }
+
+        [Fact]
+        public void PointsInFieldOfAClosedMeshFillItsVolume()
+        {
+            var box = Mesh.CreateFromBox(new Box(new BoundingBox(0, 0, 0, 4, 4, 4)), 2, 2, 2);
+            var c = Jobs.Run("PointField", "Geometry", box, "ScalarField", "0", "nPoints", "20", "On Surface", "false");
+            Assert.Empty(c.Warnings());
+            var pts = Outs<Point3d>(c, 0);
+            Assert.NotEmpty(pts);
+            Assert.All(pts, p => { Assert.InRange(p.X, 0, 4); Assert.InRange(p.Y, 0, 4); Assert.InRange(p.Z, 0, 4); });
+            Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 0.5 - 1e-9));
+            Assert.Contains(pts, p => p.Z > 0.5 && p.Z < 3.5);
         }
 
         [Fact]
@@ -386,7 +427,7 @@ namespace Tests
         public void PopulateImageRejectsWhatIsNoImage()
         {
             var c = Jobs.Run("PopImg", "Image", "no such picture");
-            Assert.NotEmpty(c.Errors());
+            Assert.Equal(new[] { "Image file not found: no such picture" }, c.Errors());
             Assert.Empty(c.Out(1));
         }
 
@@ -470,24 +511,32 @@ namespace Tests
         [Fact]
         public void PackOnGridPutsEachBranchInItsCell()
         {
-            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) }, new List<object> { Rect(1, 1) }, new List<object> { Rect(3, 1) } };
+            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) }, new List<object> { Rect(1, 1) } };
             var c = RunTree("GridPack", 0, b, "Centered", "false");
-            // Cells 4×2; ratio 1: √(4·2·4)/4 → 2 columns, 2 rows.
+            // Cells 4×2; ratio 1: √(4·2·3)/4 → 2 columns, 2 rows, the last one half full.
             Assert.Equal(2, (int)c.Out(3)[0]);
             Assert.Equal(2, (int)c.Out(4)[0]);
             var geo = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true).Min).ToList();
-            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 2, 0), new Point3d(4, 2, 0) }, geo);
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 2, 0) }, geo);
+            // Centred, the 1×1 square sits in the middle of its 4×2 cell.
+            var centred = RunTree("GridPack", 0, b);
+            Assert.Equal(new Point3d(1.5, 2.5, 0), ((Curve)centred.Branches(0)[2][0]).GetBoundingBox(true).Min);
         }
 
         [Fact]
-        public void PackOnSizedGridScalesEachBranchIntoAUnitCell()
+        public void PackOnSizedGridScalesEachBranchIntoACellOfTheGridSize()
         {
-            var b = new[] { new List<object> { Rect(4, 2) }, new List<object> { Rect(2, 2) } };
-            var c = RunTree("SizedGridPack", 0, b, "Centered", "false", "Sort", "false");
-            var boxes = c.Branches(0).Select(x => ((Curve)x[0]).GetBoundingBox(true)).ToList();
-            Assert.Equal(2, boxes.Count);
-            Assert.All(boxes, bb => Assert.True(Math.Max(bb.Diagonal.X, bb.Diagonal.Y) <= 1 + 1e-9));
-            Assert.Equal(1, boxes[0].Diagonal.X, 9);
+            // Sorted by height over width: the flat square {1} takes the first cell, the tall box {0} the second.
+            var box = Mesh.CreateFromBox(new Box(new BoundingBox(0, 0, 0, 4, 2, 8)), 1, 1, 1);
+            var c = RunTree("SizedGridPack", 0, new[] { new List<object> { box }, new List<object> { Rect(2, 2) } }, "Centered", "false", "GridSize", "2");
+            var geo = c.Branches(0).Select(b => ((GeometryBase)b.Single()).GetBoundingBox(true)).ToList();
+            Assert.True(geo[1].Min.DistanceTo(new Point3d(0, 0, 0)) < 1e-9 && geo[1].Max.DistanceTo(new Point3d(2, 2, 0)) < 1e-9);
+            Assert.True(geo[0].Min.DistanceTo(new Point3d(2, 0, 0)) < 1e-9 && geo[0].Max.DistanceTo(new Point3d(4, 1, 4)) < 1e-9);
+            // Each cell outline shares its branch with its geometry.
+            var cells = c.Branches(1).Select(b => ((Curve)b.Single()).GetBoundingBox(true)).ToList();
+            for (int i = 0; i < 2; i++) Assert.True(cells[i].Min.X <= geo[i].Min.X + 1e-9 && cells[i].Max.X >= geo[i].Max.X - 1e-9 && cells[i].Min.Y <= geo[i].Min.Y + 1e-9 && cells[i].Max.Y >= geo[i].Max.Y - 1e-9);
+            Assert.Equal(2, (int)c.Out(3)[0]);
+            Assert.Equal(1, (int)c.Out(4)[0]);
         }
 
         [Fact]
