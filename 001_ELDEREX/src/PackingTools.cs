@@ -114,9 +114,7 @@ namespace ELDEREX
                         // the transform it has unit size in the box's plane.
                         Rectangle3d grid = new Rectangle3d(new Plane(bbox.Center, Vector3d.ZAxis), new Interval(-max / 2, max / 2), new Interval(-max / 2, max / 2));
                         grid.Transform(transform);
-                        // The outline is filed under the path at the grid slot, not at the sorted
-                        // index, so with sorting on it may not share a path with its own geometry.
-                        out_dt_grids.Add(GH_Convert.ToGeometricGoo(grid), dt_boundingBoxes.Path(index_current));
+                        out_dt_grids.Add(GH_Convert.ToGeometricGoo(grid), dt_boundingBoxes.Path(index[index_current]));
 
                         foreach (IGH_GeometricGoo goo in arg_dt_geometries.Branch(index[index_current]))
                         {
@@ -186,10 +184,8 @@ namespace ELDEREX
                     index = i * nx + j;
                     if (index < arg_dt_geometries.BranchCount)
                     {
-                        // Assigned, not maximised; since slots run in row-major order, the last
-                        // placed slot sets the final values.
-                        nXobtained = j + 1;
-                        nYobtained = i + 1;
+                        nXobtained = Math.Max(j + 1, nXobtained);
+                        nYobtained = Math.Max(i + 1, nYobtained);
                         BoundingBox bbox = dt_boundingBoxes.Branch(index)[0];
                         double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
                         double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
