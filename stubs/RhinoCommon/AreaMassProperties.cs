@@ -15,6 +15,17 @@ namespace Rhino.Geometry
         {
             Curve c = closedPlanarCurve;
             if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane pl, Math.Max(planarTolerance, 1e-9 * c.GetBoundingBox(false).Diagonal.Length))) return null;
+            if (c.TryGetPolyline(out Polyline poly))
+            {
+                // Polygons exactly (shoelace), as fast as the host: finger joints and regions measure long outlines often.
+                double a = 0, cx = 0, cy = 0;
+                for (int i = 0; i + 1 < poly.Count; i++)
+                {
+                    pl.ClosestParameter(poly[i], out double x0, out double y0); pl.ClosestParameter(poly[i + 1], out double x1, out double y1);
+                    double w = x0 * y1 - x1 * y0; a += w / 2; cx += (x0 + x1) * w / 6; cy += (y0 + y1) * w / 6;
+                }
+                return a == 0 ? null : new AreaMassProperties { Area = Math.Abs(a), Centroid = pl.PointAt(cx / a, cy / a) };
+            }
             // A = ∮ x dy, ∬ x dA = ½∮ x² dy, ∬ y dA = -½∮ y² dx, in plane coordinates.
             Func<double, double> F(int k) => t =>
             {
