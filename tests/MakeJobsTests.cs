@@ -330,7 +330,9 @@ namespace Tests
             var c = Jobs.Run("ReRoll", "MeshFrom", from, "MeshFlattened", flat, "Borders", new[] { circle });
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
             var m = c.Out<Mesh>(0);
-            Assert.True(m.GetBoundingBox(true).Diagonal.Z > 1); // back in 3d, on the strip
+            // The disc of radius 2 around the vertex (30, 10, 5) goes 2 up and down, and 2 along the facets on either side (22.5° off the tangent).
+            var bb = m.GetBoundingBox(true); double cos = 2 * Math.Cos(Math.PI / 8);
+            Assert.True(bb.Min.DistanceTo(new Point3d(30 - cos, 10 - 2 * Math.Sin(Math.PI / 8), 3)) < 1e-4 && bb.Max.DistanceTo(new Point3d(30 + cos, 10, 7)) < 1e-4);
             // On the strip's flat facets: between the facet chord (10 cos 22.5°) and the radius 10.
             Assert.All(m.Vertices.Select(v => (Point3d)v), v => Assert.InRange(Math.Sqrt((v.X - 30) * (v.X - 30) + v.Y * v.Y), 9.2, 10.001));
         }
