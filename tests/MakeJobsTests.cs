@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Xunit;
 
@@ -20,7 +21,7 @@ namespace Tests
             return faces.Select(f => (Curve)new PolylineCurve(new[] { c[f[0]], c[f[1]], c[f[2]], c[f[3]], c[f[0]] })).ToList();
         }
 
-        static object Connected(object populate, object orient)
+        static GH_Component Connected(object populate, object orient)
         {
             var con = Jobs.Run("ConnectorBasic", "SheetDistance", "10").Out(0)[0];
             return Jobs.Run("ConnectedSlices", "Geometry", BoxMesh(20, 20, 30), "First Plane", new Plane(new Point3d(0, 0, 5), Vector3d.ZAxis), "Connector", con, "Populate", populate, "Connector Orient", orient);
@@ -29,7 +30,7 @@ namespace Tests
         [Fact]
         public void ConnectedSlicesCutsEverySheetDistanceAndJoinsNeighbours()
         {
-            var c = (Grasshopper.Kernel.GH_Component)Connected(Jobs.Run("ConnectorAround", "D", "5", "Max", "3").Out(0)[0], Jobs.Run("Orient", "Vector", "0,1,0").Out(0)[0]);
+            var c = Connected(Jobs.Run("ConnectorAround", "D", "5", "Max", "3").Out(0)[0], Jobs.Run("Orient", "Vector", "0,1,0").Out(0)[0]);
             var slices = c.Branches(0);
             Assert.Equal(3, slices.Count);
             for (int i = 0; i < 3; i++) Assert.True(Near(Box(slices[i][0]), 0, 0, 5 + 10 * i, 20, 20, 5 + 10 * i));
@@ -45,7 +46,7 @@ namespace Tests
         [InlineData("ConnectorAround", "OrientOnCurve")]
         public void ConnectorRulesPlaceConnectorsInsideBothSlices(string populate, string orient)
         {
-            var c = (Grasshopper.Kernel.GH_Component)Connected(Jobs.Run(populate, "D", "5").Out(0)[0], Jobs.Run(orient).Out(0)[0]);
+            var c = Connected(Jobs.Run(populate, "D", "5").Out(0)[0], Jobs.Run(orient).Out(0)[0]);
             var breps = c.Branches(2)[0];
             Assert.NotEmpty(breps);
             Assert.All(breps, b => { var bb = Box(b); Assert.True(bb.Min.X > 0 && bb.Min.Y > 0 && bb.Max.X < 20 && bb.Max.Y < 20); });
@@ -170,7 +171,7 @@ namespace Tests
 
         // Along the edge y = z = 0 shared by the bottom face (branch 0) and the front face (branch 2): '1' where
         // the bottom's finger sticks out under the front face, '2' where the front's finger sticks out under the bottom.
-        static string FingersAlongEdge(Grasshopper.Kernel.GH_Component c)
+        static string FingersAlongEdge(GH_Component c)
         {
             Curve bottom = (Curve)c.Branches(0)[0][0], front = (Curve)c.Branches(0)[2][0];
             bool In(Curve r, Point3d p, Plane pl) => r.Contains(p, pl, 1e-3) == PointContainment.Inside;
