@@ -468,7 +468,8 @@ namespace Tests
         [Fact]
         public void IsosurfaceOfAnExpressionFieldIsItsSphere()
         {
-            var c = Jobs.Run("Isosurface Scalar Field", "Box", new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)),
+            // The box comes as a Brep, as from a .3dm file: the Box input takes its bounding box.
+            var c = Jobs.Run("Isosurface Scalar Field", "Box", new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)).ToBrep(),
                 "ScalarField", "x*x+y*y+z*z", "NX", "9", "NY", "9", "NZ", "9", "Iso", "0.25", "Type", "0");
             Mesh m = c.Out<Mesh>(0);
             Assert.True(m.Faces.Count > 20);
