@@ -340,7 +340,7 @@ namespace Tests
         public void SplitOnEdgesStaysOnTheMeshAndNeedsOneFlagPerEdge()
         {
             Mesh m = Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 12), "Ratio", "0.5").Out<Mesh>(0);
-            Assert.True(m.Faces.Count > 4);
+            Assert.Equal(16, m.Faces.QuadCount); // one quad per face corner
             Box(m, 0, 0, 0, 2, 2, 0);
             Assert.Empty(Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 3)).Out(0));
         }
@@ -352,10 +352,8 @@ namespace Tests
         {
             var c = Jobs.Run(component, "Mesh", Tris(2), "UseEdge", All("true", 16), "Depth", "-0.5");
             Mesh m = c.Out<Mesh>(0);
-            BoundingBox b = m.GetBoundingBox(true);
-            Assert.True(b.Min.Z < -0.1 && b.Max.Z < 1e-6, b.ToString());
-            Assert.InRange(b.Min.X, -1e-6, 0.5); Assert.InRange(b.Max.X, 1.5, 2 + 1e-6);
-            Assert.True(c.Out(1).Cast<int>().Distinct().Count() >= 2);
+            Box(m, 0, 0, -0.5, 2, 2, 0); // valleys sunk to the depth
+            Assert.Equal(component.EndsWith("Round") ? 4 : 3, c.Out(1).Cast<int>().Distinct().Count());
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
         }
 
@@ -363,9 +361,8 @@ namespace Tests
         public void SteppedBumpRisesInSteps()
         {
             var c = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "0;0;0;0;1;0;0;0;0", "MinBump", "0", "MaxBump", "1", "nSteps", "2");
-            Mesh m = c.Out<Mesh>(0);
-            BoundingBox b = m.GetBoundingBox(true);
-            Assert.True(b.Max.Z > 0.4 && b.Max.Z < 1.0001, b.ToString());
+            // Heights 0 to 1 in two steps: terraces at 0, 0.5 and 1.
+            Assert.Equal(new[] { 0, 0.5, 1 }, c.Out<Mesh>(0).Vertices.Select(v => System.Math.Round(v.Z, 9)).Distinct().OrderBy(z => z).ToArray());
             var w = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "1;2");
             Assert.Contains(w.Warnings(), x => x.StartsWith("The number of weights must be the same as the number of vertices Number Weights =2 vs Number of Vertices=9"));
         }
