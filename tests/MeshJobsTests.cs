@@ -128,7 +128,8 @@ namespace Tests
         public void TwistedTorusKeepsItsTubeRadius()
         {
             Mesh m = Jobs.Run("Twisted Torus", "Plane", "0,0,5", "Main Radius", "10", "2", "8", "Second Radius", "2", "4", "6", "Number of twists", "1").Out<Mesh>(0);
-            Assert.True(m.Faces.Count >= 48);
+            Assert.Equal(48, m.Faces.Count);
+            Assert.Equal(m.Vertices.Count, m.TextureCoordinates.Count); // built with UV by default
             foreach (Point3d p in m.Vertices.ToPoint3dArray())
             {
                 double r = System.Math.Sqrt(p.X * p.X + p.Y * p.Y);
