@@ -130,6 +130,8 @@ namespace Tests
             Mesh m = Jobs.Run("Twisted Torus", "Plane", "0,0,5", "Main Radius", "10", "2", "8", "Second Radius", "2", "4", "6", "Number of twists", "1").Out<Mesh>(0);
             Assert.Equal(48, m.Faces.Count);
             Assert.Equal(m.Vertices.Count, m.TextureCoordinates.Count); // built with UV by default
+            // Fewer than 4 divisions are raised to 4.
+            Assert.Equal(4 * 6, Jobs.Run("Twisted Torus", "2", "1", "4", "6").Out<Mesh>(0).Faces.Count);
             foreach (Point3d p in m.Vertices.ToPoint3dArray())
             {
                 double r = System.Math.Sqrt(p.X * p.X + p.Y * p.Y);
@@ -461,6 +463,7 @@ namespace Tests
             Assert.Equal(2, steps.Count);
             Assert.True(steps[0].Vertices.Count > 9 && steps[1].Vertices.Count > steps[0].Vertices.Count);
             Assert.Same(steps[1], c.Out<Mesh>(2));
+            Assert.InRange((double)c.Out(1)[0], 1e-4, 20); // seconds, not truncated to whole ones
         }
 
         [Fact]

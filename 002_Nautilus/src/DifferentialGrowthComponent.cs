@@ -196,9 +196,7 @@ namespace Nautilus
                 // leaves in it is what later solves output.
                 DifferentialGrowth.DiffGrowthList(startMesh, steer_settings, recursion, method, time_limit, gH_Field, out outMeshes);
                 stopWatch.Stop();
-                // ElapsedMilliseconds / 1000 is integer division, so the time is truncated to
-                // whole seconds: 2999 ms gives 2.
-                calcTime = stopWatch.ElapsedMilliseconds / 1000;
+                calcTime = stopWatch.ElapsedMilliseconds / 1000.0;
             }
 
             // Until a calculation has produced meshes, all outputs stay empty.
