@@ -457,12 +457,12 @@ namespace Tests
             Mesh uv = Tris(2); // weights are the U texture coordinates: 1 lets every edge longer than the split length split
             for (int i = 0; i < uv.Vertices.Count; i++) uv.TextureCoordinates.Add(1, 1);
             Assert.Empty(Jobs.Run("Differential Growth", "Mesh", Tris(2), "Field", field, "Calculation", "false").Out(0));
-            var c = Jobs.Run("Differential Growth", "Mesh", uv, "Field", field, "Recursion", "2", "Time Limit", "20", "Fac Noise", "0", "Calculation", "true");
+            var c = Jobs.Run("Differential Growth", "Mesh", uv, "Field", field, "Recursion", "5", "Time Limit", "20", "Fac Noise", "0", "Calculation", "true");
             Assert.Empty(c.Errors());
             List<Mesh> steps = c.Out(0).Cast<Mesh>().ToList();
-            Assert.Equal(2, steps.Count);
+            Assert.Equal(5, steps.Count);
             Assert.True(steps[0].Vertices.Count > 9 && steps[1].Vertices.Count > steps[0].Vertices.Count);
-            Assert.Same(steps[1], c.Out<Mesh>(2));
+            Assert.Same(steps[4], c.Out<Mesh>(2));
             Assert.InRange((double)c.Out(1)[0], 1e-4, 20); // seconds, not truncated to whole ones
         }
 
