@@ -218,6 +218,19 @@ namespace Tests
         }
 
         [Fact]
+        public void HealRemovesFacesOnNonManifoldEdges()
+        {
+            // Three triangles on the edge (0,0,0)-(1,0,0), and a fourth elsewhere.
+            Mesh m = Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 1, 0));
+            m.Append(Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, -1, 0)));
+            m.Append(Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 0, 1)));
+            m.Append(Tri(new Point3d(5, 0, 0), new Point3d(6, 0, 0), new Point3d(5, 1, 0)));
+            var c = Jobs.Run("Heal And Orient a Mesh", 0, m, "Non Manifold", "true");
+            Assert.Equal(1, c.Out<Mesh>(0).Faces.Count);
+            Assert.Contains("Number of faces removed =3 and 1 itterations done", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Remark));
+        }
+
+        [Fact]
         public void MeshBumpMovesVerticesAlongNormalsByScaledWeights()
         {
             var w = Enumerable.Repeat("0", 9).ToArray(); w[4] = "2";
