@@ -128,7 +128,10 @@ namespace Tests
         public void TwistedTorusKeepsItsTubeRadius()
         {
             Mesh m = Jobs.Run("Twisted Torus", "Plane", "0,0,5", "Main Radius", "10", "2", "8", "Second Radius", "2", "4", "6", "Number of twists", "1").Out<Mesh>(0);
-            Assert.True(m.Faces.Count >= 48);
+            Assert.Equal(48, m.Faces.Count);
+            Assert.Equal(m.Vertices.Count, m.TextureCoordinates.Count); // built with UV by default
+            // Fewer than 4 divisions are raised to 4.
+            Assert.Equal(4 * 6, Jobs.Run("Twisted Torus", "2", "1", "4", "6").Out<Mesh>(0).Faces.Count);
             foreach (Point3d p in m.Vertices.ToPoint3dArray())
             {
                 double r = System.Math.Sqrt(p.X * p.X + p.Y * p.Y);
@@ -212,6 +215,19 @@ namespace Tests
             Mesh o = Jobs.Run("Heal And Orient a Mesh", 0, Grid(2), "Guide Geometry", guide).Out<Mesh>(0);
             o.FaceNormals.ComputeFaceNormals();
             Assert.All(Enumerable.Range(0, 4), i => Assert.True(o.FaceNormals[i].Z < -0.99));
+        }
+
+        [Fact]
+        public void HealRemovesFacesOnNonManifoldEdges()
+        {
+            // Three triangles on the edge (0,0,0)-(1,0,0), and a fourth elsewhere.
+            Mesh m = Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 1, 0));
+            m.Append(Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, -1, 0)));
+            m.Append(Tri(new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(0, 0, 1)));
+            m.Append(Tri(new Point3d(5, 0, 0), new Point3d(6, 0, 0), new Point3d(5, 1, 0)));
+            var c = Jobs.Run("Heal And Orient a Mesh", 0, m, "Non Manifold", "true");
+            Assert.Equal(1, c.Out<Mesh>(0).Faces.Count);
+            Assert.Contains("Number of faces removed =3 and 1 itterations done", c.RuntimeMessages(Grasshopper.Kernel.GH_RuntimeMessageLevel.Remark));
         }
 
         [Fact]
@@ -340,7 +356,7 @@ namespace Tests
         public void SplitOnEdgesStaysOnTheMeshAndNeedsOneFlagPerEdge()
         {
             Mesh m = Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 12), "Ratio", "0.5").Out<Mesh>(0);
-            Assert.True(m.Faces.Count > 4);
+            Assert.Equal(16, m.Faces.QuadCount); // one quad per face corner
             Box(m, 0, 0, 0, 2, 2, 0);
             Assert.Empty(Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 3)).Out(0));
         }
@@ -352,10 +368,8 @@ namespace Tests
         {
             var c = Jobs.Run(component, "Mesh", Tris(2), "UseEdge", All("true", 16), "Depth", "-0.5");
             Mesh m = c.Out<Mesh>(0);
-            BoundingBox b = m.GetBoundingBox(true);
-            Assert.True(b.Min.Z < -0.1 && b.Max.Z < 1e-6, b.ToString());
-            Assert.InRange(b.Min.X, -1e-6, 0.5); Assert.InRange(b.Max.X, 1.5, 2 + 1e-6);
-            Assert.True(c.Out(1).Cast<int>().Distinct().Count() >= 2);
+            Box(m, 0, 0, -0.5, 2, 2, 0); // valleys sunk to the depth
+            Assert.Equal(component.EndsWith("Round") ? 4 : 3, c.Out(1).Cast<int>().Distinct().Count());
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
         }
 
@@ -363,9 +377,8 @@ namespace Tests
         public void SteppedBumpRisesInSteps()
         {
             var c = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "0;0;0;0;1;0;0;0;0", "MinBump", "0", "MaxBump", "1", "nSteps", "2");
-            Mesh m = c.Out<Mesh>(0);
-            BoundingBox b = m.GetBoundingBox(true);
-            Assert.True(b.Max.Z > 0.4 && b.Max.Z < 1.0001, b.ToString());
+            // Heights 0 to 1 in two steps: terraces at 0, 0.5 and 1.
+            Assert.Equal(new[] { 0, 0.5, 1 }, c.Out<Mesh>(0).Vertices.Select(v => System.Math.Round(v.Z, 9)).Distinct().OrderBy(z => z).ToArray());
             var w = Jobs.Run("Mesh Stepped Bump", "Mesh", Tris(2), "Values", "1;2");
             Assert.Contains(w.Warnings(), x => x.StartsWith("The number of weights must be the same as the number of vertices Number Weights =2 vs Number of Vertices=9"));
         }
@@ -457,18 +470,20 @@ namespace Tests
             Mesh uv = Tris(2); // weights are the U texture coordinates: 1 lets every edge longer than the split length split
             for (int i = 0; i < uv.Vertices.Count; i++) uv.TextureCoordinates.Add(1, 1);
             Assert.Empty(Jobs.Run("Differential Growth", "Mesh", Tris(2), "Field", field, "Calculation", "false").Out(0));
-            var c = Jobs.Run("Differential Growth", "Mesh", uv, "Field", field, "Recursion", "2", "Time Limit", "20", "Fac Noise", "0", "Calculation", "true");
+            var c = Jobs.Run("Differential Growth", "Mesh", uv, "Field", field, "Recursion", "5", "Time Limit", "20", "Fac Noise", "0", "Calculation", "true");
             Assert.Empty(c.Errors());
             List<Mesh> steps = c.Out(0).Cast<Mesh>().ToList();
-            Assert.Equal(2, steps.Count);
+            Assert.Equal(5, steps.Count);
             Assert.True(steps[0].Vertices.Count > 9 && steps[1].Vertices.Count > steps[0].Vertices.Count);
-            Assert.Same(steps[1], c.Out<Mesh>(2));
+            Assert.Same(steps[4], c.Out<Mesh>(2));
+            Assert.InRange((double)c.Out(1)[0], 1e-4, 20); // seconds, not truncated to whole ones
         }
 
         [Fact]
         public void IsosurfaceOfAnExpressionFieldIsItsSphere()
         {
-            var c = Jobs.Run("Isosurface Scalar Field", "Box", new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)),
+            // The box comes as a Brep, as from a .3dm file: the Box input takes its bounding box.
+            var c = Jobs.Run("Isosurface Scalar Field", "Box", new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)).ToBrep(),
                 "ScalarField", "x*x+y*y+z*z", "NX", "9", "NY", "9", "NZ", "9", "Iso", "0.25", "Type", "0");
             Mesh m = c.Out<Mesh>(0);
             Assert.True(m.Faces.Count > 20);
