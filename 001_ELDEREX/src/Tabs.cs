@@ -210,13 +210,11 @@ namespace ELDEREX
     public class TabsCodeBar : TabsAbstract
     {
         public double Ratio { get; }
-        public int NumberOfBits { get; }
         private readonly List<string> codes;
 
         public TabsCodeBar(double ratio, int numberOfBits, bool shuffle, int seed, double length, double thickness)
         {
             Ratio = ratio;
-            NumberOfBits = numberOfBits;
             Length = length;
             Thickness = thickness;
             codes = BidirectionalCode.GenerateFixedLengthUniqueBidirectionalTags(BidirectionalCode.GetMaxPossibleTags(numberOfBits), numberOfBits, "0", "1");

@@ -12,13 +12,7 @@ namespace Rhino.Geometry
         public static SquishParameters Default => new SquishParameters();
         public bool PreserveTopology { get; set; }
         public bool SaveMapping { get; set; }
-        public double BoundaryStretchConstant { get; private set; } = 1.0;
-        public double InteriorStretchConstant { get; private set; } = 1.0;
-
-        public void SetSpringConstants(double boundaryBias, double deformationBias)
-        {
-            BoundaryStretchConstant = boundaryBias; InteriorStretchConstant = deformationBias;
-        }
+        public void SetSpringConstants(double boundaryBias, double deformationBias) { }
     }
 
     public class Squisher
