@@ -1,6 +1,5 @@
 // Stand-in for RhinoCommon operators and overloads that Rhino3dm lacks: Point3f/Vector3f mixed with
-// double-precision values, Point3f.DistanceTo(Point3d), the argument names callers use
-// (BoundingBox.Corner, ConnectedTopologyVertices) and MeshVertexList.Align.
+// double-precision values, Point3f.DistanceTo(Point3d) and MeshVertexList.Align.
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
@@ -24,16 +23,6 @@ public static class OperatorsStandIn
     {
         public static Vector3d operator *(Vector3f vector, double t) => new Vector3d(vector) * t;
         public static Vector3d operator *(double t, Vector3f vector) => new Vector3d(vector) * t;
-    }
-
-    extension(BoundingBox box)
-    {
-        public Point3d Corner(bool minimum, bool bottom, bool left) => box.Corner(minimum, bottom, left);
-    }
-
-    extension(MeshTopologyVertexList vertices)
-    {
-        public int[] ConnectedTopologyVertices(int topologyVertexIndex, bool sortEnds) => vertices.ConnectedTopologyVertices(topologyVertexIndex, sortEnds);
     }
 
     extension(MeshVertexList vertices)

@@ -42,7 +42,6 @@ namespace Grasshopper
         public void AddRange(IEnumerable<T> data) => m_data.Ensure(m_data.DefaultPath).AddRange(data);
         public void AddRange(IEnumerable<T> data, GH_Path path) => m_data.Ensure(path).AddRange(data);
         public List<T> AllData() => m_data.AllData();
-        public void Clear() => m_data.Map.Clear();
         public void SimplifyPaths() => m_data.Simplify();
         IEnumerable<KeyValuePair<GH_Path, IList>> ITreeItems.RawBranches => m_data.Raw;
         public override string ToString() => $"Tree ({BranchCount} branches, {DataCount} items)";
