@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Grasshopper;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
 

@@ -1,6 +1,5 @@
 // General helpers that the library and the components call as Tools.X: trees from lists, index
 // searches, random directions, list padding and shuffling, image and vertex inputs, file names.
-using Grasshopper;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.Geometry;
-using Rhino.Geometry.Intersect;
 
 public static class MeshCreateStandIn
 {

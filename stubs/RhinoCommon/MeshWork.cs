@@ -1,6 +1,5 @@
 // Stand-in helper for the host's mesh operations that Rhino3dm lacks: topology by position (as the host's
 // topology vertices), sub-meshes, grouping and chaining of segments into polylines.
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

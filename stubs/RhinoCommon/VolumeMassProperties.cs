@@ -1,6 +1,5 @@
 // Stand-in for the host's Rhino.Geometry.VolumeMassProperties, which Rhino3dm lacks: volume and centroid of a
 // closed mesh by the divergence theorem over its triangles (negative volume when the faces point inward).
-using Rhino.Geometry;
 
 namespace Rhino.Geometry
 {

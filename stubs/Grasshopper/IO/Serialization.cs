@@ -1,6 +1,5 @@
 // Stand-in for the host's GH_IO serialization: GH_ISerializable, GH_IWriter/GH_IReader, GH_Archive.
 // GH_Chunk is this stand-in's own dictionary-backed writer/reader, for callers that drive Write/Read.
-using System;
 using System.Collections.Generic;
 
 namespace GH_IO

@@ -1,13 +1,10 @@
 // Stand-in for the host's component base (Grasshopper.Kernel.GH_Component) with its param managers and param server,
 // and the host's part of a component's life: ComputeData collects the inputs, matches them and runs SolveInstance.
-using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
-using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
 namespace Grasshopper.Kernel

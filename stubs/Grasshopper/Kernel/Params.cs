@@ -2,7 +2,6 @@
 // and Grasshopper.Kernel.Parameters.Param_Number for number and angle inputs.
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 

@@ -1,6 +1,5 @@
 // Stand-in for the host's goo types (Grasshopper.Kernel.Types): the wrappers that carry values through params.
 // TypeName of each goo is the param kind it belongs to (see GH_Param.TypeName).
-using System;
 using System.Drawing;
 using GH_IO;
 using GH_IO.Serialization;
