@@ -37,7 +37,6 @@ namespace ELDEREX
             readonly int[] hi;
             readonly double[] f;
             readonly Box box;
-            readonly List<Point3d> vertices = new List<Point3d>();
             readonly Dictionary<long, int> map = new Dictionary<long, int>();
             readonly Mesh mesh = new Mesh();
             readonly bool flip;

@@ -23,8 +23,6 @@ public class FastNoiseLite
     CellularDistanceFunction distanceFunction = CellularDistanceFunction.EuclideanSq;
     CellularReturnType returnType = CellularReturnType.Distance;
     float jitter = 1f;
-    DomainWarpType domainWarpType = DomainWarpType.OpenSimplex2;
-    float domainWarpAmp = 1f;
     Interval intervalOut = new Interval(-1, 1);
 
     public void SetSeed(int value) { seed = value; }
@@ -41,8 +39,8 @@ public class FastNoiseLite
     public void SetCellularDistanceFunction(CellularDistanceFunction value) { distanceFunction = value; }
     public void SetCellularReturnType(CellularReturnType value) { returnType = value; }
     public void SetCellularJitter(float value) { jitter = value; }
-    public void SetDomainWarpType(DomainWarpType value) { domainWarpType = value; }
-    public void SetDomainWarpAmp(float value) { domainWarpAmp = value; }
+    public void SetDomainWarpType(DomainWarpType value) { }
+    public void SetDomainWarpAmp(float value) { }
     public void SetIntervalOut(Interval value) { intervalOut = value; }
 
     /// <summary>
