@@ -127,11 +127,6 @@ public static class MeshCreateStandIn
             return IntersectionMeshStandIn.Section(meshToContour, sectionPlane).Select(p => (Curve)new PolylineCurve(p)).ToArray();
         }
 
-        public static Curve[] CreateContourCurves(Mesh meshToContour, Plane sectionPlane)
-        {
-            return IntersectionMeshStandIn.Section(meshToContour, sectionPlane).Select(p => (Curve)new PolylineCurve(p)).ToArray();
-        }
-
         /// Per vertex, the distance along the reversed vertex normal to the first face of any of the meshes, up to maximumThickness.
         public static MeshThicknessMeasurement[] ComputeThickness(IEnumerable<Mesh> meshes, double maximumThickness)
         {

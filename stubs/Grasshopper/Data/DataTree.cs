@@ -31,7 +31,6 @@ namespace Grasshopper
         public List<List<T>> Branches => m_data.Map.Values.ToList();
 
         public List<T> Branch(int index) => m_data.Map.Values[index];
-        public List<T> Branch(params int[] path) => m_data.Get(new GH_Path(path));
         public List<T> Branch(GH_Path path) => m_data.Get(path);
         public GH_Path Path(int index) => m_data.Map.Keys[index];
         public bool PathExists(GH_Path path) => path != null && m_data.Map.ContainsKey(path);

@@ -75,7 +75,6 @@ namespace Grasshopper.Kernel
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<double> @default) => Add("Number", name, nickname, description, access, @default);
             public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add("Number", name, nickname, description, access, new[] { @default });
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add("Integer", name, nickname, description, access, new[] { @default });
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<int> @default) => Add("Integer", name, nickname, description, access, @default);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add("Boolean", name, nickname, description, access, new[] { @default });
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add("Text", name, nickname, description, access, new[] { @default });
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<string> @default) => Add("Text", name, nickname, description, access, @default);
