@@ -7,7 +7,6 @@ namespace Rhino.Display
 {
     public class DisplayMaterial
     {
-        public DisplayMaterial() { }
         public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
         public Color Diffuse { get; set; }
     }
