@@ -1,5 +1,4 @@
 // Stand-in for the host's Grasshopper.Kernel.GH_Convert: value and goo conversions that return false on failure.
-using System.Collections.Generic;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
