@@ -47,7 +47,14 @@ namespace Grasshopper.Kernel
             value = default;
             if (goo == null) return false;
             if (goo is T t) { value = t; return true; }
-            try { return typeof(IGH_Goo).IsAssignableFrom(typeof(T)) ? GooCast.ToGoo(goo, out value) : goo.CastTo(out value); }
+            try
+            {
+                bool ok = typeof(IGH_Goo).IsAssignableFrom(typeof(T)) ? GooCast.ToGoo(goo, out value) : goo.CastTo(out value);
+                // Rhino3dm builds a mesh's topology lazily and not safely from several threads at once; components read
+                // their input meshes' topology from parallel loops, so it is built here once.
+                if (ok && value is Rhino.Geometry.Mesh m) _ = m.TopologyVertices.Count + m.TopologyEdges.Count;
+                return ok;
+            }
             catch { return false; }
         }
 
