@@ -189,6 +189,18 @@ internal static class CurveMath
         return t;
     }
 
+    /// <summary>Rotation-minimizing frame vector r carried from (x, tan) to (x1, tan1) by double reflection.</summary>
+    internal static Vector3d CarryFrame(Vector3d r, Point3d x, Vector3d tan, Point3d x1, Vector3d tan1)
+    {
+        Vector3d v1 = x1 - x;
+        double c1 = v1 * v1;
+        if (c1 > 0) { r -= (2 / c1) * (v1 * r) * v1; tan -= (2 / c1) * (v1 * tan) * v1; }
+        Vector3d v2 = tan1 - tan;
+        double c2 = v2 * v2;
+        if (c2 > 0) r -= (2 / c2) * (v2 * r) * v2;
+        return r;
+    }
+
     /// <summary>Polygon of a curve in plane coordinates.</summary>
     internal static List<Point3d> InPlane(Curve c, Plane pl, double tol)
     {
@@ -408,12 +420,8 @@ public static class CurveStandIn
             for (int i = 1; i <= n; i++)
             {
                 double ti = t0 + (t - t0) * i / n;
-                Point3d x1 = curve.PointAt(ti); Vector3d tan1 = curve.TangentAt(ti), v1 = x1 - x;
-                double c1 = v1 * v1;
-                if (c1 > 0) { r -= (2 / c1) * (v1 * r) * v1; tan -= (2 / c1) * (v1 * tan) * v1; }
-                Vector3d v2 = tan1 - tan;
-                double c2 = v2 * v2;
-                if (c2 > 0) r -= (2 / c2) * (v2 * r) * v2;
+                Point3d x1 = curve.PointAt(ti); Vector3d tan1 = curve.TangentAt(ti);
+                r = CurveMath.CarryFrame(r, x, tan, x1, tan1);
                 x = x1; tan = tan1;
             }
             r -= (r * tan) * tan;

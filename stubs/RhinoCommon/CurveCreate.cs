@@ -153,12 +153,8 @@ public static class CurveCreateStandIn
             {
                 double f = (double)k / n, t = map.ParameterAt(l0 + (l1 - l0) * f);
                 Point3d c1 = railCurve.PointAt(t);
-                Vector3d tan1 = railCurve.TangentAt(t), v1 = c1 - c;
-                double q1 = v1 * v1;
-                if (q1 > 0) { r -= (2 / q1) * (v1 * r) * v1; tan -= (2 / q1) * (v1 * tan) * v1; }
-                Vector3d v2 = tan1 - tan;
-                double q2 = v2 * v2;
-                if (q2 > 0) r -= (2 / q2) * (v2 * r) * v2;
+                Vector3d tan1 = railCurve.TangentAt(t);
+                r = CurveMath.CarryFrame(r, c, tan, c1, tan1);
                 c = c1; tan = tan1;
                 r -= (r * tan) * tan; r.Unitize();
                 double a = 2 * Math.PI * turns * f, rad = radius0 + (radius1 - radius0) * f;
