@@ -111,38 +111,35 @@ internal static class CurveClip
         double Angle(int from, int to) => Math.Atan2(verts[to].Y - verts[from].Y, verts[to].X - verts[from].X);
         var sorted = adj.ToDictionary(kv => kv.Key, kv => kv.Value.OrderBy(w => Angle(kv.Key, w)).ToList());
         var used = new HashSet<(int, int)>();
-        var faces = new List<List<Point3d>>(); var holes = new List<List<Point3d>>();
+        var faces = new List<PathD>(); var holes = new List<PathD>();
         foreach (int u0 in sorted.Keys)
             foreach (int v0 in sorted[u0])
             {
                 if (used.Contains((u0, v0))) continue;
-                var loop = new List<Point3d>();
+                var loop = new PathD();
                 int u = u0, v = v0;
                 while (used.Add((u, v)) && loop.Count <= verts.Count)
                 {
-                    loop.Add(verts[u]);
+                    loop.Add(new PointD(verts[u].X, verts[u].Y));
                     var n = sorted[v];
                     int w = n[(n.IndexOf(u) - 1 + n.Count) % n.Count];
                     u = v; v = w;
                 }
                 double area = 0;
-                for (int k = 0; k < loop.Count; k++) { Point3d a = loop[k], b = loop[(k + 1) % loop.Count]; area += a.X * b.Y - b.X * a.Y; }
+                for (int k = 0; k < loop.Count; k++) { PointD a = loop[k], b = loop[(k + 1) % loop.Count]; area += a.x * b.y - b.x * a.y; }
                 if (Math.Abs(area) <= tol * tol) continue;
                 (area > 0 ? faces : holes).Add(loop);
             }
         // A clockwise loop lies inside the smallest face around it (a hole), or outside all (an outer boundary).
-        double Area(List<Point3d> l) => Math.Abs(Clipper.Area(new PathD(l.Select(p => new PointD(p.X, p.Y)))));
-        var regions = faces.Select(f => new List<Curve> { ToCurve(f.Select(p => new PointD(p.X, p.Y)), pl) }).ToList();
+        var faceArea = faces.Select(f => Math.Abs(Clipper.Area(f))).ToList();
+        var regions = faces.Select(f => new List<Curve> { ToCurve(f, pl) }).ToList();
         foreach (var h in holes)
         {
-            var probe = new PointD(h[0].X, h[0].Y);
+            double holeArea = Math.Abs(Clipper.Area(h));
             int best = -1;
             for (int k = 0; k < faces.Count; k++)
-            {
-                var fp = new PathD(faces[k].Select(p => new PointD(p.X, p.Y)));
-                if (Clipper.PointInPolygon(probe, fp, Precision(tol)) == PointInPolygonResult.IsInside && Area(faces[k]) > Area(h) && (best < 0 || Area(faces[k]) < Area(faces[best]))) best = k;
-            }
-            if (best >= 0) regions[best].Add(ToCurve(h.Select(p => new PointD(p.X, p.Y)), pl));
+                if (Clipper.PointInPolygon(h[0], faces[k], Precision(tol)) == PointInPolygonResult.IsInside && faceArea[k] > holeArea && (best < 0 || faceArea[k] < faceArea[best])) best = k;
+            if (best >= 0) regions[best].Add(ToCurve(h, pl));
         }
         return regions.Select(r => r.ToArray()).ToList();
     }
