@@ -33,12 +33,13 @@ public static class OperatorsStandIn
             var which = whichVertices?.ToArray();
             var tree = new RTree();
             int n = vertices.Count;
-            for (int i = 0; i < n; i++) if (which == null || (i < which.Length && which[i])) tree.Insert(vertices[i], i);
+            bool Moves(int i) => which == null || (i < which.Length && which[i]);
+            for (int i = 0; i < n; i++) if (Moves(i)) tree.Insert(vertices[i], i);
             var root = Enumerable.Range(0, n).ToArray();
             int Find(int i) { while (root[i] != i) i = root[i] = root[root[i]]; return i; }
             for (int i = 0; i < n; i++)
             {
-                if (which != null && !(i < which.Length && which[i])) continue;
+                if (!Moves(i)) continue;
                 int ii = i;
                 tree.Search(new Sphere(vertices[i], distance), (s, e) => root[Find(e.Id)] = Find(ii));
             }
