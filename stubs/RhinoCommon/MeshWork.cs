@@ -55,36 +55,39 @@ internal static class MeshWork
         return res;
     }
 
-    /// A new mesh made of the given faces, with their vertices, normals, colours and texture coordinates.
-    internal static Mesh SubMesh(Mesh mesh, IEnumerable<int> faces)
+    /// A new mesh per group of faces, with their vertices, normals, colours and texture coordinates.
+    internal static Mesh[] SubMeshes(Mesh mesh, IEnumerable<List<int>> groups)
     {
         var v = mesh.Vertices.ToPoint3dArray(); var f = mesh.Faces.ToIntArray(false);
         bool hasN = mesh.Normals.Count == v.Length, hasC = mesh.VertexColors.Count == v.Length, hasT = mesh.TextureCoordinates.Count == v.Length;
         var nrm = hasN ? mesh.Normals.ToFloatArray() : null; var col = hasC ? mesh.VertexColors.ToARGBArray() : null; var tc = hasT ? mesh.TextureCoordinates.ToFloatArray() : null;
-        var map = new Dictionary<int, int>(); var m = new Mesh();
-        var pts = new List<Point3d>(); var ns = new List<Vector3f>(); var cs = new List<Color>(); var ts = new List<Point2f>(); var fs = new List<MeshFace>();
-        int Map(int i)
+        return groups.Select(faces =>
         {
-            if (map.TryGetValue(i, out int j)) return j;
-            j = pts.Count; map.Add(i, j); pts.Add(v[i]);
-            if (hasN) ns.Add(new Vector3f(nrm[3 * i], nrm[3 * i + 1], nrm[3 * i + 2]));
-            if (hasC) cs.Add(Color.FromArgb(col[i]));
-            if (hasT) ts.Add(new Point2f(tc[2 * i], tc[2 * i + 1]));
-            return j;
-        }
-        foreach (int i in faces)
-        {
-            int a = Map(f[4 * i]), b = Map(f[4 * i + 1]), c = Map(f[4 * i + 2]), d = Map(f[4 * i + 3]);
-            fs.Add(c == d ? new MeshFace(a, b, c) : new MeshFace(a, b, c, d));
-        }
-        m.Vertices.AddVertices(pts);
-        m.Faces.AddFaces(fs);
-        if (hasN) m.Normals.AddRange(ns.ToArray());
-        if (hasC) m.VertexColors.AppendColors(cs.ToArray());
-        if (hasT) m.TextureCoordinates.AddRange(ts.ToArray());
-        if (!hasN) m.Normals.ComputeNormals();
-        m.FaceNormals.ComputeFaceNormals();
-        return m;
+            var map = new Dictionary<int, int>(); var m = new Mesh();
+            var pts = new List<Point3d>(); var ns = new List<Vector3f>(); var cs = new List<Color>(); var ts = new List<Point2f>(); var fs = new List<MeshFace>();
+            int Map(int i)
+            {
+                if (map.TryGetValue(i, out int j)) return j;
+                j = pts.Count; map.Add(i, j); pts.Add(v[i]);
+                if (hasN) ns.Add(new Vector3f(nrm[3 * i], nrm[3 * i + 1], nrm[3 * i + 2]));
+                if (hasC) cs.Add(Color.FromArgb(col[i]));
+                if (hasT) ts.Add(new Point2f(tc[2 * i], tc[2 * i + 1]));
+                return j;
+            }
+            foreach (int i in faces)
+            {
+                int a = Map(f[4 * i]), b = Map(f[4 * i + 1]), c = Map(f[4 * i + 2]), d = Map(f[4 * i + 3]);
+                fs.Add(c == d ? new MeshFace(a, b, c) : new MeshFace(a, b, c, d));
+            }
+            m.Vertices.AddVertices(pts);
+            m.Faces.AddFaces(fs);
+            if (hasN) m.Normals.AddRange(ns.ToArray());
+            if (hasC) m.VertexColors.AppendColors(cs.ToArray());
+            if (hasT) m.TextureCoordinates.AddRange(ts.ToArray());
+            if (!hasN) m.Normals.ComputeNormals();
+            m.FaceNormals.ComputeFaceNormals();
+            return m;
+        }).ToArray();
     }
 
     /// Segments (point ids) chained into runs; a closed run ends with its first id.
