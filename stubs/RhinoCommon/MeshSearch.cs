@@ -224,10 +224,8 @@ internal sealed class MeshSearch
     }
 
     /// Weights of a triangle's corners spread on the face's four corners (A,B,C,D).
-    internal double[] FaceWeights(int tri, double[] w)
-    {
-        int f = TF[tri];
-        bool second = tri > 0 && TF[tri - 1] == f;
-        return second ? new[] { w[0], 0, w[1], w[2] } : new[] { w[0], w[1], w[2], 0 };
-    }
+    internal double[] FaceWeights(int tri, double[] w) => IsSecond(tri) ? new[] { w[0], 0, w[1], w[2] } : new[] { w[0], w[1], w[2], 0 };
+
+    /// Whether the triangle is a quad's second one, (A,C,D).
+    internal bool IsSecond(int tri) => tri > 0 && TF[tri - 1] == TF[tri];
 }
