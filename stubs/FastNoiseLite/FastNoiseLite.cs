@@ -133,6 +133,7 @@ public class FastNoiseLite
     static int Floor(double v) { return (int)Math.Floor(v); }
     static double Quintic(double t) { return t * t * t * (t * (t * 6 - 15) + 10); }
     static double Lerp(double a, double b, double t) { return a + (b - a) * t; }
+    static double Trilerp(double[] c, double u, double v, double w) { return Lerp(Lerp(Lerp(c[0], c[1], u), Lerp(c[2], c[3], u), v), Lerp(Lerp(c[4], c[5], u), Lerp(c[6], c[7], u), v), w); }
 
     // Simplex noise on the skewed tetrahedral lattice; r2 is the squared kernel radius.
     static double Simplex(int sd, double x, double y, double z, double r2, double scale)
@@ -177,7 +178,7 @@ public class FastNoiseLite
             int a = n & 1, b = (n >> 1) & 1, d = n >> 2;
             c[n] = Grad(Hash(sd, i + a, j + b, k + d), fx - a, fy - b, fz - d);
         }
-        return 0.96 * Lerp(Lerp(Lerp(c[0], c[1], u), Lerp(c[2], c[3], u), v), Lerp(Lerp(c[4], c[5], u), Lerp(c[6], c[7], u), v), w);
+        return 0.96 * Trilerp(c, u, v, w);
     }
 
     static double Value(int sd, double x, double y, double z)
@@ -186,7 +187,7 @@ public class FastNoiseLite
         double u = Quintic(x - i), v = Quintic(y - j), w = Quintic(z - k);
         double[] c = new double[8];
         for (int n = 0; n < 8; n++) c[n] = HashValue(Hash(sd, i + (n & 1), j + ((n >> 1) & 1), k + (n >> 2)));
-        return Lerp(Lerp(Lerp(c[0], c[1], u), Lerp(c[2], c[3], u), v), Lerp(Lerp(c[4], c[5], u), Lerp(c[6], c[7], u), v), w);
+        return Trilerp(c, u, v, w);
     }
 
     // Catmull-Rom interpolation of the lattice values; 1/1.25³ bounds the overshoot to [-1, 1].
