@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Rhino;
 using Rhino.Geometry;
-using Rhino;
 using Rhino.Geometry.Collections;
 
 namespace ELDEREX

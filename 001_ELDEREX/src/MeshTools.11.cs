@@ -1,6 +1,5 @@
 using Rhino;
 using Rhino.Geometry;
-using Rhino;
 using System;
 using System.Collections.Generic;
 using System.Linq;
