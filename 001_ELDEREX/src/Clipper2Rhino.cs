@@ -1098,7 +1098,7 @@ namespace ELDEREX
             }
             return plines;
         }
-        public static List<Curve> Paths64ToCurves(Paths64 paths, Plane pln, double tolerance, bool closed)
+        public static List<Curve> Paths64ToCurves(Paths64 paths, Plane pln, double tolerance, bool closed = true)
         {
             List<Curve> plines = new List<Curve>();
             foreach (Path64 path in paths)

@@ -147,11 +147,11 @@ public class MoldMaking
                         // units, matching how sections were converted with the same tolerance.
                         var pSmooth = Clipper.InflatePaths(p, smoothRadius / this.ToleranceClipper, closedFilletType, EndType.Polygon);
                         pSmooth = Clipper.InflatePaths(pSmooth, -smoothRadius / this.ToleranceClipper, closedFilletType, EndType.Polygon);
-                        closedCurves = Clipper2Rhino.Paths64ToCurves(pSmooth, layer.SectionPlane, tolerance, true);
+                        closedCurves = Clipper2Rhino.Paths64ToCurves(pSmooth, layer.SectionPlane, tolerance);
                     }
                     else
                     {
-                        closedCurves = Clipper2Rhino.Paths64ToCurves(p, layer.SectionPlane, tolerance, true);
+                        closedCurves = Clipper2Rhino.Paths64ToCurves(p, layer.SectionPlane, tolerance);
                     }
                     if (closedCurves != null)
                     {

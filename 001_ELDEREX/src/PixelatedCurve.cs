@@ -254,7 +254,7 @@ namespace ELDEREX
             var closedShapes = Clipper2Lib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
-            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2, true);
+            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace ELDEREX
             var closedShapes = Clipper2Lib.Clipper.PolyTreeToPaths64(resultTree);
 
             // Convert closed shapes back into Rhino curves
-            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2, true);
+            return Clipper2Rhino.Paths64ToCurves(closedShapes, this.plane3dForClipper, this.dx / 2);
         }
 
 
