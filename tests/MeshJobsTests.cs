@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Rhino.Geometry;
 using Xunit;
+using static Tests.Jobs;
 
 namespace Tests
 {
@@ -13,16 +14,6 @@ namespace Tests
             var m = new Mesh();
             m.Vertices.Add(a); m.Vertices.Add(b); m.Vertices.Add(c);
             m.Faces.AddFace(0, 1, 2);
-            m.Normals.ComputeNormals();
-            return m;
-        }
-
-        // A flat n x n grid of unit quads on XY, welded.
-        static Mesh Grid(int n)
-        {
-            var m = new Mesh();
-            for (int j = 0; j <= n; j++) for (int i = 0; i <= n; i++) m.Vertices.Add(i, j, 0);
-            for (int j = 0; j < n; j++) for (int i = 0; i < n; i++) m.Faces.AddFace(j * (n + 1) + i, j * (n + 1) + i + 1, (j + 1) * (n + 1) + i + 1, (j + 1) * (n + 1) + i);
             m.Normals.ComputeNormals();
             return m;
         }
@@ -239,8 +230,6 @@ namespace Tests
             Assert.Equal(new Point3d(1, 1, 0.5), (Point3d)m.Vertices[4]);
             Assert.Equal(0, m.Vertices[0].Z, 9);
         }
-
-        static Curve Rect(double w, double h) => new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(w, 0, 0), new Point3d(w, h, 0), new Point3d(0, h, 0), new Point3d(0, 0, 0) }).ToNurbsCurve();
 
         static void Box(Mesh m, double x0, double y0, double z0, double x1, double y1, double z1, double tol = 1e-6)
         {

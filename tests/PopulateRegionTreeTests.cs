@@ -8,13 +8,13 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Rhino.Geometry;
 using Xunit;
+using static Tests.Jobs;
 
 namespace Tests
 {
     /// <summary>The Populate, Pattern, Regions, Surface, Spiral and Tree jobs (issue 17).</summary>
     public class PopulateRegionTreeTests
     {
-        static Curve Rect(double w, double h) => new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(w, 0, 0), new Point3d(w, h, 0), new Point3d(0, h, 0), new Point3d(0, 0, 0) }).ToNurbsCurve();
         static Mesh Sheet(double w, double h, int n) => Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, w), new Interval(0, h), n, n);
         static List<T> Outs<T>(GH_Component c, int i) => c.Out(i).Cast<T>().ToList();
 
