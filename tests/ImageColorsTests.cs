@@ -10,6 +10,9 @@ namespace Tests
 {
     public class ImageColorsTests
     {
+        // A folder of this run's own, so that runs at the same time don't overwrite each other's pictures.
+        static readonly string Temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "imagecolors-" + Guid.NewGuid().ToString("N"))).FullName;
+
         // A 4x2 picture: top row red, green, blue, white; bottom row black, grey 100, (200,50,25), (10,20,30).
         static readonly Color[,] Px =
         {
@@ -19,7 +22,7 @@ namespace Tests
 
         static string Picture(string name = "imagecolors.png", Func<int, int, Color> pixel = null)
         {
-            string path = Path.Combine(Path.GetTempPath(), name);
+            string path = Path.Combine(Temp, name);
             using (var b = new Bitmap(4, 2))
             {
                 for (int y = 0; y < 2; y++) for (int x = 0; x < 4; x++) b.SetPixel(x, y, pixel == null ? Px[y, x] : pixel(x, y));
@@ -316,7 +319,7 @@ namespace Tests
 
         static string Bar(string name, int w, int h)
         {
-            string path = Path.Combine(Path.GetTempPath(), name);
+            string path = Path.Combine(Temp, name);
             using (var b = new Bitmap(w, h))
             {
                 for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.SetPixel(x, y, x >= w / 6 && x < w - w / 6 && y >= 3 && y < h - 3 ? Color.Black : Color.White);
@@ -349,7 +352,7 @@ namespace Tests
         [Fact]
         public void ImagesToPdfLaysTheImagesOutOnPages()
         {
-            string pdf = Path.Combine(Path.GetTempPath(), "imagecolors.pdf");
+            string pdf = Path.Combine(Temp, "imagecolors.pdf");
             File.Delete(pdf);
             string png = Picture();
             // Calc off: nothing written.
