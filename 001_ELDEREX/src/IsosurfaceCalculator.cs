@@ -79,6 +79,13 @@ namespace ELDEREX
             bool IsPad(int id) { int i = id % NX, j = id / NX % NY, k = id / (NX * NY); return i == 0 || j == 0 || k == 0 || i > nx || j > ny || k > nz; }
             Point3d Pos(int id) => At(box, id % NX - 1, id / NX % NY - 1, id / (NX * NY) - 1, nx, ny, nz);
             int Corner(int i, int j, int k, int c) => Id(i + (c & 1), j + (c >> 1 & 1), k + (c >> 2));
+            // Fills the sample ids of cell (i, j, k) and returns the mask of its corners below the iso value.
+            int Corners(int i, int j, int k, int[] c)
+            {
+                int mask = 0;
+                for (int n = 0; n < 8; n++) { c[n] = Corner(i, j, k, n); if (f[c[n]] < 0) mask |= 1 << n; }
+                return mask;
+            }
 
             // The crossing point on edge a-b; a crossing with a virtual sample, or at a sample equal
             // to the iso value, sits on that real sample.
@@ -145,8 +152,7 @@ namespace ELDEREX
                     for (int j = lo; j <= hi[1]; j++)
                         for (int i = lo; i <= hi[0]; i++)
                         {
-                            int mask = 0;
-                            for (int n = 0; n < 8; n++) { c[n] = Corner(i, j, k, n); if (f[c[n]] < 0) mask |= 1 << n; }
+                            int mask = Corners(i, j, k, c);
                             if (mask == 0 || mask == 255) continue;
                             next.Clear();
                             // On each face the iso segments run from where the boundary leaves the
@@ -194,7 +200,7 @@ namespace ELDEREX
                     for (int j = lo; j <= hi[1]; j++)
                         for (int i = lo; i <= hi[0]; i++)
                         {
-                            for (int n = 0; n < 8; n++) c[n] = Corner(i, j, k, n);
+                            Corners(i, j, k, c);
                             foreach (var t in Tets)
                             {
                                 var below = new List<int>(); var above = new List<int>();
@@ -226,8 +232,7 @@ namespace ELDEREX
                     for (int j = lo; j <= hi[1]; j++)
                         for (int i = lo; i <= hi[0]; i++)
                         {
-                            int mask = 0;
-                            for (int n = 0; n < 8; n++) { c[n] = Corner(i, j, k, n); if (f[c[n]] < 0) mask |= 1 << n; }
+                            int mask = Corners(i, j, k, c);
                             if (mask == 0 || mask == 255) continue;
                             Vector3d sum = Vector3d.Zero, centre = Vector3d.Zero;
                             int count = 0, real = 0;
