@@ -224,7 +224,7 @@ namespace ELDEREX
 
             public Mesh SurfaceNets(double style)
             {
-                style = Math.Max(0, Math.Min(1, style));
+                style = MathTools.Clamp(style, 0, 1);
                 int[] n3 = { NX, NY, NZ };
                 int[] cell = new int[f.Length];
                 int[] c = new int[8];

@@ -189,8 +189,8 @@ namespace ELDEREX
 
         public TabsTwo(double ratio1, double ratio2, double length, double thickness)
         {
-            Ratio1 = Math.Max(0.01, Math.Min(0.5, ratio1));
-            Ratio2 = Math.Max(0.01, Math.Min(0.5, ratio2));
+            Ratio1 = MathTools.Clamp(ratio1, 0.01, 0.5);
+            Ratio2 = MathTools.Clamp(ratio2, 0.01, 0.5);
             Length = length;
             Thickness = thickness;
         }

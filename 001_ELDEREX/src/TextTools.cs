@@ -12,7 +12,7 @@ namespace ELDEREX
 
         private static char GreyScaleToChar(double brightness, string ramp)
         {
-            int i = (int)Math.Round(Math.Max(0, Math.Min(1, brightness)) * (ramp.Length - 1));
+            int i = (int)Math.Round(MathTools.Clamp(brightness, 0, 1) * (ramp.Length - 1));
             return ramp[i];
         }
 

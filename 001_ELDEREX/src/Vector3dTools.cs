@@ -16,7 +16,7 @@ namespace ELDEREX
             if (angleStep <= 0)
                 return v;
             double theta = Math.Round(Math.Atan2(v.Y, v.X) / angleStep) * angleStep;
-            double phi = Math.Round(Math.Acos(Math.Max(-1, Math.Min(1, v.Z))) / angleStep) * angleStep;
+            double phi = Math.Round(Math.Acos(MathTools.Clamp(v.Z, -1, 1)) / angleStep) * angleStep;
             return new Vector3d(Math.Sin(phi) * Math.Cos(theta), Math.Sin(phi) * Math.Sin(theta), Math.Cos(phi));
         }
     }
