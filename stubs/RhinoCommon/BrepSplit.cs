@@ -118,8 +118,7 @@ internal static class PlanarSplit
                     u = v; v = next;
                 }
                 cycle.Add(cycle[0]);
-                double area = 0;
-                for (int i = 0; i + 1 < cycle.Count; i++) area += cycle[i].X * cycle[i + 1].Y - cycle[i + 1].X * cycle[i].Y;
+                double area = Signed(cycle);
                 if (Math.Abs(area) < tol * tol) continue;
                 (area > 0 ? ccw : cw).Add(cycle);
             }
@@ -141,7 +140,8 @@ internal static class PlanarSplit
         var faces = new List<(List<List<Point3d>>, Point3d)>();
         foreach (var c in ccw)
             if (Probe(c, out double x, out double y) && inDomain(x, y)) faces.Add((new List<List<Point3d>> { c }, new Point3d(x, y, 0)));
-        double Area(List<Point3d> c) => Math.Abs(c.Zip(c.Skip(1), (p, q) => p.X * q.Y - q.X * p.Y).Sum());
+        double Signed(List<Point3d> c) => c.Zip(c.Skip(1), (p, q) => p.X * q.Y - q.X * p.Y).Sum();
+        double Area(List<Point3d> c) => Math.Abs(Signed(c));
         foreach (var h in cw.OrderByDescending(Area).Skip(1))
             faces.Select(f => f.Item1).Where(f => SurfaceTools.InPolygon(f[0], h[0].X, h[0].Y)).OrderBy(f => Area(f[0])).FirstOrDefault()?.Add(h);
         return faces;
