@@ -84,7 +84,7 @@ public static class BrepStandIn
             // Outward normals: a point just off the first face, on its normal side, must lie outside.
             var face = result.Faces[0];
             double mu = face.Domain(0).Mid, mv = face.Domain(1).Mid;
-            var probe = face.PointAt(mu, mv) + SurfaceTools.FaceNormal(face, mu, mv) * (1e-4 * result.GetBoundingBox(false).Diagonal.Length);
+            var probe = face.PointAt(mu, mv) + face.NormalAt(mu, mv) * (1e-4 * result.GetBoundingBox(false).Diagonal.Length);
             if (result.IsSolid && SurfaceTools.FaceContains(face, mu, mv) && result.IsPointInside(probe, 0, true)) result.Flip();
             return result;
         }

@@ -197,9 +197,6 @@ internal static class SurfaceTools
         return c;
     }
 
-    // BrepFace.NormalAt already follows the face orientation.
-    public static Vector3d FaceNormal(BrepFace face, double u, double v) { return face.NormalAt(u, v); }
-
     // Closest point over all faces, nearest bounding boxes first.
     public static bool BrepClosest(Brep brep, Point3d p, out Point3d closest, out int faceIndex, out double u, out double v, out Vector3d normal)
     {
@@ -212,7 +209,7 @@ internal static class SurfaceTools
             if (x.d > best) break;
             Point3d c = FaceClosest(x.f, p, out double fu, out double fv);
             double d = c.DistanceTo(p);
-            if (d < best) { best = d; closest = c; faceIndex = x.f.FaceIndex; u = fu; v = fv; normal = FaceNormal(x.f, fu, fv); }
+            if (d < best) { best = d; closest = c; faceIndex = x.f.FaceIndex; u = fu; v = fv; normal = x.f.NormalAt(fu, fv); }
         }
         return faceIndex >= 0;
     }
