@@ -70,8 +70,7 @@ public static class IntersectionBrepStandIn
 
         public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints)
         {
-            bool ok = Intersection.CurveBrep(curve, brep, tolerance, out overlapCurves, out intersectionPoints, out double[] t);
-            return ok;
+            return Intersection.CurveBrep(curve, brep, tolerance, out overlapCurves, out intersectionPoints, out double[] t);
         }
 
         public static bool CurveBrep(Curve curve, Brep brep, double tolerance, out Curve[] overlapCurves, out Point3d[] intersectionPoints, out double[] curveParameters)
