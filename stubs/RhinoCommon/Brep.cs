@@ -146,17 +146,19 @@ public static class BrepStandIn
         // Closed planar curves nested by containment: even depth is an outline, odd depth a hole of its parent.
         public static Brep[] CreatePlanarBreps(IEnumerable<Curve> inputLoops, double tolerance)
         {
-            var loops = new List<(Curve c, Plane p, Polyline pl)>();
+            var loops = new List<(Curve c, Plane p, Polyline pl, List<Point3d> flat)>();
             foreach (var c in inputLoops ?? new Curve[0])
                 if (c != null && c.IsClosed && c.TryGetPlane(out Plane p, Math.Max(tolerance, 1e-9)))
-                    loops.Add((c, p, SurfaceTools.Sample(c)));
+                {
+                    var pl = SurfaceTools.Sample(c);
+                    loops.Add((c, p, pl, pl.Select(q => { p.ClosestParameter(q, out double x, out double y); return new Point3d(x, y, 0); }).ToList()));
+                }
             if (loops.Count == 0) return null;
             bool Inside(int a, int b)
             {
                 if (Math.Abs(loops[a].p.ZAxis * loops[b].p.ZAxis) < 0.999 || Math.Abs(loops[b].p.DistanceTo(loops[a].p.Origin)) > Math.Max(tolerance, 1e-9) * 10) return false;
-                var pb = loops[b].pl.Select(q => { loops[b].p.ClosestParameter(q, out double x, out double y); return new Point3d(x, y, 0); }).ToList();
                 loops[b].p.ClosestParameter(loops[a].pl[0], out double ax, out double ay);
-                return SurfaceTools.InPolygon(pb, ax, ay);
+                return SurfaceTools.InPolygon(loops[b].flat, ax, ay);
             }
             var parents = new List<int>[loops.Count];
             for (int i = 0; i < loops.Count; i++)
