@@ -26,10 +26,7 @@ namespace Grasshopper.Kernel
                 object raw = Raw(data);
                 if (raw is Mesh m) { target = m; return true; }
                 if (conversion_level == GH_Conversion.Primary) return false;
-                Brep brep = null;
-                if (raw is Brep b) brep = b; else if (raw is Surface s) brep = s.ToBrep();
-                else if (raw is Box box) brep = Brep.CreateFromBox(box); else if (raw is BoundingBox bb) brep = Brep.CreateFromBox(bb);
-                if (brep == null) return false;
+                if (!GooCast.To(raw, out Brep brep)) return false;
                 var mesh = new Mesh();
                 foreach (BrepFace face in brep.Faces) { var s = face.UnderlyingSurface(); mesh.Append(MeshSurface(s, s.IsPlanar() ? 1 : 16)); }
                 if (mesh.Faces.Count == 0) return false;
