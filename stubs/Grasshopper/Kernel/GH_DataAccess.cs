@@ -165,9 +165,9 @@ namespace Grasshopper.Kernel
             var counts = Enumerable.Range(0, branches).Select(b => items.Count == 0 ? 1 : items.Max(i => Branch(i, b).Count)).ToList();
             // List outputs get one branch per iteration, numbered within the branch when any branch iterates more than once.
             bool numbered = counts.Any(n => n > 1);
+            var master = matched.FirstOrDefault(i => input[i].PathCount == branches);
             for (int b = 0; b < branches; b++)
             {
-                var master = matched.FirstOrDefault(i => input[i].PathCount == branches);
                 GH_Path path = matched.Count == 0 ? new GH_Path(0) : input[master].get_Path(b);
                 var branch = new List<IGH_Goo>[input.Count];
                 foreach (int i in matched) branch[i] = Branch(i, b);
