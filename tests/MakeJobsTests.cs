@@ -138,15 +138,20 @@ namespace Tests
         }
 
         [Fact]
-        public void BayonetHolesAreSpreadEvenlyAroundTheCentre()
+        public void BayonetHolesAreSpreadEvenlyAroundTheCentreWithTheirSlots()
         {
-            var holes = Jobs.Run("Bayonet").Out(0).Select(Box).ToList();
-            Assert.Equal(3, holes.Count);
+            var curves = Jobs.Run("Bayonet").Out(0).Cast<Curve>().ToList();
+            Assert.Equal(3, curves.Count);
+            Assert.All(curves, c => Assert.True(c.IsClosed));
+            var holes = curves.Select(Box).ToList();
             for (int i = 0; i < 3; i++)
             {
                 var a = 2 * Math.PI * i / 3;
                 Assert.True(holes[i].Contains(new Point3d(50 * Math.Cos(a), 50 * Math.Sin(a), 0)));
             }
+            // The first slot turns 30° from its hole and ends in a half circle of radius 2.5 around 50·(cos 30°, sin 30°).
+            Assert.Equal(25 + 2.5, holes[0].Max.Y, 6);
+            Assert.Equal(-5, holes[0].Min.Y, 6);
         }
 
         [Fact]

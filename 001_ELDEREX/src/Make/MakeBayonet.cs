@@ -69,7 +69,7 @@ namespace ELDEREX.Make
                 rightArc.ToNurbsCurve()
             };
 
-            var joinedList = Curve.JoinCurves(boltCurvesToMerge);
+            var joinedList = Curve.JoinCurves(boltCurvesToMerge, Tolerance);
             if (joinedList == null || joinedList.Length == 0)
                 return;
 
