@@ -14,8 +14,7 @@ namespace Rhino.Geometry
 
         public Brep[] PerformSweep(Curve rail, Curve crossSection)
         {
-            var b = rail == null || crossSection == null ? null : SweepTools.AlongRail(rail, crossSection);
-            return b == null ? new Brep[0] : new[] { b };
+            return SweepTools.Built(rail == null || crossSection == null ? null : SweepTools.AlongRail(rail, crossSection));
         }
     }
 
@@ -31,14 +30,23 @@ namespace Rhino.Geometry
         public Brep[] PerformSweep(Curve rail1, Curve rail2, IEnumerable<Curve> crossSections)
         {
             var shape = crossSections?.FirstOrDefault(c => c != null);
-            var b = rail1 == null || rail2 == null || shape == null ? null : SweepTools.TwoRails(rail1, rail2, shape);
-            return b == null ? new Brep[0] : new[] { b };
+            return SweepTools.Built(rail1 == null || rail2 == null || shape == null ? null : SweepTools.TwoRails(rail1, rail2, shape));
         }
     }
 }
 
 internal static class SweepTools
 {
+    // Rhino3dm makes a Brep's face, edge, loop and trim wrappers (and each face's and loop's) on their first read,
+    // and not safely from several threads at once; roofs read swept Breps from parallel loops, so they are made here.
+    public static Brep[] Built(Brep b)
+    {
+        if (b == null) return new Brep[0];
+        foreach (BrepFace f in b.Faces) foreach (BrepLoop l in f.Loops) foreach (BrepTrim t in l.Trims) { }
+        _ = (b.Edges.Count > 0 ? b.Edges[0] : null, b.Loops.Count > 0 ? b.Loops[0] : null, b.Trims.Count > 0 ? b.Trims[0] : null);
+        return new[] { b };
+    }
+
     // Sections: the shape moved with the rail point and turned with the rail tangent.
     public static Brep AlongRail(Curve rail, Curve shape)
     {
