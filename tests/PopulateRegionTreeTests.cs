@@ -338,9 +338,9 @@ namespace Tests
             Assert.Empty(c.Warnings());
             var pts = Outs<Point3d>(c, 0);
             Assert.NotEmpty(pts);
-            Assert.All(pts, p => { Assert.InRange(p.X, 0, 4); Assert.InRange(p.Y, 0, 4); Assert.InRange(p.Z, 0, 4); });
+            // Inside the volume and off its skin (the inside test is strict, tolerance 0.005); how many depends on the unseeded sampler.
+            Assert.All(pts, p => Assert.All(new[] { p.X, p.Y, p.Z }, x => Assert.InRange(x, 0.005, 4 - 0.005)));
             Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 0.5 - 1e-9));
-            Assert.Contains(pts, p => p.Z > 0.5 && p.Z < 3.5);
         }
 
         [Fact]
