@@ -24,6 +24,17 @@ internal static class MeshWork
     internal static int[] Corners(int[] f, int i) =>
         f[4 * i + 2] == f[4 * i + 3] ? new[] { f[4 * i], f[4 * i + 1], f[4 * i + 2] } : new[] { f[4 * i], f[4 * i + 1], f[4 * i + 2], f[4 * i + 3] };
 
+    /// Each face's edges, as its vertex indices in face order, that join two different topological vertices.
+    internal static IEnumerable<(int face, int a, int b)> TopoEdges(int[] f, int[] tv)
+    {
+        for (int i = 0; i < f.Length / 4; i++)
+        {
+            var c = Corners(f, i);
+            for (int k = 0; k < c.Length; k++)
+                if (tv[c[k]] != tv[c[(k + 1) % c.Length]]) yield return (i, c[k], c[(k + 1) % c.Length]);
+        }
+    }
+
     internal static Vector3d FaceNormal(Point3d[] v, int[] f, int i)
     {
         var c = Corners(f, i);
