@@ -2,6 +2,7 @@
 // the mesh's triangles in a bounding-volume tree, kept per mesh while its counts and sampled vertices stay the same.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Rhino.Geometry;
 
@@ -151,35 +152,30 @@ internal sealed class MeshSearch
     internal List<(double t, int tri)> Hits(Point3d o, Vector3d dir, double tmax)
     {
         var res = new List<(double, int)>();
-        if (ord.Length == 0) return res;
-        var stack = new Stack<int>(); stack.Push(0);
-        while (stack.Count > 0)
-        {
-            int n = stack.Pop();
-            if (!BoxHitsRay(n, o, dir, tmax)) continue;
-            if (node[4 * n] >= 0) { stack.Push(node[4 * n]); stack.Push(node[4 * n + 1]); continue; }
-            for (int i = node[4 * n + 2]; i < node[4 * n + 2] + node[4 * n + 3]; i++)
-                if (RayTriangle(o, dir, P(ord[i], 0), P(ord[i], 1), P(ord[i], 2), out double t) && t >= 0 && t <= tmax) res.Add((t, ord[i]));
-        }
+        foreach (int tri in Leaves(n => BoxHitsRay(n, o, dir, tmax)))
+            if (RayTriangle(o, dir, P(tri, 0), P(tri, 1), P(tri, 2), out double t) && t >= 0 && t <= tmax) res.Add((t, tri));
         return res;
     }
 
     /// Triangles whose bounding box meets bb.
     internal List<int> Near(BoundingBox bb)
     {
-        var res = new List<int>();
-        if (ord.Length == 0) return res;
+        return Leaves(n => bb.Min.X <= box[6 * n + 3] && bb.Max.X >= box[6 * n] && bb.Min.Y <= box[6 * n + 4] && bb.Max.Y >= box[6 * n + 1]
+            && bb.Min.Z <= box[6 * n + 5] && bb.Max.Z >= box[6 * n + 2]).ToList();
+    }
+
+    /// The triangles of the leaves reached through nodes that pass the test.
+    IEnumerable<int> Leaves(Func<int, bool> enter)
+    {
+        if (ord.Length == 0) yield break;
         var stack = new Stack<int>(); stack.Push(0);
         while (stack.Count > 0)
         {
             int n = stack.Pop();
-            bool miss = false;
-            for (int k = 0; k < 3; k++) if (bb.Min[k] > box[6 * n + 3 + k] || bb.Max[k] < box[6 * n + k]) miss = true;
-            if (miss) continue;
+            if (!enter(n)) continue;
             if (node[4 * n] >= 0) { stack.Push(node[4 * n]); stack.Push(node[4 * n + 1]); continue; }
-            for (int i = node[4 * n + 2]; i < node[4 * n + 2] + node[4 * n + 3]; i++) res.Add(ord[i]);
+            for (int i = node[4 * n + 2]; i < node[4 * n + 2] + node[4 * n + 3]; i++) yield return ord[i];
         }
-        return res;
     }
 
     /// Möller–Trumbore, two-sided.
