@@ -46,7 +46,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OrientedBoxFitsARotatedRectangleAndFewPointsGetAWorldBox()
+        public void OrientedBoxAndItsPlaneFitARotatedRectangleAndFewPointsGetAWorldBox()
         {
             // The corners of a 4 x 2 rectangle turned by 30° around (10,5,0), as a mesh: its vertices are the points.
             var quad = new Mesh();
@@ -60,7 +60,11 @@ namespace Tests
             Assert.Equal(new[] { 0.0, 2, 4 }, new[] { box.X.Length, box.Y.Length, box.Z.Length }.Select(l => Math.Round(l, 6)).OrderBy(l => l));
             Vector3d along = box.X.Length > box.Y.Length ? box.Plane.XAxis : box.Plane.YAxis;
             Assert.Equal(1, Math.Abs(along * new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0)), 6);
-            Assert.Empty(c.Out(1));
+            // The plane output is the box's own plane: origin at the centre, Z across the rectangle.
+            Plane plane = c.Out<Plane>(1);
+            Assert.Equal(box.Plane, plane);
+            Assert.True(plane.Origin.DistanceTo(box.Center) < 1e-6);
+            Assert.Equal(1, Math.Abs(plane.ZAxis * Vector3d.ZAxis), 6);
 
             Box two = Jobs.Run("OBB PCA", "Objects", "0,0,0;2,3,0").Out<Box>(0);
             Assert.Equal(new Interval(0, 2), two.X);

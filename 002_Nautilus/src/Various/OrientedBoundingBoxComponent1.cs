@@ -30,8 +30,7 @@ namespace Nautilus.Various
         {
             pManager.AddBoxParameter("Box", "Box", "Bounding Box", GH_ParamAccess.item);
             pManager.AddPlaneParameter("Plane", "Pln", "Plane", GH_ParamAccess.item);
-            // The plane output is hidden in the viewport, and nothing is ever written to it in
-            // SolveInstance.
+            // The plane output is hidden in the viewport.
             pManager.HideParameter(1);
         }
         protected override void SolveInstance(IGH_DataAccess DA)
@@ -51,8 +50,8 @@ namespace Nautilus.Various
             //Step 2: Compute OBB / Bbox
             Box worldBox = PCATools.ComputeOBBFromPoints(points);
 
-            // Only the box output is set; the plane output gets no data.
             DA.SetData(0, worldBox);
+            DA.SetData(1, worldBox.Plane);
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.OrientedBoundingBoxPCA;
         public override Guid ComponentGuid => new Guid("D887357B-BD90-445B-A11D-04F904EECD12");
