@@ -95,12 +95,13 @@ namespace Tests
         [Fact]
         public void ObjectToCylindersKeepsTheCylinderPartInsideTheObject()
         {
-            // The cylinder on the circle at z = -2 reaches the top of the box; the box cuts it at z = 0.
-            var c = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,-2,3");
+            // The cylinders on the circles at z = -2 reach the top of the box; the box cuts them at z = 0.
+            // One mesh holds both: each pass sets the output again with the pieces kept so far.
+            var c = Jobs.Run("ToCylinders", "Geometry", BoxMesh(20, 10, 6), "Circles", "5,5,-2,3;15,5,-2,3");
             Assert.Empty(c.Errors());
-            var m = c.Out<Mesh>(0);
-            var b = m.GetBoundingBox(true);
-            Assert.True(Near(b, 2, 2, 0, 8, 8, 6));
+            Assert.Single(c.Out(0));
+            var b = c.Out<Mesh>(0).GetBoundingBox(true);
+            Assert.True(Near(b, 2, 2, 0, 18, 8, 6));
         }
 
         [Fact]

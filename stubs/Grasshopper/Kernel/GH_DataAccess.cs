@@ -101,7 +101,8 @@ namespace Grasshopper.Kernel
         public bool SetData(int paramIndex, object data)
         {
             if (!OutRange(paramIndex)) return false;
-            (Out[paramIndex] ??= new List<IGH_Goo>()).Add(GooCast.ToKind(Kind(paramIndex), data));
+            // One item per output and iteration: a later call replaces the earlier one.
+            Out[paramIndex] = new List<IGH_Goo> { GooCast.ToKind(Kind(paramIndex), data) };
             return true;
         }
 
