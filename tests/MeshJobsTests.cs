@@ -206,6 +206,11 @@ namespace Tests
             Mesh o = Jobs.Run("Heal And Orient a Mesh", 0, Grid(2), "Guide Geometry", guide).Out<Mesh>(0);
             o.FaceNormals.ComputeFaceNormals();
             Assert.All(Enumerable.Range(0, 4), i => Assert.True(o.FaceNormals[i].Z < -0.99));
+            // Without a guide, a closed cube facing inward is turned outward, and one facing outward stays so.
+            Mesh cube = Mesh.CreateFromBox(new Box(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10), new Interval(0, 10)), 1, 1, 1);
+            Mesh inward = cube.DuplicateMesh(); inward.Flip(true, true, true);
+            foreach (Mesh c in new[] { inward, cube })
+                Assert.Equal(1000, VolumeMassProperties.Compute(Jobs.Run("Heal And Orient a Mesh", 0, c).Out<Mesh>(0), true, false, false, false).Volume, 6);
         }
 
         [Fact]

@@ -82,9 +82,9 @@ namespace ELDEREX
 			healedMesh.RebuildNormals();
 			healedMesh.UnifyNormals();
 
-			// SolidOrientation returns -1 for an inward closed mesh; open meshes return 0 and are
-			// left as they are.
-			if (healedMesh.SolidOrientation() == -1)
+			// A closed mesh facing inward has a negative signed volume and is turned outward; open
+			// meshes are left as they are.
+			if (healedMesh.IsSolid && VolumeMassProperties.Compute(healedMesh, true, false, false, false)?.Volume < 0)
 			{
 				healedMesh.Flip(true, true, true);
 			}

@@ -383,9 +383,9 @@ namespace ELDEREX
             {
                 if (mesh != null && mesh.IsClosed)
                 {
-                    // Inward-facing solids are flipped in place so they report positive volume and
-                    // do not cancel others in the weighted sum.
-                    if (-1 == mesh.SolidOrientation())
+                    // Inward-facing solids (negative signed volume) are flipped in place so they
+                    // report positive volume and do not cancel others in the weighted sum.
+                    if (VolumeMassProperties.Compute(mesh, true, false, false, false)?.Volume < 0)
                     {
                         mesh.Flip(true, true, true, true);
                     }
