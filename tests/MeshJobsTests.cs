@@ -485,5 +485,19 @@ namespace Tests
             Assert.Equal(0, c.Out<Mesh>(1).Faces.Count);
             Box(c.Out<Mesh>(2), -1, -1, -1, 1, 1, 1);
         }
+
+        [Fact]
+        public void IsosurfaceCapsBothSidesOfAPlaneInEverySolve()
+        {
+            // The field x cuts the box's skin at x = 0 into two caps of 80 faces and area 12; the box's sides are split in
+            // parallel, from meshes made during the solve, so it is solved several times.
+            var box = new Box(Plane.WorldXY, new Interval(-1, 1), new Interval(-1, 1), new Interval(-1, 1)).ToBrep();
+            for (int run = 0; run < 10; run++)
+            {
+                var c = Jobs.Run("Isosurface Scalar Field", "Box", box, "ScalarField", "x", "NX", "5", "NY", "5", "NZ", "5", "Iso", "0", "Merge", "true", "Type", "0");
+                Assert.Empty(c.Errors());
+                Assert.All(new[] { 1, 2 }, o => { Assert.Equal(80, c.Out<Mesh>(o).Faces.Count); Assert.Equal(12, ELDEREX.MeshToolsMeasure.MeshArea(c.Out<Mesh>(o)), 6); });
+            }
+        }
     }
 }

@@ -97,6 +97,9 @@ internal static class MeshWork
             if (hasT) m.TextureCoordinates.AddRange(ts.ToArray());
             if (!hasN) m.Normals.ComputeNormals();
             m.FaceNormals.ComputeFaceNormals();
+            // Rhino3dm builds a mesh's topology lazily and not safely from several threads at once; callers read the
+            // pieces' topology from parallel loops, so it is built here once.
+            _ = m.TopologyVertices.Count + m.TopologyEdges.Count;
             return m;
         }).ToArray();
     }
