@@ -41,7 +41,8 @@ namespace ELDEREX
             List<(int, int, int)> triangles = flatMesh.Faces.Select(f => (f.A, f.B, f.C)).ToList();
             // The start layout is the orthogonal projection onto the plane, taken in the plane's
             // own X/Y coordinates rather than world coordinates.
-            Vector2d[] initialUV = vertices.Select(v => plane.ClosestPoint(v)).Select(p => new Vector2d(p.X, p.Y)).ToArray();
+            Vector2d[] initialUV = vertices.Select(v => { plane.ClosestParameter(v, out double s, out double t); return new Vector2d(s, t); }).ToArray();
+            Point3d[] previousPoints = vertices.Select(v => plane.ClosestPoint(v)).ToArray();
 
             // 경계 정점 식별
             HashSet<int> boundaryVertices = GetBoundaryVertices(flatMesh); 
@@ -65,8 +66,8 @@ namespace ELDEREX
                 for (int i = 0; i < vertexCount; i++)
                 {
                     Point3d uvPoint = plane.PointAt(initialUV[i].X, initialUV[i].Y);
-                    maxDisplacement = Math.Max(maxDisplacement, (uvPoint - vertices[i]).Length);
-                    vertices[i] = uvPoint;
+                    maxDisplacement = Math.Max(maxDisplacement, (uvPoint - previousPoints[i]).Length);
+                    previousPoints[i] = uvPoint;
                 }
 
                 // If the loop runs out of iterations first, the last layout is kept without any
@@ -190,12 +191,18 @@ namespace ELDEREX
 
                 // 2x2 공분산 행렬 (Cross-covariance matrix)
                 Matrix<double> covariance = Matrix<double>.Build.Dense(2, 2);
-                // Only the X and Y parts of the 3D edges are used, so this fit assumes the
-                // triangle lies roughly flat in world XY.
-                covariance[0, 0] = uv01.X * v01.X + uv02.X * v02.X;
-                covariance[0, 1] = uv01.X * v01.Y + uv02.X * v02.Y;
-                covariance[1, 0] = uv01.Y * v01.X + uv02.Y * v02.X;
-                covariance[1, 1] = uv01.Y * v01.Y + uv02.Y * v02.Y;
+                // The 3D edges are written in the triangle's own in-plane frame, so the fit holds
+                // for any triangle orientation.
+                Vector3d e1 = v01;
+                e1.Unitize();
+                Vector3d e2 = Vector3d.CrossProduct(Vector3d.CrossProduct(v01, v02), e1);
+                e2.Unitize();
+                Vector2d l01 = new Vector2d(v01 * e1, v01 * e2);
+                Vector2d l02 = new Vector2d(v02 * e1, v02 * e2);
+                covariance[0, 0] = uv01.X * l01.X + uv02.X * l02.X;
+                covariance[0, 1] = uv01.X * l01.Y + uv02.X * l02.Y;
+                covariance[1, 0] = uv01.Y * l01.X + uv02.Y * l02.X;
+                covariance[1, 1] = uv01.Y * l01.Y + uv02.Y * l02.Y;
 
                 // SVD 분해 (U * S * V^T)
                 var svd = covariance.Svd(true);
@@ -215,7 +222,7 @@ namespace ELDEREX
                 }
 
                 // Dictionary의 Key는 List 인덱스(i)를 사용
-                rotations[i] = R; // 삼각형 i에 대한 최적 회전 행렬 R을 저장
+                rotations[i] = R * Matrix<double>.Build.DenseOfArray(new double[,] { { e1.X, e1.Y, e1.Z }, { e2.X, e2.Y, e2.Z } }); // 삼각형 i에 대한 최적 회전 행렬 R을 저장
             }
 
             return rotations;
@@ -273,10 +280,12 @@ namespace ELDEREX
             // 2. 경계 조건(Boundary Conditions) 추가 루프
             for (int i = 0; i < vertexCount; i++)
             {
-                if (fixBoundary && boundaryVertices.Contains(i))
+                if ((fixBoundary && boundaryVertices.Contains(i)) || (i == 0 && (!fixBoundary || boundaryVertices.Count == 0)))
                 {
                     // A pinned vertex gets a unit diagonal and its current UV as the right side,
-                    // but its off-diagonal entries stay in place from the edge loop.
+                    // and its off-diagonal entries from the edge loop are cleared.
+                    A.ClearRow(i);
+                    A.ClearRow(i + vertexCount);
                     A[i, i] = 1.0;
                     A[i + vertexCount, i + vertexCount] = 1.0;
                     b[i] = uv[i].X;
@@ -312,8 +321,8 @@ namespace ELDEREX
 
             // 2D로 투영된 엣지 벡터 (R 적용)
             Vector2d projected = new Vector2d(
-                R[0, 0] * edgeVector.X + R[0, 1] * edgeVector.Y,
-                R[1, 0] * edgeVector.X + R[1, 1] * edgeVector.Y
+                R[0, 0] * edgeVector.X + R[0, 1] * edgeVector.Y + R[0, 2] * edgeVector.Z,
+                R[1, 0] * edgeVector.X + R[1, 1] * edgeVector.Y + R[1, 2] * edgeVector.Z
             );
 
             int vertexCount = vertices.Length;
@@ -326,9 +335,9 @@ namespace ELDEREX
             A[i + vertexCount, i + vertexCount] += w;
 
             // b 벡터 채우기 (RHS)
-            // b = w * (UV_i + R * (v_j - v_i))
-            rhsVector[i] += w * (uv[i].X + projected.X);
-            rhsVector[i + vertexCount] += w * (uv[i].Y + projected.Y);
+            // b = w * R * (v_i - v_j)
+            rhsVector[i] -= w * projected.X;
+            rhsVector[i + vertexCount] -= w * projected.Y;
         }
 
         // UV 좌표 확정
