@@ -46,7 +46,7 @@ namespace ELDEREX
                     var sheet2 = _sheets[j];
 
                     // Check for intersection
-                    var intersections = Rhino.Geometry.Intersect.Intersection.CurveCurve(sheet1.Geometry, sheet2.Geometry, _tolerance, _tolerance);
+                    var intersections = CurveCurve(sheet1, sheet2, _tolerance);
 
                     if (intersections != null && intersections.Count > 0)
                     {
