@@ -79,7 +79,7 @@ namespace ELDEREX
                 res = true;
             }
             // version if the end is the same as the begin
-            if (this.waypoints.Last() == segment.waypoints[0])
+            else if (this.waypoints.Last() == segment.waypoints[0])
             {
                 // Only segment.waypoints[1] is appended, so a segment with more than two waypoints
                 // adds just its second point.
