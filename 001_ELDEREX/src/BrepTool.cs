@@ -642,7 +642,7 @@ namespace ELDEREX
         {
             // Section bounds are measured in plane coordinates; only the plane Y values set the
             // hinge.
-            Transform toWorld = Transform.PlaneToPlane(plane, Plane.WorldXY);
+            Transform toWorld = Transform.PlaneToPlane(Plane.WorldXY, plane);
 
             Intersection.BrepPlane(brep, plane, tolerance, out Curve[] brep_curves, out Point3d[] pts);
             double min = double.MaxValue;
