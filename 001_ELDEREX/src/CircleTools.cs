@@ -249,7 +249,7 @@ namespace ELDEREX
         /// </summary>
         public static Curve[] WindAroundPinsCirclesXYOriented1(List<Circle> arg_circlesXY, double tolerance)
         {
-            Curve[] resultCrv = new Curve[arg_circlesXY.Count *2];
+            Curve[] resultCrv = new Curve[(arg_circlesXY.Count - 1) *2];
             // for each pair of circles, computes a line tangent to both circles
             Line[] lst_lines = new Line[arg_circlesXY.Count-1];
 
@@ -333,10 +333,10 @@ namespace ELDEREX
         public static Curve[] WindAroundPinsCirclesXYOriented2(List<Circle> arg_circlesXY, double tolerance)
         {
 
-            Curve[] resultCrv = new Curve[arg_circlesXY.Count * 2];
+            Curve[] resultCrv = new Curve[(arg_circlesXY.Count - 1) * 2];
 
             // for each pair of circles, computes a line tangent to both circles
-            Line[] lst_lines = new Line[arg_circlesXY.Count];
+            Line[] lst_lines = new Line[arg_circlesXY.Count - 1];
 
             for (int i = 0; i < arg_circlesXY.Count - 1; i++)
             {
@@ -1630,6 +1630,8 @@ namespace ELDEREX
             List<Circle> circlesXY = mytuple.Item1;
 
             Curve[] resultXY = RubberBandOfSortedCirclesXY(circlesXY);
+            if (resultXY == null)
+                return new Curve[0];
 
             // Move back the curve in 3d
             Transform antitrans = Transform.PlaneToPlane(Plane.WorldXY, mytuple.Item2);
@@ -1678,9 +1680,12 @@ namespace ELDEREX
             {
                 Point3d pt = circle.Center;
                 pt.Transform(trans);
-                // Only centre and radius survive. The result circles lie in WorldXY with +Z
-                // normal, so the orientation-sign helpers always see Z > 0 for them.
-                new_arg_circles.Add(new Circle(pt, circle.Radius));
+                Vector3d normal = circle.Normal;
+                normal.Transform(trans);
+                // Only centre, radius and the side of the normal survive. The result circles lie
+                // in WorldXY with a +Z or -Z normal, so the orientation-sign helpers see it.
+                Plane circlePlane = new Plane(pt, normal.Z < 0 ? -Vector3d.ZAxis : Vector3d.ZAxis);
+                new_arg_circles.Add(new Circle(circlePlane, circle.Radius));
             }
 
             return new Tuple<List<Circle>, Plane>(new_arg_circles, arg_plane);
