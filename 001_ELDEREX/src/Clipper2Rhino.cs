@@ -68,12 +68,12 @@ namespace ELDEREX
                     unionPaths = Clipper.BooleanOp(clipType, unionPaths, currentPaths, FillRule.EvenOdd);
 
                     // Once the running result is empty, further intersections or differences stay
-                    // empty. A union would not, however, so breaking here also stops a Union early
-                    // when the first layers are empty.
-                    if (unionPaths.Count == 0)
+                    // empty. A union or xor would not, so only intersections and differences stop
+                    // early here.
+                    if (unionPaths.Count == 0 && (clipType == ClipType.Intersection || clipType == ClipType.Difference))
                     {
                         // If the current operation, combined with previous results, 
-                        // results in an empty set, no further union operations can produce a non-empty set.
+                        // results in an empty set, no further intersection or difference operations can produce a non-empty set.
                         break;
                     }
                 }
@@ -1018,7 +1018,7 @@ namespace ELDEREX
         }
         public static bool ConvertCurveToPolyline(Curve c, double tolerance, out Polyline pl)
         {
-            bool isPolyline = true;
+            bool isPolyline = false;
             pl = null;
             if (c != null)
             {
@@ -1034,8 +1034,7 @@ namespace ELDEREX
                 // polyline.
                 isPolyline = c.ToPolyline(tolerance, 0.01, tolerance * 5.0, double.MaxValue).TryGetPolyline(out pl);
             }
-            // A null curve returns true with pl null, so callers that trust the result can receive
-            // a null polyline.
+            // A null curve returns false with pl null.
             return isPolyline;
         }
         /// <summary>
@@ -1347,9 +1346,8 @@ namespace ELDEREX
             clipper.AddClip(PolylinesToPaths64(clipsClosed, pln, toleranceClipper));
             Paths64 closedSolution = new Paths64();
             Paths64 openSolution = new Paths64();
-            // This always intersects with Positive, whatever the clip and fillRule arguments say.
-            // Closed subjects therefore need positive winding to count as filled.
-            clipper.Execute(ClipType.Intersection, FillRule.Positive, closedSolution, openSolution);
+            // The requested clip type and fill rule are applied to both closed and open subjects.
+            clipper.Execute(clip, fillRule, closedSolution, openSolution);
             List<Curve> closedCurves = Paths64ToCurves(closedSolution, pln, toleranceClipper, true);
             List<Curve> openCurves = Paths64ToCurves(openSolution, pln, toleranceClipper, closed: false);
             return (closedCurves, openCurves);
