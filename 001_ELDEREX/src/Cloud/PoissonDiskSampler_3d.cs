@@ -116,8 +116,8 @@ namespace ELDEREX.Cloud
         }
 
         /// <summary>
-        /// Rejects the candidate if any stored point in the surrounding 5x5x5 cells is closer than
-        /// the sum of the two radii.
+        /// Rejects the candidate if any stored point in the cells within twice the largest radius
+        /// is closer than the sum of the two radii.
         /// </summary>
         private bool IsFarEnough(WeightedPoint p, Dictionary<(int, int, int), List<WeightedPoint>> grid)
         {
@@ -125,11 +125,12 @@ namespace ELDEREX.Cloud
             int cy = (int)Math.Floor(p.pt.Y / cellSize);
             int cz = (int)Math.Floor(p.pt.Z / cellSize);
 
-            for (int dx = -2; dx <= 2; dx++)
+            int reach = (int)Math.Ceiling(2 * radiusInterval.Max / cellSize);
+            for (int dx = -reach; dx <= reach; dx++)
             {
-                for (int dy = -2; dy <= 2; dy++)
+                for (int dy = -reach; dy <= reach; dy++)
                 {
-                    for (int dz = -2; dz <= 2; dz++)
+                    for (int dz = -reach; dz <= reach; dz++)
                     {
                         var key = (cx + dx, cy + dy, cz + dz);
                         if (grid.TryGetValue(key, out var neighbors))
