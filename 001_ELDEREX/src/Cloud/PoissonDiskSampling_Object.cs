@@ -35,9 +35,9 @@ namespace ELDEREX.Cloud
             fieldInterval = _fieldInterval;
             radiusInterval = _radiusInterval;
 
-            // As in the box sampler, cells are the largest radius over sqrt(3), so only radii up
-            // to radiusInterval.Max are spaced correctly by the two-cell search.
-            cellSize = radiusInterval.Max / Math.Sqrt(3);
+            // Cells are the largest radius, so the two-cell search reaches twice
+            // radiusInterval.Max, the largest possible sum of two radii.
+            cellSize = radiusInterval.Max;
         }
 
         public double GetRadius(Point3d pt)
