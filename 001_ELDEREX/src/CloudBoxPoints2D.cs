@@ -84,9 +84,9 @@ namespace ELDEREX
             IndexPair ij = GetIJ(pt);
 
             double dist = distance * distance;
-            // Math.Min caps the ring at one cell, so only the cell and its eight neighbours are
-            // searched, even when the distance spans several cells.
-            int check = Math.Min(1, (int)Math.Floor(distance / size) + 1);
+            // The ring grows with the distance, so every cell that may hold a point within the
+            // distance is searched.
+            int check = (int)Math.Floor(distance / size) + 1;
             int i_li = Math.Max(0, Math.Min(ij.I - check, nx - 1));
             int i_ls = Math.Max(0, Math.Min(ij.I + check, nx - 1));
 
