@@ -51,6 +51,7 @@ namespace ELDEREX
             {
                 Console.WriteLine("Error: " + ex.Message);
                 if (ex.InnerException != null) Console.WriteLine("Inner: " + ex.InnerException.Message);
+                throw;
             }
 
             return (names, nicknames, plugins, plugins2, subCategories);
@@ -88,6 +89,7 @@ namespace ELDEREX
             {
                 Console.WriteLine("Error: " + ex.Message);
                 if (ex.InnerException != null) Console.WriteLine("Inner: " + ex.InnerException.Message);
+                throw;
             }
 
 
