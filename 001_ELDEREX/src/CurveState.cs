@@ -111,7 +111,7 @@ namespace ELDEREX
             Point3d ptA = new Point3d();
             Point3d ptB = new Point3d();
             // Walking from the end means an insertion at i never shifts entries not yet visited.
-            for (int i = Lst_pointStateIndex.Count - 1; i > 1; i--)
+            for (int i = Lst_pointStateIndex.Count - 1; i > 0; i--)
             {
                 ptA = pointStates[Lst_pointStateIndex[i]].Position;
                 ptB = pointStates[Lst_pointStateIndex[i - 1]].Position;
@@ -189,7 +189,7 @@ namespace ELDEREX
             //loop over the nearby points
             foreach (int index in lst_nearIndexes)
             {
-                Vector3d diff = pointStates[index].Position - Position;
+                Vector3d diff = Position - pointStates[index].Position;
                 double dist = diff.Length;
 
                 //do not self-count, ignore points that are further than the influnece
