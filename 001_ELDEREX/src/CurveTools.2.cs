@@ -342,8 +342,9 @@ namespace ELDEREX
             double currentLength = 0;
             int patternIndex = 0;
 
-            // A zero or negative pattern length stops currentLength from advancing. The cycle is
-            // not checked here, so an all-zero pattern never ends.
+            // A zero or negative pattern length stops currentLength from advancing. A pattern
+            // whose cycle is not positive returns empty lists.
+            if (lengths.Sum() <= 0) return (dash, gaps);
             while(currentLength < totalLength)
             {
                 double offset = lengths[patternIndex % lengths.Count];
