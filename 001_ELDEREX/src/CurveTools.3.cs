@@ -223,11 +223,11 @@ namespace ELDEREX
                                 isNotInPlaneCurves.Add(item);
                             }
                         }
+                        // The next region only sees what this region did not take. The input list itself
+                        // is never changed.
+                        remainingCurves = isNotInPlaneCurves;
                     }
                 }
-                // The next region only sees what this region did not take. The input list itself
-                // is never changed.
-                remainingCurves = isNotInPlaneCurves;
             }
             return (isInPlaneCurves, remainingCurves);
         }
@@ -308,7 +308,7 @@ namespace ELDEREX
             {
                 List<Brep> branchBreps = Brep.CreatePlanarBreps(
                     planarClosedCurvesByLayer.Branch(i), tolerance)
-                    .ToList();
+                    ?.ToList() ?? new List<Brep>();
                 allPathsAsBreps.Add(branchBreps);
             }
 
@@ -783,7 +783,7 @@ namespace ELDEREX
                             // Preparation of curve to put it outside
 
                             curve = arg_lst_curves[item2].Duplicate();
-                            if (IsClockWize(curve, arg_plane)) curve.Reverse();
+                            if (!IsClockWize(curve, arg_plane)) curve.Reverse();
                             lst_c.Add(curve);
                             lst_p.Add(arg_plane);
                             tab_isCurvUsed[item2] = true;
