@@ -643,9 +643,10 @@ namespace ELDEREX
                 }
                 if (isNewSolutionFound)
                 {
-                    // Unlike the topology version, the first edge is removed here on the first
-                    // step as well.
-                    lst_indexEdges.RemoveAt(lst_indexEdges.IndexOf(newEdgeSolution.edgeThatCoulBeChanged));
+                    // As in the topology version, the start edge stays in the list on the first
+                    // step; from then on the replaced edge is removed.
+                    if (iteration > 0)
+                        lst_indexEdges.RemoveAt(lst_indexEdges.IndexOf(newEdgeSolution.edgeThatCoulBeChanged));
                     lst_indexEdges.AddRange(newEdgeSolution.lst_new_possibleEdges);
                     solutionFound = true;
                     foreach (int index in newEdgeSolution.lst_new_possibleEdges)
