@@ -971,8 +971,8 @@ namespace ELDEREX
 
                     case 2:
                         orderArrToUse = minYsOrderedIds;
-                        first = firstY1;
-                        last = lastY1;
+                        first = lastY1;
+                        last = firstY1;
                         break;
 
                     case 3:
