@@ -222,9 +222,9 @@ namespace ELDEREX
 
 
             List<Plane> lst_boxPlanes = new List<Plane>();
-            // This is the same transform as changeBasis, not its inverse, so the box planes are
-            // moved with the world-to-frame mapping.
-            Transform backFromXY = Transform.ChangeBasis(Plane.WorldXY, pPolylines);
+            // This is the inverse of changeBasis, so the box planes are moved back with the
+            // frame-to-world mapping.
+            Transform backFromXY = Transform.ChangeBasis(pPolylines, Plane.WorldXY);
 
             foreach (Polyline p in lst_boxes2D)
             {
