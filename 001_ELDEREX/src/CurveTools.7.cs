@@ -201,7 +201,7 @@ namespace ELDEREX
             Curve c = Curve.CreateInterpolatedCurve(lstPoints, 3);
             // The points are computed in WorldXY, so the whole curve is mapped to the requested
             // plane in one step.
-            c.Transform(Transform.PlaneToPlane(Plane.WorldXY, plane));
+            c?.Transform(Transform.PlaneToPlane(Plane.WorldXY, plane));
             return new Tuple<Curve, List<Circle>>(c, lst_circles);
         }
         /// <summary>
@@ -253,7 +253,7 @@ namespace ELDEREX
             // 3) nurbs curves
             Curve c = Curve.CreateInterpolatedCurve(lstPoints, 3);
             // Points are in WorldXY until this transform.
-            c.Transform(Transform.PlaneToPlane(Plane.WorldXY, plane));
+            c?.Transform(Transform.PlaneToPlane(Plane.WorldXY, plane));
             return c;
 
         }
@@ -281,9 +281,9 @@ namespace ELDEREX
             int numberOfGroup = 0;
             do
             {
-                // The int argument is a capacity, not an element. The start vertex enters the set
-                // only when it is reached through a neighbour's branch.
-                HashSet<int> groupIndex = new HashSet<int>(indexOfVertex);
+                // The start vertex is in the set from the outset, so an isolated point still gets
+                // its own group.
+                HashSet<int> groupIndex = new HashSet<int> { indexOfVertex };
                 // Collects every index reachable through the branches, recursively.
                 GetIndexOfPoints(pointPoints, indexOfVertex, ref groupIndex);
                 foreach (int index in groupIndex)
@@ -633,7 +633,7 @@ namespace ELDEREX
                 if (typeAngleHeightRadius == 1)
                     r = arcAngleHeightRadius;
                 if (typeAngleHeightRadius == 2)
-                    r = arcAngleHeightRadius * (1 - Math.Cos(arcAngleHeightRadius / 2.0));
+                    r = arcAngleHeightRadius - Math.Sqrt(arcAngleHeightRadius * arcAngleHeightRadius - p0.DistanceTo(p1) * p0.DistanceTo(p1) / 4.0);
 
                 // averaged z
                 Vector3d dir = p1 - p0;
