@@ -65,8 +65,8 @@ namespace ELDEREX
         public static Curve LogarithmicSpiralRadiuses(Plane plane, double radius1, double radius2, double SpiralAngle)
         {
             if (!plane.IsValid) { throw new Exception("LogarithmicSpiral : plane must be valid!"); }
-            if (radius1 < 0) { throw new Exception("LogarithmicSpiral : radius1 must be strictly positive!"); }
-            if (radius2 < 0) { throw new Exception("LogarithmicSpiral : radius2 must be strictly positive!"); }
+            if (radius1 <= 0) { throw new Exception("LogarithmicSpiral : radius1 must be strictly positive!"); }
+            if (radius2 <= 0) { throw new Exception("LogarithmicSpiral : radius2 must be strictly positive!"); }
             if (Math.Abs(radius1 - radius2) < Double.Epsilon) { throw new Exception("LogarithmicSpiral : radius1 and radius2 must be differents!"); }
             if (SpiralAngle <= 0) { throw new Exception("LogarithmicSpiral : SpiralAngle must be strictly positive!"); }
             if (SpiralAngle >= Math.PI / 2) { throw new Exception("LogarithmicSpiral : NumberOfTurns must be strictly less than PI/2 !"); }
