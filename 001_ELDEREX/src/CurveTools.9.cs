@@ -40,6 +40,9 @@ namespace ELDEREX
             // at least a little toward them.
             if (factor < 0.1) factor = 0.1;
 
+            // One adjacency branch per point, created in point order, so branch i belongs to point i.
+            for (int i = 0; i < l + LPps.BranchCount; i++) PPps_out.EnsurePath(new GH_Path(i));
+
             for (int i = 0; i < LPps.BranchCount; i++)
             {
                 // New midpoints are appended after the existing points, so the midpoint of line i
