@@ -232,7 +232,7 @@ namespace ELDEREX
         /// <returns></returns>
         public static bool ConvertCurveToPolyline(Curve c, double tolerance, out Polyline pl)
         {
-            bool hasPoly = true;
+            bool hasPoly = false;
             pl = null;
 
             if (c != null && c.IsValid)
