@@ -201,14 +201,14 @@ namespace ELDEREX
                     {
                         // The tangent comes from the constant-V isocurve and is not unitized, so
                         // the projection scales with its length.
-                        Vector3d tanU = surface.IsoCurve(1, v).TangentAt(u);
+                        Vector3d tanU = surface.IsoCurve(0, v).TangentAt(u);
                         double projectedDist = Math.Abs((pt - closestPt) * tanU);
                         if (projectedDist > maxDist) maxDist = projectedDist;
                     }
 
                     if (v <= domainV.T0 || v >= domainV.T1)
                     {
-                        Vector3d tanV = surface.IsoCurve(0, u).TangentAt(v);
+                        Vector3d tanV = surface.IsoCurve(1, u).TangentAt(v);
                         double projectedDist = Math.Abs((pt - closestPt) * tanV);
                         if (projectedDist > maxDist) maxDist = projectedDist;
                     }
@@ -379,11 +379,11 @@ namespace ELDEREX
                 out _);
 
             // If the network surface fails, the four-edge surface from the two primary copies and
-            // straight links between the secondary copies' ends is used instead.
+            // straight links between their ends is used instead.
             if (surface == null)
             {
-                Curve extL = new Line(curveP_Start.PointAtStart, curveP_End.PointAtStart).ToNurbsCurve();
-                Curve extR = new Line(curveP_Start.PointAtEnd, curveP_End.PointAtEnd).ToNurbsCurve();
+                Curve extL = new Line(curveS_Start.PointAtStart, curveS_End.PointAtStart).ToNurbsCurve();
+                Curve extR = new Line(curveS_Start.PointAtEnd, curveS_End.PointAtEnd).ToNurbsCurve();
 
                 Brep brep = Brep.CreateEdgeSurface(new Curve[] { curveS_Start, extR, curveS_End, extL });
                 if (brep != null && brep.Faces.Count > 0)
