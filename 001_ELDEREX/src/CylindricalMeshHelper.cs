@@ -38,22 +38,40 @@ namespace ELDEREX
             // 3. Power-Iteration direkt in Koordinaten
             Vector3d longitudinalDir = new Vector3d(1.0, 1.0, 1.0); // Diagonaler Startvektor
             longitudinalDir.Unitize();
+            Vector3d[] startDirs = { longitudinalDir, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis };
+            double bestRayleigh = double.MinValue;
+            Vector3d bestDir = longitudinalDir;
 
-            // Ten power-iteration steps move the start vector towards the eigenvector of the
-            // largest eigenvalue. A start vector perpendicular to that axis never reaches it.
-            for (int k = 0; k < 10; k++)
+            // Ten power-iteration steps move each start vector towards the eigenvector of the
+            // largest eigenvalue. A start vector perpendicular to that axis never reaches it, so
+            // the coordinate axes are tried as well and the direction of largest variance is kept.
+            foreach (var startDir in startDirs)
             {
-                double newX = m00 * longitudinalDir.X + m01 * longitudinalDir.Y + m02 * longitudinalDir.Z;
-                double newY = m01 * longitudinalDir.X + m11 * longitudinalDir.Y + m12 * longitudinalDir.Z;
-                double newZ = m02 * longitudinalDir.X + m12 * longitudinalDir.Y + m22 * longitudinalDir.Z;
+                Vector3d dir = startDir;
+                for (int k = 0; k < 10; k++)
+                {
+                    double newX = m00 * dir.X + m01 * dir.Y + m02 * dir.Z;
+                    double newY = m01 * dir.X + m11 * dir.Y + m12 * dir.Z;
+                    double newZ = m02 * dir.X + m12 * dir.Y + m22 * dir.Z;
 
-                Vector3d nextDir = new Vector3d(newX, newY, newZ);
-                // A zero product, as with all points equal, keeps the previous direction.
-                if (nextDir.Length < 1e-9) break;
+                    Vector3d nextDir = new Vector3d(newX, newY, newZ);
+                    // A zero product, as with all points equal, keeps the previous direction.
+                    if (nextDir.Length < 1e-9) break;
 
-                nextDir.Unitize();
-                longitudinalDir = nextDir;
+                    nextDir.Unitize();
+                    dir = nextDir;
+                }
+
+                double rayleigh = dir.X * (m00 * dir.X + m01 * dir.Y + m02 * dir.Z)
+                                + dir.Y * (m01 * dir.X + m11 * dir.Y + m12 * dir.Z)
+                                + dir.Z * (m02 * dir.X + m12 * dir.Y + m22 * dir.Z);
+                if (rayleigh > bestRayleigh)
+                {
+                    bestRayleigh = rayleigh;
+                    bestDir = dir;
+                }
             }
+            longitudinalDir = bestDir;
 
             // 4. Extrempunkte entlang der Achse finden
             double minProj = double.MaxValue;
