@@ -260,9 +260,10 @@ namespace ELDEREX
             out Mesh outMesh,
             out double[] out_tab_Weights)
         {
-            // Unlike the GH_Field variant, quads are not triangulated here, so the input must
-            // already be all triangles.
+            // As in the GH_Field variant, quads are triangulated in place, because the
+            // subdivision only reads the A, B and C corners of each face.
             var meshInit = arg_mesh;
+            meshInit.Faces.ConvertQuadsToTriangles();
             var w_pt = arg_tab_weights;
             outMesh = meshInit;
             out_tab_Weights = w_pt;
