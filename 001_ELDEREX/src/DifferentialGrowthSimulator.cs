@@ -46,8 +46,8 @@ namespace ELDEREX
         // Perform one simulation step
         public void Step()
         {
-            // n is read before growth runs, so points inserted during this step lie past n and are
-            // not integrated until the next step.
+            // n is read before growth runs and read again after it, so points inserted during this
+            // step are integrated with the rest.
             int n = Positions.Count;
             // With fewer than two points there is no edge to grow, so the step does nothing.
             if (n < 2) return;
@@ -60,6 +60,7 @@ namespace ELDEREX
             ComputeGrowthForcesAndMarkSplits(); // Internal expansion + detect edges to split
             ComputeBendingForces();             // Straightening forces
             ComputeRepulsionForces();           // Keep curve points at target thickness
+            n = Positions.Count;
 
             // Integrate with Verlet integration
             for (int i = 0; i < n; i++)
@@ -100,8 +101,8 @@ namespace ELDEREX
                 Vector3d pushForce = dir * pushAmount;
 
                 // Equal and opposite contributions leave the curve's total force unchanged.
-                Forces[i] += pushForce;
-                Forces[i + 1] -= pushForce;
+                Forces[i] -= pushForce;
+                Forces[i + 1] += pushForce;
 
                 // Instead of modifying RestLength, mark longer edges for insertion
                 if (len > RestLength * InsertionThreshold)
@@ -196,8 +197,8 @@ namespace ELDEREX
                     Vector3d rep = (diff / dist) * repulsion;
 
                     // Equal and opposite forces keep the pair's total at zero.
-                    Forces[i] += rep;
-                    Forces[j] -= rep;
+                    Forces[i] -= rep;
+                    Forces[j] += rep;
                 }
             }
         }
