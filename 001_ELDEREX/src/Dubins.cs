@@ -58,7 +58,9 @@ namespace ELDEREX
             {
                 // Leg i leaves along its own chord and arrives along the next leg's chord.
                 // Consecutive legs therefore share a tangent at every interior point.
-                dubCurves.Add(Dubins.DubinsShortestCSC(points[i], directions[i], radius, points[i + 1], directions[i + 1], radius));
+                Curve leg = Dubins.DubinsShortestCSC(points[i], directions[i], radius, points[i + 1], directions[i + 1], radius);
+                if (leg != null)
+                    dubCurves.Add(leg);
             }
 
             // The legs share endpoints, so joining merges consecutive legs into continuous curves.
