@@ -109,7 +109,7 @@ namespace ELDEREX
                 return;
             }
 
-            var b = new Block(type, row, col, width, height, guid);
+            var b = new Block(type, row, col, height, width, guid);
             b.Corners = new Rhino.Geometry.Point3d[]
             {
                 rect.Corner(0),
@@ -547,8 +547,8 @@ namespace ELDEREX
         public string[] directionsPossible { get; set; }
 
         /// <summary>
-        /// The order of arguments here is row, col, height, width. AddBlock passes width before
-        /// height, so the two swap for non-square blocks.
+        /// The order of arguments here is row, col, height, width. AddBlock passes height before
+        /// width to match.
         /// </summary>
         public Block(string type, int row, int col, int height, int width, Guid id)
         {
