@@ -106,11 +106,11 @@ namespace ELDEREX
 			}
 
 			// Calculer l'intervalle de test
-			if ( minDelta > 1E-12 && ( (xmax-xmin) > 1E-12) )
+			if ( (xmax-xmin) > 1E-12 )
 			{
 				// Bucket count chosen so a step is no wider than the smallest gap: range 0..10
 				// with minDelta 0.5 gives 20, hence n_steps 21, capped by n_max.
-				double length = (xmax-xmin) / minDelta;
+				double length = minDelta > 1E-12 ? (xmax-xmin) / minDelta : (double)n_max;
 				length = Math.Min((double)n_max, length );
 				
 				// Le +1 c'est pour que le tableau ne soit pas vide par défaut
