@@ -23,8 +23,8 @@ namespace ELDEREX
 
         public override Guid ElementGuid
         {
-            // A new Guid is returned on every read, so two reads never compare equal.
-            get { return System.Guid.NewGuid(); }
+            // A fixed Guid for this element type, so every read returns the same value.
+            get { return new Guid("C7A93FF0-7D5A-43CE-9163-1EF17CCE8299"); }
         }
 
         public override BoundingBox BoundingBox
