@@ -43,6 +43,13 @@ namespace ELDEREX
                 }
             }
 
+            if (lst_curve.Count == 0)
+            {
+                lst_polylines = new List<Polyline>();
+                lst_curves_splitted = new List<Curve>();
+                return;
+            }
+
             overSampling = Math.Min(100, Math.Max(overSampling, 2));
 
             // Minimum number of samples a kept piece needs, e.g. length 10 with distance 2 and
