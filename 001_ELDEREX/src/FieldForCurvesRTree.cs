@@ -95,10 +95,9 @@ namespace ELDEREX
                 // Generation of all polyline with respect to the distance between curves
                 for (int curveIndex = 1; curveIndex < lst_curve.Count; curveIndex++)
                 {
-                    // Later curves are sampled at a tenth of the distance whatever the
-                    // oversampling value, while the first curve and the length limit use distance
-                    // over oversampling.
-                    double[] parameter = lst_curve[curveIndex].DivideByLength(distance / 10, true, out Point3d[] lst_point3d);
+                    // Later curves are sampled at distance over oversampling, like the first
+                    // curve and the length limit.
+                    double[] parameter = lst_curve[curveIndex].DivideByLength(distance / overSampling, true, out Point3d[] lst_point3d);
 
                     if (lst_point3d is null)
                     {
