@@ -90,9 +90,9 @@ namespace ELDEREX
             double testZ = (pt.Z - corner.Z) / stepSize;
 
             // Points below the corner clamp to index 0.
-            testX = Math.Max(0, testX);
-            testY = Math.Max(0, testY);
-            testZ = Math.Max(0, testZ);
+            testX = Math.Min(nAlongX - 1, Math.Max(0, testX));
+            testY = Math.Min(nAlongY - 1, Math.Max(0, testY));
+            testZ = Math.Min(nAlongZ - 1, Math.Max(0, testZ));
 
             int i0 = (int)Math.Floor(testX);
             int j0 = (int)Math.Floor(testY);
