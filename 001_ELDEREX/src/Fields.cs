@@ -334,7 +334,7 @@ namespace ELDEREX
             // into, not just the final heading.
             v.Rotate(rotation, Vector3d.ZAxis);
             // Signed angle measured about +Z, used as the quantity that is snapped.
-            double angle = Vector3d.VectorAngle(v, Vector3d.XAxis, Vector3d.ZAxis);
+            double angle = Vector3d.VectorAngle(Vector3d.XAxis, v, Vector3d.ZAxis);
             // Rounds the angle toward zero to a multiple of rotStep; for example an angle of 1.0
             // with rotStep 0.3 becomes 0.9. A rotStep of zero makes the remainder NaN.
             angle -= angle % rotStep;
