@@ -64,6 +64,7 @@ namespace ELDEREX
                         // The search is capped at the spacing distance, so a point farther from
                         // the mesh than that finds no mesh point.
                         Rhino.Geometry.MeshPoint meshPointOnSurface = meshForNormals.ClosestMeshPoint(point, arg_minDistanceBetweenPoints);
+                        if (meshPointOnSurface == null) continue;
                         Rhino.Geometry.Vector3d normalAtPoint = meshForNormals.NormalAt(meshPointOnSurface);
                         // X follows the curve tangent and the mesh normal sets the plane's
                         // orientation.
@@ -77,6 +78,7 @@ namespace ELDEREX
                     curve.NormalizedLengthParameter(0.5, out paramInterval);
                     Rhino.Geometry.Vector3d tangent = curve.TangentAt(paramInterval);
                     Rhino.Geometry.MeshPoint meshPointOnSurface = meshForNormals.ClosestMeshPoint(point, arg_minDistanceBetweenPoints);
+                    if (meshPointOnSurface == null) continue;
                     Rhino.Geometry.Vector3d normalAtPoint = meshForNormals.NormalAt(meshPointOnSurface);
                     ret_lst_planes.Add(new Rhino.Geometry.Plane(point, tangent, normalAtPoint));
                 }
