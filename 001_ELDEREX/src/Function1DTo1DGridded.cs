@@ -378,8 +378,8 @@ namespace ELDEREX
 			// Retrieve index matching the left bound of the interval, containing arg_abcissa
 			int index = fastIndexSearch.GetIndex( arg_abcissa );
 			
-			// there are more than 2 values in the table
-			if ( tab_abcissas.Length > 2 )
+			// there are at least 2 values in the table
+			if ( tab_abcissas.Length > 1 )
 			{
 				// A ratio of exactly 0.5 picks the left ordinate: abscissas 0,2,4 at x = 1 return
 				// the first value.
@@ -536,6 +536,8 @@ namespace ELDEREX
 				lX = tab_abcissas.ToList();
 				this.len = tab_abcissas.Length;
 			}
+			else
+				return Double.NaN;
 
 			int n = len - 1;
 
