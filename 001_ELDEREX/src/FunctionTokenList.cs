@@ -330,9 +330,10 @@ namespace ELDEREX
 
         public int ToRPN()
         {
-            // The result list is cleared at the start, but the operator buffer is not, so
-            // operators left over from an earlier failed run would still be in it.
+            // The result list and the operator buffer are both cleared at the start, so nothing
+            // from an earlier run is carried over.
             lst_tokensRPN.Clear();
+            lst_operationsBuffer.Clear();
 
             TestForErrors();
 
@@ -422,10 +423,9 @@ namespace ELDEREX
                                     iop--;
                                     if (iop >= 0)
                                     {
-                                        // The first test uses RealLevel but the loop goes on with
-                                        // Level, so after the first pop only tokens whose own
-                                        // Level equals tmpLevel+1 keep the loop running.
-                                        flagCont = (lst_operationsBuffer[iop].Level == (tmpLevel + 1));
+                                        // The loop goes on with RealLevel, so every token of the
+                                        // depth just left is popped.
+                                        flagCont = (lst_operationsBuffer[iop].RealLevel == (tmpLevel + 1));
                                     }
                                     else
                                     {
