@@ -170,10 +170,10 @@ namespace ELDEREX
                     if (CurlFactor > 0)
                     {
                         double curlAngle = CurlFactor * t * (Math.PI * 2);
-                        // Only p1 is rotated about the segment axis through the centre point, so
-                        // the ribbon twists by CurlFactor full turns at the tip while p2 stays
-                        // put.
+                        // Both p1 and p2 are rotated about the segment axis through the centre point, so
+                        // the ribbon twists by CurlFactor full turns at the tip.
                         p1.Transform(Transform.Rotation(curlAngle, segmentDir, points[i]));
+                        p2.Transform(Transform.Rotation(curlAngle, segmentDir, points[i]));
                     }
 
                     mesh.Vertices.Add(p1);//añadir el punto al mesh
