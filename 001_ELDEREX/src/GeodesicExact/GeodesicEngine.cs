@@ -234,7 +234,7 @@ namespace ELDEREX.GeodesicExact
                 {
                     var edge = Edges[face.Edges[j]];
                     // On a boundary edge F1 stays -1, so the adjacent face there is -1.
-                    face.AdjacentFaces[j] = edge.F0 == i ? edge.F1 : edge.F0;
+                    face.AdjacentFaces[j] = edge.F0 == face.Id ? edge.F1 : edge.F0;
                 }
             }
         }
