@@ -256,14 +256,15 @@ namespace ELDEREX
             double angleSolution = 0;
             Vector3d finalDirection = approxDirection;
             bool refine = true;
+            double fanWidth = AngleFanWidth;
             do
             {
                 cpt++;
                 // The fan is centred on the best angle from the previous round.
-                double initialAngle = deviation - AngleFanWidth / 2;
+                double initialAngle = deviation - fanWidth / 2;
                 for (int i = 0; i < NumberOfDivisions; i++)
                 {
-                    double angle = initialAngle + (double)(i) / (NumberOfDivisions - 1) * AngleFanWidth;
+                    double angle = initialAngle + (double)(i) / (NumberOfDivisions - 1) * fanWidth;
 
                     Vector3d dir = approxDirection;
                     dir.Rotate(angle, normal);
@@ -287,9 +288,9 @@ namespace ELDEREX
                 }
                 else
                     refine = true;
-                // This halves the public field itself, so repeated calls start with a narrower
+                // This halves a local copy of the fan width, so each round searches a narrower
                 // fan.
-                AngleFanWidth /= 2;
+                fanWidth /= 2;
                 deviation = angleSolution;
             } while (refine && cpt < NumberOfIterations);
 
