@@ -415,7 +415,9 @@ namespace ELDEREX
                     {
                         if ((cur_win.b0 == exist_win.b0 && cur_win.d0 + cur_win.ro > exist_win.d0 + exist_win.ro) ||
                             (exist_win.b1 == cur_win.b1 && cur_win.d1 + cur_win.ro > exist_win.d1 + exist_win.ro) ||
-                            (cur_win.b0 != exist_win.b0 && exist_win.b1 != cur_win.b1))
+                            (cur_win.b0 != exist_win.b0 && exist_win.b1 != cur_win.b1 &&
+                             cur_win.d0 + cur_win.ro >= DistanceFromSource(exist_win, cur_win.b0) &&
+                             cur_win.d1 + cur_win.ro >= DistanceFromSource(exist_win, cur_win.b1)))
                         {
                             discardCurWin = true;
                             break;
@@ -491,6 +493,11 @@ namespace ELDEREX
             return results;
         }
 
+
+        private static double DistanceFromSource(Window w, double x)
+        {
+            return Math.Sqrt(Math.Pow(x - w.sx(), 2) + w.sy() * w.sy()) + w.ro;
+        }
 
         // AJOUTER UNE FENETRE A LA MAP
         public void AddWindowToMap(Dictionary<long, List<Window>> map, Window w)
@@ -647,8 +654,8 @@ namespace ELDEREX
 
 
                 // Local coordinates
-                double y0 = (w.d0 * w.d0 - w.d1 * w.d1 + w.edgeLength * w.edgeLength) / (2 * w.edgeLength);
-                double x0 = Math.Sqrt(Math.Max(0, w.d0 * w.d0 - y0 * y0));
+                double y0 = .5 * (w.b0 + w.b1 + (w.d0 * w.d0 - w.d1 * w.d1) / (w.b1 - w.b0));
+                double x0 = Math.Sqrt(Math.Max(0, w.d0 * w.d0 - (y0 - w.b0) * (y0 - w.b0)));
 
 
 
