@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml;
+using System.Globalization;
 using System.Drawing;
 using Rhino;
 using Rhino.Geometry;
@@ -438,10 +439,13 @@ namespace ELDEREX
                     // object) instead of throwing.
                     try
                     {
-                        // Convert.ToDecimal reads with the current culture, and so does ToString
-                        // on write, so a file saved under one decimal separator may not read under
-                        // another.
-                        this.Value = Convert.ToDecimal(valStr);
+                        // The value is written with the invariant culture. Text that does not read
+                        // that way is read with the current culture, as older files were written.
+                        decimal parsed;
+                        if (decimal.TryParse(valStr, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                            this.Value = parsed;
+                        else
+                            this.Value = Convert.ToDecimal(valStr);
                     }
                     catch (System.OverflowException)
                     {
@@ -482,7 +486,7 @@ namespace ELDEREX
             rootNodeSlider.Attributes.Append(xmlAttribute);
             //attribut value
             xmlAttribute = arg_xmlDocument.CreateAttribute("value");
-            xmlAttribute.Value = Value.ToString();
+            xmlAttribute.Value = Value.ToString(CultureInfo.InvariantCulture);
             rootNodeSlider.Attributes.Append(xmlAttribute);
 
 
