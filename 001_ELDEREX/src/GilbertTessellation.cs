@@ -186,9 +186,14 @@ namespace ELDEREX
             gp.NumberOfDivisions = 20;
             gp.NumberOfIterations = 20;
             gp.MaximumDistance = dist;
-            // A single Random instance is shared across the parallel loop, so the same seed does
-            // not guarantee the same angles.
+            // Start angles are drawn in order before the parallel loop, so the same seed gives the
+            // same angles.
             Random rnd = new Random(seed);
+            double[] startAngles = new double[points.Count];
+            for (int k = 0; k < points.Count; k++)
+            {
+                startAngles[k] = rnd.NextDouble() * Math.PI * 2;
+            }
             ConcurrentBag<Curve> curves = new ConcurrentBag<Curve>();
 
             Parallel.For(0, points.Count, i =>
@@ -201,7 +206,7 @@ namespace ELDEREX
                 {
                     v = Vector3d.CrossProduct(Vector3d.XAxis, n);
                 }
-                double angle = rnd.NextDouble() * Math.PI * 2;
+                double angle = startAngles[i];
                 v.Rotate(angle, n);
                 curves.Add(gp.GeodesicCurve(p, v));
                 if (nrot > 1)
