@@ -202,18 +202,21 @@ namespace ELDEREX.Graph
             GalviRel vol = LeftmostSibling(w);
 
             double shift = 0;
+            double sil = 0, sir = 0;
 
             // The loop ends when either contour runs out, so the deeper side is handled by the
             // thread checks below.
             while (vil != null && vir != null)
             {
-                double diff = (vir.Prelim + shift) - vol.Prelim;
+                double diff = (vir.Prelim + sir + shift) - (vil.Prelim + sil);
                 if (diff < siblingDistance)
                     shift += (siblingDistance - diff);
 
                 vol = vil.lst_next_GalviRel.Count > 0 ? vil.lst_next_GalviRel[0] : null;
                 vor = vir.lst_next_GalviRel.Count > 0 ? vir.lst_next_GalviRel[vir.lst_next_GalviRel.Count - 1] : null;
 
+                sil += vil.Mod;
+                sir += vir.Mod;
                 vil = NextRight(vil);
                 vir = NextLeft(vir);
             }
@@ -223,7 +226,6 @@ namespace ELDEREX.Graph
             if (vil != null && vor == null)
             {
                 v.Thread = vil;
-                v.Mod += shift;
             }
             else if (vir != null && vol == null)
             {
@@ -482,9 +484,9 @@ namespace ELDEREX.Graph
                 throw new Exception($"Graphviz error:\n{err}");
             }
             process.Dispose();
-            // GDI+ expects the stream behind a Bitmap to stay open for the image's lifetime, and
-            // this stream is disposed on return.
-            using (var ms = new MemoryStream(output)) return new Bitmap(ms);
+            // GDI+ expects the stream behind a Bitmap to stay open for the image's lifetime, so
+            // this stream is left open for the bitmap.
+            return new Bitmap(new MemoryStream(output));
         }
 
         private string GenerateDotSource()
@@ -579,8 +581,7 @@ namespace ELDEREX.Graph
                 }
 
                 process.Dispose();
-                using (var ms = new MemoryStream(output))
-                    return new Bitmap(ms);
+                return new Bitmap(new MemoryStream(output));
             }
         }
 
