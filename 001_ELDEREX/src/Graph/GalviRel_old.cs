@@ -319,18 +319,21 @@ namespace ELDEREX.Graph
             GalviRel_old vim_ = LeftmostSibling(leftSibling); // noeud "l'extrême gauche"...
 
             double shift = 0;
+            double sim = 0, sip = 0;
             // Walks the facing contours of the two subtrees level by level and accumulates the
             // push needed to keep at least siblingDistance between them.
             while (vim != null && vip != null)
             {
-                // The distance is measured against vim_, which starts at the leftmost sibling, so
-                // the first comparison is with the first child's Prelim.
-                double distance = vip.Prelim + shift - vim_.Prelim;
+                // The distance is measured against vim, the right contour of the left sibling,
+                // each side offset by the Mods accumulated along its contour.
+                double distance = vip.Prelim + sip + shift - (vim.Prelim + sim);
                 if (distance < siblingDistance)
                 {
                     shift += (siblingDistance - distance);
                 }
 
+                sim += vim.Mod;
+                sip += vip.Mod;
                 vim_ = (vim.lst_next_GalviRel.Count > 0) ? vim.lst_next_GalviRel[0] : null;
                 vip_ = (vip.lst_next_GalviRel.Count > 0) ? vip.lst_next_GalviRel[vip.lst_next_GalviRel.Count - 1] : null;
 
@@ -343,7 +346,6 @@ namespace ELDEREX.Graph
             if (vim != null && vip_ == null)
             {
                 v.Thread = vim;
-                v.Mod += shift;
             }
             else if (vip != null && vim_ == null)
             {
