@@ -197,16 +197,18 @@ namespace ELDEREX
                         var fi = mesh.Faces[meshPoint.FaceIndex].A;
                         var fj = mesh.Faces[meshPoint.FaceIndex].B;
                         var fk = mesh.Faces[meshPoint.FaceIndex].C;
+                        var fl = mesh.Faces[meshPoint.FaceIndex].D;
 
                         var a3d = (Point3d)new Point3f((float)mesh.TextureCoordinates[fi].X, (float)mesh.TextureCoordinates[fi].Y, 0f);
                         var b3d = (Point3d)new Point3f((float)mesh.TextureCoordinates[fj].X, (float)mesh.TextureCoordinates[fj].Y, 0f);
                         var c3d = (Point3d)new Point3f((float)mesh.TextureCoordinates[fk].X, (float)mesh.TextureCoordinates[fk].Y, 0f);
+                        var d3d = (Point3d)new Point3f((float)mesh.TextureCoordinates[fl].X, (float)mesh.TextureCoordinates[fl].Y, 0f);
 
                         // The weights in T are the barycentric weights of the closest point on its
                         // face. Blending the corner texture coordinates with them gives the
                         // texture coordinate at that point. Example: T=(0.5,0.5,0) halfway between
                         // corners with u=0.2 and u=0.6 gives u=0.4.
-                        texturedPoint = a3d * meshPoint.T[0] + b3d * meshPoint.T[1] + c3d * meshPoint.T[2];
+                        texturedPoint = a3d * meshPoint.T[0] + b3d * meshPoint.T[1] + c3d * meshPoint.T[2] + d3d * meshPoint.T[3];
                     }
                     // Only the U texture coordinate becomes the scalar; V is computed but not
                     // used.
