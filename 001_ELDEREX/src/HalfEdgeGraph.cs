@@ -64,10 +64,13 @@ namespace ELDEREX
         public bool collapseEdge(int heIndex)
         {
             var he = HalfEdges[heIndex];
-            foreach (var heOutgoingEnd in he.GetEnd().OutgoingHalfEdges)
+            var endNode = he.GetEnd();
+            foreach (var heOutgoingEnd in endNode.OutgoingHalfEdges)
             {
                 heOutgoingEnd.StartNode = he.StartNode;
+                he.StartNode.OutgoingHalfEdges.Add(heOutgoingEnd);
             }
+            endNode.OutgoingHalfEdges.Clear();
             removeEdge(he);
             return true;
         }
@@ -79,11 +82,15 @@ namespace ELDEREX
             int hePairIndex = hePair.Index;
 
             he.StartNode.OutgoingHalfEdges.RemoveAt(he.GetIndexInStartOutgoing());
-            // After a collapse both twins can start at the same node; the guard stops the second
-            // removal from running on the same list.
+            // After a collapse both twins can start at the same node; the twin is then removed
+            // from that same list.
             if (he.StartNode != hePair.StartNode)
             {
                 he.GetEnd().OutgoingHalfEdges.RemoveAt(hePair.GetIndexInStartOutgoing());
+            }
+            else
+            {
+                he.StartNode.OutgoingHalfEdges.Remove(hePair);
             }
 
             // Il faut d'abord supprimer celui qui a le plus grand index
