@@ -93,9 +93,11 @@ namespace ELDEREX
                     for (int r = 0; r < rows; r++)
                     {
                         double py = yMinch + r * cellSize;
-                        // The ray starts above the whole part, so the hit is the topmost surface.
-                        // That is used for both draft modes.
-                        Ray3d ray = new Ray3d(new Point3d(px, py, bbox.Max.Z + padding * 2.0), -Vector3d.ZAxis);
+                        // For an upper draft the ray starts above the whole part, so the hit is the
+                        // topmost surface. For a lower draft it starts below, so the hit is the underside.
+                        Ray3d ray = (draftMode == DraftMode.LowerDraft)
+                            ? new Ray3d(new Point3d(px, py, bbox.Min.Z - padding * 2.0), Vector3d.ZAxis)
+                            : new Ray3d(new Point3d(px, py, bbox.Max.Z + padding * 2.0), -Vector3d.ZAxis);
                         double t = Intersection.MeshRay(meshLocal, ray);
 
                         if (t >= 0)
