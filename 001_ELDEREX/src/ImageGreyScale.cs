@@ -269,13 +269,15 @@ namespace ELDEREX
             initialHeight = img_bitmap.Height;
             LowerLeftPoint = Point3d.Origin;
 
-            // Scale is derived from the source height, not its width.
-            ScaleX = widthToScale / initialHeight;
+            // Scale is derived from the source width.
+            ScaleX = widthToScale / (double)img_bitmap.Width;
             ScaleY = ScaleX;
 
             Width = widthToScale;
             Height = (int)(Width * ((double)img_bitmap.Height / (double)img_bitmap.Width));
-            img_bitmap = new Bitmap(img_bitmap, Width, Height);
+            Bitmap source_bitmap = img_bitmap;
+            img_bitmap = new Bitmap(source_bitmap, Width, Height);
+            source_bitmap.Dispose();
 
             ImageBrightness = new double[Width, Height];
             ImageAlpha = new double[Width, Height];
@@ -472,9 +474,9 @@ namespace ELDEREX
                 }
             }
 
-            // Divides by scale to express the gradient per world unit instead of per pixel.
-            pixelX /= ScaleX;
-            pixelY /= ScaleY;
+            // Multiplies by scale to express the gradient per world unit instead of per pixel.
+            pixelX *= ScaleX;
+            pixelY *= ScaleY;
 
             return Math.Sqrt(pixelX * pixelX + pixelY * pixelY);
         }
