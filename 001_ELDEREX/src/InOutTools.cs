@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ELDEREX
 {
@@ -23,7 +24,7 @@ namespace ELDEREX
 
             if (File.Exists(arg_fileName))
             {
-                using (BinaryReader br = new BinaryReader(File.Open(arg_fileName, FileMode.Open)))
+                using (BinaryReader br = new BinaryReader(File.Open(arg_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     // first 160 bytes
                     var str_header_buffer1 = br.ReadBytes(160);
@@ -124,7 +125,7 @@ namespace ELDEREX
                             tokens = line.Split(new char[] { ' ', '\t', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                             if (tokens.Length > 3)
                             {
-                                mesh.Vertices.Add(double.Parse(tokens[1]), double.Parse(tokens[2]), double.Parse(tokens[3]));
+                                mesh.Vertices.Add(double.Parse(tokens[1], CultureInfo.InvariantCulture), double.Parse(tokens[2], CultureInfo.InvariantCulture), double.Parse(tokens[3], CultureInfo.InvariantCulture));
                             }
                         }
                         if (line.Contains("endfacet"))
@@ -222,10 +223,10 @@ namespace ELDEREX
             {
                 // open the file
                 using (BinaryReader reader = new BinaryReader(
-                    File.Open(arg_fileName, FileMode.Open)))
+                    File.Open(arg_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     // 80 bytes header
-                    header_info = reader.ReadChars(80);
+                    header_info = Encoding.ASCII.GetChars(reader.ReadBytes(80));
 
                     // number of mesh faces
                     num_tri = reader.ReadInt32();
