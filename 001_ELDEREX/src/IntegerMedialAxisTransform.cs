@@ -209,13 +209,18 @@ namespace ELDEREX
 
                 // Left-to-right scan
                 if (xf[0] != -1)
+                {
                     f[0, y] = new Point2D(xf[0], y);
-
-                g[0, y] = (0 - xf[0]) * (0 - xf[0]);
+                    g[0, y] = (0 - xf[0]) * (0 - xf[0]);
+                }
+                else
+                {
+                    g[0, y] = int.MaxValue >> 2;
+                }
 
                 for (int x = 1; x < width; x++)
                 {
-                    if (xf[x] != -1)
+                    if (xf[0] != -1)
                     {
                         // Keeps the left neighbour's feature point unless the right-side
                         // background pixel is closer.
@@ -228,6 +233,10 @@ namespace ELDEREX
                             f[x, y] = new Point2D(x + g1[x], y);
                         }
                         g[x, y] = (x - f[x, y].X) * (x - f[x, y].X);
+                    }
+                    else
+                    {
+                        g[x, y] = int.MaxValue >> 2;
                     }
                 }
             }
