@@ -122,6 +122,13 @@ namespace ELDEREX
 
                 }
 
+                // A zero-width Gaussian gives NaN; the attractor then lies on the curve, so no
+                // point moves.
+                if (double.IsNaN(coeff))
+                {
+                    coeff = 0;
+                }
+
                 // The offset is weight times the full vector to the attractor. For example, a
                 // Gaussian weight of about 0.61 at one radius moves the point 61% of the way.
                 Vector3d vec = lst_vectorToAttractor[indexClosestAttractor] * coeff;
