@@ -98,7 +98,7 @@ public class LateralConnectorConstantRadiusOld : LateralConnectorAbstract
                 new ArcCurve(new Arc(p2, -Vector3d.YAxis, p2Prime)),
                 new LineCurve(p3,p0),
                 new LineCurve(p3,p2),
-                new ArcCurve(new Arc(p0,new Point3d(this.radius,0,0),p1Prime)),
+                new ArcCurve(new Arc(p0,new Point3d(-this.radius * Math.Cos((this.angle - angle) / 2),-this.radius * Math.Sin((this.angle - angle) / 2),0),p1Prime)),
                 new LineCurve(p1Prime, p2Prime)
             }); 
 
