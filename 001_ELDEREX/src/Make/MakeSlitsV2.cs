@@ -128,7 +128,6 @@ namespace ELDEREX.Make
                                 break;
                             }
                         }
-                        break;
                     }
                     // Pairs that are not yet oriented are flipped to agree with this sheet's
                     // reference. Pairs oriented while an earlier sheet was processed keep their
@@ -216,6 +215,7 @@ namespace ELDEREX.Make
         {
             // Sheet tolerance is fixed at 0.001, whatever tolerance was passed to this object.
             _sheets.Add(new Sheet(name, curve, thickness,0.001));
+            bb.Union(_sheets[_sheets.Count - 1].BoundingBox);
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace ELDEREX.Make
                 // Length of the cross product of two unit normals, which is the sine of the angle
                 // between the sheets. It is never zero here, because parallel planes give no
                 // overlap.
-                double A300Height = Vector3d.CrossProduct(sheet.plane.ZAxis, OtherSheet.plane.ZAxis).Length;
+                double A300Height = Math.Min(Vector3d.CrossProduct(sheet.plane.ZAxis, OtherSheet.plane.ZAxis).Length, 1.0);
                 // cos(asin(s)) is the cosine of that angle, taken as nonnegative.
                 double SinA300Height = Math.Cos(Math.Asin(A300Height));
                 // Diagonal built from the two half thicknesses and the cosine. Worked case with
@@ -515,7 +515,8 @@ namespace ELDEREX.Make
 
         /// <summary>
         /// Makes Direction point the same way as the given vector for the given sheet, and always
-        /// marks the pair oriented. Both branches flip only when the dot product is negative.
+        /// marks the pair oriented. The Sheet1 branch flips when the dot product is negative, the
+        /// Sheet2 branch when it is positive.
         /// </summary>
         public void OrientDirection(Sheet sheetOrientationOK, Vector3d direction)
         {
@@ -529,7 +530,7 @@ namespace ELDEREX.Make
             }
             else if (Sheet2 == sheetOrientationOK)
             {
-                if (Direction * direction < 0)
+                if (Direction * direction > 0)
                 {
                     Direction = -Direction;
                 }
