@@ -144,8 +144,8 @@ namespace ELDEREX.Make
                 Plane plane = NakedPlanes[i];
                 GH_Path path = new GH_Path(i);
 
-                var curCandidates = dt_selectedRivetPosition.Branch(path).ToList();
-                var projectedCandidates = dt_projectedRivetPosition.Branch(path).ToList();
+                var curCandidates = dt_selectedRivetPosition.Branch(path)?.ToList() ?? new List<Point3d>();
+                var projectedCandidates = dt_projectedRivetPosition.Branch(path)?.ToList() ?? new List<Point3d>();
 
                 if (curCandidates.Count != 0)
                 {
