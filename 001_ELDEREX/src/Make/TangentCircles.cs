@@ -315,7 +315,7 @@ namespace ELDEREX.Make
                     if (arg_parentNode.ReferencePlane.ClosestParameter(this.ReferencePlane.Origin, out u, out v))
                     {
                         Point3d pt = arg_parentNode.ReferencePlane.PointAt(u, v);
-                        this.transformToParentNode = Transform.Translation((Vector3d)pt);
+                        this.transformToParentNode = Transform.Translation(pt - this.ReferencePlane.Origin);
                     }
                 }
                 else
@@ -348,7 +348,7 @@ namespace ELDEREX.Make
 
                     // The signed angle measured about axisRot gives the rotation direction that
                     // brings this normal onto the parent normal.
-                    double angleRad = Vector3d.VectorAngle(arg_parentNode.ReferencePlane.ZAxis, this.ReferencePlane.ZAxis, axisRot);
+                    double angleRad = -Vector3d.VectorAngle(arg_parentNode.ReferencePlane.ZAxis, this.ReferencePlane.ZAxis, axisRot);
 
                     this.transformToParentNode = Transform.Rotation(angleRad, axisRot, lineA.PointAt(paramA_OnLineA));
                 }
@@ -401,7 +401,7 @@ namespace ELDEREX.Make
                     if (this.NodeFrom.ReferencePlane.ClosestParameter(this.ReferencePlane.Origin, out u, out v))
                     {
                         Point3d pt = this.NodeFrom.ReferencePlane.PointAt(u, v);
-                        this.transformToParentNode = Transform.Translation((Vector3d)pt);
+                        this.transformToParentNode = Transform.Translation(pt - this.ReferencePlane.Origin);
                     }
                 }
                 else
@@ -428,7 +428,7 @@ namespace ELDEREX.Make
 
                     Vector3d axisRot = Vector3d.CrossProduct(NodeFrom.ReferencePlane.ZAxis, vAB_normalOnA);
 
-                    double angleRad = Vector3d.VectorAngle(NodeFrom.ReferencePlane.ZAxis, this.ReferencePlane.ZAxis, axisRot);
+                    double angleRad = -Vector3d.VectorAngle(NodeFrom.ReferencePlane.ZAxis, this.ReferencePlane.ZAxis, axisRot);
 
                     this.transformToParentNode = Transform.Rotation(angleRad, axisRot, lineA.PointAt(paramA_OnLineA));
                 }
