@@ -238,6 +238,10 @@ namespace ELDEREX
             allLines.AddRange(intersectionLines_AD);
             allLines.AddRange(intersectionLines_BC);
             allLines.AddRange(intersectionLines_BD);
+            if (allLines.Count == 0)
+            {
+                return new List<Curve>();
+            }
             int nDir = 1;
             int nDirContrary = 0;
             // Majority vote on direction, with line 0 counted for the current direction; a tie
@@ -369,6 +373,8 @@ namespace ELDEREX
                         {
                             tempIn2.Add(event2.ParameterB);
                         }
+                        tempIn1.Sort();
+                        tempIn2.Sort();
                         if (tempIn1.Count >= 2 && tempIn2.Count >= 2)
                         {
                             // Consecutive crossings are paired (0-1, 2-3, ...) as entry and exit
