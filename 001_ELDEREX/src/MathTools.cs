@@ -155,10 +155,12 @@ namespace ELDEREX
                     M[r, c] *= invN;
 
             // The start vector (1,1,1) can be orthogonal to the dominant axis, for example when
-            // the inputs are (1,-1,0) and (-1,1,0). In that case the iteration settles on another
+            // the inputs are (1,-1,0) and (-1,1,0). When it is orthogonal to every input, the first
+            // input is used as the start instead; otherwise the iteration may settle on another
             // eigenvector.
             Vector3d b = new Vector3d(1, 1, 1);
             b.Unitize();
+            if (unit.All(u => Math.Abs(u * b) < 1e-10)) b = unit[0];
 
             // Power Iteration
             for (int k = 0; k < 50; k++)
