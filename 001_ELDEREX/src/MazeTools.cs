@@ -54,10 +54,12 @@ namespace ELDEREX
             // direction.
             for (int i = 0; i < DP.Count; i++)
             {
-                if (!DP[i].Unitize())
+                Vector3d dir = DP[i];
+                if (!dir.Unitize())
                 {
-                    DP[i] = Vector3d.XAxis;
+                    dir = Vector3d.XAxis;
                 }
+                DP[i] = dir;
             }
 
             // Drivers compare DI with NextDouble: 0 means every step is random, 1 means every step
@@ -507,8 +509,9 @@ namespace ELDEREX
 
             Random rnd = new Random(seed);
 
-            // Ends when one set remains, which is the spanning tree over all faces.
-            while (paths.Count > 1)
+            // Ends when one set remains, which is the spanning tree over all faces, or when no
+            // internal edge is left to try, leaving one tree per disconnected piece.
+            while (paths.Count > 1 && edges_internal.Count > 0)
             {
                 int randomEdge = rnd.Next(edges_internal.Count);
                 int[] f = mesh.TopologyEdges.GetConnectedFaces(edges_internal[randomEdge]);
@@ -549,11 +552,17 @@ namespace ELDEREX
             }
 
             pathLines = new List<Line>();
-            pathLines = paths[0].ToLines(mesh);
+            foreach (LDPath p in paths)
+            {
+                pathLines.AddRange(p.ToLines(mesh));
+            }
 
             pathFacesFrom = new List<int>();
             pathFacesTo = new List<int>();
-            paths[0].GetPathTopology(ref pathFacesFrom, ref pathFacesTo);
+            foreach (LDPath p in paths)
+            {
+                p.GetPathTopology(ref pathFacesFrom, ref pathFacesTo);
+            }
  
         }
 
