@@ -155,7 +155,7 @@ namespace ELDEREX
                     direction += directions[j];
                 }
 
-                if (sens * direction.Length < sens * mean)
+                if (i == 0 || sens * direction.Length < sens * mean)
                 {
                     t = new Vector3d(new_dir);
                     mean = direction.Length;
