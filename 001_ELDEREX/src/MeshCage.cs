@@ -85,12 +85,14 @@ namespace ELDEREX
                 if (connectedFaces != null)
                 {
                     // An edge with exactly one adjacent face lies on the open boundary, so a quad
-                    // joins its bottom and top copies there. Topology vertex indices are used as
-                    // mesh vertex indices, which assumes the two match after welding.
+                    // joins its bottom and top copies there. Topology vertex indices are mapped
+                    // to mesh vertex indices before use.
                     if (connectedFaces.Length == 1)
                     {
                         IndexPair vertexIndexes = baseMesh.TopologyEdges.GetTopologyVertices(i);
-                        sortieMesh.Faces.AddFace(new MeshFace(vertexIndexes.I, vertexIndexes.J, vertexIndexes.J + baseMesh.Vertices.Count, vertexIndexes.I + baseMesh.Vertices.Count));
+                        int vertexI = baseMesh.TopologyVertices.MeshVertexIndices(vertexIndexes.I)[0];
+                        int vertexJ = baseMesh.TopologyVertices.MeshVertexIndices(vertexIndexes.J)[0];
+                        sortieMesh.Faces.AddFace(new MeshFace(vertexI, vertexJ, vertexJ + baseMesh.Vertices.Count, vertexI + baseMesh.Vertices.Count));
                     }
                 }
             }
