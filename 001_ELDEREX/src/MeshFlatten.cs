@@ -43,8 +43,7 @@ namespace ELDEREX
     /// </summary>
     private bool[] isPointFlat;
     /// <summary>
-    /// Work queue of faces to lay out; a face can appear more than once, and a repeat entry lays it
-    /// out again from the current positions.
+    /// Work queue of faces to lay out; a face waiting in it is not queued a second time.
     /// </summary>
     private List<int> faceToFlatten;
     /// <summary>
@@ -99,9 +98,10 @@ namespace ELDEREX
                        // on; vertices of one triangle may use different faces, so triangles that
                        // span a fold are bent across it.
                        MeshPoint meshPoint = meshFlattened.ClosestMeshPoint( pointTransformed, maxDistance );
+                       if ( meshPoint == null ) { meshPoint = meshFlattened.ClosestMeshPoint( pointTransformed, 0.0 ); }
 
-                       // If nothing is found within maxDistance, the FaceIndex is not a valid
-                       // index and this lookup fails.
+                       // If nothing is found within maxDistance, the nearest face at any
+                       // distance is used.
                        pointTransformed.Transform( tab_Transform2Dto3D[meshPoint.FaceIndex] );
                        // Each iteration writes only its own slot, so the parallel loop needs no
                        // lock.
@@ -114,6 +114,7 @@ namespace ELDEREX
           {
             Point3d pointTransformed = (Point3d)mesh2D.Vertices[i];
             MeshPoint meshPoint = meshFlattened.ClosestMeshPoint( pointTransformed, maxDistance );
+            if ( meshPoint == null ) { meshPoint = meshFlattened.ClosestMeshPoint( pointTransformed, 0.0 ); }
 
             pointTransformed.Transform( tab_Transform2Dto3D[meshPoint.FaceIndex] );
             tab_points_3d[i] = pointTransformed;
@@ -678,8 +679,8 @@ namespace ELDEREX
         // queued.
         foreach ( int faceEdges in meshFrom.TopologyEdges.GetConnectedFaces(edge) )
         {
-          // Faces already queued but not yet flat are added again.
-          if(isFaceFlat[faceEdges] == false ) 
+          // Faces already queued but not yet flat are not added again.
+          if(isFaceFlat[faceEdges] == false && !faceToFlatten.Contains(faceEdges) ) 
           { 
             faceToFlatten.Add(faceEdges);
           }
