@@ -65,8 +65,8 @@ namespace ELDEREX {
             PutThirdPoint(0);
             PutAdjacentFacesEdges(0);
 
-            // This is a queue worked from the front. A face can be queued more than once, because
-            // isFaceFlat is only checked when it is queued. The 50000 cap bounds the loop.
+            // This is a queue worked from the front. A face is queued only once, since
+            // faces already waiting in it are skipped. The 50000 cap bounds the loop.
             for (int i = 0; i < 50000 && faceToFlatten.Count > 0; i++) {
                 PutThirdPoint(faceToFlatten[0]);
                 PutAdjacentFacesEdges(faceToFlatten[0]);
@@ -125,8 +125,8 @@ namespace ELDEREX {
             Plane p1 = new Plane(meshFrom.Vertices[meshFrom.Faces[face].A], meshFrom.Vertices[meshFrom.Faces[face].B], meshFrom.Vertices[meshFrom.Faces[face].C]);
             Plane p2 = new Plane(meshFlattened.Vertices[meshFrom.Faces[face].A], meshFlattened.Vertices[meshFrom.Faces[face].B], meshFlattened.Vertices[meshFrom.Faces[face].C]);
 
-            ptFlat.Transform(Transform.PlaneToPlane(Plane.WorldXY, p1));
-            ptFlat.Transform(Transform.PlaneToPlane(p2, Plane.WorldXY));
+            ptFlat.Transform(Transform.PlaneToPlane(p1, Plane.WorldXY));
+            ptFlat.Transform(Transform.PlaneToPlane(Plane.WorldXY, p2));
 
             return ptFlat;
         }
@@ -249,15 +249,15 @@ namespace ELDEREX {
 
 
         /// <summary>
-        /// Queues every not-yet-flat face that shares an edge with this face. Its own index is
-        /// skipped because it was just marked flat.
+        /// Queues every not-yet-flat, not-yet-queued face that shares an edge with this face. Its
+        /// own index is skipped because it was just marked flat.
         /// </summary>
         void PutAdjacentFacesEdges(int faceIndex) {
             int[] edgeIndices = meshFrom.TopologyEdges.GetEdgesForFace(faceIndex);
             foreach (int edge in edgeIndices) {
                 int[] adjacentFaces = meshFrom.TopologyEdges.GetConnectedFaces(edge);
                 foreach (int face in adjacentFaces) {
-                    if (!isFaceFlat[face]) {
+                    if (!isFaceFlat[face] && !faceToFlatten.Contains(face)) {
                         faceToFlatten.Add(face);
                     }
                 }
