@@ -136,10 +136,10 @@ namespace ELDEREX {
                 countPt = k * n * n;
                 for (int ki = 0; ki < n-1; ki++) {
                     for (int kj = 0; kj < n-1; kj++) {
-                        meshOut.Faces.AddFace(newIndex[countPt + kj * n + ki],
-                                                newIndex[countPt + kj * n + ki + 1],
-                                                newIndex[countPt + (kj+1) * n + ki + 1],
-                                                newIndex[countPt + (kj+1) * n + ki]);
+                        meshOut.Faces.AddFace(newIndex[countPt + ki * n + kj],
+                                                newIndex[countPt + (ki+1) * n + kj],
+                                                newIndex[countPt + (ki+1) * n + kj + 1],
+                                                newIndex[countPt + ki * n + kj + 1]);
                     }
                 }
             }
