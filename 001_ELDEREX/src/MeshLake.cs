@@ -132,9 +132,10 @@ namespace ELDEREX
                         {
                             // A face is marked even when rejected, so no later lake can take it.
                             tab_faceTaken[faceIndex] = true;
-                            // minWeight is overwritten by every face test, so the value returned
-                            // is from the last face tested.
-                            if (IsFaceOk(faceIndex, maxWeight, out minWeight))
+                            // minWeight keeps the lowest weight at which a face was refused,
+                            // which is the spill level of the lake.
+                            double faceWeight;
+                            if (IsFaceOk(faceIndex, maxWeight, out faceWeight))
                             {
                                 lst_dummy.Add(faceIndex);
                                 if (!tab_vertexTaken[mesh.Faces[faceIndex].A])
@@ -152,7 +153,11 @@ namespace ELDEREX
                             }
                             else
                             {
-                                maxWeight = minWeight;
+                                maxWeight = faceWeight;
+                                if (faceWeight > double.MinValue)
+                                {
+                                    minWeight = Math.Min(minWeight, faceWeight);
+                                }
                                 stopIterator = true;
                             }
                         }
