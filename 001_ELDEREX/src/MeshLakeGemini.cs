@@ -164,8 +164,9 @@ namespace ELDEREX
                 // The sorted set deduplicates equal tuples, but each vertex is added only once
                 // because it is marked visited when it is enqueued.
                 pq.Remove(min);
-                var t_conn = topologyVertices.ConnectedTopologyVertices(currentVertex);
-                foreach (var neighbor in t_conn)
+                int currentTopo = topologyVertices.TopologyVertexIndex(currentVertex);
+                var t_conn = topologyVertices.ConnectedTopologyVertices(currentTopo).Concat(new[] { currentTopo });
+                foreach (var neighbor in t_conn.SelectMany(t => topologyVertices.MeshVertexIndices(t)))
                 {
                     if (!visited[neighbor])
                     {
@@ -179,6 +180,14 @@ namespace ELDEREX
                         visited[neighbor] = true;
                         pq.Add((waterLevel[neighbor], neighbor));
                     }
+                }
+            }
+
+            for (int i = 0; i < vertexCount; i++)
+            {
+                if (!visited[i])
+                {
+                    waterLevel[i] = weightys[i];
                 }
             }
 
