@@ -721,12 +721,14 @@ namespace ELDEREX
 			
 			for (int i = 0; i < this.mesh.Faces.Count; i++)
 			{
-				// D is added for every face. For a triangle it equals C, so the face is listed
-				// twice for that vertex.
+				// D is added only for quads. For a triangle it equals C, which is already listed.
 				ipfaFaces[this.mesh.Faces[i].A].Add(i);
 				ipfaFaces[this.mesh.Faces[i].B].Add(i);
 				ipfaFaces[this.mesh.Faces[i].C].Add(i);
-				ipfaFaces[this.mesh.Faces[i].D].Add(i);
+				if (this.mesh.Faces[i].IsQuad)
+				{
+					ipfaFaces[this.mesh.Faces[i].D].Add(i);
+				}
 			}
 
 			// 1ierement nous calculons les centres des faces
