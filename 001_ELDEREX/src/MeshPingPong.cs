@@ -58,6 +58,9 @@ namespace ELDEREX
         throw new Exception( "MeshTools:MeshFlatten : Not the same size in MeshFrom and MeshTo" );
       }
 
+      SplitQuads( meshFrom );
+      SplitQuads( meshTo );
+
       tab_TrianglesFrom = new Triangle3d[meshTo.Faces.Count];
       tab_TrianglesTo = new Triangle3d[meshTo.Faces.Count];
       tab_TrianglesNormalsFrom = new Vector3d[meshTo.Faces.Count];
@@ -75,6 +78,21 @@ namespace ELDEREX
         tab_TrianglesNormalsTo[i] = normal;
       }
 
+    }
+
+    private static void SplitQuads ( Mesh mesh )
+    {
+      int faceCount = mesh.Faces.Count;
+      for ( int i = 0 ; i < faceCount ; i++ )
+      {
+        MeshFace face = mesh.Faces[i];
+        if ( face.IsQuad )
+        {
+          mesh.Faces.SetFace( i, face.A, face.B, face.C );
+          mesh.Faces.AddFace( face.A, face.C, face.D );
+        }
+      }
+      mesh.FaceNormals.ComputeFaceNormals();
     }
 
     /// <summary>
