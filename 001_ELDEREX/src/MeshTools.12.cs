@@ -866,7 +866,7 @@ namespace ELDEREX
         {
             if (mesh.Normals.Count != mesh.Vertices.Count)
             {
-                mesh.UnifyNormals();
+                mesh.RebuildNormals();
             }
 
 
