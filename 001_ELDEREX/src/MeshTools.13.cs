@@ -98,7 +98,7 @@ namespace ELDEREX
                                     }
                                     // Faces touching the mesh boundary are never moved through an
                                     // inner edge, so the outline of the mesh stays covered.
-                                    if (potentialFrontFace && nakedFaceStatus[currentFace] == false)
+                                    if (potentialFrontFace && nakedFaceStatus[currentFace] == false && clusterIndexesGuides[face_Shared[1 - j]] >= 0)
                                         frontAt.Add(currentFace);
                                 }
                             }
@@ -181,7 +181,7 @@ namespace ELDEREX
             edgesLength /= numberOfRandomEdges;
             // For example, a curve 10 long with an average edge of 2 gives 10 / 0.5 = 20
             // divisions, about four samples per edge, so no vertex along the curve is skipped.
-            int divisionCount = (int)(curve.GetLength() / (edgesLength * 0.25));
+            int divisionCount = Math.Max(1, (int)(curve.GetLength() / (edgesLength * 0.25)));
             curve.DivideByCount(divisionCount, true, out Point3d[] curvePoints);
             return GetVertexIndexesFromPoints(mesh, curvePoints, maxDistance);
         }
