@@ -343,9 +343,8 @@ namespace ELDEREX {
 
 
 		/// <summary>
-		/// This matches SubdivideMesh without fixed flags. It differs in that interior vertices use
-		/// the smoothed edge points and edge weights for the 2E term, instead of raw midpoints and
-		/// endpoint weights.
+		/// This matches SubdivideMesh without fixed flags. Interior vertices use the raw edge
+		/// midpoints and endpoint weights for the 2E term, as in SubdivideMesh.
 		/// </summary>
 		public static Tuple<Mesh, List<double>> SubdivideMeshAndWeightMap(Mesh arg_mesh, List<double> arg_lst_weights) {
 
@@ -465,8 +464,9 @@ namespace ELDEREX {
 					}
 					//le poids des edge points adjacents = 2E
 					for (int j = 0; j < indexEdges.Length; j++) {
-						// Here E is the mean of the smoothed edge-point weights, doubled.
-						myValue += 2.0 * weightsAddedEdges[indexEdges[j]] / (double)indexEdges.Length;
+						// Here 2E is the sum of both endpoint weights per edge, averaged over the edges.
+						IndexPair segmentPtsIndex = arg_mesh.TopologyEdges.GetTopologyVertices(indexEdges[j]);
+						myValue += (arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.I)[0]] + arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.J)[0]]) / (double)indexEdges.Length;
 					}
 					myValue += (divide - 3.0) * arg_lst_weights[i];
 					myValue /= divide;
@@ -491,9 +491,10 @@ namespace ELDEREX {
 						newPt += lst_addedVertices[indexFaces[j]] / (double)indexFaces.Length;
 					}
 					for (int j = 0; j < indexEdges.Length; j++){
-                        // Here E is the mean of the smoothed edge points, doubled, which differs
-                        // from SubdivideMesh.
-                        newPt += (lst_addedEdgesVertices[indexEdges[j]] * 2) / (double)indexEdges.Length;
+                        // Here E is the mean of the original edge midpoints, doubled, as in
+                        // SubdivideMesh.
+                        IndexPair segmentPtsIndex = arg_mesh.TopologyEdges.GetTopologyVertices(indexEdges[j]);
+                        newPt += ((Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.I] + (Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.J]) / (double)indexEdges.Length;
 					}
 					//  (N-3)*P
 					newPt += (Point3d)arg_mesh.Vertices[i] * (divide - 3);
