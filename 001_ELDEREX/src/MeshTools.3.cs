@@ -99,7 +99,13 @@ namespace ELDEREX
 
 
 
-            List<double> smoothed_weights = SmoothWeightsRodolpheVaillant(found_mesh, weigths2, fixed_vertices_list, Smoothing_type.eCOTAN, nb_iter).ToList();
+            if (use_weights)
+            {
+                List<double> smoothed_weights = SmoothWeightsRodolpheVaillant(found_mesh, weigths2, fixed_vertices_list, Smoothing_type.eCOTAN, nb_iter).ToList();
+                weigths.Clear();
+                weigths.AddRange(smoothed_weights);
+            }
+            mesh.CopyFrom(found_mesh);
 
         }
 
