@@ -865,9 +865,9 @@ namespace ELDEREX
                     // adjacent edges.
                     newMesh.Faces.AddFace(new MeshFace(vi, ei_vi_next, ei_vi));
                     // The inner region between the midpoints is filled as a fan. A quad adds (e3,
-                    // e0, e1) and (e0, e1, e2); a triangle adds only (e2, e0, e1).
+                    // e0, e1) and (e3, e1, e2); a triangle adds only (e2, e0, e1).
                     if (v < tpv.Count - 2)
-                        newMesh.Faces.AddFace(new MeshFace(ei_vi, ei_vi_next, ei_vi_last));
+                        newMesh.Faces.AddFace(new MeshFace(te[te.Count - 1] + vertexCount_init, ei_vi_next, ei_vi_last));
                     
 
                 }
