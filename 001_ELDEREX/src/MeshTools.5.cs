@@ -663,10 +663,11 @@ namespace ELDEREX {
             }
 
             // Now decide the direction for all unassigned faces
-            bool flag = true; int i_iteration = 0;
+            bool flag = true; int i_iteration = 0; bool progressed = true;
             // Flood fill: an unassigned face takes the side of any assigned face sharing an edge
             // with it. Each pass grows the region by roughly one ring of faces.
             do {
+                progressed = false;
                 //Loop the faces
                 for(int i = 0; i < mesh.Faces.Count; i++) {
                     if(whatWeek[+i] < 0) {
@@ -686,6 +687,7 @@ namespace ELDEREX {
                             }
                         }
                         whatWeek[+i] = assignedWeek;
+                        if(assignedWeek >= 0) { progressed = true; }
                     }
                 }
 
@@ -698,7 +700,7 @@ namespace ELDEREX {
 
                 i_iteration++;
 
-            } while(flag && i_iteration < 10);
+            } while(flag && progressed);
 
 
             // Create new meshes for each side
@@ -821,7 +823,7 @@ namespace ELDEREX {
                 }
                 else {
                     // Compute width direction dynamically to align with the curvature
-                    Vector3d v1 = polyline[i] - polyline[(i - 1 + polyline.Count) % polyline.Count];
+                    Vector3d v1 = polyline[i] - polyline[(i - 1 + polyline.Count - 1) % (polyline.Count - 1)];
                     v1 = Vector3d.CrossProduct(v1, directionOfExtrusion);
                     v1.Unitize();
 
