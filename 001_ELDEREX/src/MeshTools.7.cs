@@ -345,10 +345,9 @@ namespace ELDEREX
             }
             if (!PointInTriangle(query_point, mesh.Vertices[face.A], mesh.Vertices[face.B], mesh.Vertices[face.C]))
             {
-                // The second triangle A-B-C reversed does not cover the C-D-A half of a quad. It
-                // is the same triangle with reversed winding, and the barycentric test below does
-                // not depend on winding.
-                return PointInTriangle(query_point, mesh.Vertices[face.C], mesh.Vertices[face.B], mesh.Vertices[face.A]);
+                // The second triangle C-D-A covers the other half of a quad. The barycentric test
+                // below does not depend on winding.
+                return PointInTriangle(query_point, mesh.Vertices[face.C], mesh.Vertices[face.D], mesh.Vertices[face.A]);
             }
             return true;
         }
@@ -585,7 +584,7 @@ namespace ELDEREX
                     int vertexIndex = col + row * width;
                     // The four corners go counterclockwise in world space (right, then up one
                     // row), so they agree with the +Z normals.
-                    faces[faceIndex] = new MeshFace(vertexIndex, vertexIndex + 1, vertexIndex + 1 + width, vertexIndex + width);
+                    faces[faceIndex] = new MeshFace(vertexIndex + width, vertexIndex + 1 + width, vertexIndex + 1, vertexIndex);
                     mesh.FaceNormals.AddFaceNormal(Vector3f.ZAxis);
                 }
             }
