@@ -731,6 +731,13 @@ namespace ELDEREX
                             lstLines.Add(new Line(tab_points[i],tab_points[i+1]));
                         }
 
+                        // On a closed curve the end point is not repeated, so the last segment
+                        // joins the last division point back to the first.
+                        if (resuCurve.IsClosed && tab_points.Length > 1)
+                        {
+                            lstLines.Add(new Line(tab_points[tab_points.Length - 1], tab_points[0]));
+                        }
+
                         meshpipes.Add(MeshTools.FastPipe(lstLines, radius));
 
                     }else if (GH_Convert.ToMesh(geom, ref resuMesh, GH_Conversion.Both))
