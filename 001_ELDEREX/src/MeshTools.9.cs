@@ -328,7 +328,7 @@ namespace ELDEREX
             Plane plane = new Plane(planeIn);
             transform = Rhino.Geometry.Transform.Identity;
 
-            Mesh[] _MeshSplit = mesh.Split(plane);
+            Mesh[] _MeshSplit = mesh.Split(plane) ?? new Mesh[0];
             List<Mesh> firstSynthesis = new List<Mesh>();
             List<Mesh> secondSynthesis = new List<Mesh>();
             foreach (Mesh submesh in _MeshSplit)
