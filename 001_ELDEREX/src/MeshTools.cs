@@ -226,12 +226,12 @@ namespace ELDEREX
             MeshPoint closestPoint = mesh.ClosestMeshPoint(p, 0.0);
             //Found the face it is on
             int meshFaceIndex = closestPoint.FaceIndex;
-            // For a quad face this blend reads only A, B and C, so the D corner adds nothing to
-            // the result.
+            // For a quad face the D corner is blended as well; on a triangle its weight is zero,
+            // so it adds nothing to the result.
             Vector3d V = Vector3d.Zero;
             //Get the three vectors of the vertexes of the face
             if (meshFaceIndex >= 0)
-                V = closestPoint.T[0] * vectorOnVertexes[mesh.Faces[meshFaceIndex].A] + closestPoint.T[1] * vectorOnVertexes[mesh.Faces[meshFaceIndex].B] + closestPoint.T[2] * vectorOnVertexes[mesh.Faces[meshFaceIndex].C];
+                V = closestPoint.T[0] * vectorOnVertexes[mesh.Faces[meshFaceIndex].A] + closestPoint.T[1] * vectorOnVertexes[mesh.Faces[meshFaceIndex].B] + closestPoint.T[2] * vectorOnVertexes[mesh.Faces[meshFaceIndex].C] + closestPoint.T[3] * vectorOnVertexes[mesh.Faces[meshFaceIndex].D];
 
             return V;
         }
