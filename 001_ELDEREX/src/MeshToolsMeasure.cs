@@ -277,8 +277,9 @@ namespace ELDEREX
                 Parallel.For(0, mesh.Vertices.Count, i => {
 
                     // The shared Random is called from several threads. System.Random is not
-                    // thread-safe for concurrent use.
-                    Vector3d[] dirTest = Tools.RandomVectorsAlongVectorOnHemisphere(mesh.Normals[i], numberOfShots, rnd); // Recalcule du vecteur normal moyen pour dévier certains vecteurs
+                    // thread-safe for concurrent use, so calls to it are serialized.
+                    Vector3d[] dirTest;
+                    lock (rnd) dirTest = Tools.RandomVectorsAlongVectorOnHemisphere(mesh.Normals[i], numberOfShots, rnd); // Recalcule du vecteur normal moyen pour dévier certains vecteurs
                     //Utilisation d'un petit décalage pour éviter les erreurs d'intersection avec les points de rencontre des arêtes et des faces du maillage.
                     Point3d originPoint = mesh.Vertices[i] + mesh.Normals[i] * 0.001 * lengthEdge;
                     double appartenanceSurface = 0;
@@ -345,7 +346,8 @@ namespace ELDEREX
 
                     // Rays over the whole sphere include directions into the surface itself, and
                     // those count as hits.
-                    Vector3d[] dirTest = Tools.RandomVectorsOnSphere(numberOfShots, rnd); // Directions aléatoires sur la sphère
+                    Vector3d[] dirTest;
+                    lock (rnd) dirTest = Tools.RandomVectorsOnSphere(numberOfShots, rnd); // Directions aléatoires sur la sphère
                     //Utilisation d'un petit décalage pour éviter les erreurs d'intersection avec les points de rencontre des arêtes et des faces du maillage.
                     Point3d originPoint = mesh.Vertices[i] + mesh.Normals[i] * 0.001 * lengthEdge;
                     double appartenanceSurface = 0;
@@ -417,7 +419,8 @@ namespace ELDEREX
             {
                 Parallel.For(0, mesh.Vertices.Count, i => {
 
-                    Vector3d[] dirTest = Tools.RandomVectorsSun(X ,Y, Z, angle, numberOfShots, rnd); // Directions aléatoires autour de la direction du soleil
+                    Vector3d[] dirTest;
+                    lock (rnd) dirTest = Tools.RandomVectorsSun(X ,Y, Z, angle, numberOfShots, rnd); // Directions aléatoires autour de la direction du soleil
                     //Utilisation d'un petit décalage pour éviter les erreurs d'intersection avec les points de rencontre des arêtes et des faces du maillage.
                     Point3d originPoint = mesh.Vertices[i] + mesh.Normals[i] * 0.001 * lengthEdge;
                     double appartenanceSurface = 0;
@@ -715,11 +718,11 @@ namespace ELDEREX
 
         public static Point3d FaceCenter2(Rhino.Geometry.Mesh mesh, int face)
         {
-            // For a quad, the result is GetFaceCenter plus the sum of A, B and C. For a triangle,
-            // that value is overwritten below.
+            // For a quad, the result is GetFaceCenter. For a triangle, that value is overwritten
+            // below.
             Point3d p = mesh.Faces.GetFaceCenter(face);
 
-            p = p + mesh.Vertices[mesh.Faces[face].A] + mesh.Vertices[mesh.Faces[face].B] + mesh.Vertices[mesh.Faces[face].C];
+            if (mesh.Faces[face].IsTriangle) p = p + mesh.Vertices[mesh.Faces[face].A] + mesh.Vertices[mesh.Faces[face].B] + mesh.Vertices[mesh.Faces[face].C];
             if (mesh.Faces[face].IsTriangle)
             {
 
