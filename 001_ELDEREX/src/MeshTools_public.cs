@@ -471,10 +471,8 @@ namespace ELDEREX
                     // if this vertex is not reached yet
                     if (!nakedEdges[i])
                     {
-                        // Any unreached vertex keeps the loop going, even one with no reached
-                        // neighbour yet; maxItterations bounds passes for vertices that can never
-                        // be reached.
-                        fail = true;
+                        // Only a vertex reached in this pass keeps the loop going, so vertices that
+                        // can never be reached do not extend it; maxItterations still bounds passes.
 
                         // list of connected vertices
                         int[] connectedVertices = mesh.Vertices.GetConnectedVertices(i);
@@ -578,8 +576,6 @@ namespace ELDEREX
                     // recreate navigation mesh from begin to end for each point 
                     Mesh returnMesh = new Mesh();
                     returnMesh.Vertices.AddVertices(navigationMesh.Vertices);
-                    // seed face of the temporary mesh
-                    returnMesh.Faces.AddFace(0, 1, 2);
 
                     // get faces to remove
                     List<bool> TestFaceBool = new List<bool>();
@@ -787,10 +783,9 @@ namespace ELDEREX
                 case SubdivideLoopWeightOption.Loop:
                     method = 1;
                     break;
-                // Inverse maps to the same method as Loop, so method 2 (distance weights) is never
-                // chosen here.
+                // Inverse maps to method 2 (distance weights).
                 case SubdivideLoopWeightOption.Inverse:
-                    method = 1;
+                    method = 2;
                     break;
             }
             List<double> new_weights = weights;
