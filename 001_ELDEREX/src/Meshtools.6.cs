@@ -31,6 +31,8 @@ namespace ELDEREX
             {
                 tab_indexPoints[i] = curPoints;
                 tab_indexFaces[i] = curFaces;
+                if (lst_polylines[i] == null)
+                    continue;
                 // Two rings of nPointsOnSide points are stored per segment, and the count reserves
                 // one pair of rings per polyline point. Example: 5 points and 6 sides reserve
                 // 5*6*2 = 60 slots, but only the 4 segments fill 48 of them. The unused slots stay
