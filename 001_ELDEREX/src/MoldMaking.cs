@@ -85,7 +85,7 @@ public class MoldMaking
     /// </summary>
     public List<Curve>[] GetContourCurves(double angleDegree, double tolerance = 0.01, double filetRadius = 0.0, double smoothRadius = 0.0, JoinType closedFilletType = JoinType.Round)
     {
-        var curves = new List<Curve>[this.lst_moldLayers.Count];
+        var curves = new List<Curve>[this.lst_moldLayers?.Count ?? 0];
 
         if (this.OriginalMeshTriangles != null)
         {
