@@ -23,6 +23,11 @@ namespace Nautilus
                 points.Add(points[0]);
             }
 
+            double area2 = 0;
+            for (int k = 0; k < points.Count - 1; k++)
+                area2 += points[k].X * points[k + 1].Y - points[k + 1].X * points[k].Y;
+            if (area2 < 0) points.Reverse();
+
             // Step 1: Triangulate the polygon using ear clipping
             var triangles = TriangulatePolygon(points, tolerance);
 
@@ -67,6 +72,8 @@ namespace Nautilus
                             // The adjacency list stays parallel to the triangle list, one entry
                             // per triangle.
                             adjacency.RemoveAt(tri2);
+                            for (int s = 0; s < adjacency.Count; s++)
+                                adjacency[s] = new HashSet<int>(adjacency[s].Select(x => x > tri2 ? x - 1 : x));
 
                             mergedSomething = true;
                         }
@@ -185,7 +192,14 @@ namespace Nautilus
 
             // Form merged polygon boundary
             var merged = new List<Point3d>();
-            foreach (var idx in unique) merged.Add(points[idx]);
+            for (int s = 0; s < 3; s++)
+            {
+                merged.Add(points[t1[s]]);
+                int x = t1[s], y = t1[(s + 1) % 3];
+                if (Array.IndexOf(t2, x) >= 0 && Array.IndexOf(t2, y) >= 0)
+                    foreach (var idx in t2)
+                        if (idx != x && idx != y) merged.Add(points[idx]);
+            }
 
             if (unique.Count > 6) return false; // too many vertices → not likely convex
 
