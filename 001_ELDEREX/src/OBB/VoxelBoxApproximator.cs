@@ -209,8 +209,10 @@ namespace ELDEREX.OBB
 
         public List<ApproxBox> ComputeApproximation()
         {
-            // Unlike the PCA version, an invalid bounding box is not handled before it is used.
+            // As in the PCA version, an invalid bounding box gives an empty result.
             var bbox = _mesh.GetBoundingBox(true);
+            if (!bbox.IsValid)
+                return new List<ApproxBox>();
             var size = bbox.Max - bbox.Min;
 
             int xCount = (int)Math.Ceiling(size.X / _voxelSize);
