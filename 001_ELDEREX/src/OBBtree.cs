@@ -79,7 +79,8 @@ namespace ELDEREX
             foreach (int i in triIndices)
             {
                 var face = _mesh.Faces[i];
-                // Only A, B and C are read, so quad faces contribute only three corners.
+                // Quad faces also contribute their fourth corner.
+                if (face.IsQuad) pts.Add(_mesh.Vertices[face.D]);
                 pts.Add(_mesh.Vertices[face.A]);
                 pts.Add(_mesh.Vertices[face.B]);
                 pts.Add(_mesh.Vertices[face.C]);
