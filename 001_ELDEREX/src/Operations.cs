@@ -550,17 +550,14 @@ namespace ELDEREX
         public Image<Rgba32> Apply(Image<Rgba32> image)
         {
             Image<Rgba32> processed = image.Clone();
-            processed.Mutate(ctx =>
+            processed.Mutate(ctx => ctx.Grayscale().Invert());
+
+            for (int i = 0; i < _iterations; i++)
             {
-                ctx.Grayscale().Invert();
+                processed = Dilation3x3(processed);
+            }
 
-                for (int i = 0; i < _iterations; i++)
-                {
-                    processed = Dilation3x3(processed);
-                }
-
-                ctx.BinaryThreshold(0.1f).Invert();
-            });
+            processed.Mutate(ctx => ctx.BinaryThreshold(_threshold).Invert());
 
 
             return processed;
@@ -580,15 +577,16 @@ namespace ELDEREX
         {
             var result = source.Clone();
 
-            result.ProcessPixelRows(accessor =>
+            source.ProcessPixelRows(result, (sourceAccessor, accessor) =>
             {
                 // The outermost rows and columns are skipped so neighbour indexing stays in
                 // bounds. That one-pixel frame is copied through unchanged.
                 for (int y = 1; y < accessor.Height - 1; y++)
                 {
-                    var row = accessor.GetRowSpan(y);
-                    var prevRow = accessor.GetRowSpan(y - 1);
-                    var nextRow = accessor.GetRowSpan(y + 1);
+                    var row = sourceAccessor.GetRowSpan(y);
+                    var prevRow = sourceAccessor.GetRowSpan(y - 1);
+                    var nextRow = sourceAccessor.GetRowSpan(y + 1);
+                    var outRow = accessor.GetRowSpan(y);
 
                     for (int x = 1; x < accessor.Width - 1; x++)
                     {
@@ -607,7 +605,7 @@ namespace ELDEREX
 
                         // Writes equal R, G and B with the default opaque alpha, so later stages
                         // can read any channel as the value.
-                        row[x] = new Rgba32(max, max, max);
+                        outRow[x] = new Rgba32(max, max, max);
                     }
                 }
             });
@@ -639,18 +637,15 @@ namespace ELDEREX
             Image<Rgba32> result = image.Clone();
             Image<Rgba32> mask = image.Clone();
 
-            mask.Mutate(ctx =>
+            mask.Mutate(ctx => ctx.Grayscale().Invert());
+
+            // Perform iterative dilation with a 3x3 kernel for smoothness
+            for (int i = 0; i < _iterations; i++)
             {
-                ctx.Grayscale().Invert();
+                mask = Dilation3x3(mask);
+            }
 
-                // Perform iterative dilation with a 3x3 kernel for smoothness
-                for (int i = 0; i < _iterations; i++)
-                {
-                    mask = Dilation3x3(mask);
-                }
-
-                ctx.BinaryThreshold(_threshold).Invert();
-            });
+            mask.Mutate(ctx => ctx.BinaryThreshold(_threshold).Invert());
 
 
             // Replace dark pixels with target color in dilated areas
@@ -682,7 +677,8 @@ namespace ELDEREX
             .DrawImage(mask, 0.8f)
             );
 
-            return mask;
+            mask.Dispose();
+            return result;
         }
 
         public string ToDescription()
@@ -697,13 +693,14 @@ namespace ELDEREX
         {
             var result = source.Clone();
 
-            result.ProcessPixelRows(accessor =>
+            source.ProcessPixelRows(result, (sourceAccessor, accessor) =>
             {
                 for (int y = 1; y < accessor.Height - 1; y++)
                 {
-                    var row = accessor.GetRowSpan(y);
-                    var prevRow = accessor.GetRowSpan(y - 1);
-                    var nextRow = accessor.GetRowSpan(y + 1);
+                    var row = sourceAccessor.GetRowSpan(y);
+                    var prevRow = sourceAccessor.GetRowSpan(y - 1);
+                    var nextRow = sourceAccessor.GetRowSpan(y + 1);
+                    var outRow = accessor.GetRowSpan(y);
 
                     for (int x = 1; x < accessor.Width - 1; x++)
                     {
@@ -720,7 +717,7 @@ namespace ELDEREX
                             }
                         }
 
-                        row[x] = new Rgba32(max, max, max);
+                        outRow[x] = new Rgba32(max, max, max);
                     }
                 }
             });
