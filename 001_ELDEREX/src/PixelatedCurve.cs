@@ -387,9 +387,9 @@ namespace ELDEREX
         public bool IsInside(int i, int j)
         {
             var p = this.GetPoint(i, j);
-            // This tests the 3D curve against world XY with a grid-space point, so it only matches
-            // when the input plane is world XY.
-            var containment = this.curve3d.Contains(p, Plane.WorldXY, this.tolerance);
+            // This tests the curve moved onto world XY against a grid-space point, both in the
+            // same space.
+            var containment = this.curve2d.Contains(p, Plane.WorldXY, this.tolerance);
             return containment == PointContainment.Inside ||
                    containment == PointContainment.Coincident;
         }
