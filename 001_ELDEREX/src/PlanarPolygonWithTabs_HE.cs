@@ -46,7 +46,7 @@ namespace ELDEREX
         {
             // 1) Sample points (and existing breps vertices) on the boundary.
             Point3d[] ptsRaw = curve.DuplicateSegments()
-                 .SelectMany(seg => seg.ToNurbsCurve().Points.Select(p => p.Location))
+                 .SelectMany(seg => seg.ToNurbsCurve().Points.Skip(1).Select(p => p.Location))
                  .ToArray();
             // Fewer than three control points cannot bound a face; the check runs before any
             // vertex or half-edge is created.
@@ -100,9 +100,9 @@ namespace ELDEREX
 
                 // Try to find an existing twin (already built in an adjacent face)
                 HalfEdgePolygon found = null;
-                // The walk moves to the next outgoing half-edge around vA via Twin.Next; boundary
-                // twins have no Next, which ends the walk.
-                for (var candidate = vA.LeavingHalfEdge; candidate != null; candidate = candidate.Twin?.Next)
+                // Every half-edge built so far is checked; boundary twins have no Next, so they
+                // never match.
+                foreach (var candidate in HalfEdges)
                 {
                     // A twin must go B→A
                     if (candidate.Next?.Start == vA && candidate.Start == vB)
@@ -115,6 +115,8 @@ namespace ELDEREX
                 }
                 if (found != null)
                 {
+                    // The boundary twin made for found when its face was built is dropped.
+                    if (found.Twin != null && found.Twin.FacePolygon_HE == null) HalfEdges.Remove(found.Twin);
                     // Link to existing
                     he.Twin = found;
                     // Both sides are set so that the pair stays symmetric whichever face was built
@@ -179,11 +181,30 @@ namespace ELDEREX
                 }
                 else
                 {
-                    // A fan from the first vertex: a pentagon 0..4 gives triangles (0,1,2),
-                    // (0,2,3), (0,3,4).
-                    for (int i = 1; i < faceVertexIndices.Count - 1; i++)
+                    var outline = new Polyline(faceVertexIndices.Select(idx => Vertices[idx].Position));
+                    outline.Add(outline[0]);
+                    Mesh tri = Mesh.CreateFromClosedPolyline(outline);
+                    if (tri != null)
                     {
-                        mesh.Faces.AddFace(faceVertexIndices[0], faceVertexIndices[i], faceVertexIndices[i + 1]);
+                        foreach (MeshFace mf in tri.Faces)
+                        {
+                            int a = NearestVertexIndex(faceVertexIndices, tri.Vertices[mf.A]);
+                            int b = NearestVertexIndex(faceVertexIndices, tri.Vertices[mf.B]);
+                            int c = NearestVertexIndex(faceVertexIndices, tri.Vertices[mf.C]);
+                            if (mf.IsQuad)
+                                mesh.Faces.AddFace(a, b, c, NearestVertexIndex(faceVertexIndices, tri.Vertices[mf.D]));
+                            else
+                                mesh.Faces.AddFace(a, b, c);
+                        }
+                    }
+                    else
+                    {
+                        // A fan from the first vertex: a pentagon 0..4 gives triangles (0,1,2),
+                        // (0,2,3), (0,3,4).
+                        for (int i = 1; i < faceVertexIndices.Count - 1; i++)
+                        {
+                            mesh.Faces.AddFace(faceVertexIndices[0], faceVertexIndices[i], faceVertexIndices[i + 1]);
+                        }
                     }
                 }
             }
@@ -191,6 +212,11 @@ namespace ELDEREX
             // face.
             mesh.Normals.ComputeNormals();
             return mesh;
+        }
+
+        private int NearestVertexIndex(List<int> candidates, Point3d pt)
+        {
+            return candidates.OrderBy(idx => Vertices[idx].Position.DistanceTo(pt)).First();
         }
 
         public List<Line> GetEdges()
