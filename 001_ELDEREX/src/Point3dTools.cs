@@ -509,7 +509,7 @@ namespace ELDEREX
             {
                 foreach (Point3d pt in points)
                 {
-                    out_thickness = Math.Max(out_thickness, plane.DistanceTo(pt));
+                    out_thickness = Math.Max(out_thickness, Math.Abs(plane.DistanceTo(pt)));
                 }
 
             }
@@ -994,7 +994,7 @@ namespace ELDEREX
             // overshoot. Example: 200·200·200 cells with limit 1e6 gives a factor of 2, so the
             // step is doubled. Flooring afterwards means the limit is only approximately
             // respected.
-            if (stepcountx * stepcounty * stepcountz > limit)
+            if ((double)stepcountx * stepcounty * stepcountz > limit)
             {
                 var coeff = ((double)stepcountx * (double)stepcounty * stepcountz) / (limit);
 
