@@ -73,7 +73,7 @@ namespace ELDEREX
         /// </summary>
         public static bool ConvertCurveToPolyline(Curve c, double tolerance, out Polyline pl)
         {
-            bool success = true;
+            bool success = false;
             pl = null;
             if (c != null)
             {
@@ -86,7 +86,7 @@ namespace ELDEREX
                     // The angle tolerance is 0.01 radians. Segments are at least five times the
                     // tolerance long and have no upper length limit.
                     Curve pline = c.ToPolyline(tolerance, 0.01, tolerance * 5.0, Double.MaxValue);
-                    success = pline.TryGetPolyline(out pl);
+                    success = pline != null && pline.TryGetPolyline(out pl);
                 }
             }
             return success;
