@@ -1595,9 +1595,9 @@ namespace ELDEREX
                 if (IsInsidePolygonWindingNumber(polyline[0], arg_lst_polylines[0].ToList()) == 0)
                 {
                     foundInner = false;
-                    // This break leaves the whole loop, so later profiles are not examined after
-                    // the first one that lies outside.
-                    break;
+                    // A profile that lies outside is skipped and the remaining profiles are still
+                    // examined.
+                    continue;
                 }
                 else
                 {
@@ -1862,8 +1862,8 @@ namespace ELDEREX
             List<Curve> lst_curves = new List<Curve>();
             foreach (PolylineAndLevel polyneAndLevel in arg_lst_polylines)
             {
-                // Curves are built once from the inputs and not rebuilt after bridging, so later
-                // passes compare distances against the original shapes by index.
+                // Curves are built from the inputs here and rebuilt after each bridging pass, so
+                // they stay index-aligned with the bridged polylines.
                 lst_polylinesBridged.Add(polyneAndLevel.Polyline);
                 lst_curves.Add(polyneAndLevel.Curve);
             }
@@ -1925,6 +1925,11 @@ namespace ELDEREX
                 // merge into one, which lowers the count.
                 lst_polylinesBridged = JoinAllPolylinesToPolylines(lst_brigdesOut, tolerance);
                 lst_polylinesBridged.AddRange(lst_keep);
+                lst_curves = new List<Curve>();
+                foreach (Polyline polylineBridged in lst_polylinesBridged)
+                {
+                    lst_curves.Add(polylineBridged.ToPolylineCurve());
+                }
                 countLoop++;
             }
             while (lst_polylinesBridged.Count < countIndex && lst_polylinesBridged.Count > 1 && countLoop < arg_recursionNumber);
@@ -1997,6 +2002,11 @@ namespace ELDEREX
                 }
                 lst_polylinesBridged = JoinAllPolylinesToPolylines(lst_brigdesOut, tolerance);
                 lst_polylinesBridged.AddRange(lst_keep);
+                lst_curves = new List<Curve>();
+                foreach (Polyline polylineBridged in lst_polylinesBridged)
+                {
+                    lst_curves.Add(polylineBridged.ToPolylineCurve());
+                }
                 countLoop++;
             }
             while (lst_polylinesBridged.Count < countIndex && lst_polylinesBridged.Count > 1 && countLoop < arg_recursionNumber);
