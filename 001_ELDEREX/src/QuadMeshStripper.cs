@@ -667,7 +667,7 @@ namespace ELDEREX
                 }
                 res.Add(line);
             }
-            if (lst_facesEdge.Count - 1 >= 0 && res.Count - 1 >= 0)
+            if (lst_facesEdge.Count - 1 >= 0 && res.Count - 1 >= 0 && lst_facesEdge[lst_facesEdge.Count - 1].nextTopologyEdgeIndex != -1)
             {
                 Line line0 = res[res.Count - 1];
                 Line line1 = mesh.TopologyEdges.EdgeLine(lst_facesEdge[lst_facesEdge.Count - 1].nextTopologyEdgeIndex);
