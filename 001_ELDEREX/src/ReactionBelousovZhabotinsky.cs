@@ -44,8 +44,9 @@ namespace ELDEREX
             DataTree<int> VertexVertex = new DataTree<int>();
             for (int i = 0; i < coloredMesh.Vertices.Count; i++)
             {
-                int connected = coloredMesh.TopologyVertices.ConnectedTopologyVertices(coloredMesh.TopologyVertices.TopologyVertexIndex(i)).Length;
+                int connected = coloredMesh.TopologyVertices.ConnectedTopologyVertices(coloredMesh.TopologyVertices.TopologyVertexIndex(i))?.Length ?? 0;
                 GH_Path path = new GH_Path(i);
+                VertexVertex.EnsurePath(path);
                 for (int j = 0; j < connected; j++)
                 {
                     VertexVertex.Add(coloredMesh.TopologyVertices.MeshVertexIndices(coloredMesh.TopologyVertices.ConnectedTopologyVertices(coloredMesh.TopologyVertices.TopologyVertexIndex(i))[j])[0], path);
@@ -94,7 +95,7 @@ namespace ELDEREX
 
                         // The vertex's own value is added to its neighbours' values, but the sum
                         // is divided only by the neighbour count. With 4 neighbours, the total of
-                        // 5 values is divided by 4. A vertex with no neighbours divides by zero.
+                        // 5 values is divided by 4. A vertex with no neighbours is divided by 1.
                         for (int k = 0; k < VertexVertex.Branch(i_vertex).Count; k++)
                         {
                             new_A += tab_A[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
@@ -102,9 +103,9 @@ namespace ELDEREX
                             new_C += tab_C[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
                         }
 
-                        new_A /= VertexVertex.Branch(i_vertex).Count;
-                        new_B /= VertexVertex.Branch(i_vertex).Count;
-                        new_C /= VertexVertex.Branch(i_vertex).Count;
+                        new_A /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_B /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_C /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
 
                         // Each channel grows by its own value times (next channel minus the
                         // previous one) in the cycle A→B→C→A, then is clamped to 0..1. For
@@ -158,9 +159,9 @@ namespace ELDEREX
                             new_C += tab_C[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
                         }
 
-                        new_A /= VertexVertex.Branch(i_vertex).Count;
-                        new_B /= VertexVertex.Branch(i_vertex).Count;
-                        new_C /= VertexVertex.Branch(i_vertex).Count;
+                        new_A /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_B /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_C /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
 
                         tab_A[i_vertex, id_temp_B] = MathTools.Clamp((new_A + (new_A * (new_B - new_C))), 0, 1);
                         tab_B[i_vertex, id_temp_B] = MathTools.Clamp((new_B + (new_B * (new_C - new_A))), 0, 1);
@@ -192,16 +193,16 @@ namespace ELDEREX
                 }
             }
 
-            // Results are read from column 0. That is where the last step wrote when the iteration
-            // count is odd, and where the input sits when it is even.
+            // Results are read from column id_temp_A. After the final swap that is where the last
+            // step wrote, or where the input sits when no step ran.
             outDoubleR = new double[Vertex_count];
             outDoubleG = new double[Vertex_count];
             outDoubleB = new double[Vertex_count];
             for (int i_vertex = 0; i_vertex < Vertex_count; i_vertex++)
             {
-                outDoubleR[i_vertex] = tab_A[i_vertex, 0];
-                outDoubleG[i_vertex] = tab_B[i_vertex, 0];
-                outDoubleB[i_vertex] = tab_C[i_vertex, 0];
+                outDoubleR[i_vertex] = tab_A[i_vertex, id_temp_A];
+                outDoubleG[i_vertex] = tab_B[i_vertex, id_temp_A];
+                outDoubleB[i_vertex] = tab_C[i_vertex, id_temp_A];
             }
 
             outMesh = coloredMesh.DuplicateMesh();
@@ -210,7 +211,7 @@ namespace ELDEREX
             {
                 // Casting truncates, so 0.999 × 255 = 254.7 becomes 254. Clamping keeps every
                 // value within 0..255.
-                outMesh.VertexColors.Add(Color.FromArgb((int)(tab_A[i_vertex, 0] * 255), (int)(tab_B[i_vertex, 0] * 255), (int)(tab_C[i_vertex, 0] * 255)));
+                outMesh.VertexColors.Add(Color.FromArgb((int)(tab_A[i_vertex, id_temp_A] * 255), (int)(tab_B[i_vertex, id_temp_A] * 255), (int)(tab_C[i_vertex, id_temp_A] * 255)));
             }
 
             return Tuple.Create(outDoubleR, outDoubleG, outDoubleB, outMesh);
