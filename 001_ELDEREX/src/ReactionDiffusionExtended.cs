@@ -209,11 +209,11 @@ namespace ELDEREX
 
                 for (int i = 0; i < neighbours.Count; i++)
                 {
-                    averageA += neighbours[i].A;
+                    averageA += neighbours[i].A * weights[i];
                     averageB += neighbours[i].B * weights[i];
                 }
 
-                averageA /= (neighbours.Count);
+                averageA /= weightTotal;
                 averageB /= weightTotal;
 
                 dxA = averageA - A;
