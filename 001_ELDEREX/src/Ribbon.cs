@@ -51,9 +51,9 @@ namespace ELDEREX
             {
                 Point3d center = this.polyline[i] + (this.polyline[i + 1] - this.polyline[i]) / 2;
 
-                // Search is limited to arg_width; with no mesh point that near, NormalAt gets an
-                // empty result.
-                MeshPoint meshPointNear = this.mesh.ClosestMeshPoint(center, arg_width);
+                // Search is limited to arg_width first; with no mesh point that near, the search
+                // is repeated without a distance limit.
+                MeshPoint meshPointNear = this.mesh.ClosestMeshPoint(center, arg_width) ?? this.mesh.ClosestMeshPoint(center, 0.0);
 
                 Vector3d vector_normal = this.mesh.NormalAt(meshPointNear);
 
