@@ -48,7 +48,7 @@ namespace ELDEREX
             List<int> freeVertices = new List<int>();
             for (int i = 0; i < mesh.Vertices.Count; i++)
             {
-                if (!anchors.Contains(i)) freeVertices.Add(i);
+                if (!anchors.Contains(mesh.TopologyVertices.TopologyVertexIndex(i))) freeVertices.Add(i);
             }
 
             // 2. PREPARE SPRINGS
@@ -56,11 +56,15 @@ namespace ELDEREX
             for (int i = 0; i < edgeList.Count; i++)
             {
                 IndexPair pair = edgeList.GetTopologyVertices(i);
-                Vector3f delta = mesh.Vertices[pair.I] - mesh.Vertices[pair.J];
-                // Rest lengths come from the starting shape, so springs only resist change from
-                // it.
-                double restLength = delta.Length;
-                springs.Add(new Spring { A = pair.I, B = pair.J, RestLength = restLength });
+                foreach (int a in mesh.TopologyVertices.MeshVertexIndices(pair.I))
+                foreach (int b in mesh.TopologyVertices.MeshVertexIndices(pair.J))
+                {
+                    Vector3f delta = mesh.Vertices[a] - mesh.Vertices[b];
+                    // Rest lengths come from the starting shape, so springs only resist change from
+                    // it.
+                    double restLength = delta.Length;
+                    springs.Add(new Spring { A = a, B = b, RestLength = restLength });
+                }
             }
 
             Point3d[] positions = new Point3d[mesh.Vertices.Count];
@@ -95,18 +99,19 @@ namespace ELDEREX
                 for (int i = 0; i < mesh.Faces.Count; i++)
                 {
                     MeshFace face = mesh.Faces[i];
-                    Point3d pA = positions[face.A], pB = positions[face.B], pC = positions[face.C];
-                    Vector3d ab = pB - pA, ac = pC - pA;
-                    Vector3d cross = Vector3d.CrossProduct(ab, ac);
+                    Point3d pA = positions[face.A], pB = positions[face.B], pC = positions[face.C], pD = positions[face.D];
+                    Vector3d ac = pC - pA, bd = pD - pB;
+                    Vector3d cross = Vector3d.CrossProduct(ac, bd);
                     double area = 0.5 * cross.Length;
                     if (area < 0.000001) continue;
                     Vector3d normal = cross / cross.Length;
-                    // Face pressure is area times p along the normal from the A, B, C winding,
-                    // split evenly over three vertices. Reversing the winding reverses the push.
-                    Vector3d pressurePerVertex = (p * area * normal) / 3.0;
+                    // Face pressure is area times p along the normal from the face winding,
+                    // split evenly over its vertices. Reversing the winding reverses the push.
+                    Vector3d pressurePerVertex = (p * area * normal) / (face.IsQuad ? 4.0 : 3.0);
                     forces[face.A] += pressurePerVertex;
                     forces[face.B] += pressurePerVertex;
                     forces[face.C] += pressurePerVertex;
+                    if (face.IsQuad) forces[face.D] += pressurePerVertex;
                 }
 
                 // C. Integration
@@ -181,19 +186,19 @@ namespace ELDEREX
                 for (int i = 0; i < workingMesh.Vertices.Count; i++)
                 {
                     // 3. CHECK AGAINST HASHSET: If vertex is a boundary point, keep it fixed
-                    if (holeGeneratorMainVertices.Contains(i))
+                    if (holeGeneratorMainVertices.Contains(workingMesh.TopologyVertices.TopologyVertexIndex(i)))
                     {
                         tempPts[i] = workingMesh.Vertices[i];
                         continue; // Skip moving this anchor point
                     }
 
-                    int[] conns = workingMesh.TopologyVertices.ConnectedTopologyVertices(i);
+                    int[] conns = workingMesh.TopologyVertices.ConnectedTopologyVertices(workingMesh.TopologyVertices.TopologyVertexIndex(i));
                     if (conns.Length == 0) continue;
 
                     Point3d avg = new Point3d(0, 0, 0);
                     foreach (int nIdx in conns)
                     {
-                        avg += (Point3d)workingMesh.Vertices[nIdx];
+                        avg += (Point3d)workingMesh.TopologyVertices[nIdx];
                     }
                     avg /= conns.Length;
 
