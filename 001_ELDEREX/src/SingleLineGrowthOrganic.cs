@@ -102,8 +102,8 @@ namespace ELDEREX
                 Vector3d pushForce = dir * pushAmount;
 
                 // Equal and opposite contributions leave the curve's total force unchanged.
-                Forces[i] += pushForce;
-                Forces[i + 1] -= pushForce;
+                Forces[i] -= pushForce;
+                Forces[i + 1] += pushForce;
 
                 // Instead of modifying RestLength, mark longer edges for insertion
                 if (len > RestLength * InsertionThreshold)
@@ -198,8 +198,8 @@ namespace ELDEREX
                     Vector3d rep = (diff / dist) * repulsion;
 
                     // Equal and opposite forces keep the pair's total at zero.
-                    Forces[i] += rep;
-                    Forces[j] -= rep;
+                    Forces[i] -= rep;
+                    Forces[j] += rep;
                 }
             }
         }
