@@ -343,8 +343,8 @@ namespace ELDEREX
             double? end = null,
             bool extrapolate = false)
         {
-            // The end-index entry appended by the sampler gets a target of its own here. That
-            // target is one step past the last real one and can exceed the range end.
+            // The end-index entry appended by the sampler is paired with the last input value,
+            // which is the value at that index.
             var indices = GetFractionalIndicesSinglePass(values, step, start, end, extrapolate);
             var results = new List<(double target, double index)>(indices.Count);
 
@@ -356,10 +356,12 @@ namespace ELDEREX
             // This start must match the one the sampler used, or targets and indices go out of
             // step.
             double currentTarget = start ?? values[0];
+            double rangeEnd = end ?? values[values.Count - 1];
 
             foreach (double idx in indices)
             {
-                results.Add((currentTarget, idx));
+                double target = currentTarget <= rangeEnd + 1e-9 ? currentTarget : values[values.Count - 1];
+                results.Add((target, idx));
                 currentTarget += step;
             }
 
