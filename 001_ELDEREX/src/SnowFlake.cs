@@ -55,6 +55,7 @@ namespace ELDEREX
             Rhino.Geometry.Vector3d controlDirection = Rhino.Geometry.Vector3d.XAxis;
 
             // Tangents are padded with the X axis until there is one per vertex.
+            if (tangents == null) tangents = new List<Rhino.Geometry.Vector3d>();
             PopulateTangents(mesh, tangents);
             // Get the vertex size .
 
