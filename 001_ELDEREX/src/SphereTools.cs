@@ -239,9 +239,13 @@ namespace ELDEREX
 				{
 					arg_lst_distances.Add(arg_lst_distances[iSphere]);
 				}
-				// PlacePointAfterParam returns the domain end instead of NaN, so the else branch
-				// below is not reached through this call.
+				// PlacePointAfterParam returns the domain end instead of NaN, so reaching the end is
+				// treated as NaN and handled by the else branch below.
 				paramTmp = PlacePointAfterParam(arg_curve, paramTmp, arg_lst_distances[iSphere - 1], arg_tolerance);
+				if (paramTmp >= arg_curve.Domain.Max)
+				{
+					paramTmp = double.NaN;
+				}
 				if (!Double.IsNaN(paramTmp))
 				{
 					results.Add(new Circle(Plane.WorldXY, arg_curve.PointAt(paramTmp), arg_lst_distances[iSphere - 1]));
@@ -284,7 +288,10 @@ namespace ELDEREX
 			// radius[0] from the curve start, making it touch the start point.
 			double paramTmp = PlaceSphereAfterParam(arg_curve, curveParamTmp, 0d, arg_lst_radiuses[0], arg_tolerance, arg_limitRecursion);
 			Point3d currPoint = arg_curve.PointAt(paramTmp);
-			results.Add(new Circle(Plane.WorldXY, currPoint, arg_lst_radiuses[0]));
+			if (!double.IsNaN(paramTmp))
+			{
+				results.Add(new Circle(Plane.WorldXY, currPoint, arg_lst_radiuses[0]));
+			}
 
 			// With wrap, radii are re-appended as they are used, so placement continues cyclically
 			// until the curve runs out.
@@ -328,7 +335,10 @@ namespace ELDEREX
 
 			double paramTmp = PlaceSphereAfterParam(arg_curve, curveParamTmp, 0d, arg_radius, arg_tolerance, arg_limitRecursion);
 			Point3d currPoint = arg_curve.PointAt(paramTmp);
-			results.Add(new Circle(Plane.WorldXY, currPoint, arg_radius));
+			if (!double.IsNaN(paramTmp))
+			{
+				results.Add(new Circle(Plane.WorldXY, currPoint, arg_radius));
+			}
 			int iSphere = 0;
 			while (!double.IsNaN(paramTmp) && iSphere < arg_limitSpheres)
 			{
