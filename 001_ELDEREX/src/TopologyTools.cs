@@ -117,9 +117,8 @@ namespace ELDEREX
             // Identical vertices are merged first, so faces that share positions become connected
             // and the naked status below reflects real boundaries. This changes the caller's mesh.
             mesh.Vertices.CombineIdentical(true, true);
-            // The naked status array is indexed by mesh vertex, but below it is read with both
-            // face vertex indices and topology vertex indices; this assumes the two numberings
-            // match after merging.
+            // The naked status array is indexed by mesh vertex; below, topology vertices are
+            // mapped to their first mesh vertex before it is read.
             bool[] nakedEdges = mesh.GetNakedEdgePointStatus();
             bool[] tab_faceHasOnlyNakedEdge = new bool[mesh.Faces.Count];
 
@@ -190,7 +189,7 @@ namespace ELDEREX
             for (int i = 0; i < mesh.TopologyVertices.Count; i++)
             {
                 //Controle que le topologyVertex n'est pas un sommet des bords de la géo
-                bool isNakedEdge = nakedEdges[i];
+                bool isNakedEdge = nakedEdges[mesh.TopologyVertices.MeshVertexIndices(i)[0]];
 
                 // Only interior topology vertices become dual faces; v numbers them densely in
                 // that order, so dual face i matches curveIndex[i].
@@ -239,11 +238,11 @@ namespace ELDEREX
                     oldToNewIndex[i] = newIndex; // sauvegarde correspondance
                     lst_edges.Add(lst_edgesTemp[i]);
                     GH_Path path = new GH_Path(newIndex);
-                    // The branches are looked up by the new index, not the old one i, so once any
-                    // edge has been dropped the face pairs and face lists no longer belong to the
-                    // kept edge.
-                    dt_vertexIndexEdges.AddRange(dt_vertexIndexEdges_edge.Branch(newIndex), path);
-                    dt_edge_faceIndex.AddRange(dt_edgeIndex_perFace_vertex.Branch(newIndex), path);
+                    // The branches are looked up by the path of the old index i, since the source
+                    // trees are keyed by topology edge.
+                    GH_Path oldPath = new GH_Path(i);
+                    dt_vertexIndexEdges.AddRange(dt_vertexIndexEdges_edge.Branch(oldPath), path);
+                    dt_edge_faceIndex.AddRange(dt_edgeIndex_perFace_vertex.PathExists(oldPath) ? dt_edgeIndex_perFace_vertex.Branch(oldPath) : new List<int>(), path);
                     newIndex++;
                 }
                 else
@@ -745,12 +744,11 @@ namespace ELDEREX
             {
                 HashSet<int> groupFaces = new HashSet<int>();
                 HashSet<int> groupEdges = new HashSet<int>();
-                RecursiveAdd(currentStartIndex, FE, EF, ref groupFaces, ref groupEdges, ref tab_isEdgeUsed, ref tab_isFaceUsed);
+                RecursiveAdd(currentStartIndex, FE, EF, ref groupEdges, ref groupFaces, ref tab_isEdgeUsed, ref tab_isFaceUsed);
 
                 lst_independentGroupFaces.Add(groupFaces.ToList());
-                // The second tree receives the edge set, and the hash sets given to RecursiveAdd
-                // are swapped by position: its edge argument receives groupFaces. As a result, the
-                // first output actually holds edges and the second faces.
+                // The second tree receives the edge set, so the first output holds faces and the
+                // second edges.
                 lst_independentGroupVertex.Add(groupEdges.ToList());
 
                 // The next group starts at the first unused edge, so faces reached by no edge
