@@ -106,7 +106,7 @@ namespace ELDEREX
                         {
                             // The dV / 2 slack keeps the last step of 1.0 despite floating-point
                             // drift in repeated addition.
-                            for (double dc = dV; dc <= 1.0 + dV / 2; dc += dV)
+                            for (double dc = dV; nRibs > 0 && dc <= 1.0 + dV / 2; dc += dV)
                             {
                                 nbRibs.Add(dc);
                                 Curve C0 = C[cs[j]];
@@ -335,31 +335,37 @@ namespace ELDEREX
                         }
                         // Going down: every tip (valence 1) other than the root starts at 1 and is
                         // summed toward the root.
-                        if (pointCurves.Branch(j).Count == 1)
+                        if (groupIndices[j] == i && pointCurves.Branch(j).Count == 1)
                         {
                             lst_new_radiuses[j] = 1;
                         }
                     }
 
-                    int r = 0;
+                    int r = int.MaxValue;
                     int count = 0;
+                    int previous;
                     do
                     {
+                        previous = r;
                         r = SetRadiusGoingDown(pts_out, pointCurves, power, ref lst_new_radiuses);
                         count++;
                     }
-                    while (r > 0 && count < 10000);
+                    // The other groups' points stay pending, so the sweeps stop once one settles no
+                    // further point of this group.
+                    while (r > 0 && r < previous && count < 10000);
 
                     double maxRadiusGroup = 0;
                     for (int j = 0; j < pts_out.Count; j++)
                     {
-                        maxRadiusGroup = Math.Max(lst_new_radiuses[j], maxRadiusGroup);
+                        if (groupIndices[j] == i)
+                            maxRadiusGroup = Math.Max(lst_new_radiuses[j], maxRadiusGroup);
                     }
-                    // Scales so the largest radius becomes 1; this loops over all points, not only
-                    // this group.
+                    // Scales so the largest radius of this group becomes 1; only this group's
+                    // points are scaled.
                     for (int j = 0; j < pts_out.Count; j++)
                     {
-                        lst_new_radiuses[j] = lst_new_radiuses[j] / maxRadiusGroup;
+                        if (groupIndices[j] == i)
+                            lst_new_radiuses[j] = lst_new_radiuses[j] / maxRadiusGroup;
                     }
                 }
             }
@@ -476,8 +482,9 @@ namespace ELDEREX
             int count = 1;
 
             // Every matched line is removed, so the loop ends once all lines reachable from the
-            // root are used; the counter guards against lines that are never reached.
-            while (start.Count > 0 && count < 200000)
+            // root are used; it also stops once the queue empties, leaving lines that are never
+            // reached.
+            while (start.Count > 0 && queue.Count > 0 && count < 200000)
             {
                 count += 1;
 
