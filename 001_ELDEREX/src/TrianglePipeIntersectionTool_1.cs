@@ -176,8 +176,9 @@ namespace ELDEREX
                     Vector3d dirInPlane = Vector3d.CrossProduct(cylinderAxis, plane.Normal);
                     dirInPlane.Unitize();
 
-                    Point3d p1 = cylinderCenter + (dirInPlane * h);
-                    Point3d p2 = cylinderCenter - (dirInPlane * h);
+                    Point3d basePt = plane.ClosestPoint(cylinderCenter);
+                    Point3d p1 = basePt + (dirInPlane * h);
+                    Point3d p2 = basePt - (dirInPlane * h);
 
                     resultCurves.Add(new LineCurve(p1, p1 + (cylinderAxis * length)));
                     resultCurves.Add(new LineCurve(p2, p2 + (cylinderAxis * length)));
