@@ -81,8 +81,8 @@ namespace ELDEREX
         {
             double angle = 0;
 
-            // Boundary twins have no face, so their fold angle stays zero.
-            if (this.Twin != null && this.Twin.FacePolygon_HE != null)
+            // Boundary half-edges or twins have no face, so their fold angle stays zero.
+            if (this.FacePolygon_HE != null && this.Twin != null && this.Twin.FacePolygon_HE != null)
             {
                 // find the angle between FH 1 and VF
                 var fcenter = this.FacePolygon_HE.Center;
