@@ -393,7 +393,7 @@ namespace VoronoiLib
                 plane.Flip();
             }
 
-            Transform xform = Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, plane);
+            Transform xform = Transform.PlaneToPlane(plane, Rhino.Geometry.Plane.WorldXY);
 
             var curve = arg_curve3d.DuplicateCurve();
             curve.Transform(xform);
