@@ -26,8 +26,8 @@ namespace ELDEREX
                 return finalResult;
             }
 
-            // pipeAxis uses the raw direction, while the bounding box unitizes it, so the two
-            // agree only for a unit direction.
+            // pipeAxis uses the raw direction, and the bounding box spans the same axis, unitizing
+            // it only for the disc extents.
             Line pipeAxis = new Line(origin, origin + (direction * length));
             BoundingBox cylinderBBox = GetCylinderBoundingBox(origin, direction, radius, length);
 
@@ -123,7 +123,7 @@ namespace ELDEREX
             Vector3d unitDir = direction;
             unitDir.Unitize();
             Point3d p0 = origin;
-            Point3d p1 = origin + (unitDir * length);
+            Point3d p1 = origin + (direction * length);
 
             double dx = radius * Math.Sqrt(1.0 - unitDir.X * unitDir.X);
             double dy = radius * Math.Sqrt(1.0 - unitDir.Y * unitDir.Y);
