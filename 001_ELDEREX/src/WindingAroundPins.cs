@@ -42,8 +42,7 @@ public class WindingAroundPins
 
         this.lst_pins = new List<PinForWinding>();
 
-        // With fewer than two circles lst_pins stays empty, and the indexing of lst_pinsLast[0]
-        // below throws.
+        // With fewer than two circles lst_pins stays empty, and no curves are built below.
         if (this.lst_circles != null && this.lst_circles.Count > 1)
         {
             PinForWinding lastPin = new PinForWinding(this.lst_circles[0], null);
@@ -107,6 +106,11 @@ public class WindingAroundPins
                 this.lst_pinsLast[i].SetNext(next);
             }
 
+        }
+        if (this.lst_pinsLast.Count == 0)
+        {
+            this.curvesAroundPins = new List<Curve>();
+            return;
         }
         this.lst_pinsLast[0].AddTurns(this.numberOfTurnsAddedAtExtremities);
         this.lst_pinsLast[this.lst_pinsLast.Count - 1].AddTurns(this.numberOfTurnsAddedAtExtremities);
@@ -236,7 +240,8 @@ public class PinForWinding
             // starts from where the previous line ended.
             if (this.numberOfTurns > 0)
             {
-                spiral = NurbsCurve.CreateSpiral(this.circle.Center, this.circle.Normal, this.previousNeedle.GetLineToNext().To, pitch, sgn * this.numberOfTurns, this.circle.Radius, this.circle.Radius);
+                Point3d ptStartLast = this.previousNeedle != null ? this.previousNeedle.GetLineToNext().To : this.circle.PointAt(0);
+                spiral = NurbsCurve.CreateSpiral(this.circle.Center, this.circle.Normal, ptStartLast, pitch, sgn * this.numberOfTurns, this.circle.Radius, this.circle.Radius);
                 if (spiral != null)
                 {
                     listCurves.Add(spiral);
