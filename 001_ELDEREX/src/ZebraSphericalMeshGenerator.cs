@@ -68,7 +68,7 @@ namespace ELDEREX
             // Welding with an angle of pi merges every coincident vertex regardless of crease, so
             // the normals computed next are smooth across all edges and reflections vary
             // continuously.
-            _ = weldedMesh.Weld(Math.PI);
+            weldedMesh.Weld(Math.PI);
             // Everything downstream reads only face.A, face.B and face.C, so quads must become
             // triangles first or their fourth vertex would be ignored.
             _ = weldedMesh.Faces.ConvertQuadsToTriangles();
