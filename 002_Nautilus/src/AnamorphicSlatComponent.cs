@@ -107,13 +107,25 @@ namespace Nautilus
             // A fixed seed makes the random rotations repeatable across solves.
             Random rnd = new Random(seed);
 
+            Vector3d meanDir = Vector3d.Zero;
+            foreach (Point3d p in basePoints)
+            {
+                Vector3d d = p - viewPoint;
+                d.Z = 0;
+                if (d.Unitize()) meanDir += d;
+            }
+            double refAngle = Math.Atan2(meanDir.Y, meanDir.X);
+
             for (int i = 0; i < basePoints.Count; i++)
             {
                 Point3d pt = basePoints[i];
                 Vector3d dir = pt - viewPoint;
-                // The angle is measured in the XY plane from the view point and drives both the
-                // slat order and the angular spacing below.
-                double angle = Math.Atan2(dir.Y, dir.X);
+                // The angle is measured in the XY plane from the view point, relative to the mean
+                // direction of the base points, and drives both the slat order and the angular
+                // spacing below.
+                double angle = Math.Atan2(dir.Y, dir.X) - refAngle;
+                if (angle > Math.PI) angle -= 2.0 * Math.PI;
+                else if (angle <= -Math.PI) angle += 2.0 * Math.PI;
                 rawSlats.Add(new SlatData { BasePt = pt, AngleFromVP = angle });
             }
 
