@@ -48,8 +48,9 @@ namespace Nautilus.CurveOnMesh
             { return; }
 
             // Converting to triangles means every face has three vertices, so the barycentric sum
-            // below only needs corners A, B and C. The conversion changes the input mesh instance
-            // in place.
+            // below only needs corners A, B and C. The conversion is done on a copy of the input
+            // mesh.
+            mesh = mesh.DuplicateMesh();
             mesh.Faces.ConvertQuadsToTriangles();
 
             List<double> lst_weightsOnVertexes = new List<double>();
