@@ -105,8 +105,8 @@ namespace Nautilus.CurveOnMesh
                 for (int mj = 0; mj < meshBranch.Count; mj++)
                 {
                     var goo = meshBranch[mj];
-                    // goo itself is not checked for null here, only its Value.
-                    var mesh = goo.Value;
+                    // Both goo and its Value are checked for null here.
+                    var mesh = goo?.Value;
                     if (mesh == null) continue;
 
                     // Branch Path
