@@ -16,8 +16,8 @@ namespace Nautilus.FieldScalar
     public class Scalar_Field_InverseDistanceWeighting : GH_Component
     {       
         /// <summary>
-        /// The lists and power are fields read by the returned delegate. Delegates from an earlier
-        /// solve see the data of the latest solve.
+        /// The lists and power are fields holding the data of the latest solve. Each returned
+        /// delegate captures the data of its own solve.
         /// </summary>
         List<Point3d> points;
         List<double> vectors;
@@ -65,7 +65,10 @@ namespace Nautilus.FieldScalar
             DA.GetData(2, ref power);
             // Power is clamped into [0.01, 100], so 0 becomes 0.01 and 500 becomes 100.
             power = Math.Min(100, Math.Max(0.01, power));
-            Func<Point3d, double> scalarField = scalarFieldEvaluator;
+            List<Point3d> solvePoints = points;
+            List<double> solveWeights = vectors;
+            double solvePower = power;
+            Func<Point3d, double> scalarField = pt => InverseDistanceWeighting.InverseDistanceWeighting_Weight(solvePoints, solveWeights, solvePower, pt);
 
             DA.SetData(0, scalarField);
         }
