@@ -13,8 +13,7 @@ namespace Nautilus.FieldScalar
     public class Scalar_Field_Mergecs : GH_Component
     {
         /// <summary>
-        /// Rebuilt on each solve and read by the output delegate, so a delegate handed out earlier
-        /// sees the list of the latest solve.
+        /// Rebuilt on each solve; each output delegate keeps the list of the solve that made it.
         /// </summary>
         private List<Func<Point3d, double>> scalarFields;
 
@@ -52,7 +51,16 @@ namespace Nautilus.FieldScalar
 
             }
 
-            Func<Point3d,double> scalarField = scalarFieldEvaluator;
+            var fields = scalarFields;
+            Func<Point3d,double> scalarField = pt =>
+            {
+                double total = 0;
+                foreach (var f in fields)
+                {
+                    total += f(pt);
+                }
+                return total;
+            };
 
             DA.SetData(0, scalarField);
         }
