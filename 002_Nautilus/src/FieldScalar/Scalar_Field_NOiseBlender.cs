@@ -30,8 +30,7 @@ namespace Nautilus.FieldScalar
         IGH_Component Component;
 
         /// <summary>
-        /// The evaluator reads these fields on each call, so an earlier delegate reflects the
-        /// settings of the latest solve.
+        /// These hold the settings of the latest solve; each output delegate keeps its own copies.
         /// </summary>
         OpenSimplexNoise op;
         double scale;
@@ -100,7 +99,10 @@ namespace Nautilus.FieldScalar
 
             // A new noise generator per solve, so a changed seed takes effect.
             op = new OpenSimplexNoise(seed);
-            Func<Point3d, double> scalarField = scalarFieldEvaluator;
+            OpenSimplexNoise noise = op;
+            double s = scale, t = time, d = details, r = roughness;
+            Interval iv = interval;
+            Func<Point3d, double> scalarField = pt => noise.EvaluateFractalNoiseBlender(pt, s, t, d, r, iv);
 
             DA.SetData(0, scalarField);
         }
