@@ -187,9 +187,9 @@ namespace Nautilus.FieldScalar
                 }
                 if (fieldType == FieldType.VoronoiFrontier)
                 {
-                    // Voronoi ignores radii and uses a fifth of the diagonal. Example: diagonal 50
-                    // gives 10.
-                    maxRadius = allBbox.Diagonal.Length / 5.0;
+                    // Voronoi ignores radii and uses half of the diagonal. Example: diagonal 50
+                    // gives 25.
+                    maxRadius = allBbox.Diagonal.Length / 2.0;
                 }
                 else
                     maxRadius = Math.Max(maxR * 4.0, allBbox.Diagonal.Length / 10.0);
