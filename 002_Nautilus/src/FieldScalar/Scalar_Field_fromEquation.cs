@@ -16,8 +16,8 @@ namespace Nautilus.FieldScalar
     public class Scalar_Field_fromEquation : GH_Component
     {
         /// <summary>
-        /// The parsed function is held in a field that the output delegate reads on every call. A
-        /// later solve replaces it, which also changes the result of delegates already handed out.
+        /// The most recently parsed function. Each output delegate keeps its own parsed function,
+        /// so a later solve does not change the result of delegates already handed out.
         /// </summary>
         private FunctionFromText functionFromText;
         public Scalar_Field_fromEquation(): base("Scalar Field From Equation", "SFFromEquation", "Evaluate a Scalar Field using an equation with x,y and z as variables", "Nautilus", "Field Scalar")
@@ -44,7 +44,8 @@ namespace Nautilus.FieldScalar
             // The variable order must match the argument order passed to Evaluate below, which is
             // x, y, z.
             functionFromText = new FunctionFromText(equation, new List<string>() {"x", "y", "z" });
-            Func<Point3d, double> scalarField = scalarFieldEvaluator;
+            FunctionFromText function = functionFromText;
+            Func<Point3d, double> scalarField = pt => function.Evaluate(pt.X, pt.Y, pt.Z);
 
             DA.SetData(0, scalarField);
         }
