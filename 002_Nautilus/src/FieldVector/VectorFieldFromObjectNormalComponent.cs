@@ -32,6 +32,9 @@ namespace Nautilus.FieldVector
             pManager.AddNumberParameter("Angle To Slope Deg", "aS", "Angle to Slope in degree, 0 for normal, 90 for slope ... ", GH_ParamAccess.item);
             pManager.AddNumberParameter("Angle Around Deg", "aA", "Angle to turn around Normal", GH_ParamAccess.item);
             pManager.AddGenericParameter("F(d)", "F(d)", "Falloff function versus distance, Agnostic function y = f(x), Func<double, double>,  but could be a GraphMapper(don't forget to put a number as input of Graph Mapper), a curve in XY plane, a number, by default Exp(-d²)", GH_ParamAccess.item); 
+            pManager[1].Optional = true;
+            pManager[2].Optional = true;
+            pManager[3].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
