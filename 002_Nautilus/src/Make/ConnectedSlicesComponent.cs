@@ -152,7 +152,7 @@ namespace Nautilus.Make
             // comes from the sheet distance.
             double thickness = connector.GetSheetThickness();
             double distance = connector.GetSheetDistance();
-            double distanceTotal = pt2.DistanceTo(pt1);
+            double distanceTotal = (pt1 - pln1.Origin) * pln1.ZAxis;
 
             // With more than 1000 slices the solve stops with no outputs.
             if (distanceTotal / thickness > 1000)
@@ -165,12 +165,12 @@ namespace Nautilus.Make
             DataTree<RegionCurves> treeIn = new DataTree<RegionCurves>();
 
 
-            // Slices start on the first plane (h = 0) and go up to, but not including, the full
-            // height. With height 250 and distance 100, slices are at 0, 100 and 200.
+            // Slices start on the first plane (h = 0) and go up to, but not including, the top of the
+            // box. With the top 250 above the plane and distance 100, slices are at 0, 100 and 200.
             for (double h = 0; h < distanceTotal; h += distance)
             {
-                // The slices stack from pln1.Origin along its normal, while the height comes from
-                // the box corners of the bounding box aligned to pln1.
+                // The slices stack from pln1.Origin along its normal up to the top of the bounding
+                // box aligned to pln1.
                 var pln = new Plane(pln1.Origin + h * pln1.ZAxis, pln1.ZAxis);
                 var curves = MakeSlits.GetSlices(geomMesh, pln, tol);
 
