@@ -72,7 +72,7 @@ namespace Nautilus.Make
                 Mesh me = null;
                 // Both primary and secondary conversions are allowed, so Breps are meshed as well
                 // as actual Mesh inputs being accepted.
-                if (GH_Convert.ToMesh(geometries[i], out me, GH_Conversion.Both))
+                if (GH_Convert.ToMesh(geometries[i], ref me, GH_Conversion.Both))
                 {
                     geomIndex[i] = impair;
                     geomIndexnew.Add(i);
