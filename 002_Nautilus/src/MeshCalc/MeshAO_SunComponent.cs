@@ -129,7 +129,7 @@ namespace Nautilus.MeshCalc
 
                     // A value that cannot be cast to a gradient falls back to the default stops
                     // and colors.
-                    if (!gradOjectWrapper.CastTo<GH_Gradient>(out gradient))
+                    if (!gradOjectWrapper.CastTo<GH_Gradient>(ref gradient))
                     {
                         gradient = new GH_Gradient(pos, col);
                     }
