@@ -89,12 +89,12 @@ namespace Nautilus
             // download starts only for a missing file when doDownload is true.
             if (!File.Exists(filePath)&doDownload)
             {
-                // Asynchronously download the file from the URL and save it to the specified path
+                // Download the file from the URL and save it to the specified path
                 using (WebClient webClient = new WebClient())
                 {
-                    // DownloadFileAsync returns before the file is written, so the load loop below
-                    // may find it missing or partly written.
-                    webClient.DownloadFileAsync(new Uri(url), filePath);
+                    // DownloadFile returns once the file is written, so the load loop below
+                    // finds it complete.
+                    webClient.DownloadFile(new Uri(url), filePath);
                 }
             }
 
