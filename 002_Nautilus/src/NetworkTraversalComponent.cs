@@ -58,7 +58,7 @@ namespace Nautilus
 
             if (!DA.GetDataList(0, Points)) { return; }
             if (!DA.GetDataTree(1, out PointCurve)) { return; }
-            if (!DA.GetDataList(2, Curves)) { return; }
+            DA.GetDataList(2, Curves);
 
             // -1 lets TraverseNetworkWithOptions choose the start point. Any other value is used
             // as a point index.
@@ -91,6 +91,8 @@ namespace Nautilus
             DA.SetDataList(1, orderedPoints_Topo);
             DA.SetDataList(2, traversedLineIndices_Topo);
             DA.SetDataList(3, flippedLines_Topo);
+
+            if (Curves.Count == 0) { return; }
 
             // Each traversed line index selects an entry of Curves, so the Curves list must follow
             // the same order as the curve branches of the CP tree.
