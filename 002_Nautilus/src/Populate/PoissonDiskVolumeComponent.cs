@@ -93,7 +93,7 @@ namespace Nautilus.Populate
 
             // Estimated count is bounding-box volume over radius cubed; e.g. volume 1000 with
             // radius 0.1 gives 1 000 000, above the default limit of 100 000.
-            if ((int)(volume / (radius * radius * radius)) > limit)
+            if ((volume / (radius * radius * radius)) > limit)
             {
                 // The radius is raised so volume over radius cubed is about the limit; exponent
                 // 0.333 is slightly under one third, so the radius comes out a bit smaller than
