@@ -66,7 +66,7 @@ namespace Nautilus.Populate
             // The box is aligned to a plane built from the vector, so its third direction follows
             // that vector and relative position measures height along it.
             Plane BasePlane = new Plane(Point3d.Origin, vector);
-            BoundingBox bbox = mesh.GetBoundingBox(false);
+            BoundingBox bbox = mesh.GetBoundingBox(BasePlane);
             Box bigBox = new Box(BasePlane, bbox);
             // Relative position 0 puts the section plane at the box bottom along the vector, 1 at
             // the top, 0.5 at mid-height.
