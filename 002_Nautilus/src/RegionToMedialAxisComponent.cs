@@ -116,11 +116,11 @@ namespace Nautilus
             GH_Structure<GH_Curve> MedialStruct = new GH_Structure<GH_Curve>();
             GH_Structure<GH_Line> MedialLinesStruct = new GH_Structure<GH_Line>();
 
-            // SortCurves3D runs with the initial 0.1 tolerance on the first branch, but later
-            // branches are sorted with the tolerance left over from the previous region, since the
-            // loop overwrites it.
+            // SortCurves3D runs with the initial 0.1 tolerance on every branch, since it is reset
+            // before each branch is sorted.
             for (int j = 0; j < Curves.BranchCount; j++)
             {
+                tolerance = 0.1;
                 (List<List<Curve>> curveRegion, List<List<Plane>> region3DPlane) = PrintTools.SortCurves3D(Curves.Branch(j), tolerance, angleTolerance);
                 for (int i = 0; i < curveRegion.Count; i++)
                 {
