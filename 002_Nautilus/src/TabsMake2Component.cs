@@ -264,9 +264,9 @@ namespace Nautilus
                         // On extrude la courbe de thk, avec les faces de fermeture
                         Extrusion extrudeCap = Extrusion.Create(crv, thk, true); // true => cap
                         // Extrusion.Create may return null, for example with a zero thickness, and
-                        // this call has no null check.
-                        Brep breEx = extrudeCap.ToBrep();
-                        breps.Add(breEx);
+                        // then no brep is added for this curve.
+                        Brep breEx = extrudeCap?.ToBrep();
+                        if (breEx != null) breps.Add(breEx);
                        
                         // This planar face is only used for the preview: its mesh draws the top,
                         // and a copy moved by the thickness draws the opposite face.
