@@ -73,8 +73,7 @@ namespace Nautilus.Various
             // slider range are brought in; for example, 1.4 becomes 1.
             reflectivity = Math.Min(Math.Max(reflectivity, 0), 1);
 
-            // This value is read from the Smoothness input but is never put into the material
-            // below.
+            // This value is read from the Smoothness input and sets the material's shine below.
             double reflectionGreenscale = 0.2;
             if (Component.Params.Input[3].SourceCount == 0)
                 InputTools.Slider(ref Component, ref GrasshopperDocument, 3, slider_Width, 0, 1, 1, reflectionGreenscale);
@@ -138,6 +137,7 @@ namespace Nautilus.Various
                 DiffuseColor = diffuseColor,
                 ReflectionColor = reflectionColor,
                 Reflectivity = reflectivity,
+                Shine = reflectionGreenscale * Rhino.DocObjects.Material.MaxShine,
 
                 SpecularColor = specularColor,
                 AmbientColor = ambientColor,
