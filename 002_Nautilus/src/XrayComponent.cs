@@ -192,9 +192,10 @@ namespace Nautilus
                 if (currentMesh.FaceNormals.Count < currentMesh.Faces.Count)
                     currentMesh.FaceNormals.ComputeFaceNormals();
                 // True-solid measuring needs a closed mesh, so an open mesh switches to the
-                // surfacic method; method is not reset, so every later mesh uses method 4 too.
-                if (method == 0 && !meshIsClosed)
-                    method = 4;
+                // surfacic method; the switch applies to this mesh only.
+                int meshMethod = method;
+                if (meshMethod == 0 && !meshIsClosed)
+                    meshMethod = 4;
                 // Each iteration writes only its own tab_distances[i], so vertices run in parallel
                 // without locks; meshes run one after another and their thicknesses add up.
                 Parallel.For(0, meshScreen.Vertices.Count, i =>
@@ -207,7 +208,7 @@ namespace Nautilus
                     Vector3d[] faceNormals = new Vector3d[faceids.Length];
                     for (int id = 0; id < faceids.Length; id++)
                         faceNormals[id] = (Vector3d)currentMesh.FaceNormals[faceids[id]];
-                    switch (method)
+                    switch (meshMethod)
                     {
                         case 0: //True solid using isinside function, precautious to respect
                             tab_distances[i] += ELDEREX.MeshAnalysis.DistanceBetweenPointsTrueSolid(currentMesh, IPcoord, defaultThickness, tolerance, meshIsClosed);
