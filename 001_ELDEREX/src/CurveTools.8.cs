@@ -592,6 +592,8 @@ namespace ELDEREX
 
             int startPointIndex = points.Count;
             if (factor < 0.1) { factor = 0.1; }
+            // One adjacency branch per point, created in point order, so branch i belongs to point i.
+            for (int i = 0; i < startPointIndex + LPps.BranchCount; i++) PPps_out.EnsurePath(new GH_Path(i));
             for (int i = 0; i < LPps.BranchCount; i++)
             {
                 int newIndex = startPointIndex + i;
