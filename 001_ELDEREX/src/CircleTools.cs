@@ -993,7 +993,7 @@ namespace ELDEREX
             {
                 Polyline pline;
                 // If the polyline conversion fails, the original single curve is kept.
-                if (curve.ToPolyline(tolerance, 0.01, tolerance * 100.0, Double.MaxValue).TryGetPolyline(out pline))
+                if (curve.ToPolyline(tolerance, 0.01, tolerance * 100.0, Double.MaxValue)?.TryGetPolyline(out pline) == true)
                 {
                     Point3d barycentre = pline.CenterPoint();
 

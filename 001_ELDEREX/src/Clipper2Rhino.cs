@@ -1032,7 +1032,7 @@ namespace ELDEREX
                 // tolerance, an angle tolerance of 0.01, and a minimum edge length of five times
                 // the tolerance. The result is true only when the approximation is itself a
                 // polyline.
-                isPolyline = c.ToPolyline(tolerance, 0.01, tolerance * 5.0, double.MaxValue).TryGetPolyline(out pl);
+                isPolyline = c.ToPolyline(tolerance, 0.01, tolerance * 5.0, double.MaxValue)?.TryGetPolyline(out pl) == true;
             }
             // A null curve returns false with pl null.
             return isPolyline;

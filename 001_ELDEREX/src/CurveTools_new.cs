@@ -250,7 +250,7 @@ namespace ELDEREX
                     // tolerance * 5, and no maximum edge length. Edges shorter than five times the
                     // tolerance are therefore not produced.
                     var polyCurve = c.ToPolyline(tolerance, 0.01, tolerance * 5, double.MaxValue);
-                    hasPoly = polyCurve.TryGetPolyline(out pl);
+                    hasPoly = polyCurve != null && polyCurve.TryGetPolyline(out pl);
                 }
             }
             return hasPoly;
