@@ -650,7 +650,7 @@ namespace ELDEREX
 					else
 					{
 						// sommet dans la surface
-						int[] connectedFaces2 = ipfaFaces[i].ToArray();
+						int[] connectedFaces2 = ipfaFaces[i].Distinct().ToArray();
 						double n1 = (double)connectedFaces2.Length;
 						foreach (int j in connectedFaces2)
 						{

@@ -179,7 +179,7 @@ namespace ELDEREX {
 				//et réactualiser les vertices fixed safeTags
 				lst_fixedVertices_Vertices.Add(arg_lst_fixedVertices[i]);
 
-				int[] indexFaces = lst_connectedFaces_Vertices[i].ToArray();
+				int[] indexFaces = lst_connectedFaces_Vertices[i].Distinct().ToArray();
 				int[] indexEdges = arg_mesh.TopologyVertices.ConnectedEdges(arg_mesh.TopologyVertices.TopologyVertexIndex(i));
 
 				//POSITIONS
