@@ -1062,6 +1062,9 @@ namespace ELDEREX
 
 			if (parallel)
 			{
+				// Topology is built lazily, so it is built here once before the bands read it.
+				int topologyVertexCount = mesh.TopologyVertices.Count;
+				int topologyEdgeCount = mesh.TopologyEdges.Count;
 				Parallel.For(0, intervalCount, computeRegionStrategy);
 			}
 			else

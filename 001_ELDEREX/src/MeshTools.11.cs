@@ -259,7 +259,10 @@ namespace ELDEREX
                 if (parallel)
                 {
                     // Each task writes only its own slot of tab_meshes and reads the source mesh
-                    // and lists without changing them.
+                    // and lists without changing them. Topology is built lazily, so it is built
+                    // here once before the bands read it.
+                    int topologyVertexCount = _mesh.TopologyVertices.Count;
+                    int topologyEdgeCount = _mesh.TopologyEdges.Count;
                     Parallel.For(0, _isos.Count - 1, (int i) =>
                     {
                         Mesh mesh_temp;

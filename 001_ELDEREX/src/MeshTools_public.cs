@@ -89,7 +89,12 @@ namespace ELDEREX
             // Each band writes only its own slot and reads the shared mesh, so the bands can run
             // in parallel.
             if (parallel)
+            {
+                // Topology is built lazily, so it is built here once before the bands read it.
+                int topologyVertexCount = mesh.TopologyVertices.Count;
+                int topologyEdgeCount = mesh.TopologyEdges.Count;
                 Parallel.For(0, numBands, loopBody);
+            }
             else
                 for (int i = 0; i < numBands; i++)
                     loopBody(i);
