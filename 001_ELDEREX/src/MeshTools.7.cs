@@ -510,7 +510,7 @@ namespace ELDEREX
                     int faceIndex = col + row * cols;
                     int vertexIndex = (col + row * cols) * 4;
                     // Vertices run from top-left clockwise in this method, the reverse of the
-                    // image methods, with the same +Z normals.
+                    // image methods, so the face takes them backwards to agree with the +Z normals.
                     vertices[vertexIndex] = new Point3d(col - offset, row + 1 - offset, 0);
                     vertices[vertexIndex + 1] = new Point3d(col + 1 - offset, row + 1 - offset, 0);
                     vertices[vertexIndex + 2] = new Point3d(col + 1 - offset, row - offset, 0);
@@ -519,7 +519,7 @@ namespace ELDEREX
                     normals[vertexIndex + 1] = Vector3f.ZAxis;
                     normals[vertexIndex + 2] = Vector3f.ZAxis;
                     normals[vertexIndex + 3] = Vector3f.ZAxis;
-                    faces[faceIndex] = new MeshFace(vertexIndex, vertexIndex + 1, vertexIndex + 2, vertexIndex + 3);
+                    faces[faceIndex] = new MeshFace(vertexIndex + 3, vertexIndex + 2, vertexIndex + 1, vertexIndex);
                     mesh.FaceNormals.AddFaceNormal(Vector3f.ZAxis);
                 }
             }

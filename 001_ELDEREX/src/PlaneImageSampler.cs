@@ -337,14 +337,14 @@ namespace ELDEREX
             {
                 for (int x = 0; x < w; x++)
                 {
-                    // The face goes v0 (x, y), v1 (x+1, y), v2 (x+1, y+1), v3 (x, y+1). Because y
-                    // grows downward in the plane, this order is clockwise about the plane's Z
-                    // axis.
+                    // v0 (x, y), v1 (x+1, y), v2 (x+1, y+1), v3 (x, y+1). Because y grows
+                    // downward in the plane, the face goes v0, v3, v2, v1 to be counterclockwise
+                    // about the plane's Z axis, as the normals are.
                     int v0 = x + y * vertsX;
                     int v1 = (x + 1) + y * vertsX;
                     int v2 = (x + 1) + (y + 1) * vertsX;
                     int v3 = x + (y + 1) * vertsX;
-                    faces[fi++] = new MeshFace(v0, v1, v2, v3);
+                    faces[fi++] = new MeshFace(v0, v3, v2, v1);
                 }
             }
 
