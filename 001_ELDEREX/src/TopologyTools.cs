@@ -208,7 +208,7 @@ namespace ELDEREX
             for (int i = 0; i < pointIndexVerticeCount; i++)
             {
                 int currentCurveIndex = curveIndex[i];
-                foreach (int j in mesh.TopologyVertices.ConnectedTopologyVertices(mesh.TopologyVertices.TopologyVertexIndex(currentCurveIndex)))
+                foreach (int j in mesh.TopologyVertices.ConnectedTopologyVertices(currentCurveIndex))
                     if (j != currentCurveIndex)
                         dt_edge_faceIndex_tri.Add(mesh.TopologyEdges.GetEdgeIndex(j, currentCurveIndex), new GH_Path(i));
 
