@@ -741,6 +741,10 @@ namespace ELDEREX
 
             int[,] output = new int[ixCount, iyCount];
             Random rnd = new Random(seed);
+            // The random turns are drawn in order before the parallel loop, so the same seed gives
+            // the same turns.
+            int[,] randomTurns = new int[ixCount, iyCount];
+            for (int x = 0; x < ixCount; x++) for (int y = 0; y < iyCount; y++) randomTurns[x, y] = rnd.Next(numberOfTurns);
 
             System.Threading.Tasks.Parallel.For(0, ixCount, ix =>
             {
@@ -754,7 +758,7 @@ namespace ELDEREX
                     // Where the field vanishes, the seeded generator picks a rotation.
                     if (vector.Length < double.Epsilon)
                     {
-                        output[ix, (int)iy] = rnd.Next(numberOfTurns);
+                        output[ix, (int)iy] = randomTurns[ix, (int)iy];
                     }
                     else
                     {
