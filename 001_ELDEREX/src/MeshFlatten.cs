@@ -661,7 +661,7 @@ namespace ELDEREX
       int[] tabAdjacentFaces = meshFrom.Faces.AdjacentFaces( faceIndex );
       foreach ( int adjacentFaceIndex in tabAdjacentFaces )
       {
-        if ( isFaceFlat[adjacentFaceIndex] == false )
+        if ( isFaceFlat[adjacentFaceIndex] == false && !faceToFlatten.Contains( adjacentFaceIndex ) )
         {
           faceToFlatten.Add( adjacentFaceIndex );
         }
