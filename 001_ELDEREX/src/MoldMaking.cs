@@ -344,7 +344,7 @@ public class MoldMaking
     public List<Curve> GetContourCurves()
     {
         var lst_curves = new List<Curve>();
-        foreach (var l in this.lst_moldLayers)
+        foreach (var l in this.lst_moldLayers ?? new List<MoldLayer>())
         {
             lst_curves.AddRange(l.SectionCurves);
         }
