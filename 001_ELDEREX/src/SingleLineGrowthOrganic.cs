@@ -48,8 +48,8 @@ namespace ELDEREX
         // Perform one simulation step
         public void Step()
         {
-            // n is read before growth runs, so points inserted during this step lie past n and are
-            // not integrated until the next step.
+            // n is read before growth runs and read again after it, so points inserted during this
+            // step are integrated with the rest.
             int n = Positions.Count;
             // With fewer than two points there is no edge to grow, so the step does nothing.
             if (n < 2) return;
@@ -62,6 +62,7 @@ namespace ELDEREX
             ComputeGrowthForcesAndMarkSplits(); // Internal expansion + detect edges to split
             ComputeBendingForces();             // Straightening forces
             ComputeRepulsionForces();           // Keep curve points at target thickness
+            n = Positions.Count;
 
             // Integrate with Verlet integration
             for (int i = 0; i < n; i++)
