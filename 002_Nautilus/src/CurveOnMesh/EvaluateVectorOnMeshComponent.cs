@@ -52,11 +52,12 @@ namespace Nautilus.CurveOnMesh
         {
             // Retrieve input mesh
             Mesh mesh = null;
-            // The mesh is triangulated in place before any lookup, so every face has three corners
+            // A copy of the mesh is triangulated before any lookup, so every face has three corners
             // and the barycentric weights T[0..2] cover the whole face.
             if (!DA.GetData(0, ref mesh)) return;
 
             // Convert mesh faces to triangles to ensure consistency
+            mesh = mesh.DuplicateMesh();
             mesh.Faces.ConvertQuadsToTriangles();
 
             // Retrieve vectors, one per mesh vertex

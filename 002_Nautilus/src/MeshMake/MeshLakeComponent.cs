@@ -62,8 +62,9 @@ namespace Nautilus.MeshMake
         {
             Mesh mesh = null;
             if (!DA.GetData(0, ref mesh)) { return; }
-            // This triangulates the mesh received from the input in place, before the lake search
+            // This triangulates a copy of the mesh received from the input, before the lake search
             // sees it.
+            mesh = mesh.DuplicateMesh();
             mesh.Faces.ConvertQuadsToTriangles();
 
             var weights = new List<double>();
