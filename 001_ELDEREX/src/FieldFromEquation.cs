@@ -31,7 +31,7 @@ namespace ELDEREX
       functionFromText_z = new FunctionFromText(equation_z, new List<string> { "x", "y", "z" });
     }
 
-    public override Guid ElementGuid => Guid.NewGuid();
+    public override Guid ElementGuid => new Guid("0687533C-95BE-4A58-AEED-58D46D5AF0A4");
 
     /// <summary>
     /// Fixed at ±10 on every axis whatever the equations are, so it says nothing about where the

@@ -26,8 +26,8 @@ namespace ELDEREX
         }
         public override Guid ElementGuid
         {
-            // A fresh Guid on every read means two reads never compare equal.
-            get { return Guid.NewGuid(); }
+            // A fixed Guid for this element type, so every read returns the same value.
+            get { return new Guid("B67B9DA7-01A4-4E1F-B515-0CC54F386EA2"); }
         }
 
         public override BoundingBox BoundingBox

@@ -35,7 +35,7 @@ namespace ELDEREX
         }
         public override Guid ElementGuid
         {
-            get { return Guid.NewGuid(); }
+            get { return new Guid("B4651BDE-FE2A-4C53-9C5A-D2A27EF07F35"); }
         }
 
         public override BoundingBox BoundingBox
@@ -86,7 +86,7 @@ namespace ELDEREX
         }
         public override Guid ElementGuid
         {
-            get { return Guid.NewGuid(); }
+            get { return new Guid("06508E0A-7650-471A-9F85-A1436E370A52"); }
         }
 
         public override BoundingBox BoundingBox
@@ -131,7 +131,7 @@ namespace ELDEREX
         }
         public override Guid ElementGuid
         {
-            get { return Guid.NewGuid(); }
+            get { return new Guid("9D01E7B1-7B45-4FB8-9E53-DFEC58897C42"); }
         }
 
         public override BoundingBox BoundingBox

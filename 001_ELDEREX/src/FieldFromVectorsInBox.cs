@@ -69,7 +69,7 @@ namespace ELDEREX
         }
         public override Guid ElementGuid
         {
-            get { return Guid.NewGuid(); }
+            get { return new Guid("BE172EF2-AA09-4100-99E0-26ABF3A2AB6D"); }
         }
 
         public override BoundingBox BoundingBox

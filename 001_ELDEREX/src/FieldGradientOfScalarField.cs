@@ -19,7 +19,7 @@ namespace ELDEREX
 
         public override Guid ElementGuid
         {
-            get { return System.Guid.NewGuid(); }
+            get { return new Guid("EAFB0171-16CA-4E24-90F2-0B228B0C609E"); }
         }
 
         public override BoundingBox BoundingBox

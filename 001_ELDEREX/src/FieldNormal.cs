@@ -27,7 +27,7 @@ public sealed class FieldNormal : GH_FieldElement
 
         public override Guid ElementGuid
         {
-            get { return Guid.NewGuid(); }
+            get { return new Guid("3DE2C61C-0D49-47AA-9360-C6031FEBACCD"); }
         }
 
         public override BoundingBox BoundingBox

@@ -24,10 +24,9 @@ namespace ELDEREX
         }
 
         /// <summary>
-        /// A fresh Guid is generated on every read, so two reads of this property on the same
-        /// instance never compare equal.
+        /// A fixed Guid for this element type, so every read returns the same value.
         /// </summary>
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("62A9B1DB-EEFD-4D23-B3B7-83CC1CABD7A6");
 
         /// <summary>
         /// Fixed box of 20 units per side centred on the origin; it does not depend on the
@@ -82,7 +81,7 @@ namespace ELDEREX
             vz = new Vector3d(0, 0, step);
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("D35644A9-C393-4EB0-AFAA-E50DB1363F0F");
 
         public override BoundingBox BoundingBox => new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
 
@@ -146,7 +145,7 @@ namespace ELDEREX
             vz = new Vector3d(0, 0, step);
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("2F869D26-9E13-4581-BBA3-8F234F1ECCF5");
 
         public override BoundingBox BoundingBox => new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
 
@@ -210,7 +209,7 @@ namespace ELDEREX
             shift = arg_shift;
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("4DABB962-DE33-49D9-AB89-50C02E170C5F");
 
         public override BoundingBox BoundingBox => new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
 
@@ -263,7 +262,7 @@ namespace ELDEREX
             vy = new Vector3d(0, step, 0);
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("0583CEAB-0E44-41EB-A0BA-E2B4118E70A8");
 
         public override BoundingBox BoundingBox => new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
 
@@ -315,7 +314,7 @@ namespace ELDEREX
             vy = new Vector3d(0, step, 0);
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("A8550922-AA40-4B43-90F9-0746AA1665A9");
 
         public override BoundingBox BoundingBox => new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
 
@@ -394,7 +393,7 @@ namespace ELDEREX
             boundingBox = new BoundingBox(new Point3d(-10, -10, -10), new Point3d(10, 10, 10));
         }
 
-        public override Guid ElementGuid => Guid.NewGuid();
+        public override Guid ElementGuid => new Guid("785C049A-20CE-4988-A1FC-D0C1E6F15074");
 
         public override BoundingBox BoundingBox => boundingBox;
 

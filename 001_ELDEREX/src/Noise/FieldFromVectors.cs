@@ -55,7 +55,7 @@ namespace ELDEREX.Noise
 
         }
 
-        public override Guid ElementGuid{ get{return Guid.NewGuid();}}
+        public override Guid ElementGuid{ get{return new Guid("D1C2C6BF-ABA9-4169-8751-F316A64E7693");}}
         public override BoundingBox BoundingBox{get {return outBox.BoundingBox;}}
         public override IGH_FieldElement Duplicate()
         {
