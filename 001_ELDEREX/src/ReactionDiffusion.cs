@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace ELDEREX
 {
     /// <summary>
-    /// Gray-Scott style reaction-diffusion over mesh vertices, with diffusion of B weighted by
+    /// Gray-Scott style reaction-diffusion over mesh vertices, with diffusion of A and B weighted by
     /// direction.
     /// </summary>
     public class ReactionDiffusion
@@ -181,17 +181,17 @@ namespace ELDEREX
             }
             public void Reaction()
             {
-                // A uses a plain neighbour mean and only B uses the directional weights.
+                // A and B both use the directional weights.
                 double averageA = 0, averageB = 0;
 
                 for (int i = 0; i < neighbours.Count; i++)
                 {
-                    averageA += neighbours[i].A;
+                    averageA += neighbours[i].A * weights[i];
                     averageB += neighbours[i].B * weights[i];
                 }
                     
                 // A vertex with no neighbours divides by zero here.
-                averageA /= (neighbours.Count);
+                averageA /= weightTotal;
                 averageB /= weightTotal;
 
                 dxA = averageA - A;
@@ -210,10 +210,10 @@ namespace ELDEREX
 
                 for (int i = 0; i < neighbours.Count; i++)
                 {
-                    averageA += neighbours[i].A;
+                    averageA += neighbours[i].A * weights[i];
                     averageB += neighbours[i].B * weights[i];
                 }
-                averageA /= (neighbours.Count);
+                averageA /= weightTotal;
                 averageB /= weightTotal;
 
                 dxA = averageA - A;

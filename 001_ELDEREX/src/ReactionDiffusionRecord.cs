@@ -9,7 +9,7 @@ using Rhino.Collections;
 namespace ELDEREX
 {
     /// <summary>
-    /// Gray-Scott reaction-diffusion on mesh vertices. Diffusion of B is made directional by
+    /// Gray-Scott reaction-diffusion on mesh vertices. Diffusion of A and B is made directional by
     /// tangent-based neighbour weights, and A and B are stored every recordSteps iterations.
     /// </summary>
     public class ReactionDiffusionRecord
@@ -174,7 +174,7 @@ namespace ELDEREX
                 }
             }
             /// <summary>
-            /// Only B uses the directional weights; A is averaged evenly. A vertex with no
+            /// A and B both use the directional weights. A vertex with no
             /// neighbours divides by zero and its values become NaN.
             /// </summary>
             public void Reaction()
@@ -185,10 +185,10 @@ namespace ELDEREX
                 for (int i = 0; i < neighbours.Count; i++)
                 {
                     var nb = neighbours[i];
-                    sumA += nb.A;
+                    sumA += nb.A * weights[i];
                     sumB += nb.B * weights[i];
                 }
-                sumA /= neighbours.Count;
+                sumA /= weightTotal;
                 sumB /= weightTotal;
                 dxA = sumA - A;
                 dxB = sumB - B;
