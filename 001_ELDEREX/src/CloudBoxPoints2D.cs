@@ -133,9 +133,9 @@ namespace ELDEREX
 
             IndexPair ij = GetIJ(pt);
 
-            // As in IsClosest, the ring never exceeds one cell, and every point in the searched
+            // As in IsClosest, the ring grows with the distance, and every point in the searched
             // cells is returned unfiltered by distance.
-            int check = Math.Min(1, (int)Math.Floor(distance / size) + 1);
+            int check = (int)Math.Floor(distance / size) + 1;
             int i_li = Math.Max(0, Math.Min(ij.I - check, nx - 1));
             int i_ls = Math.Max(0, Math.Min(ij.I + check, nx - 1));
 
