@@ -245,6 +245,7 @@ namespace ELDEREX
 
 							// point sur le mesh - normale et point
 							MeshPoint closestPointOnMesh = meshForNormals.ClosestMeshPoint(p, arg_minDistanceBetweenPoints);
+							if (closestPointOnMesh == null) continue;
 							Vector3d n = meshForNormals.NormalAt(closestPointOnMesh);
 							// The order normal × tangent sets which side the plane's Y axis points
 							// to. Swapping the operands flips every frame.
@@ -264,6 +265,7 @@ namespace ELDEREX
 
                         // point sur le mesh - normale et point
                         MeshPoint closestPointOnMesh = meshForNormals.ClosestMeshPoint(p, arg_minDistanceBetweenPoints);
+                        if (closestPointOnMesh == null) continue;
                         Vector3d n = meshForNormals.NormalAt(closestPointOnMesh);
                         Vector3d perp = Vector3d.CrossProduct(n, tgt);
 						
