@@ -136,6 +136,8 @@ namespace ELDEREX
                     {
                         intervalList_1.Add(intersectionEvent.ParameterB);
                     }
+                    intervalList_0.Sort();
+                    intervalList_1.Sort();
                     // Crossings are paired in order, 0-1, 2-3 and so on, as entry and exit spans
                     // of the sheet along the line. An odd last crossing is ignored.
                     if (intervalList_0.Count >= 2 && intervalList_1.Count >= 2)
