@@ -99,6 +99,7 @@ namespace Nautilus
             GH_Structure<GH_Curve> MedialAxisStruct = new GH_Structure<GH_Curve>();
             for (int j = 0; j < Curves.BranchCount; j++)
             {
+                tolerance = 0.1;
                 (List<List<Curve>> curveRegion, List<List<Plane>> region3DPlane) = PrintTools.SortCurves3D(Curves.Branch(j), tolerance, angleTolerance);
                 for (int i = 0; i < curveRegion.Count; i++)
                 {
