@@ -238,7 +238,9 @@ namespace ELDEREX
             Height = img_bitmap.Height;
             // Redraws into a bitmap of the same size, which gives a fresh copy to read pixels
             // from.
-            img_bitmap = new Bitmap(img_bitmap, Width, Height);
+            Bitmap source_bitmap = img_bitmap;
+            img_bitmap = new Bitmap(source_bitmap, Width, Height);
+            source_bitmap.Dispose();
 
             ImageBrightness = new double[Width, Height];
             ImageAlpha = new double[Width, Height];
