@@ -182,7 +182,7 @@ namespace ELDEREX
                             tokens = line.Split(new char[] { ' ', '\t', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                             if (tokens.Length > 3)
                             {
-                                mesh.Vertices.Add(double.Parse(tokens[1]), double.Parse(tokens[2]), double.Parse(tokens[3]));
+                                mesh.Vertices.Add(double.Parse(tokens[1], CultureInfo.InvariantCulture), double.Parse(tokens[2], CultureInfo.InvariantCulture), double.Parse(tokens[3], CultureInfo.InvariantCulture));
                             }
                         }
                         if (line.Contains("endfacet"))
