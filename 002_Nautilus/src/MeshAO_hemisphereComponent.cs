@@ -114,7 +114,7 @@ namespace Nautilus
                     // outputs are set.
                     if (!DA.GetData(3, ref gradOjectWrapper)) return;
 
-                    if (!gradOjectWrapper.CastTo<GH_Gradient>(out gradient))
+                    if (!gradOjectWrapper.CastTo<GH_Gradient>(ref gradient))
                     {
                         gradient = new GH_Gradient(pos, col);
                     }

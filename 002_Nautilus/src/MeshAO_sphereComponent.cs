@@ -110,7 +110,7 @@ namespace Nautilus
                     // A wired source that gives no data ends the solve without output.
                     if (!DA.GetData(3, ref gradOjectWrapper)) return;
 
-                    if (!gradOjectWrapper.CastTo<GH_Gradient>(out gradient))
+                    if (!gradOjectWrapper.CastTo<GH_Gradient>(ref gradient))
                     {
                         gradient = new GH_Gradient(pos, col);
                     }

@@ -150,7 +150,7 @@ namespace Nautilus
                     GH_ObjectWrapper ob = null;
                     if (!DA.GetData(inputGradient, ref ob))
                         return;
-                    if (!ob.CastTo<GH_Gradient>(out gradient))
+                    if (!ob.CastTo<GH_Gradient>(ref gradient))
                         gradient = GH_Gradient.GreyScale();
                 }
 
