@@ -39,6 +39,8 @@ namespace Tests
             Assert.Equal(many.Select(p => p.X * p.Y + p.Z), Evaluate(c, many));
             // The registered default equation sin(x)+sin(y)+sin(z).
             Near(1.0, Evaluate(Jobs.Run("SFFromEquation"), P(Math.PI / 2))[0]);
+            // Two equations give two fields, each evaluating its own.
+            Assert.Equal(new object[] { 1.0, 2.0 }, Jobs.Run("SFFromEquation", "Eq", "x;2*x").Out(0).Select(f => (object)((Func<Point3d, double>)f)(P(1))));
         }
 
         [Theory]
@@ -50,6 +52,18 @@ namespace Tests
             Assert.Equal(2, c.Branches(0).Count);
             Assert.Equal(new object[] { first, field == "2.5" ? 2.5 : 0.0 }, c.Branches(0)[0]);
             Assert.Equal(new object[] { other }, c.Branches(0)[1]);
+        }
+
+        [Fact]
+        public void EvaluateReadsTheTextureOfAQuadMesh()
+        {
+            var quad = new Mesh();
+            quad.Vertices.Add(0, 0, 0); quad.Vertices.Add(1, 0, 0); quad.Vertices.Add(1, 1, 0); quad.Vertices.Add(0, 1, 0);
+            quad.Faces.AddFace(0, 1, 2, 3);
+            foreach (double u in new[] { 0.0, 0.0, 1.0, 1.0 }) quad.TextureCoordinates.Add(u, 0);
+            // U follows y on both triangles of the quad.
+            var c = Jobs.Run("SFEvaluate", "P", "0.8,0.2,0;0.2,0.8,0", "SF", new object[] { quad });
+            Assert.Equal(new[] { 0.2, 0.8 }, c.Out(0).Select(v => Math.Round((double)v, 6)));
         }
 
         [Fact]
@@ -161,6 +175,13 @@ namespace Tests
         }
 
         [Fact]
+        public void UnifiedSpatialAutomaticRadiusReachesTheFrontier()
+        {
+            // Voronoi frontier midway between two sites 10 apart, with the automatic radius.
+            Near(0, Evaluate(Jobs.Run("CsSDF", "S", "0,0,0;10,0,0", "Field Type", "1"), P(5))[0]);
+        }
+
+        [Fact]
         public void UnifiedSpatialFrontierNeedsTwoSites()
         {
             var c = Jobs.Run("CsSDF", "S", "0,0,0");
@@ -226,6 +247,9 @@ namespace Tests
             Mesh floor = Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, 2), new Interval(0, 2), 2, 2);
             var c = Jobs.Run("Normal VF", "Objects", new object[] { floor }, "Angle To Slope Deg", "0", "Angle Around Deg", "0", "F(d)", "x*3");
             Assert.True((c.Out<Func<Point3d, Vector3d>>(1)(P(1, 1, 2)) - new Vector3d(0, 0, 6)).Length < 1e-6);
+            // Angles and falloff left unwired: the plain normal times Exp(-d²).
+            var plain = Jobs.Run("Normal VF", "Objects", new object[] { floor });
+            Assert.True((plain.Out<GH_Field>(0).TensorAt(P(1, 1, 1)) - new Vector3d(0, 0, Math.Exp(-1))).Length < 1e-6);
         }
 
         [Fact]
@@ -234,6 +258,8 @@ namespace Tests
             var c = Jobs.Run("EvalFunc", "F(x)", "x*x", "X values", "1;2;3");
             Assert.Equal(new object[] { 1.0, 4.0, 9.0 }, c.Out(0));
             Assert.Equal(new Point3d(3, 9, 0), c.Out(1)[2]);
+            // A bracket is done before the operator after it: (1+2*3)*2 = 14.
+            Assert.Equal(new object[] { 14.0 }, Jobs.Run("EvalFunc", "F(x)", "(1+2*x)*2", "X values", "3").Out(0));
             // A curve in XY: y read along x.
             var line = Jobs.Run("EvalFunc", "F(x)", new object[] { new LineCurve(P(0), P(10, 20)) }, "X values", "5");
             Near(10, (double)line.Out(0)[0], 1e-6);

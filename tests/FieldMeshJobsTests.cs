@@ -33,6 +33,18 @@ namespace Tests
         }
 
         [Fact]
+        public void FurTwistTurnsTheWholeRibbon()
+        {
+            var m = Jobs.Run("FurGen", "Points", "0,0,0", "DirVF", new object[] { new Vector3d(0, 0, 1) }, "N", "4", "T", "0.5").Out<Mesh>(0);
+            // Each section turns about the spine: it stays centred on it and keeps its width 1.001 - t.
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.Equal(1.001 - 0.25 * i, m.Vertices[2 * i].DistanceTo(m.Vertices[2 * i + 1]), 5);
+                Assert.True((((Point3d)m.Vertices[2 * i] + (Point3d)m.Vertices[2 * i + 1]) / 2).DistanceTo(new Point3d(0, 0, 0.25 * i)) < 1e-5);
+            }
+        }
+
+        [Fact]
         public void FurBendsWithTheForceField()
         {
             var c = Jobs.Run("FurGen", "Points", "0,0,0", "DirVF", new object[] { new Vector3d(0, 0, 1) }, "Lf", "4", "N", "4",
@@ -199,6 +211,8 @@ namespace Tests
             var w = c.Out(1).Cast<double>().ToList();
             Assert.Equal(vertices, mesh.Vertices.Count);
             Assert.Equal(faces, mesh.Faces.Count);
+            // The faces cover the square once: only its 8 half sides are naked.
+            Assert.Equal(8, Enumerable.Range(0, mesh.TopologyEdges.Count).Count(e => mesh.TopologyEdges.GetConnectedFaces(e).Length == 1));
             // Weight 1 on the ends and the middle of each marked edge; grey colours from the weights.
             var ends = new List<int>();
             for (int e = 0; e < 4; e++)

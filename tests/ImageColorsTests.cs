@@ -44,6 +44,8 @@ namespace Tests
             // 5 x 3 corners over an 8 x 4 rectangle (height from the 2:1 picture), one quad per pixel.
             Assert.Equal(15, m.Vertices.Count);
             Assert.Equal(8, m.Faces.Count);
+            // The faces wind counterclockwise about the plane's Z, as the normals point.
+            Assert.True(m.FaceNormals[0].Z > 0);
             Assert.Equal(new Point3d(0, 4, 0), (Point3d)m.Vertices[0]);
             Assert.Equal(new Point3d(8, 0, 0), (Point3d)m.Vertices[14]);
             Assert.Equal(Px[0, 0], Rgb(m.VertexColors[0]));
@@ -171,10 +173,10 @@ namespace Tests
 
         // Slats seen from (4,-100,1) through a picture standing at y = 100 (x 0..8, z 0..4), left half black, right half white:
         // the slat at x 2.5 looks onto black (x 1), the one at x 5 onto white (x 6).
-        static object BlackWhiteSampler()
+        static object BlackWhiteSampler(string plane = "0,100,0,1,0,0,0,0,1")
         {
             string path = Picture("blackwhite.png", (x, y) => x < 2 ? Color.Black : Color.White);
-            return Jobs.Run("Image to Mesh", "Path", path, "Plane", "0,100,0,1,0,0,0,0,1", "Width", "8").Out(1)[0];
+            return Jobs.Run("Image to Mesh", "Path", path, "Plane", plane, "Width", "8").Out(1)[0];
         }
 
         [Fact]
@@ -208,6 +210,10 @@ namespace Tests
             Assert.Equal(Math.Sqrt(1.5 * 1.5 + 100 * 100) * gap, left[0].PointAtEnd.DistanceTo(right[0].PointAtEnd), 9);
             Assert.Equal(1.0, left[1].PointAtStart.DistanceTo(right[1].PointAtStart), 9);
             Assert.Equal(2, c.Out(4).Count);
+            // The same turned a quarter turn about Z: the slats lie around -X from the view point, where the angle jumps from pi to -pi.
+            c = Jobs.Run("AnamorphicSlatComponent", "ImgSampler", BlackWhiteSampler("-100,0,0,0,1,0,0,0,1"), "VP", "100,4,1", "Pts", "0,5,1;0,2.5,1", "H", "1", "N", "3", "Max Angle (deg)", "0");
+            Assert.Equal(new[] { 0.0, 0, 0, 1, 1, 1 }, c.Out(3).Cast<double>().Select(x => Math.Round(x, 9)));
+            Assert.Equal(Math.Sqrt(1.5 * 1.5 + 100 * 100) * gap, c.Out<Curve>(0).PointAtEnd.DistanceTo(c.Out<Curve>(1).PointAtEnd), 9);
         }
 
         [Fact]
@@ -317,12 +323,12 @@ namespace Tests
             Assert.Equal("@@  " + Environment.NewLine, ten.Out(0)[0]);
         }
 
-        static string Bar(string name, int w, int h)
+        static string Bar(string name, int w, int h, bool toEdge = false)
         {
             string path = Path.Combine(Temp, name);
             using (var b = new Bitmap(w, h))
             {
-                for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.SetPixel(x, y, x >= w / 6 && x < w - w / 6 && y >= 3 && y < h - 3 ? Color.Black : Color.White);
+                for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.SetPixel(x, y, x >= w / 6 && x < (toEdge ? w : w - w / 6) && y >= 3 && y < h - 3 ? Color.Black : Color.White);
                 b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
             }
             return path;
@@ -343,6 +349,9 @@ namespace Tests
             // The points and lines count y up from the picture's bottom edge (y = height - row); the picture marks the same pixels in black.
             Assert.Equal(points.Count, Enumerable.Range(0, 30 * 11).Count(i => img.GetPixel(i % 30, i / 30).R == 0));
             Assert.All(points, p => Assert.Equal(0, img.GetPixel((int)p.X, 11 - (int)p.Y).R));
+            // A bar reaching the right edge keeps its midline up to that edge.
+            var edge = Jobs.Run("ImageSkeleton", "I", Bar("edgebar.png", 30, 11, true)).Out(2).Cast<Point3d>().ToList();
+            Assert.All(Enumerable.Range(7, 23), x => Assert.Contains(new Point3d(x, 5, 0), edge));
             // Wider pictures are shrunk to the maximum width (at least 50 pixels).
             var wide = Jobs.Run("ImageSkeleton", "I", Bar("widebar.png", 100, 11), "W", "10");
             Assert.Equal(0.5, (double)wide.Out(3)[0], 6);
@@ -414,6 +423,17 @@ namespace Tests
             var colours = c.Out<Mesh>(0).VertexColors;
             Assert.Equal(Color.Black.ToArgb(), colours[0].ToArgb());
             Assert.Equal(Color.White.ToArgb(), colours[3].ToArgb());
+        }
+
+        [Theory]
+        [InlineData("X-Ray")]
+        [InlineData("X-RayAround")]
+        public void XrayMeasuresAClosedMeshAsASolidAfterAnOpenOne(string component)
+        {
+            // An open quad off the rays comes first: it alone falls back to the surfacic measure, the box 3 deep after it is measured through.
+            Mesh quad = Mesh.CreateFromPlane(new Plane(new Point3d(0, 50, 0), Vector3d.ZAxis), new Interval(-1, 1), new Interval(-1, 1), 1, 1);
+            var c = Jobs.Run(component, "Objects", new[] { quad, Box(-1, -2, -3, 2, 2, 3) }, "Mscr", Screen(), "M", "0");
+            Assert.Equal(new[] { 0, 3.0, 3, 0 }, c.Out(1).Cast<double>().Select(x => Math.Round(x, 9)));
         }
 
         [Fact]

@@ -21,16 +21,17 @@ namespace Tests
             return faces.Select(f => (Curve)new PolylineCurve(new[] { c[f[0]], c[f[1]], c[f[2]], c[f[3]], c[f[0]] })).ToList();
         }
 
-        static GH_Component Connected(object populate, object orient)
+        static GH_Component Connected(object populate, object orient, double z = 5)
         {
             var con = Jobs.Run("ConnectorBasic", "SheetDistance", "10").Out(0)[0];
-            return Jobs.Run("ConnectedSlices", "Geometry", BoxMesh(20, 20, 30), "First Plane", new Plane(new Point3d(0, 0, 5), Vector3d.ZAxis), "Connector", con, "Populate", populate, "Connector Orient", orient);
+            return Jobs.Run("ConnectedSlices", "Geometry", BoxMesh(20, 20, 30), "First Plane", new Plane(new Point3d(0, 0, z), Vector3d.ZAxis), "Connector", con, "Populate", populate, "Connector Orient", orient);
         }
 
         [Fact]
         public void ConnectedSlicesCutsEverySheetDistanceAndJoinsNeighbours()
         {
-            var c = Connected(Jobs.Run("ConnectorAround", "D", "5", "Max", "3").Out(0)[0], Jobs.Run("Orient", "Vector", "0,1,0").Out(0)[0]);
+            object pop = Jobs.Run("ConnectorAround", "D", "5", "Max", "3").Out(0)[0], orient = Jobs.Run("Orient", "Vector", "0,1,0").Out(0)[0];
+            var c = Connected(pop, orient);
             var slices = c.Branches(0);
             Assert.Equal(3, slices.Count);
             for (int i = 0; i < 3; i++) Assert.True(Near(Box(slices[i][0]), 0, 0, 5 + 10 * i, 20, 20, 5 + 10 * i));
@@ -39,6 +40,8 @@ namespace Tests
             Assert.All(breps, b => Assert.Equal(3, b.Count));
             // Each connector spans the sheet distance plus a sheet thickness and turns its width (6) along the vector Y.
             Assert.All(breps[0], b => { var bb = Box(b); Assert.Equal(4.5, bb.Min.Z, 6); Assert.Equal(15.5, bb.Max.Z, 6); Assert.Equal(1, bb.Max.X - bb.Min.X, 6); Assert.Equal(6, bb.Max.Y - bb.Min.Y, 6); });
+            // A first plane below the solid slices it up to its top: 5, 15 and 25 have material.
+            Assert.Equal(3, Connected(pop, orient, -15).Branches(0).Count(b => b.Count > 0));
         }
 
         [Theory]
@@ -136,6 +139,15 @@ namespace Tests
             Assert.True(Near(m.GetBoundingBox(true), -6, -6, 0, 26, 16, 6));
             for (int x = -3; x <= 5; x++)
                 Assert.Contains(m.Vertices.Select(v => (Point3d)v), v => v.DistanceTo(new Point3d(x, 5, Math.Min(6, 6 + x))) < 1e-6);
+        }
+
+        [Fact]
+        public void DraftHeightfieldLowerDraftFollowsTheUnderside()
+        {
+            var m = Jobs.Run("DraftGrid", "Objects", new[] { BoxMesh(20, 10, 6) }, "Draft Angle Degree", "45", "Draft Mode", "1").Out<Mesh>(0);
+            // The core lies under the whole box on its underside (z 0), not on its top.
+            for (int x = 0; x <= 20; x += 5)
+                Assert.Contains(m.Vertices.Select(v => (Point3d)v), v => v.DistanceTo(new Point3d(x, 5, 0)) < 1e-6);
         }
 
         [Fact]
@@ -262,6 +274,18 @@ namespace Tests
         }
 
         [Fact]
+        public void RegionSlitsV2CutAStripAndATurnedSheetToTheirEdges()
+        {
+            // Upright at right angles but turned 10° about Z; the strip is 2 high across the sheet's mid-height.
+            Curve a = Rect(Plane.WorldZX, 0, 20, -20, 20), b = Rect(new Plane(Point3d.Origin, Vector3d.XAxis), -10, 10, 9, 11);
+            a.Rotate(Math.PI / 18, Vector3d.ZAxis, Point3d.Origin);
+            b.Rotate(Math.PI / 18, Vector3d.ZAxis, Point3d.Origin);
+            var c = Jobs.Run("RegionSlitsExtV2", "Curves", new[] { a, b }, "Thicknesses", "2");
+            // Slits 2 wide from mid-height to an edge: 10 deep in the sheet (round 120), 1 in the strip (round 44).
+            Assert.Equal(new[] { 140.0, 46.0 }, c.Out(0).Select(x => Math.Round(((Curve)x).GetLength(), 6)));
+        }
+
+        [Fact]
         public void StripConnectorPutsRivetsOnTheNakedRims()
         {
             Mesh Tube(double z0, double z1)
@@ -282,6 +306,10 @@ namespace Tests
             Assert.Equal(2, rivets.Count);
             for (int r = 0; r < 2; r++)
                 Assert.All(rivets[r].Cast<Point3d>(), p => { Assert.Equal(40 * r, p.Z, 6); Assert.InRange(Math.Sqrt(p.X * p.X + p.Y * p.Y), 19, 20.001); });
+            // A strip lower than the least rivet height (2): no rivet on either rim, and no error.
+            var low = Jobs.Run("StripConnector", "Main Mesh", Tube(0, 1.5), "Sub Meshes", new[] { Tube(-60, 0), Tube(1.5, 100) }, "Rivets Planes", new[] { new Plane(new Point3d(20, 0, 10), Vector3d.XAxis) });
+            Assert.Empty(low.Errors());
+            Assert.Empty(low.Out(4));
         }
 
         static Mesh TwoStrips()
@@ -342,6 +370,9 @@ namespace Tests
             Assert.True(bb.Min.DistanceTo(new Point3d(30 - cos, 10 - 2 * Math.Sin(Math.PI / 8), 3)) < 1e-4 && bb.Max.DistanceTo(new Point3d(30 + cos, 10, 7)) < 1e-4);
             // On the strip's flat facets: between the facet chord (10 cos 22.5°) and the radius 10.
             Assert.All(m.Vertices.Select(v => (Point3d)v), v => Assert.InRange(Math.Sqrt((v.X - 30) * (v.X - 30) + v.Y * v.Y), 9.2, 10.001));
+            // A disc of radius 7 leaves the strip (10 high) by 2, more than Max Distance (1): those points go on with the nearest facet.
+            var wide = Jobs.Run("ReRoll", "MeshFrom", from, "MeshFlattened", flat, "Borders", new[] { new Circle(flat.GetBoundingBox(true).Center, 7).ToNurbsCurve() }).Out<Mesh>(0);
+            Assert.Equal(12, wide.GetBoundingBox(true).Max.Z, 4);
         }
 
         [Theory]

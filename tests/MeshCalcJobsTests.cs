@@ -98,6 +98,9 @@ namespace Tests
             var meshes = c.Out(1).Cast<Mesh>().ToList();
             Assert.Equal(new[] { 4, 5 }, meshes.Select(m => m.Faces.Count).ToArray());
             Assert.All(meshes, m => Assert.Equal(m.Vertices.Count, m.VertexColors.Count));
+            // A null mesh, as a failed component upstream gives, is passed over.
+            c = Jobs.Run("Faces Ring From Multiple Meshes", "Meshes", new object[] { null, Grid(3) }, "Vertex Index", "5");
+            Assert.Equal(new[] { 0, 1, 3, 4 }, c.Branches(0)[0].Cast<int>().OrderBy(x => x).ToArray());
         }
 
         [Theory]
@@ -129,8 +132,11 @@ namespace Tests
         [Fact]
         public void EvaluateWeightBlendsVertexWeightsPerBranchAndNaNFarAway()
         {
-            var c = Jobs.Run("Evaluate Weight on Mesh", "Mesh", Grid(3), "Weights", string.Join(";", Enumerable.Range(0, 16).Select(k => k % 4 + 10 * (k / 4))),
+            Mesh grid = Grid(3);
+            var c = Jobs.Run("Evaluate Weight on Mesh", "Mesh", grid, "Weights", string.Join(";", Enumerable.Range(0, 16).Select(k => k % 4 + 10 * (k / 4))),
                 "Points", "1.5,0.5,2;2.25,2.75,-1|9,9,9");
+            // The mesh given keeps its quads.
+            Assert.Equal(9, grid.Faces.QuadCount);
             var b = c.Branches(0);
             // Weight x + 10 y at the closest point.
             Assert.Equal(6.5, (double)b[0][0], 9);

@@ -65,6 +65,10 @@ namespace Tests
             Assert.Contains("Some points are undefined, they must be too far from the Mesh From", c.Warnings());
             c = Jobs.Run("Mesh Map", "Mesh From", from, "Mesh To", to, "Points", "0.25,0.25,1", "Project", "true");
             Assert.True(c.Out<Point3d>(0).DistanceTo(new Point3d(0.5, 0.5, 5)) < 1e-9);
+            // On quads a point in the C-D-A half follows D.
+            Mesh quadTo = Grid(1); quadTo.Vertices.SetVertex(2, 0, 2, 0);
+            c = Jobs.Run("Mesh Map", "Mesh From", Grid(1), "Mesh To", quadTo, "Points", "0.25,0.75,0");
+            Assert.True(c.Out<Point3d>(0).DistanceTo(new Point3d(0.25, 1.25, 0)) < 1e-9);
         }
 
         [Fact]
@@ -309,6 +313,14 @@ namespace Tests
         }
 
         [Fact]
+        public void LoopSubdivisionWeighsByInverseDistance()
+        {
+            // The point between the peak and its neighbour gets 10/3 by inverse distance, where Loop's weights give 3.
+            var c = Jobs.Run("Subdivide (Loop)", "Mesh", Tris(2), "Weights", "0;0;0;0;8;0;0;0;0", "WeightOptions", "2");
+            Assert.Equal(10.0 / 3, (double)c.Out(1)[10], 6);
+        }
+
+        [Fact]
         public void LoopSubdivisionRefusesTooFewWeights()
         {
             var c = Jobs.Run("Subdivide (Loop)", "Mesh", Tris(1), "Weights", "1;2");
@@ -344,6 +356,19 @@ namespace Tests
             Assert.Equal(-1, bottom.GetBoundingBox(true).Min.Z, 9);
             Box(top, 1, 1, 0, 3, 3, 0);
             Assert.Equal(1.0, (double)c.Out(3)[0], 9);
+        }
+
+        [Fact]
+        public void LakeLeavesAClosedPieceDry()
+        {
+            Mesh pit = Grid(4); pit.Vertices.SetVertex(12, 2, 2, -1);
+            Mesh box = Mesh.CreateFromBox(new Box(new BoundingBox(10, 10, 0, 11, 11, 1)), 1, 1, 1);
+            pit.Append(box); // as made: its corners are not welded
+            box.Vertices.CombineIdentical(true, true);
+            box.Translate(5, 0, 0);
+            pit.Append(box); // welded and closed: no border for the flood to start from
+            // Only the pit holds water.
+            Box((Mesh)Assert.Single(Jobs.Run("Lake", "Mesh", pit).Out(0)), 1, 1, 0, 3, 3, 0);
         }
 
         [Fact]
@@ -387,6 +412,9 @@ namespace Tests
             Assert.Equal(2, parts[0].Faces.Count);
             Assert.Equal(1, parts[0].GetBoundingBox(true).Min.Y, 6);
             Assert.Equal(3, c.Out<Mesh>(1).Faces.Count);
+            // On triangles each face counts once round a vertex: the middle vertex stays in the middle.
+            Mesh m = Jobs.Run("Subdivide With Materials", "Mesh", Tris(2), "Materials", "0", "Level", "1").Out<Mesh>(1);
+            Assert.True(new Point3d(1, 1, 0).DistanceTo(m.Vertices[4]) < 1e-6);
         }
 
         [Fact]
@@ -402,6 +430,10 @@ namespace Tests
             Assert.Equal(16, g.Out(1).Cast<Mesh>().Sum(m => m.Faces.Count));
             var s = Jobs.Run("Cluster then Smooth", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0", "Level", "0");
             Assert.Single(s.Out(0)); // two clusters, the first dropped by the licence
+            // On triangles each face counts once round a vertex: the middle of the second piece stays put.
+            Mesh two = Tris(2), b = Tris(2); b.Translate(new Vector3d(10, 0, 0)); two.Append(b);
+            Mesh piece = Jobs.Run("Cluster then Smooth", "Mesh", two, "Seeds", "0.5,0.5,0|10.5,0.5,0", "Level", "1").Out<Mesh>(0);
+            Assert.Contains(piece.Vertices.ToPoint3dArray(), p => p.DistanceTo(new Point3d(11, 1, 0)) < 1e-6);
         }
 
         [Fact]

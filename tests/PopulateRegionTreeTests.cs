@@ -102,6 +102,17 @@ namespace Tests
             Assert.All(circles, ci => Assert.Equal(20, ci.Center.DistanceTo(Point3d.Origin), 6));
         }
 
+        [Theory]
+        [InlineData("LoxodromeComponent")]
+        [InlineData("LoxodromePipedComponent")]
+        public void LoxodromeOfOnePointGivesNoCurveAndNoError(string component)
+        {
+            // A tenth of a turn at 8 points a turn is one point: no curve goes through it.
+            var c = Jobs.Run(component, "Number of turns", "0.1", "Number of points", "8");
+            Assert.Empty(c.Errors());
+            Assert.Null(c.Out(0).FirstOrDefault());
+        }
+
         // ---------- Regions ----------
 
         static RegionCurves Region() => new RegionCurves(Rect(20, 10), new List<Curve> { new Circle(new Point3d(5, 5, 0), 1).ToNurbsCurve() }, Plane.WorldXY);
@@ -206,6 +217,19 @@ namespace Tests
             Assert.All(Outs<Curve>(c, 1), a => { Assert.True(a.ClosestPoint(top, out double t)); Assert.True(a.PointAt(t).DistanceTo(top) < 0.3); });
         }
 
+        [Theory]
+        [InlineData("RegionToMAT")]
+        [InlineData("RegionToRoofAutomaticComponentObsolete")]
+        public void RoofRegionsOfABranchDoNotDependOnTheBranchBefore(string name)
+        {
+            // A large region in branch 0 leaves the small one of branch 1 and its hole one region.
+            var hole = Rect(2, 2);
+            hole.Translate(4, 2, 0);
+            var c = RunTree(name, 0, new[] { new List<object> { Rect(1000, 600) }, new List<object> { Rect(10, 6), hole } });
+            int roof = c.Params.Output.FindIndex(p => p.Name == "Roof");
+            Assert.Equal(new[] { "{0;0}", "{1;0}" }, c.Params.Output[roof].VolatileData.Paths.Select(p => p.ToString()));
+        }
+
         [Fact]
         public void MedialAxisOfARectangleMeetsAtHalfTheWidth()
         {
@@ -236,6 +260,16 @@ namespace Tests
             Assert.Equal(new[] { 0, 1, tip, 0 }, r.Select(x => Math.Round(x, 9)).ToArray(), new ToleranceComparer());
             Assert.Equal(new[] { 0.0, 1, 1 }, Outs<double>(c, 1));
             Assert.Equal(new[] { 1, tip, 0 }, Outs<double>(c, 2).ToArray(), new ToleranceComparer());
+        }
+
+        [Fact]
+        public void TreeRadiusGoingDownScalesEachTreeOnItsOwn()
+        {
+            var two = Tree().Concat(Tree().Select(o => { var d = ((Curve)o).DuplicateCurve(); d.Translate(0, 20, 0); return (object)d; })).ToList();
+            var c = Jobs.Run("TreeRadiusTop", "Curves", two, "Up", "false");
+            // In each tree the tips start at 1 and sum toward its root, which is then scaled to 1; the licence zeroes indexes 0, 3 and 6.
+            double tip = Math.Pow(0.5, 1 / 2.35);
+            Assert.Equal(new[] { 0, 1, tip, 0, 1, 1, 0, tip }, Outs<double>(c, 7).ToArray(), new ToleranceComparer());
         }
 
         class ToleranceComparer : IEqualityComparer<double>
@@ -343,6 +377,18 @@ namespace Tests
             Assert.All(pts, p => Assert.True(pts.Where(q => q != p).DefaultIfEmpty(new Point3d(1e9, 0, 0)).Min(q => q.DistanceTo(p)) >= 0.5 - 1e-9));
         }
 
+        [Theory]
+        [InlineData("true")]
+        [InlineData("false")]
+        public void PointsInFieldKeepTheSumOfTheirRadiiApart(string onSurface)
+        {
+            // Radius 2 everywhere, on the box's skin or in its volume: no two points nearer than 2 + 2.
+            var box = Mesh.CreateFromBox(new Box(new BoundingBox(0, 0, 0, 20, 20, 10)), 2, 2, 2);
+            var pts = Outs<Point3d>(Jobs.Run("PointField", "Geometry", box, "ScalarField", "1", "nPoints", "20", "On Surface", onSurface), 0);
+            Assert.True(pts.Count > 5);
+            Assert.All(pts, p => Assert.True(pts.Where(q => q != p).Min(q => q.DistanceTo(p)) >= 4 - 1e-9));
+        }
+
         [Fact]
         public void PointsInFieldOfAnOpenMeshOffTheSurfaceWarns()
         {
@@ -363,6 +409,10 @@ namespace Tests
             var j1 = Outs<Point3d>(Jobs.Run("HexGrid", "Geometry", Sheet(10, 10, 4), "HexagonSize", "3", "Jitter", "0.2"), 0);
             Assert.Equal(j1, Outs<Point3d>(Jobs.Run("HexGrid", "Geometry", Sheet(10, 10, 4), "HexagonSize", "3", "Jitter", "0.2"), 0));
             Assert.NotEqual(pts, j1);
+            // Along X on an upright sheet: the grid lies on the sheet, centred on it.
+            var up = Outs<Point3d>(Jobs.Run("HexGrid", "Geometry", Mesh.CreateFromPlane(Plane.WorldYZ, new Interval(0, 10), new Interval(0, 10), 4, 4), "HexagonSize", "3", "Vector", "1,0,0"), 0);
+            Assert.Contains(up, p => p.DistanceTo(new Point3d(0, 5, 5)) < 1e-9);
+            Assert.All(up, p => Assert.Equal(0, p.X, 9));
         }
 
         [Fact]

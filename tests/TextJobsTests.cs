@@ -59,7 +59,10 @@ namespace Tests
 
             EtoPlatform.DialogPath = path;
             Host.SetInput(save, "S", "true");
-            Host.Solve(save);
+            // Saved where the decimal separator is a comma, read back where it is not.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try { Host.Solve(save); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Equal(new object[] { "XML Saved: " + path, "PDF Saved: " + Path.ChangeExtension(path, ".pdf") }, save.Out(0));
             Assert.Equal(path, save.Out(1)[0]);
             Assert.True(new FileInfo(Path.ChangeExtension(path, ".pdf")).Length > 0);

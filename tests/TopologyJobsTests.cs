@@ -91,6 +91,15 @@ namespace Tests
         }
 
         [Fact]
+        public void TraversalWithoutCurvesStillGivesTheOrder()
+        {
+            // Curves is optional: the points and the topology give the walk, only the path is left out.
+            var c = Jobs.Run("TraverseNet", "Points", Nodes, "CurvePoint", "0;1|1;2|1;3|2;4");
+            Assert.Equal(new object[] { 0, 1, 2, 4, 2, 1, 3 }, c.Out(0));
+            Assert.Empty(c.Out(4));
+        }
+
+        [Fact]
         public void NColourGivesNeighboursDifferentColours()
         {
             // The faces of a box: each touches all but its opposite face, which needs three colours.

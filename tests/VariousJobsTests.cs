@@ -33,6 +33,7 @@ namespace Tests
             Assert.Equal(0.5, m.Transparency, 9);
             Assert.Equal(3, m.IndexOfRefraction, 9);
             Assert.Equal(1.56, m.FresnelIndexOfRefraction, 9);
+            Assert.Equal(0.5 * Material.MaxShine, Made(Jobs.Run("Material Options", "Smoothness", "0.5")).Shine, 9);
         }
 
         [Fact]
