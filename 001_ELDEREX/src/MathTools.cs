@@ -161,33 +161,50 @@ namespace ELDEREX
             Vector3d b = new Vector3d(1, 1, 1);
             b.Unitize();
             if (unit.All(u => Math.Abs(u * b) < 1e-10)) b = unit[0];
-
-            // Power Iteration
-            for (int k = 0; k < 50; k++)
+            // The coordinate axes are tried as start vectors too, since one of them always has a
+            // part along the dominant axis, and the direction of largest variance is kept.
+            Vector3d best = b;
+            double bestVariance = double.MinValue;
+            foreach (Vector3d start in new[] { b, Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis })
             {
-                // Multiplication M * b
-                Vector3d nextB = new Vector3d(
-                    M[0, 0] * b.X + M[0, 1] * b.Y + M[0, 2] * b.Z,
-                    M[1, 0] * b.X + M[1, 1] * b.Y + M[1, 2] * b.Z,
-                    M[2, 0] * b.X + M[2, 1] * b.Y + M[2, 2] * b.Z
-                );
+                b = start;
 
-                double len = nextB.Length;
-                // A zero product means b lies in the null space of M. The loop stops and the
-                // current b is returned.
-                if (len < 1e-10) break;
-                nextB /= len;
-
-                // Check de convergence
-                if (Math.Abs(b * nextB) > 0.999999999999)
+                // Power Iteration
+                for (int k = 0; k < 50; k++)
                 {
+                    // Multiplication M * b
+                    Vector3d nextB = new Vector3d(
+                        M[0, 0] * b.X + M[0, 1] * b.Y + M[0, 2] * b.Z,
+                        M[1, 0] * b.X + M[1, 1] * b.Y + M[1, 2] * b.Z,
+                        M[2, 0] * b.X + M[2, 1] * b.Y + M[2, 2] * b.Z
+                    );
+
+                    double len = nextB.Length;
+                    // A zero product means b lies in the null space of M. The loop stops and the
+                    // current b is returned.
+                    if (len < 1e-10) break;
+                    nextB /= len;
+
+                    // Check de convergence
+                    if (Math.Abs(b * nextB) > 0.999999999999)
+                    {
+                        b = nextB;
+                        break;
+                    }
                     b = nextB;
-                    break;
                 }
-                b = nextB;
+
+                double variance = b.X * (M[0, 0] * b.X + M[0, 1] * b.Y + M[0, 2] * b.Z)
+                                + b.Y * (M[1, 0] * b.X + M[1, 1] * b.Y + M[1, 2] * b.Z)
+                                + b.Z * (M[2, 0] * b.X + M[2, 1] * b.Y + M[2, 2] * b.Z);
+                if (variance > bestVariance)
+                {
+                    bestVariance = variance;
+                    best = b;
+                }
             }
 
-            return b;
+            return best;
         }
 
         /// <summary>
