@@ -54,28 +54,28 @@ namespace ELDEREX
             int i = 0;
             int j = 0;
 
-            for (int mfi = 0; mfi < arg_mesh.Faces.Count; mfi++)
+            for (int faceIndex = 0; faceIndex < arg_mesh.Faces.Count; faceIndex++)
             {
-                if (arg_mesh.Faces[mfi].IsTriangle)
+                if (arg_mesh.Faces[faceIndex].IsTriangle)
                 {
-                    points[i] = arg_mesh.Vertices[arg_mesh.Faces[mfi].A];
+                    points[i] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A];
                     // Midpoint of edge AB, written as a weighted sum because Point3d has no
                     // point-plus-point average.
-                    points[i + 1] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5;
+                    points[i + 1] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5;
                     // The face centre is repeated in each corner quad, so the output has no shared
                     // vertices and each piece can hold a single flat colour.
-                    points[i + 2] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 3] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5;
+                    points[i + 2] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 3] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5;
 
-                    points[i + 4] = arg_mesh.Vertices[arg_mesh.Faces[mfi].B];
-                    points[i + 5] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5;
-                    points[i + 6] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 7] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5;
+                    points[i + 4] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B];
+                    points[i + 5] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5;
+                    points[i + 6] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 7] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5;
 
-                    points[i + 8] = arg_mesh.Vertices[arg_mesh.Faces[mfi].C];
-                    points[i + 9] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5;
-                    points[i + 10] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 11] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5;
+                    points[i + 8] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C];
+                    points[i + 9] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5;
+                    points[i + 10] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 11] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5;
 
                     // Each quad lists its points as corner, midpoint, centre, midpoint, so it
                     // keeps the winding of the source face.
@@ -85,44 +85,44 @@ namespace ELDEREX
 
                     // Colour index j matches face index j, which lets the loop below pair them by
                     // position.
-                    tab_color[j] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].A];
-                    tab_color[j + 1] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].B];
-                    tab_color[j + 2] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].C];
+                    tab_color[j] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].A];
+                    tab_color[j + 1] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].B];
+                    tab_color[j + 2] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].C];
 
                     i += 12;
                     j += 3;
                 }
                 else
                 {
-                    points[i] = arg_mesh.Vertices[arg_mesh.Faces[mfi].A];
-                    points[i + 1] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5;
-                    points[i + 2] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 3] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].D] * 0.5;
+                    points[i] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A];
+                    points[i + 1] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5;
+                    points[i + 2] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 3] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].D] * 0.5;
 
-                    points[i + 4] = arg_mesh.Vertices[arg_mesh.Faces[mfi].B];
-                    points[i + 5] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5;
-                    points[i + 6] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 7] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5;
+                    points[i + 4] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B];
+                    points[i + 5] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5;
+                    points[i + 6] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 7] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5;
 
-                    points[i + 8] = arg_mesh.Vertices[arg_mesh.Faces[mfi].C];
-                    points[i + 9] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].D] * 0.5;
-                    points[i + 10] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 11] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].B] * 0.5;
+                    points[i + 8] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C];
+                    points[i + 9] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].D] * 0.5;
+                    points[i + 10] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 11] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].B] * 0.5;
 
-                    points[i + 12] = arg_mesh.Vertices[arg_mesh.Faces[mfi].D];
-                    points[i + 13] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].D] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].A] * 0.5;
-                    points[i + 14] = MeshToolsMeasure.FaceCenter(arg_mesh, mfi);
-                    points[i + 15] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].D] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[mfi].C] * 0.5;
+                    points[i + 12] = arg_mesh.Vertices[arg_mesh.Faces[faceIndex].D];
+                    points[i + 13] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].D] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].A] * 0.5;
+                    points[i + 14] = MeshToolsMeasure.FaceCenter(arg_mesh, faceIndex);
+                    points[i + 15] = (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].D] * 0.5 + (Point3d)arg_mesh.Vertices[arg_mesh.Faces[faceIndex].C] * 0.5;
 
                     mface[j] = new MeshFace(i, i + 1, i + 2, i + 3);
                     mface[j + 1] = new MeshFace(i + 4, i + 5, i + 6, i + 7);
                     mface[j + 2] = new MeshFace(i + 8, i + 9, i + 10, i + 11);
                     mface[j + 3] = new MeshFace(i + 12, i + 13, i + 14, i + 15);
 
-                    tab_color[j] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].A];
-                    tab_color[j + 1] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].B];
-                    tab_color[j + 2] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].C];
-                    tab_color[j + 3] = arg_lst_colorsOnVertex[arg_mesh.Faces[mfi].D];
+                    tab_color[j] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].A];
+                    tab_color[j + 1] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].B];
+                    tab_color[j + 2] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].C];
+                    tab_color[j + 3] = arg_lst_colorsOnVertex[arg_mesh.Faces[faceIndex].D];
 
                     i += 16;
                     j += 4;
@@ -278,16 +278,16 @@ namespace ELDEREX
                 if (lst_values2.Count != mesh.Vertices.Count) return resu;
                 if (lst_values3.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml1 = MathTools.Scale(lst_values1, 0, 255);
-                List<double> scml2 = MathTools.Scale(lst_values2, 0, 255);
-                List<double> scml3 = MathTools.Scale(lst_values3, 0, 255);
+                List<double> scaled1 = MathTools.Scale(lst_values1, 0, 255);
+                List<double> scaled2 = MathTools.Scale(lst_values2, 0, 255);
+                List<double> scaled3 = MathTools.Scale(lst_values3, 0, 255);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
                     // After scaling to 0..255 the truncated value is at most 255, so the modulo
                     // leaves it unchanged and only keeps the channel inside Color.FromArgb's
                     // range.
-                    tabc[i] = Color.FromArgb((int)scml1[i] % 256, (int)scml2[i] % 256, (int)scml3[i] % 256);
+                    tabc[i] = Color.FromArgb((int)scaled1[i] % 256, (int)scaled2[i] % 256, (int)scaled3[i] % 256);
                 }
 
                 resu.VertexColors.AppendColors(tabc);
@@ -312,12 +312,12 @@ namespace ELDEREX
                 if (lst_values1.Count != mesh.Vertices.Count) return resu;
                 if (lst_values2.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml1 = MathTools.Scale(lst_values1, 0, 255);
-                List<double> scml2 = MathTools.Scale(lst_values2, 0, 255);
+                List<double> scaled1 = MathTools.Scale(lst_values1, 0, 255);
+                List<double> scaled2 = MathTools.Scale(lst_values2, 0, 255);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    tabc[i] = Color.FromArgb((int)scml1[i] % 256, (int)scml2[i] % 256, 128);
+                    tabc[i] = Color.FromArgb((int)scaled1[i] % 256, (int)scaled2[i] % 256, 128);
                 }
 
                 resu.VertexColors.AppendColors(tabc);
@@ -342,11 +342,11 @@ namespace ELDEREX
 
                 if (lst_values.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml = MathTools.Scale(lst_values, 0, 1);
+                List<double> scaledValues = MathTools.Scale(lst_values, 0, 1);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    tabc[i] = gradient.ColourAt(scml[i]);
+                    tabc[i] = gradient.ColourAt(scaledValues[i]);
                 }
 
                 resu.VertexColors.AppendColors(tabc);
@@ -368,11 +368,11 @@ namespace ELDEREX
 
                 if (tab_values.Length != mesh.Vertices.Count) return resu;
 
-                double[] scml = MathTools.Scale(tab_values, 0, 1);
+                double[] scaledValues = MathTools.Scale(tab_values, 0, 1);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    tabc[i] = gradient.ColourAt(scml[i]);
+                    tabc[i] = gradient.ColourAt(scaledValues[i]);
                 }
 
                 resu.VertexColors.AppendColors(tabc);
@@ -394,11 +394,11 @@ namespace ELDEREX
 
                 if (lst_values.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml = MathTools.Scale(lst_values, 0, 1);
+                List<double> scaledValues = MathTools.Scale(lst_values, 0, 1);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    tabc[i] = gradient.ColourAt(scml[i]);
+                    tabc[i] = gradient.ColourAt(scaledValues[i]);
                 }
 
                 resu.VertexColors.AppendColors(tabc);
@@ -452,11 +452,11 @@ namespace ELDEREX
 
                 if (lst_values.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml = MathTools.Scale(lst_values, 0, 255);
+                List<double> scaledValues = MathTools.Scale(lst_values, 0, 255);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    int val = (int)scml[i] % 256;
+                    int val = (int)scaledValues[i] % 256;
                     tabc[i] = Color.FromArgb(val, val, val);
                 }
 
@@ -479,11 +479,11 @@ namespace ELDEREX
 
                 if (lst_values.Count != mesh.Vertices.Count) return resu;
 
-                List<double> scml = MathTools.Scale(lst_values, 0, 255);
+                List<double> scaledValues = MathTools.Scale(lst_values, 0, 255);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    int val = (int)scml[i] % 256;
+                    int val = (int)scaledValues[i] % 256;
                     tabc[i] = Color.FromArgb(val, val, val);
                 }
 
@@ -506,11 +506,11 @@ namespace ELDEREX
 
                 if (lst_values.Count != mesh.Vertices.Count) return resu;
 
-                List<float> scml = MathTools.Scale(lst_values, 0, 255);
+                List<float> scaledValues = MathTools.Scale(lst_values, 0, 255);
 
                 for (int i = 0; i < resu.Vertices.Count; i++)
                 {
-                    int val = (int)scml[i] % 256;
+                    int val = (int)scaledValues[i] % 256;
                     tabc[i] = Color.FromArgb(val, val, val);
                 }
 

@@ -735,22 +735,22 @@ namespace ELDEREX
             tab_weights = new double[newVertexCount];
             for (int fi = 0; fi < mesh.Faces.Count; fi++)
             {
-                List<int> tpv = new List<int>();
-                List<int> te = new List<int>();
-                tpv.Add(mesh.Faces[fi].A);
-                tpv.Add(mesh.Faces[fi].B);
-                tpv.Add(mesh.Faces[fi].C);
+                List<int> faceVertices = new List<int>();
+                List<int> faceEdges = new List<int>();
+                faceVertices.Add(mesh.Faces[fi].A);
+                faceVertices.Add(mesh.Faces[fi].B);
+                faceVertices.Add(mesh.Faces[fi].C);
                 if (mesh.Faces[fi].IsQuad)
-                    tpv.Add(mesh.Faces[fi].D);
-                for (int v = 0; v < tpv.Count; v++)
+                    faceVertices.Add(mesh.Faces[fi].D);
+                for (int v = 0; v < faceVertices.Count; v++)
                 {
-                    int vv = tpv[v];
-                    int vj = tpv[(v + 1) % tpv.Count];
+                    int vv = faceVertices[v];
+                    int vj = faceVertices[(v + 1) % faceVertices.Count];
                     // Edges are found through topology vertices, so unwelded copies of one point
                     // share an edge. The corner weights, though, are set on the mesh vertex
                     // indexes of this face.
                     int ei = mesh.TopologyEdges.GetEdgeIndex(mesh.TopologyVertices.TopologyVertexIndex(vv), mesh.TopologyVertices.TopologyVertexIndex(vj));
-                    te.Add(ei);
+                    faceEdges.Add(ei);
                     if (Be[ei])
                     {
                         // A marked edge gives weight 1 to its midpoint and both end vertices.
@@ -760,14 +760,14 @@ namespace ELDEREX
                         tab_weights[vj] = 1;
                     }
                 }
-                for (int v = 0; v < tpv.Count; v++)
+                for (int v = 0; v < faceVertices.Count; v++)
                 {
-                    int vi = tpv[v]; // Vertex index
-                    int ei_vi_next = te[v] + vertexCount_init; // Edge index (next)
+                    int vi = faceVertices[v]; // Vertex index
+                    int ei_vi_next = faceEdges[v] + vertexCount_init; // Edge index (next)
                     int fi_vi = vertexCount_init + edgeCount + fi; // Face index
-                    // The previous edge is te[v - 1], wrapped around. Example: for v = 0 on a quad
-                    // it is te[3].
-                    int ei_vi = te[(v - 1 + te.Count) % te.Count] + vertexCount_init; // Edge index (previous)
+                    // The previous edge is faceEdges[v - 1], wrapped around. Example: for v = 0 on a quad
+                    // it is faceEdges[3].
+                    int ei_vi = faceEdges[(v - 1 + faceEdges.Count) % faceEdges.Count] + vertexCount_init; // Edge index (previous)
 
                     // Create faces 
                     if (quad)
@@ -833,19 +833,19 @@ namespace ELDEREX
             tab_weights = new double[newVertexCount];
             for (int fi = 0; fi < mesh.Faces.Count; fi++)
             {
-                List<int> tpv = new List<int>();
-                List<int> te = new List<int>();
-                tpv.Add(mesh.Faces[fi].A);
-                tpv.Add(mesh.Faces[fi].B);
-                tpv.Add(mesh.Faces[fi].C);
+                List<int> faceVertices = new List<int>();
+                List<int> faceEdges = new List<int>();
+                faceVertices.Add(mesh.Faces[fi].A);
+                faceVertices.Add(mesh.Faces[fi].B);
+                faceVertices.Add(mesh.Faces[fi].C);
                 if (mesh.Faces[fi].IsQuad)
-                    tpv.Add(mesh.Faces[fi].D);
-                for (int v = 0; v < tpv.Count; v++)
+                    faceVertices.Add(mesh.Faces[fi].D);
+                for (int v = 0; v < faceVertices.Count; v++)
                 {
-                    int vv = tpv[v];
-                    int vj = tpv[(v + 1) % tpv.Count];
+                    int vv = faceVertices[v];
+                    int vj = faceVertices[(v + 1) % faceVertices.Count];
                     int ei = mesh.TopologyEdges.GetEdgeIndex(mesh.TopologyVertices.TopologyVertexIndex(vv), mesh.TopologyVertices.TopologyVertexIndex(vj));
-                    te.Add(ei);
+                    faceEdges.Add(ei);
                     if (Be[ei])
                     {
                         tab_weights[ei + vertexCount_init] = 1;
@@ -853,21 +853,21 @@ namespace ELDEREX
                         tab_weights[vj] = 1;
                     }
                 }
-                for (int v = 0; v < tpv.Count; v++)
+                for (int v = 0; v < faceVertices.Count; v++)
                 {
-                    int vi = tpv[v]; // Vertex index for the current face vertex index
-                    int ei_vi_next = te[v] + vertexCount_init; // Index for the vertex on the current edge 
+                    int vi = faceVertices[v]; // Vertex index for the current face vertex index
+                    int ei_vi_next = faceEdges[v] + vertexCount_init; // Index for the vertex on the current edge 
 
                     // Create faces 
-                    int ei_vi = te[(v - 1 + te.Count) % te.Count] + vertexCount_init; // Edge index (previous)
-                    int ei_vi_last = te[(v + 1) % te.Count] + vertexCount_init; // Edge index (next)
+                    int ei_vi = faceEdges[(v - 1 + faceEdges.Count) % faceEdges.Count] + vertexCount_init; // Edge index (previous)
+                    int ei_vi_last = faceEdges[(v + 1) % faceEdges.Count] + vertexCount_init; // Edge index (next)
                     // Each corner gets a triangle made of the corner and the midpoints of its two
                     // adjacent edges.
                     newMesh.Faces.AddFace(new MeshFace(vi, ei_vi_next, ei_vi));
                     // The inner region between the midpoints is filled as a fan. A quad adds (e3,
                     // e0, e1) and (e3, e1, e2); a triangle adds only (e2, e0, e1).
-                    if (v < tpv.Count - 2)
-                        newMesh.Faces.AddFace(new MeshFace(te[te.Count - 1] + vertexCount_init, ei_vi_next, ei_vi_last));
+                    if (v < faceVertices.Count - 2)
+                        newMesh.Faces.AddFace(new MeshFace(faceEdges[faceEdges.Count - 1] + vertexCount_init, ei_vi_next, ei_vi_last));
                     
 
                 }

@@ -91,8 +91,8 @@ namespace ELDEREX
                                         {
                                             int[] currentVertexFaces = mesh.TopologyVertices.ConnectedFaces(id);
                                             // this line check that all faces are fill if a hole nercircle a edgeLoop inside the breadthFirst
-                                            foreach (int cvf in currentVertexFaces)
-                                                if (clusterIndexesGuides[cvf] != clusterIndexesGuides[currentFace])
+                                            foreach (int vertexFace in currentVertexFaces)
+                                                if (clusterIndexesGuides[vertexFace] != clusterIndexesGuides[currentFace])
                                                     potentialFrontFace = false;
                                         }
                                     }
@@ -130,8 +130,8 @@ namespace ELDEREX
                                 {
                                     int[] currentVertexFaces = mesh.TopologyVertices.ConnectedFaces(id);
                                     // this line check that all faces are fill if a hole nercircle a edgeLoop inside the breadthFirst
-                                    foreach (int cvf in currentVertexFaces)
-                                        if (clusterIndexesGuides[cvf] != clusterIndexesGuides[currentFace])
+                                    foreach (int vertexFace in currentVertexFaces)
+                                        if (clusterIndexesGuides[vertexFace] != clusterIndexesGuides[currentFace])
                                             potentialFrontFace = false;
                                 }
                             }

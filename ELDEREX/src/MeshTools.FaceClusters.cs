@@ -1054,11 +1054,11 @@ namespace ELDEREX
         public static DataTree<int> GetSeedFacesAsDataTree(Mesh mesh, GH_Structure<GH_Point> gh_Points)
         {
             DataTree<int> tree = new DataTree<int>();
-            var not = gh_Points.Branches;
-            if (not.Count == 1)
+            var branches = gh_Points.Branches;
+            if (branches.Count == 1)
             {
                 int c = 0;
-                foreach (GH_Point p in not[0])
+                foreach (GH_Point p in branches[0])
                 {
                     GH_Path pth = new GH_Path(c);
                     if (((IGH_Goo)p).CastTo(out Point3d pt))
@@ -1072,10 +1072,10 @@ namespace ELDEREX
             }
             else
             {
-                for (int i = 0; i < not.Count; i++)
+                for (int i = 0; i < branches.Count; i++)
                 {
                     GH_Path pth = new GH_Path(i);
-                    foreach (GH_Point p in not[i])
+                    foreach (GH_Point p in branches[i])
                     {
                         if (((IGH_Goo)p).CastTo(out Point3d pt))
                         {

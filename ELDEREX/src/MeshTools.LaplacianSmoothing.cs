@@ -625,8 +625,8 @@ namespace ELDEREX {
             if(mesh.FaceNormals == null || mesh.FaceNormals.Count < mesh.Faces.Count) { mesh.FaceNormals.ComputeFaceNormals(); }
 
             // Initialize an array to track faces (-1 = not assigned, 0 = side1, 1 = side2)
-            int[] whatWeek = new int[mesh.Faces.Count];
-            for(int i = 0; i < mesh.Faces.Count; i++) { whatWeek[i] = -1; }
+            int[] faceSide = new int[mesh.Faces.Count];
+            for(int i = 0; i < mesh.Faces.Count; i++) { faceSide[i] = -1; }
 
             // Determine the separation directly on edges
             for(int i = 0; i < pointsIndexes.Count; i++) {
@@ -653,11 +653,11 @@ namespace ELDEREX {
                     // edge. Reversing the loop order swaps the two sides.
                     if(Vector3d.CrossProduct(mesh.Faces.GetFaceCenter(faceIndex) - edgeCenter, separatorVector) * (Vector3d)mesh.FaceNormals[faceIndex] > 0.0) {
                         side1.Add(faceIndex);
-                        whatWeek[faceIndex] = 0;
+                        faceSide[faceIndex] = 0;
                     }
                     else {
                         side2.Add(faceIndex);
-                        whatWeek[faceIndex] = 1;
+                        faceSide[faceIndex] = 1;
                     }
                 }
             }
@@ -670,30 +670,30 @@ namespace ELDEREX {
                 progressed = false;
                 //Loop the faces
                 for(int i = 0; i < mesh.Faces.Count; i++) {
-                    if(whatWeek[+i] < 0) {
-                        int assignedWeek = -1;
+                    if(faceSide[+i] < 0) {
+                        int assignedSide = -1;
                         //Get the edges of the faces
                         foreach(int edge_index in mesh.TopologyEdges.GetEdgesForFace(i)) {
                             // Get the connected faces
                             foreach(int k in mesh.TopologyEdges.GetConnectedFaces(edge_index)) {
-                                if(whatWeek[k] >= 0) {
+                                if(faceSide[k] >= 0) {
                                     // If neighbours disagree, the last one visited decides
-                                    // whatWeek, but the face is added to every side it touched.
+                                    // faceSide, but the face is added to every side it touched.
                                     // The HashSets only stop exact duplicates.
-                                    assignedWeek = whatWeek[k];
-                                    if(whatWeek[k] == 0) { side1.Add(+i); }
+                                    assignedSide = faceSide[k];
+                                    if(faceSide[k] == 0) { side1.Add(+i); }
                                     else { side2.Add(+i); }
                                 }
                             }
                         }
-                        whatWeek[+i] = assignedWeek;
-                        if(assignedWeek >= 0) { progressed = true; }
+                        faceSide[+i] = assignedSide;
+                        if(assignedSide >= 0) { progressed = true; }
                     }
                 }
 
                 flag = false;
-                foreach(int day in whatWeek)
-                    if(day < 0) {
+                foreach(int side in faceSide)
+                    if(side < 0) {
                         flag = true;
                         break;
                     }
@@ -714,7 +714,7 @@ namespace ELDEREX {
             mesh2.Faces.Clear();
             foreach(int fIndex in side2) { mesh2.Faces.AddFace(mesh.Faces[fIndex]); }
 
-            return new Tuple<Mesh, Mesh, int[]>(mesh1, mesh2, whatWeek);
+            return new Tuple<Mesh, Mesh, int[]>(mesh1, mesh2, faceSide);
         }
 
 

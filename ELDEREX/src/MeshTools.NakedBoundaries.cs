@@ -180,14 +180,14 @@ namespace ELDEREX
 
             // The squished mesh can have several open boundaries; the longest is taken as the
             // outer contour and the others become holes.
-            Polyline[] npl = squishResult.GetNakedEdges();
+            Polyline[] nakedPolylines = squishResult.GetNakedEdges();
 
             double maxLength = 0.0;
             int selectedIndex = 0;
 
-            for (int i = 0; i < npl.Length; i++)
+            for (int i = 0; i < nakedPolylines.Length; i++)
             {
-                double length = npl[i].Length;              // Get actual length
+                double length = nakedPolylines[i].Length;              // Get actual length
                 if (length > maxLength)                     // Compare lengths
                 {
                     maxLength = length;
@@ -197,18 +197,18 @@ namespace ELDEREX
 
             List<Curve> innerContours = new List<Curve>();
 
-            for (int i = 0; i < npl.Length; i++)
+            for (int i = 0; i < nakedPolylines.Length; i++)
             {
                 if (i != selectedIndex)
                 { 
-                    innerContours.Add(npl[i].ToNurbsCurve());
+                    innerContours.Add(nakedPolylines[i].ToNurbsCurve());
                 }
             }
 
             // A patch is built on the flat outline with the shorter boundaries as holes, so its
             // vertices sit on the boundaries and not inside.
             Mesh output = Mesh.CreatePatch(
-                npl[selectedIndex],
+                nakedPolylines[selectedIndex],
                 0.01,
                 null,
                 innerContours,

@@ -653,14 +653,14 @@ namespace ELDEREX
             }
 
             //--- define list for quad to tri Mesh ---
-            Point3d[] qtcv = new Point3d[arg_mesh.Vertices.Count + n_quads];
+            Point3d[] newVertices = new Point3d[arg_mesh.Vertices.Count + n_quads];
             // Each quad becomes four triangles and each triangle is kept as it is. Example: 2
             // quads and 3 triangles give 11 faces and 2 new vertices.
-            MeshFace[] qtcf = new MeshFace[n_tris + n_quads * 4];
+            MeshFace[] newFaces = new MeshFace[n_tris + n_quads * 4];
             //--- loop over vertices to move them into new mesh ---
             for (int T = 0; T < arg_mesh.Vertices.Count; T++)
             {
-                qtcv[T] = arg_mesh.Vertices[T];
+                newVertices[T] = arg_mesh.Vertices[T];
             }
             //--- track number of Qs and Ts in loop ---
             int Q_idx = 0;
@@ -672,25 +672,25 @@ namespace ELDEREX
                 if (arg_mesh.Faces[F].IsQuad)
                 {
                     //--- add face center to vertex list ---
-                    qtcv[arg_mesh.Vertices.Count + Q_idx] = MeshToolsMeasure.FaceCenter(arg_mesh, F);
+                    newVertices[arg_mesh.Vertices.Count + Q_idx] = MeshToolsMeasure.FaceCenter(arg_mesh, F);
                     // The four triangles fan around the center vertex and follow the quad's
                     // A-B-C-D winding, so the orientation is kept.
-                    qtcf[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 1] = new MeshFace(arg_mesh.Faces[F].B, arg_mesh.Faces[F].C, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 2] = new MeshFace(arg_mesh.Faces[F].C, arg_mesh.Faces[F].D, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 3] = new MeshFace(arg_mesh.Faces[F].D, arg_mesh.Faces[F].A, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 1] = new MeshFace(arg_mesh.Faces[F].B, arg_mesh.Faces[F].C, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 2] = new MeshFace(arg_mesh.Faces[F].C, arg_mesh.Faces[F].D, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 3] = new MeshFace(arg_mesh.Faces[F].D, arg_mesh.Faces[F].A, arg_mesh.Vertices.Count + Q_idx);
                     //--- implement eliptic weighting ---
                     if (d1_exists == true)
                     {
                         //--- get power distances ---
-                        double w1 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].A]), power);
+                        double w1 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].A]), power);
                         // Weights grow with distance raised to power, so a positive power gives
                         // more weight to far corners and a negative power gives more weight to
                         // near corners. A corner lying at the center with a negative power gives
                         // an infinite weight.
-                        double w2 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].B]), power);
-                        double w3 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].C]), power);
-                        double w4 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].D]), power);
+                        double w2 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].B]), power);
+                        double w3 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].C]), power);
+                        double w4 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].D]), power);
                         //--- determine weighted average of A,B,C,D values ---
                         double w_sum = w1 + w2 + w3 + w4;
                         d1_out.Add((w1 * values1[arg_mesh.Faces[F].A] + w2 * values1[arg_mesh.Faces[F].B] + w3 * values1[arg_mesh.Faces[F].C] + w4 * values1[arg_mesh.Faces[F].D]) / (w_sum));
@@ -700,15 +700,15 @@ namespace ELDEREX
                 }
                 else
                 {
-                    qtcf[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Faces[F].C);
+                    newFaces[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Faces[F].C);
                     T_idx++;
                 }
             }
 
             Mesh qtc_mesh = new Mesh();
             qtc_mesh.Vertices.UseDoublePrecisionVertices = true;
-            qtc_mesh.Vertices.AddVertices(qtcv);
-            qtc_mesh.Faces.AddFaces(qtcf);
+            qtc_mesh.Vertices.AddVertices(newVertices);
+            qtc_mesh.Faces.AddFaces(newFaces);
             qtc_mesh.RebuildNormals();
 
             return new Tuple<Mesh, List<double>>(qtc_mesh, d1_out);
@@ -764,12 +764,12 @@ namespace ELDEREX
             }
 
             //--- define list for quad to tri Mesh ---
-            Point3d[] qtcv = new Point3d[arg_mesh.Vertices.Count + n_quads];
-            MeshFace[] qtcf = new MeshFace[n_tris + n_quads * 4];
+            Point3d[] newVertices = new Point3d[arg_mesh.Vertices.Count + n_quads];
+            MeshFace[] newFaces = new MeshFace[n_tris + n_quads * 4];
             //--- loop over vertices to move them into new mesh ---
             for (int T = 0; T < arg_mesh.Vertices.Count; T++)
             {
-                qtcv[T] = arg_mesh.Vertices[T];
+                newVertices[T] = arg_mesh.Vertices[T];
             }
             //--- track number of Qs and Ts in loop ---
             int Q_idx = 0;
@@ -781,18 +781,18 @@ namespace ELDEREX
                 if (arg_mesh.Faces[F].IsQuad)
                 {
                     //--- add face center to vertex list ---
-                    qtcv[arg_mesh.Vertices.Count + Q_idx] = MeshToolsMeasure.FaceCenter(arg_mesh, F);
-                    qtcf[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 1] = new MeshFace(arg_mesh.Faces[F].B, arg_mesh.Faces[F].C, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 2] = new MeshFace(arg_mesh.Faces[F].C, arg_mesh.Faces[F].D, arg_mesh.Vertices.Count + Q_idx);
-                    qtcf[T_idx + 3] = new MeshFace(arg_mesh.Faces[F].D, arg_mesh.Faces[F].A, arg_mesh.Vertices.Count + Q_idx);
+                    newVertices[arg_mesh.Vertices.Count + Q_idx] = MeshToolsMeasure.FaceCenter(arg_mesh, F);
+                    newFaces[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 1] = new MeshFace(arg_mesh.Faces[F].B, arg_mesh.Faces[F].C, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 2] = new MeshFace(arg_mesh.Faces[F].C, arg_mesh.Faces[F].D, arg_mesh.Vertices.Count + Q_idx);
+                    newFaces[T_idx + 3] = new MeshFace(arg_mesh.Faces[F].D, arg_mesh.Faces[F].A, arg_mesh.Vertices.Count + Q_idx);
                     //--- implement eliptic weighting ---
                     //--- get power distances ---
-                    double w1 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].A]), power);
+                    double w1 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].A]), power);
                     // The weights are computed once per quad and shared by all three value lists.
-                    double w2 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].B]), power);
-                    double w3 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].C]), power);
-                    double w4 = Math.Pow(qtcv[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].D]), power);
+                    double w2 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].B]), power);
+                    double w3 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].C]), power);
+                    double w4 = Math.Pow(newVertices[arg_mesh.Vertices.Count + Q_idx].DistanceTo(arg_mesh.Vertices[arg_mesh.Faces[F].D]), power);
                     //--- determine weighted average of A,B,C,D values ---
                     double w_sum = w1 + w2 + w3 + w4;
 
@@ -813,15 +813,15 @@ namespace ELDEREX
                 }
                 else
                 {
-                    qtcf[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Faces[F].C);
+                    newFaces[T_idx] = new MeshFace(arg_mesh.Faces[F].A, arg_mesh.Faces[F].B, arg_mesh.Faces[F].C);
                     T_idx++;
                 }
             }
 
             Mesh qtc_mesh = new Mesh();
             qtc_mesh.Vertices.UseDoublePrecisionVertices = true;
-            qtc_mesh.Vertices.AddVertices(qtcv);
-            qtc_mesh.Faces.AddFaces(qtcf);
+            qtc_mesh.Vertices.AddVertices(newVertices);
+            qtc_mesh.Faces.AddFaces(newFaces);
             qtc_mesh.RebuildNormals();
 
             return new Tuple<Mesh, List<double>, List<double>, List<double>>(qtc_mesh, d1_out, d2_out, d3_out);

@@ -929,9 +929,8 @@ namespace ELDEREX
 
             Point3d center = A.PointAt(paramA);
 
-            // Despite its name, midSide is the edge vector BC. It is compared with AB (dir1) and
-            // AC (dir2) to find the longest side.
-            Vector3d midSide = new Vector3d(mesh.Vertices[mesh.Faces[faceNumber].B] - mesh.Vertices[mesh.Faces[faceNumber].C]);
+            // sideBC is compared with AB (dir1) and AC (dir2) to find the longest side.
+            Vector3d sideBC = new Vector3d(mesh.Vertices[mesh.Faces[faceNumber].B] - mesh.Vertices[mesh.Faces[faceNumber].C]);
             if (centerOnFace)
             {
                 // When the circumcenter falls outside the triangle, which happens for an obtuse
@@ -940,12 +939,12 @@ namespace ELDEREX
                 if (!MeshTools.PointInTriangle(center, mesh.Vertices[mesh.Faces[faceNumber].A], mesh.Vertices[mesh.Faces[faceNumber].B], mesh.Vertices[mesh.Faces[faceNumber].C]))
                 {
                     //Edge crossing a triangle
-                    if (midSide.Length > dir2.Length && midSide.Length > dir1.Length)
+                    if (sideBC.Length > dir2.Length && sideBC.Length > dir1.Length)
                     {
                         //midEdge of side of the triangle, 
                         center = ((Point3d)mesh.Vertices[mesh.Faces[faceNumber].B] + mesh.Vertices[mesh.Faces[faceNumber].C]) / 2;
                     }
-                    else if (dir1.Length > dir2.Length && dir1.Length > midSide.Length)
+                    else if (dir1.Length > dir2.Length && dir1.Length > sideBC.Length)
                     {
                         center = ((Point3d)mesh.Vertices[mesh.Faces[faceNumber].A] + mesh.Vertices[mesh.Faces[faceNumber].B]) / 2;
 

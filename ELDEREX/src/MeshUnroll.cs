@@ -36,19 +36,19 @@ namespace ELDEREX
                 {
                     // Each connected region becomes its own piece so that it can be flattened and
                     // laid out separately.
-                    Mesh[] _m = m.SplitDisjointPieces();
-                    foreach (Mesh _m_ in _m)
+                    Mesh[] pieces = m.SplitDisjointPieces();
+                    foreach (Mesh piece in pieces)
                     {
-                        Mesh _m__ = _m_.DuplicateMesh();
+                        Mesh weldedPiece = piece.DuplicateMesh();
                         // Welds coincident vertices so that faces sharing a position become
                         // topologically connected before normals are unified.
-                        _m__.Vertices.CombineIdentical(true, true);
-                        _m__.RebuildNormals();
-                        _m__.UnifyNormals();
+                        weldedPiece.Vertices.CombineIdentical(true, true);
+                        weldedPiece.RebuildNormals();
+                        weldedPiece.UnifyNormals();
                         // Orients each piece against the full master mesh, so that all pieces face
                         // the same way as the source surface.
-                        MeshTools.OrientMesh(meshMaster, ref _m__, MaximumDistance);
-                        meshesFromDisjoined.Add(_m__);
+                        MeshTools.OrientMesh(meshMaster, ref weldedPiece, MaximumDistance);
+                        meshesFromDisjoined.Add(weldedPiece);
 
                     }
                 }
