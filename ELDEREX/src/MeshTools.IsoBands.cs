@@ -832,7 +832,7 @@ namespace ELDEREX
             }
 
             // 1. Définition des axes
-            Vector3d zAxis = (Vector3d)avgNormal;
+            Vector3d zAxis = avgNormal;
             zAxis.Unitize();
 
             // Dividing by face count is safe since the guard above rules out zero faces.
