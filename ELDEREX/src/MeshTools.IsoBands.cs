@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using ClipperLib;
 using Rhino.Collections;
 using Grasshopper;
-using ClipperLib;
 using ELDEREX;
 
 namespace ELDEREX
