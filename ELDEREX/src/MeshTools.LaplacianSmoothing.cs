@@ -670,7 +670,7 @@ namespace ELDEREX {
                 progressed = false;
                 //Loop the faces
                 for(int i = 0; i < mesh.Faces.Count; i++) {
-                    if(faceSide[+i] < 0) {
+                    if(faceSide[i] < 0) {
                         int assignedSide = -1;
                         //Get the edges of the faces
                         foreach(int edge_index in mesh.TopologyEdges.GetEdgesForFace(i)) {
@@ -681,12 +681,12 @@ namespace ELDEREX {
                                     // faceSide, but the face is added to every side it touched.
                                     // The HashSets only stop exact duplicates.
                                     assignedSide = faceSide[k];
-                                    if(faceSide[k] == 0) { side1.Add(+i); }
-                                    else { side2.Add(+i); }
+                                    if(faceSide[k] == 0) { side1.Add(i); }
+                                    else { side2.Add(i); }
                                 }
                             }
                         }
-                        faceSide[+i] = assignedSide;
+                        faceSide[i] = assignedSide;
                         if(assignedSide >= 0) { progressed = true; }
                     }
                 }
