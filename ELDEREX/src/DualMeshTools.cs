@@ -475,8 +475,7 @@ namespace ELDEREX
             // The return value of LineLine is not checked. For a degenerate face the two bisectors
             // are parallel and the parameter a has no meaning.
             Intersection.LineLine(line1, line2, out a, out b);
-            Point3d pCenter = line1.PointAt(a);
-            return pCenter;
+            return line1.PointAt(a);
         }
 
         public static Mesh RoundedMeshFromList(List<Point3d> pts, ref List<int> lst_materials)
@@ -896,8 +895,7 @@ namespace ELDEREX
             {
                 pts.AddRange(finalMeshes[i]);
             }
-            Mesh newMesh = MeshFromList(pts);
-            return newMesh;
+            return MeshFromList(pts);
 
 
         }

@@ -252,9 +252,7 @@ namespace ELDEREX
             var clean = clOnDrape.GetUniquePointsAndIndexes(tolerance);
 
             // No edge lists are passed, so the tessellation works from the merged point set alone.
-            Mesh meshContourPlanar = Mesh.CreateFromTessellation(clean.Item1, null, planeForContour, false);
-
-            return meshContourPlanar;
+            return Mesh.CreateFromTessellation(clean.Item1, null, planeForContour, false);
         }
 
         #endregion

@@ -620,8 +620,7 @@ namespace ELDEREX
         public static Mesh WeldMeshOldAndNotFast(Mesh M, double radius)
         {
             LDWeldMesh weldclass = new LDWeldMesh();
-            Mesh mesh = weldclass.WeldMesh(M, radius);
-            return mesh;
+            return weldclass.WeldMesh(M, radius);
         }
 
         public static Mesh WeldVerticesWithTolerance_Optimized(Mesh originalMesh, double tolerance)

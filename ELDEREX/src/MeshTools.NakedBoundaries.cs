@@ -1055,9 +1055,7 @@ namespace ELDEREX
             }
 
             // Étape 2 : Assembler les arêtes en courbes continues
-            Curve[] contours = Curve.JoinCurves(boundaryEdges);
-
-            return contours;
+            return Curve.JoinCurves(boundaryEdges);
         }
 
 

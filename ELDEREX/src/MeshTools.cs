@@ -316,9 +316,7 @@ namespace ELDEREX
             double cosThetaT = Math.Sqrt(1 - sinThetaTSquared);
 
             // Refracted direction calculation (Snell's Law)
-            Vector3d refractedDirection = (eta * incident) + ((eta * cosThetaI) - cosThetaT) * normal;
-
-            return refractedDirection;
+            return (eta * incident) + ((eta * cosThetaI) - cosThetaT) * normal;
         }
         /// <summary>
         /// Gets a random list of vectors tangent to the mesh
@@ -440,8 +438,7 @@ namespace ELDEREX
             // smoothing spreads those vectors into the interior.
             var (boundaryNormals, isOnBoundary) = GetPerpandicularToBoundary(openMesh);
 
-            Vector3d[] vf2 = SmoothVectorsRodolpheVaillantUnitVectors(openMesh, boundaryNormals.ToList(), isOnBoundary.ToList(), type, nb_iter);
-            return vf2;
+            return SmoothVectorsRodolpheVaillantUnitVectors(openMesh, boundaryNormals.ToList(), isOnBoundary.ToList(), type, nb_iter);
         }
 
         /// <summary>
