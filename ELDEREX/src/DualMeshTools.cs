@@ -159,7 +159,7 @@ namespace ELDEREX
                 // The face centre sinks in proportion to how many of its edges are valleys. For
                 // example, one valley edge on a quad gives 1/4 of depth. With
                 // sharpValleyTransition set, any valley edge gives the full depth.
-                chamferTransitionRatio = (double)numberOfEdgesChamfered / (double)vertices.Count;
+                chamferTransitionRatio = (double)numberOfEdgesChamfered / vertices.Count;
                 //Setting the control on the edge parameter
                 if (sharpValleyTransition)
                 {
@@ -783,7 +783,7 @@ namespace ELDEREX
                 normalSum.Unitize();
                 // The fraction of valley edges sets how far the face centre sinks. For example,
                 // two of three edges gives 2/3 of depth.
-                onValleyRatio = (double)numberOfEdges / (double)vertices.Count;
+                onValleyRatio = (double)numberOfEdges / vertices.Count;
                 for (int j = 0; j < vertices.Count; j++)
                 {
                     int a = vertices[j];

@@ -130,7 +130,7 @@ namespace ELDEREX
             Point3d centerBack = outBox.Center + outBox.Z.Length * viewVector / 1.999;
             Point3d centerFront = outBox.Center - outBox.Z.Length * viewVector / 1.999;
 
-            double ratioPixel = (double)widthPixel / ((double)heightPixel);
+            double ratioPixel = (double)widthPixel / heightPixel;
 
             double ratioScreen = dx / dy;
 

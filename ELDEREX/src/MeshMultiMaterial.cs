@@ -109,7 +109,7 @@ namespace ELDEREX
 
 			// Every topology edge counts toward the mean, whether it is interior, a frontier or a
 			// border.
-			this.meanEdgeLength /= (double)n;
+			this.meanEdgeLength /= n;
 			
 			this.dict_indexPair_curve_frontiers = new Dictionary<IndexPair, List<Curve>>();
 			this.dict_index_curve_coast = new Dictionary<int, List<Curve>>();
@@ -401,7 +401,7 @@ namespace ELDEREX
                 double indexColor = 0.0;
                 if (nMaterials > 1)
                 {
-                    indexColor = (double)i / (double)(nMaterials - 1);
+                    indexColor = (double)i / (nMaterials - 1);
                 }
 
                 Color color = gradient.ColourAt(indexColor);
@@ -653,12 +653,12 @@ namespace ELDEREX
 					{
 						// sommet dans la surface
 						int[] connectedFaces2 = ipfaFaces[i].Distinct().ToArray();
-						double n1 = (double)connectedFaces2.Length;
+						double n1 = connectedFaces2.Length;
 						foreach (int j in connectedFaces2)
 						{
 							pt = pt + (centralPointsOfFaces[j] * factor);
 						}
-						double n = (double)connectVertices3.Length;
+						double n = connectVertices3.Length;
 						foreach (int j in connectVertices3)
 						{
 							int index2 = this.mesh.TopologyVertices.TopologyVertexIndex(j);
@@ -805,7 +805,7 @@ namespace ELDEREX
 						}
 						// Example: with two neighbouring border vertices the result is (2·P + e1 +
 						// e2) / 4.
-						pt = pt / (double)(nNaked*2);
+						pt = pt / (nNaked*2);
 					}
 				}
 				else
@@ -830,18 +830,18 @@ namespace ELDEREX
 						}
 						// Each frontier edge adds four points (the vertex, the edge point and two
 						// face centres), hence the division by ifaces · 4.
-						pt = pt / (double)(ifaces * 4);
+						pt = pt / (ifaces * 4);
 					}
 					else
 					{
 						// sommet dans la surface
 						int[] connectedFaces2 = ipfaFaces[i].ToArray();
-						double n1 = (double)connectedFaces2.Length;
+						double n1 = connectedFaces2.Length;
 						foreach (int j in connectedFaces2)
 						{
 							pt = pt + (centralPointsOfFaces[j] / n1);
 						}
-						double n = (double)connectVertices3.Length;
+						double n = connectVertices3.Length;
 						foreach (int j in connectVertices3)
 						{
 							int index2 = this.mesh.TopologyVertices.TopologyVertexIndex(j);

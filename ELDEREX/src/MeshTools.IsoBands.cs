@@ -685,7 +685,7 @@ namespace ELDEREX
                 // Génération des divisions
                 for (int i = 0; i <= nDivisions; i++)
                 {
-                    double t = (double)i / (double)nDivisions;
+                    double t = (double)i / nDivisions;
                     // On utilise la normale du point précis
                     myMesh.Vertices.Add(pointOnMesh + (fallbackNormal * extrusionHeight * t));
                 }

@@ -761,7 +761,7 @@ namespace ELDEREX
                 vec_radiusPerp = vec_radiusPerp * radius;
                 for (int t = 0; t < nPointsRound; t++)
                 {
-                    double angle = (double)t * Math.PI * 2 / (double)nPointsRound;
+                    double angle = t * Math.PI * 2 / nPointsRound;
                     Vector3d vec_actual = vec_radiusPerp;
                     vec_actual.Rotate(angle, line.Direction);
                     // Vertices are interleaved per angle, From then To, at indices 2t and 2t+1.

@@ -601,7 +601,7 @@ namespace ELDEREX
                             {
                                 // 1/valence weights give the plain mean. For example, neighbours
                                 // 2, 4 and 9 give 5.
-                                weights[i] = 1.0 / (double)neighbours.Length;
+                                weights[i] = 1.0 / neighbours.Length;
                             }
                         }
                         double val = 0;

@@ -449,17 +449,17 @@ namespace ELDEREX
 				{
 					// s runs around the tube and t around the main ring; adding twist*t to s turns
 					// the tube section twist times per lap.
-					double s = (double)j * System.Math.PI * 2.0 / (double)nR1;
-					double t = (double)i * System.Math.PI * 2.0 / (double)nR2;
+					double s = j * System.Math.PI * 2.0 / nR1;
+					double t = i * System.Math.PI * 2.0 / nR2;
 
 					// The tube radius varies with s: with coeff=0.2 and c2=3 it goes between
 					// 0.8*R2 and 1.2*R2 three times around the section.
 					R3 = R2 * (1.0 + coeff * System.Math.Cos(s * c2));
 
 					// Calcul des coordonnées du sommet pour le maillage de forme torique
-					double px = (R1 + R3 * Math.Cos(s + ((double)twist * t))) * Math.Cos(t);
-					double py = (R1 + R3 * Math.Cos(s + ((double)twist * t))) * Math.Sin(t);
-					double pz = R3 * Math.Sin(s + ((double)twist * t));
+					double px = (R1 + R3 * Math.Cos(s + (twist * t))) * Math.Cos(t);
+					double py = (R1 + R3 * Math.Cos(s + (twist * t))) * Math.Sin(t);
+					double pz = R3 * Math.Sin(s + (twist * t));
 
 					// Ajout du sommet
 					surface.Vertices.Add(px, py, pz);
@@ -502,8 +502,8 @@ namespace ELDEREX
 			{
 				for (int i = 0; i <= nR2; i++)
 				{
-					double s = (double)j * Math.PI * 2.0 / (double)nR1;
-					double t = (double)i * Math.PI * 2.0 / (double)nR2;
+					double s = j * Math.PI * 2.0 / nR1;
+					double t = i * Math.PI * 2.0 / nR2;
 
 					R3 = R2 * (1.0 + coeff * Math.Cos(s * c2));
 

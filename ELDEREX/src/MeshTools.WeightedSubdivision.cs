@@ -205,17 +205,17 @@ namespace ELDEREX {
 					// N is the face count around the vertex, and the same N is used in (N-3)P and
 					// as the final divisor. With N = 4, P gets weight 1/4. An interior vertex with
 					// no faces gives N = 0 and divides by zero.
-					double divide = (double)indexFaces.Length;
+					double divide = indexFaces.Length;
 					//on additionne les points des faces adjacentes
 					for (int k = 0; k < indexFaces.Length; k++){
-						pt_vertMoved += lst_addedVertices[indexFaces[k]] / (double)indexFaces.Length;
+						pt_vertMoved += lst_addedVertices[indexFaces[k]] / indexFaces.Length;
 					}
 					for (int k = 0; k < indexEdges.Length; k++){
 						IndexPair segmentPtsIndex = arg_mesh.TopologyEdges.GetTopologyVertices(indexEdges[k]);
 						// This uses the original edge midpoints, not the smoothed edge points.
 						// Each edge adds both endpoints, so the term is 2·(average midpoint).
 						// TopologyVertices is indexed by topology index here.
-						pt_vertMoved += ((Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.I] + (Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.J]) / (double)indexEdges.Length;
+						pt_vertMoved += ((Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.I] + (Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.J]) / indexEdges.Length;
 					}
 					//  (N-3)*P
 					pt_vertMoved += (Point3d)arg_mesh.Vertices[i] * (divide - 3);
@@ -239,7 +239,7 @@ namespace ELDEREX {
 					val_d_weightValue /= 4;
 				}
 				else {
-					double divide = (double)indexFaces.Length;
+					double divide = indexFaces.Length;
 
 					//le point prend la moyenne des faces autour 
 					for (int j = 0; j < indexFaces.Length; j++) {
@@ -253,7 +253,7 @@ namespace ELDEREX {
 						// term of (F + 2E + (N-3)P)/N on weights. For example, with N = 4, all
 						// faces at 1, all edge endpoint sums at 2 and P at 1, this gives (1 + 2 +
 						// 1) / 4 = 1.
-						val_d_weightValue += (arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.I)[0]] + arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.J)[0]]) / (double)indexEdges.Length;
+						val_d_weightValue += (arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.I)[0]] + arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.J)[0]]) / indexEdges.Length;
 					}
 					val_d_weightValue += (divide - 3.0) * arg_lst_weights[i];
 					val_d_weightValue /= divide;
@@ -455,7 +455,7 @@ namespace ELDEREX {
 					myValue /= 4;
 				}
 				else {
-					double divide = (double)indexFaces.Length;
+					double divide = indexFaces.Length;
 
 					//le point prend la moyenne des faces autour 
 					for (int j = 0; j < indexFaces.Length; j++) {
@@ -466,7 +466,7 @@ namespace ELDEREX {
 					for (int j = 0; j < indexEdges.Length; j++) {
 						// Here 2E is the sum of both endpoint weights per edge, averaged over the edges.
 						IndexPair segmentPtsIndex = arg_mesh.TopologyEdges.GetTopologyVertices(indexEdges[j]);
-						myValue += (arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.I)[0]] + arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.J)[0]]) / (double)indexEdges.Length;
+						myValue += (arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.I)[0]] + arg_lst_weights[arg_mesh.TopologyVertices.MeshVertexIndices(segmentPtsIndex.J)[0]]) / indexEdges.Length;
 					}
 					myValue += (divide - 3.0) * arg_lst_weights[i];
 					myValue /= divide;
@@ -485,16 +485,16 @@ namespace ELDEREX {
 					}
 					newPt /= 4;
 				} else {
-					double divide = (double)indexFaces.Length;
+					double divide = indexFaces.Length;
 					//on additionne les points des faces adjacentes
 					for (int j = 0; j < indexFaces.Length; j++){
-						newPt += lst_addedVertices[indexFaces[j]] / (double)indexFaces.Length;
+						newPt += lst_addedVertices[indexFaces[j]] / indexFaces.Length;
 					}
 					for (int j = 0; j < indexEdges.Length; j++){
                         // Here E is the mean of the original edge midpoints, doubled, as in
                         // SubdivideMesh.
                         IndexPair segmentPtsIndex = arg_mesh.TopologyEdges.GetTopologyVertices(indexEdges[j]);
-                        newPt += ((Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.I] + (Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.J]) / (double)indexEdges.Length;
+                        newPt += ((Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.I] + (Point3d)arg_mesh.TopologyVertices[segmentPtsIndex.J]) / indexEdges.Length;
 					}
 					//  (N-3)*P
 					newPt += (Point3d)arg_mesh.Vertices[i] * (divide - 3);
