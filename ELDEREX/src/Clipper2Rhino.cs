@@ -1310,21 +1310,20 @@ namespace ELDEREX
         }
         public static List<Polyline> Boolean(ClipType clipType, List<Polyline> polyA, List<Polyline> polyB, Plane pln, double tolerance, FillRule fillRule)
         {
-            Paths64 clip = new Paths64(polyA.Count);
-            clip.AddRange(PolylinesToPaths64(polyA, pln, tolerance));
-            Paths64 subject = new Paths64(polyB.Count);
-            subject.AddRange(PolylinesToPaths64(polyB, pln, tolerance));
-            // polyA is passed as the subject and polyB as the clip, despite the local names. This
-            // matters for Difference.
-            return Paths64ToPolylines(Clipper.BooleanOp(clipType, clip, subject, fillRule), pln, tolerance, closed: true);
+            Paths64 subject = new Paths64(polyA.Count);
+            subject.AddRange(PolylinesToPaths64(polyA, pln, tolerance));
+            Paths64 clip = new Paths64(polyB.Count);
+            clip.AddRange(PolylinesToPaths64(polyB, pln, tolerance));
+            // polyA is passed as the subject and polyB as the clip. This matters for Difference.
+            return Paths64ToPolylines(Clipper.BooleanOp(clipType, subject, clip, fillRule), pln, tolerance, closed: true);
         }
         public static List<Polyline> Boolean(ClipType clipType, Polyline polyA, Polyline polyB, Plane pln, double tolerance, FillRule fillRule)
         {
-            Paths64 clip = new Paths64(1);
-            clip.Add(PolylineToPath64KeepOrientation(polyA, pln, tolerance));
             Paths64 subject = new Paths64(1);
-            subject.Add(PolylineToPath64KeepOrientation(polyB, pln, tolerance));
-            return Paths64ToPolylines(Clipper.BooleanOp(clipType, clip, subject, fillRule), pln, tolerance, closed: true);
+            subject.Add(PolylineToPath64KeepOrientation(polyA, pln, tolerance));
+            Paths64 clip = new Paths64(1);
+            clip.Add(PolylineToPath64KeepOrientation(polyB, pln, tolerance));
+            return Paths64ToPolylines(Clipper.BooleanOp(clipType, subject, clip, fillRule), pln, tolerance, closed: true);
         }
         public static (List<Curve> closedCurves, List<Curve> openCurves) BooleanClosedOpen(ClipType clip, List<Polyline> subjectsClosedAndOpened, List<Polyline> clipsClosed, Plane pln, double toleranceClipper, FillRule fillRule)
         {

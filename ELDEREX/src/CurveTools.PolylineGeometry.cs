@@ -516,11 +516,11 @@ namespace ELDEREX
                 numSamples = Math.Min(numSamples, maxPoints);
 
                 var div_pts = curve.DivideByCount(numSamples, true, out Point3d[] points_v2);
-                double[] curve_params_v = new double[div_pts.Length];
+                double[] cumulativeAngles = new double[div_pts.Length];
 
                 double cumulativeRotDegre = 0;
-                // curve_params_v holds the cumulative turning angle at each sample, not a
-                // parameter. Samples whose tangents are invalid or tiny keep the value 0.
+                // cumulativeAngles holds the cumulative turning angle at each sample. Samples whose
+                // tangents are invalid or tiny keep the value 0.
                 for (int i = 1; i < div_pts.Length; i++)
                 {
                     // On calcule l'angle entre la courbe et la courbe nouvellement ajouté
@@ -536,7 +536,7 @@ namespace ELDEREX
                         tangent_1.Unitize();
                         double angleRadian = Math.Acos(Math.Max(-1, Math.Min(1, tangent_0 * tangent_1)));
                         cumulativeRotDegre += angleRadian * 180 / Math.PI;
-                        curve_params_v[i] = cumulativeRotDegre;
+                        cumulativeAngles[i] = cumulativeRotDegre;
                     }
 
                 }
@@ -546,7 +546,7 @@ namespace ELDEREX
                 // and 90°.
                 int iter = (int)(cumulativeRotDegre / angleDegrees) + 1;
 
-                (double[] angles_corrected, double[] curve_params_corrected) = MathTools.MakeStrictlyPositiveX(curve_params_v, div_pts);
+                (double[] angles_corrected, double[] curve_params_corrected) = MathTools.MakeStrictlyPositiveX(cumulativeAngles, div_pts);
 
                 // This maps cumulative angle to curve parameter by linear interpolation, so each
                 // division point lies between two samples.
@@ -585,7 +585,7 @@ namespace ELDEREX
                 // Cumulative angle in degrees
                 double[] angles_v = new double[curve_params_v.Length];
 
-                double cumulativeAngleRadians = 0;
+                double cumulativeAngleDegrees = 0;
                 double angleRadians = 0;
                 for (int i = 1; i < curve_params_v.Length - 1; i++)
                 {
@@ -594,16 +594,15 @@ namespace ELDEREX
 
                     angleRadians = Vector3d.VectorAngle(vector_0, vector_1);
 
-                    // Despite its name, cumulativeAngleRadians accumulates degrees here.
-                    cumulativeAngleRadians += angleRadians * 180 / Math.PI;
-                    angles_v[i] = cumulativeAngleRadians;
+                    cumulativeAngleDegrees += angleRadians * 180 / Math.PI;
+                    angles_v[i] = cumulativeAngleDegrees;
                 }
                 // The end vertex gets the last turning angle added once more, so that the final
                 // segment still has an increasing angle value.
-                angles_v[curve_params_v.Length - 1] = cumulativeAngleRadians + angleRadians * 180 / Math.PI;
+                angles_v[curve_params_v.Length - 1] = cumulativeAngleDegrees + angleRadians * 180 / Math.PI;
 
 
-                int iter = (int)(cumulativeAngleRadians / angleDegrees) + 1;
+                int iter = (int)(cumulativeAngleDegrees / angleDegrees) + 1;
 
 
                 (double[] angles_corrected, double[] curve_params_corrected) = MathTools.MakeStrictlyPositiveX(angles_v, curve_params_v);
@@ -616,7 +615,7 @@ namespace ELDEREX
                     double x_curr = i * angleDegrees;
                     // The check uses the total up to the last interior vertex, not the value
                     // extended at the end vertex.
-                    if (x_curr < cumulativeAngleRadians)
+                    if (x_curr < cumulativeAngleDegrees)
                     {
                         double t_i_1 = bif_f1d_params_by_x.Evaluate(x_curr);
                         parameters.Add(t_i_1);

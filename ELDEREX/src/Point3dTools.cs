@@ -1017,8 +1017,8 @@ namespace ELDEREX
             box.GetCorners();
             List<Point3d> out_lst_ptsOrigin = new List<Point3d>();
 
-            double pcty = 0;
-            double pctx = 0;
+            double offsetX = 0;
+            double offsetY = 0;
 
             // The indices run from 2 cells before to 1 cell after the range. Combined with the
             // half-step offsets, this fills the margins, and the [0,1] test then trims the points
@@ -1027,26 +1027,25 @@ namespace ELDEREX
             {
                 for (int j = -2; j <= stepcounty + 1; j++)
                 {
-                    pcty = 0;
-                    pctx = 0;
+                    offsetX = 0;
+                    offsetY = 0;
                     // Adding 2 keeps the modulo argument non-negative, since j starts at -2. Odd
                     // rows are then shifted by half a step in x.
                     if ((j + 2) % 2 != 0)
                     {
-                        pcty = steph / 2;
+                        offsetX = steph / 2;
                     }
                     if ((k + 2) % 2 != 0)
                     {
-                        // Odd layers shift both x and y. pcty and pctx hold the x and y offsets,
-                        // despite their names.
-                        pcty += betax * (steph / 2);
-                        pctx += betay * (stepy / 3);
+                        // Odd layers shift both x and y.
+                        offsetX += betax * (steph / 2);
+                        offsetY += betay * (stepy / 3);
                     }
 
                     for (int i = -2; i <= stepcountx + 1; i++)
                     {
-                        double xt = (initposx + i * steph + pcty) / box.X.Length;
-                        double yt = (initposy + j * stepy + pctx) / box.Y.Length;
+                        double xt = (initposx + i * steph + offsetX) / box.X.Length;
+                        double yt = (initposy + j * stepy + offsetY) / box.Y.Length;
                         double zt = (initposz + k * stepz) / box.Z.Length;
 
                         if (xt <= 1 && xt >= 0 && yt <= 1 && yt >= 0 && zt <= 1 && zt >= 0)

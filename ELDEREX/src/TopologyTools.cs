@@ -664,7 +664,7 @@ namespace ELDEREX
             // Faces must be numbered 0..FE.BranchCount-1, the branch order of FE, for these flags
             // and the walk below to line up.
             bool[] tab_isFaceUsed = new bool[FE.BranchCount];
-            List<List<int>> lst_independentGroupVertex = new List<List<int>>();
+            List<List<int>> lst_independentGroupEdges = new List<List<int>>();
             List<List<int>> lst_independentGroupFaces = new List<List<int>>();
 
             int currentStartIndex = 0;
@@ -691,13 +691,12 @@ namespace ELDEREX
                 while (safe < groupFaces.Count && safe < FE.BranchCount);
 
                 lst_independentGroupFaces.Add(groupFaces);
-                // The second output holds the distinct edge indices of all faces in the group,
-                // even though its name says vertex.
+                // The second output holds the distinct edge indices of all faces in the group.
                 HashSet<int> p = new HashSet<int>();
                 foreach (int i in groupFaces)
                     foreach (int j in FE.Branch(i))
                         p.Add(j);
-                lst_independentGroupVertex.Add(p.ToList());
+                lst_independentGroupEdges.Add(p.ToList());
 
                 currentStartIndex = NextFalseIndex(tab_isFaceUsed);
                 count++;
@@ -706,7 +705,7 @@ namespace ELDEREX
 
             return new Tuple<DataTree<int>, DataTree<int>>(
                 Tools.ListOfListsToDataTree(lst_independentGroupFaces),
-                Tools.ListOfListsToDataTree(lst_independentGroupVertex));
+                Tools.ListOfListsToDataTree(lst_independentGroupEdges));
         }
 
 
@@ -733,7 +732,7 @@ namespace ELDEREX
             bool[] tab_isEdgeUsed = new bool[EF.BranchCount];
             bool[] tab_isFaceUsed = new bool[FE.BranchCount];
 
-            List<List<int>> lst_independentGroupVertex = new List<List<int>>();
+            List<List<int>> lst_independentGroupEdges = new List<List<int>>();
             List<List<int>> lst_independentGroupFaces = new List<List<int>>();
 
             bool hasNextFalse = true;
@@ -749,7 +748,7 @@ namespace ELDEREX
                 lst_independentGroupFaces.Add(groupFaces.ToList());
                 // The second tree receives the edge set, so the first output holds faces and the
                 // second edges.
-                lst_independentGroupVertex.Add(groupEdges.ToList());
+                lst_independentGroupEdges.Add(groupEdges.ToList());
 
                 // The next group starts at the first unused edge, so faces reached by no edge
                 // never start a group.
@@ -760,7 +759,7 @@ namespace ELDEREX
 
             return new Tuple<DataTree<int>, DataTree<int>>(
                 Tools.ListOfListsToDataTree(lst_independentGroupFaces),
-                Tools.ListOfListsToDataTree(lst_independentGroupVertex));
+                Tools.ListOfListsToDataTree(lst_independentGroupEdges));
         }
 
         /// <summary>
