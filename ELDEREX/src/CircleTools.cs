@@ -931,25 +931,25 @@ namespace ELDEREX
 
 
             //Center and radius of the fourth circle
-            double myT;
-            c3.ClosestParameter(p4, out myT);
-            double myTr;
-            c3.ClosestParameter(p5, out myTr);
+            double tFar3;
+            c3.ClosestParameter(p4, out tFar3);
+            double tNear3;
+            c3.ClosestParameter(p5, out tNear3);
 
-            double myT2;
-            c2.ClosestParameter(p6, out myT2);
-            double myTr2;
-            c2.ClosestParameter(p7, out myTr2);
+            double tFar2;
+            c2.ClosestParameter(p6, out tFar2);
+            double tNear2;
+            c2.ClosestParameter(p7, out tNear2);
 
-            double myT3;
-            c1.ClosestParameter(p8, out myT3);
-            double myTr3;
-            c1.ClosestParameter(p9, out myTr3);
+            double tFar1;
+            c1.ClosestParameter(p8, out tFar1);
+            double tNear1;
+            c1.ClosestParameter(p9, out tNear1);
 
             // c4 starts from the far-side points, so it is meant as the circle enclosing the
             // three. c4b starts from the near-side points.
-            Circle c4 = Circle.TryFitCircleTTT(c1.ToNurbsCurve(), c2.ToNurbsCurve(), c3.ToNurbsCurve(), myT3, myT2, myT);
-            Circle c4b = Circle.TryFitCircleTTT(c1.ToNurbsCurve(), c2.ToNurbsCurve(), c3.ToNurbsCurve(), myTr3, myTr2, myTr);
+            Circle c4 = Circle.TryFitCircleTTT(c1.ToNurbsCurve(), c2.ToNurbsCurve(), c3.ToNurbsCurve(), tFar1, tFar2, tFar3);
+            Circle c4b = Circle.TryFitCircleTTT(c1.ToNurbsCurve(), c2.ToNurbsCurve(), c3.ToNurbsCurve(), tNear1, tNear2, tNear3);
             // When the fit fails, the largest of the pairwise CircleFrom2Circles results is used
             // instead. c4b is returned without this fallback.
             if (!c4.IsValid)

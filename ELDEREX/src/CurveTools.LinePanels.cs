@@ -676,8 +676,8 @@ namespace ELDEREX
             Vector3d v_ln_1 = points[lineVertex.Branch(i)[iEnd]] - points[lineVertex.Branch(i)[iBegin]];
             Vector3d ve = new Vector3d();
 
-            Vector3d vRPP = Vector3d.CrossProduct(v_ln_1, orientation * normal);
-            vRPP.Unitize();
+            Vector3d prevSideDir = Vector3d.CrossProduct(v_ln_1, orientation * normal);
+            prevSideDir.Unitize();
             double angle;
             // 10 exceeds any angle Angle can return (below π in size), so the first neighbour
             // always replaces it.
@@ -693,15 +693,15 @@ namespace ELDEREX
                 {
                     if (vertexVertexes.Branch(lineVertex.Branch(i)[iEnd])[j] != lineVertex.Branch(i)[iBegin])
                     {
-                        Vector3d v_ln = points[vertexVertexes.Branch(lineVertex.Branch(i)[iEnd])[j]] - points[lineVertex.Branch(i)[iEnd]];
-                        Vector3d vRPC = Vector3d.CrossProduct(v_ln, orientation * normal);
-                        vRPC.Unitize();
-                        angle = Angle(vRPC, vRPP, normal);
+                        Vector3d candidateDir = points[vertexVertexes.Branch(lineVertex.Branch(i)[iEnd])[j]] - points[lineVertex.Branch(i)[iEnd]];
+                        Vector3d candidateSideDir = Vector3d.CrossProduct(candidateDir, orientation * normal);
+                        candidateSideDir.Unitize();
+                        angle = Angle(candidateSideDir, prevSideDir, normal);
                         if (orientation * angle < orientation * angle_min)
                         {
                             angle_min = angle;
-                            vb = vRPC;
-                            ve = v_ln;
+                            vb = candidateSideDir;
+                            ve = candidateDir;
                             width_other = GetWidthAtBeginning(lineVertex.Branch(i)[iEnd], vertexVertexes.Branch(lineVertex.Branch(i)[iEnd])[j], lineVertex, width_b, width_e);
                         }
                     }
@@ -711,7 +711,7 @@ namespace ELDEREX
             {
                 isEnd = true;
                 angle_min = 0;
-                vb = vRPP;
+                vb = prevSideDir;
             }
 
             width += width_other;
@@ -736,7 +736,7 @@ namespace ELDEREX
 
             VDrift.Unitize();
 
-            Vector3d dir = (vRPP + vb);
+            Vector3d dir = (prevSideDir + vb);
 
             // At vertices with three or more neighbours the direction is projected onto the plane
             // normal to VDrift, unless the projection is too short to be stable.

@@ -407,7 +407,7 @@ namespace ELDEREX
         // Retrouve également la déviation maximum des points de toutes les courbes par rapport à ce plan. 
         public static Plane FitPlaneFromCurves(List<Curve> curves, out double MaximumDeviation, int nbPoints = 10)
         {
-            List<Point3d> lstp = new List<Point3d>();
+            List<Point3d> samplePoints = new List<Point3d>();
             foreach (var item in curves)
             {
                 if (item != null && item.IsValid)
@@ -418,16 +418,16 @@ namespace ELDEREX
                     // points.
                     item.DivideByCount(nbPoints, true, out rPoints);
 
-                    lstp.AddRange(rPoints);
+                    samplePoints.AddRange(rPoints);
                 }
             }
 
-            Plane rPln = Plane.Unset;
+            Plane fittedPlane = Plane.Unset;
             // With too few points, or all points in a line, the fit fails and the plane stays
             // Unset.
-            Plane.FitPlaneToPoints(lstp, out rPln, out MaximumDeviation);
+            Plane.FitPlaneToPoints(samplePoints, out fittedPlane, out MaximumDeviation);
 
-            return rPln;
+            return fittedPlane;
         }
 
 

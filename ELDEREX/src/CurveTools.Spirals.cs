@@ -962,13 +962,13 @@ namespace ELDEREX
         {
             // 1) Allocation
             Vector3d vd = railCurve.TangentAtStart;
-            Vector3d vdr = Vector3d.CrossProduct(vd, Vector3d.ZAxis);
-            if (vdr.Length <= Double.Epsilon)
+            Vector3d sideDir = Vector3d.CrossProduct(vd, Vector3d.ZAxis);
+            if (sideDir.Length <= Double.Epsilon)
             {
-                vdr = Vector3d.CrossProduct(vd, Vector3d.YAxis);
+                sideDir = Vector3d.CrossProduct(vd, Vector3d.YAxis);
             }
-            vdr.Unitize();
-            vdr.Rotate(AngleOfStart, vd);
+            sideDir.Unitize();
+            sideDir.Rotate(AngleOfStart, vd);
 
             // 2) Calcul
             double[] tabPlane = new double[101];

@@ -379,18 +379,18 @@ namespace ELDEREX
                 }
 
                 // Take the ones which don't have endpoints sticking out into free space.
-                List<Line> lis = new List<Line>();
+                List<Line> keptLines = new List<Line>();
                 for (int i = 0; i < linesVs.Count; i++)
                 {
                     if (!sticksOut[i])
                     {
-                        lis.Add(linesVs[i]);
+                        keptLines.Add(linesVs[i]);
                     }
                 }
                 counter++;
 
 
-                linesVs = lis;
+                linesVs = keptLines;
 
 
 
