@@ -840,12 +840,12 @@ namespace ELDEREX
                 return false;
             }
 
-            var d1343 = p13.X * (double)p43.X + (double)p13.Y * p43.Y + (double)p13.Z * p43.Z;
-            var d4321 = p43.X * (double)p21.X + (double)p43.Y * p21.Y + (double)p43.Z * p21.Z;
-            var d1321 = p13.X * (double)p21.X + (double)p13.Y * p21.Y + (double)p13.Z * p21.Z;
-            var d4343 = p43.X * (double)p43.X + (double)p43.Y * p43.Y + (double)p43.Z * p43.Z;
+            var d1343 = p13.X * p43.X + p13.Y * p43.Y + p13.Z * p43.Z;
+            var d4321 = p43.X * p21.X + p43.Y * p21.Y + p43.Z * p21.Z;
+            var d1321 = p13.X * p21.X + p13.Y * p21.Y + p13.Z * p21.Z;
+            var d4343 = p43.X * p43.X + p43.Y * p43.Y + p43.Z * p43.Z;
             // Determinant of the closest-point system. It is near zero for near-parallel lines.
-            var d2121 = (p21.X * (double)p21.X + (double)p21.Y * p21.Y + (double)p21.Z * p21.Z) * d4343 - d4321 * d4321;
+            var d2121 = (p21.X * p21.X + p21.Y * p21.Y + p21.Z * p21.Z) * d4343 - d4321 * d4321;
 
             if (Math.Abs(d2121) < tolerance)
                 return false;

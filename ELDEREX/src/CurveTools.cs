@@ -192,7 +192,7 @@ namespace ELDEREX
                 {
                     if (C is PolyCurve PLC)
                     {
-                        arg_lst_segments.AddRange((C as Curve).DuplicateSegments());
+                        arg_lst_segments.AddRange(C.DuplicateSegments());
                     }
                     else
                     {
