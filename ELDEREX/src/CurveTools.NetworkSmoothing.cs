@@ -434,7 +434,7 @@ namespace ELDEREX
                                     // Reference comparison picks the neighbour that is not the
                                     // node just visited, so the walk continues forward through a
                                     // valence-2 chain instead of stepping back.
-                                    int nextIndex = ((object)nbNodes[0] == (object)branch[branch.Count - 2]) ? 1 : 0;
+                                    int nextIndex = (nbNodes[0] == branch[branch.Count - 2]) ? 1 : 0;
                                     branch.Add(nbNodes[nextIndex]);
                                     ignoreList[thisNode.OutgoingHalfEdges[nextIndex].Index] = true;
                                 }
@@ -632,7 +632,7 @@ namespace ELDEREX
                         // Each neighbour j adds P/n + factor*Qj/n, so after n terms the sum is P +
                         // factor*mean(Q); dividing by 1+factor gives a weighted blend. Example:
                         // factor 1 moves P to the midpoint of P and its neighbours' average.
-                        average = average + pointsForTopology[i] / (double)PPps_out.Branch(i).Count + pointsForTopology[PPps_out.Branch(i)[j]] * factor / (double)PPps_out.Branch(i).Count;
+                        average = average + pointsForTopology[i] / PPps_out.Branch(i).Count + pointsForTopology[PPps_out.Branch(i)[j]] * factor / PPps_out.Branch(i).Count;
                     }
                     average = average / (1 + factor);
                     points_out.Add(new Point3d(average));

@@ -886,7 +886,7 @@ namespace ELDEREX
             {
                 // Twenty samples with both ends included. On a closed curve the start point is
                 // counted twice.
-                double t = (double)i / (double)(nPoints - 1);
+                double t = (double)i / (nPoints - 1);
                 Point3d ptTmp = c.PointAt((c.Domain.Max - c.Domain.Min) * t + c.Domain.Min);
                 // The distance is measured from the world origin, not from the curve's own center.
                 outMean += new Point3d(0, 0, 0).DistanceTo(ptTmp);

@@ -996,7 +996,7 @@ namespace ELDEREX
             // respected.
             if ((double)stepcountx * stepcounty * stepcountz > limit)
             {
-                var coeff = ((double)stepcountx * (double)stepcounty * stepcountz) / (limit);
+                var coeff = ((double)stepcountx * stepcounty * stepcountz) / (limit);
 
                 step *= (Math.Pow(coeff, 0.333333));
                 steph = step;
