@@ -971,9 +971,7 @@ namespace ELDEREX
 
             }
 
-            List<Circle> result_lst_c = new List<Circle> { c1, c2, c3, c4, c4b };
-
-            return result_lst_c;
+            return new List<Circle> { c1, c2, c3, c4, c4b };
 
         }
 

@@ -409,9 +409,7 @@ namespace ELDEREX
                 }
             // Closes the loop again on the new start vertex.
             newPL.Add(newPL[0]);
-            Polyline newx = new Polyline(newPL);
-
-            return newx;
+            return new Polyline(newPL);
 
         }
 

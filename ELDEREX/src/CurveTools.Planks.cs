@@ -318,8 +318,7 @@ namespace ELDEREX
             if (nSteps < 1)
                 nSteps = 1;
 
-            var lst= PixelatedContour(pline_, plane_, arg_pixelSize, nSteps, exterior);
-            return lst;
+            return PixelatedContour(pline_, plane_, arg_pixelSize, nSteps, exterior);
         }
         public static List<Polyline> CurveToRasterCurveObsolete(Curve arg_curve, double arg_pixelSize, double arg_maxPixels)
         {

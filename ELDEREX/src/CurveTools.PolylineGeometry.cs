@@ -392,8 +392,7 @@ namespace ELDEREX
             var v2 = Vector3d.CrossProduct(z_vector, v1);
             var v3 = Vector3d.CrossProduct(v2, z_vector);
 
-            Plane plane = new Plane(origin, v3, v2);
-            return plane;
+            return new Plane(origin, v3, v2);
         }
 
         /// <summary>

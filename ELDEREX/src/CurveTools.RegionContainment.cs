@@ -105,8 +105,7 @@ namespace ELDEREX
             if (arg_regionAsCurve.IsClosed == false) return false;
 
             Point3d testPoint = arg_curve.PointAt(arg_curve.Domain.Mid);
-            bool isInside = arg_regionAsCurve.Contains(testPoint, pln, arg_tolerance) != PointContainment.Outside;
-            return isInside;
+            return arg_regionAsCurve.Contains(testPoint, pln, arg_tolerance) != PointContainment.Outside;
 
         }
 

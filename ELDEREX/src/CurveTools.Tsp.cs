@@ -268,9 +268,7 @@ namespace ELDEREX
 
             }
 
-            Tuple<DataTree<Polyline>, DataTree<Point3d>, DataTree<int>, DataTree<int>> output = new Tuple<DataTree<Polyline>, DataTree<Point3d>, DataTree<int>, DataTree<int>>(dt_polylineOut, dt_ptOut, dt_indexVertIn, dt_indexVertOut);
-
-            return output;
+            return new Tuple<DataTree<Polyline>, DataTree<Point3d>, DataTree<int>, DataTree<int>>(dt_polylineOut, dt_ptOut, dt_indexVertIn, dt_indexVertOut);
         }
 
         /// <summary>
@@ -526,9 +524,8 @@ namespace ELDEREX
             // visited vertex appears once.
             Polyline poly = new Polyline(lst_ptOut);
             lst_ptOut.RemoveAt(lst_ptOut.Count - 1);
-            Tuple<Polyline, List<Point3d>, List<int>, List<int>> output = new Tuple<Polyline, List<Point3d>, List<int>, List<int>>(poly, lst_ptOut,
+            return new Tuple<Polyline, List<Point3d>, List<int>, List<int>>(poly, lst_ptOut,
                 lst_indexVert, lst_vertexIndexNotIn);
-            return output;
         }
 
         /// <summary>

@@ -331,9 +331,7 @@ public class MoldMaking
                 }
             }
 
-            var tesselationmesh = Mesh.CreateFromTessellation(point3DList, edges, this.BasePlane, false);
-
-            return tesselationmesh;
+            return Mesh.CreateFromTessellation(point3DList, edges, this.BasePlane, false);
         }
         return null;
 
