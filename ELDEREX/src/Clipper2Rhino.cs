@@ -1026,7 +1026,7 @@ namespace ELDEREX
                 {
                     // This rejects polylines with near-zero total length even when TryGetPolyline
                     // succeeds. The threshold is 2^-32.
-                    return pl.IsValid && !(pl.Length < 2.3283064365386963e-10);
+                    return pl.IsValid && !(pl.Length < Rhino.RhinoMath.ZeroTolerance);
                 }
                 // Non-polyline curves are approximated with the given tolerance as the chord
                 // tolerance, an angle tolerance of 0.01, and a minimum edge length of five times

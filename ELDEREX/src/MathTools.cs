@@ -717,7 +717,7 @@ namespace ELDEREX
             Matrix result = a.Duplicate();
             // A matrix is only inverted when its pivots exceed this zero tolerance. Invert's
             // boolean result is ignored.
-            result.Invert(2.3283064365386963E-10);
+            result.Invert(RhinoMath.ZeroTolerance);
             return result;
         }
 

@@ -188,7 +188,7 @@ public class MoldMaking
                     // tessellated top before reaching the vertex.
                     var ray = new Ray3d(v + this.HeightMax * this.BasePlane.ZAxis, -this.BasePlane.ZAxis);
                     var trIntersect = Rhino.Geometry.Intersect.Intersection.MeshRay(tesselationMesh, ray);
-                    if (trIntersect > 2.3283064365386963e-10)
+                    if (trIntersect > Rhino.RhinoMath.ZeroTolerance)
                     {
                         var pI = ray.PointAt(trIntersect);
                         // The original vertex is kept only when it sits above the drafted surface,

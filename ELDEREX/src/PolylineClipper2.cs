@@ -79,7 +79,7 @@ namespace ELDEREX
             {
                 if (c.TryGetPolyline(out pl))
                 {
-                    return pl.IsValid && pl.Length >= 2.3283064365386963e-10;
+                    return pl.IsValid && pl.Length >= RhinoMath.ZeroTolerance;
                 }
                 else
                 {
