@@ -181,11 +181,11 @@ namespace ELDEREX
 
                 // The force is scaled by dt squared and by the weight. For example, with dt = 0.5
                 // and weight 0.4 the combined force is multiplied by 0.1.
-                Vector3d drct = (settings.fac_attr * attr + settings.fac_rep * rep + settings.fac_noise * noiseDir + settings.fac_growth_dir * dirObj) * settings.dt * settings.dt * localPointWeight;
+                Vector3d displacement = (settings.fac_attr * attr + settings.fac_rep * rep + settings.fac_noise * noiseDir + settings.fac_growth_dir * dirObj) * settings.dt * settings.dt * localPointWeight;
 
                 // Scale is applied per axis; a zero component keeps the vertex fixed along that
                 // axis.
-                oldpt += new Vector3d(settings.scale.X * drct.X, settings.scale.Y * drct.Y, settings.scale.Z * drct.Z);
+                oldpt += new Vector3d(settings.scale.X * displacement.X, settings.scale.Y * displacement.Y, settings.scale.Z * displacement.Z);
                 meshOut.Vertices[i] = (Point3f)oldpt;
 
                 // calculate weights AKA inhibitors
@@ -347,9 +347,9 @@ namespace ELDEREX
                 dirObj = settings.growth_dir_obj - oldpt;
                 dirObj.Unitize();
 
-                Vector3d drct = (settings.fac_attr * attr + settings.fac_rep * rep + settings.fac_noise * noiseDir + settings.fac_growth_dir * dirObj) * settings.dt * settings.dt * localPointWeight;
+                Vector3d displacement = (settings.fac_attr * attr + settings.fac_rep * rep + settings.fac_noise * noiseDir + settings.fac_growth_dir * dirObj) * settings.dt * settings.dt * localPointWeight;
 
-                oldpt += new Vector3d(settings.scale.X * drct.X, settings.scale.Y * drct.Y, settings.scale.Z * drct.Z);
+                oldpt += new Vector3d(settings.scale.X * displacement.X, settings.scale.Y * displacement.Y, settings.scale.Z * displacement.Z);
                 meshOut.Vertices[i] = (Point3f)oldpt;
 
                 // calculate weights AKA inhibitors
@@ -373,11 +373,9 @@ namespace ELDEREX
             var tab_edgeBool = new bool[arg_mesh.TopologyEdges.Count];
             for (int i = 0; i < arg_mesh.TopologyEdges.Count; i++)
             {
-                // Despite its name, this holds the average weight of the edge's two ends, not a
-                // distance.
-                double avgDist = calc_avg_edge_weight(arg_mesh, arg_tab_weights, i);
-                if (avgDist >= double.Epsilon)
-                    if ((arg_mesh.TopologyEdges.EdgeLine(i).Length / settings.split_radius) > (1 / avgDist))
+                double avgEdgeWeight = calc_avg_edge_weight(arg_mesh, arg_tab_weights, i);
+                if (avgEdgeWeight >= double.Epsilon)
+                    if ((arg_mesh.TopologyEdges.EdgeLine(i).Length / settings.split_radius) > (1 / avgEdgeWeight))
                     {
                         tab_edgeBool[i] = true;
                     }

@@ -553,8 +553,8 @@ namespace ELDEREX
                 // At a vertex, a probe a short step along the direction checks whether the heading
                 // runs along an edge; if so the direction is snapped onto that edge, keeping its
                 // orientation.
-                Point3d ppp = meshPoint.Point + directionFrom * Precision * 10;
-                MeshPoint nextPoint = mesh.ClosestMeshPoint(ppp, 0);
+                Point3d probePoint = meshPoint.Point + directionFrom * Precision * 10;
+                MeshPoint nextPoint = mesh.ClosestMeshPoint(probePoint, 0);
                 if(nextPoint.ComponentIndex.ComponentIndexType == ComponentIndexType.MeshTopologyEdge)
                 {
                     Line line = mesh.TopologyEdges.EdgeLine(nextPoint.ComponentIndex.Index);

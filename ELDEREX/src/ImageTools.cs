@@ -54,9 +54,9 @@ namespace ELDEREX
                         // the point mapping reduces to ty - y*sc, which flips Y.
                         float ty = (float)((height - hgt * sc) / 2 + bbox.Max.Y * sc);
 
-                        using (Pen cP = new Pen(closedCurveColor, pixelWidth))
-                        using (Pen oP = new Pen(openCurveColor, pixelWidth))
-                        using (SolidBrush frBr = new SolidBrush(fillColor))
+                        using (Pen closedPen = new Pen(closedCurveColor, pixelWidth))
+                        using (Pen openPen = new Pen(openCurveColor, pixelWidth))
+                        using (SolidBrush fillBrush = new SolidBrush(fillColor))
                         {
                             System.Drawing.Drawing2D.GraphicsPath combinedPath = new System.Drawing.Drawing2D.GraphicsPath();
                             // Alternate fill makes a closed curve nested inside another become a
@@ -89,7 +89,7 @@ namespace ELDEREX
                                 }
                                 // The fill is drawn before the outlines so the outlines stay on
                                 // top of it.
-                                gfx.FillPath(frBr, path);
+                                gfx.FillPath(fillBrush, path);
                             }
 
                             foreach (var crv in curves)
@@ -116,11 +116,11 @@ namespace ELDEREX
 
                                             if (crv.IsClosed)
                                             {
-                                                gfx.DrawPolygon(cP, pts);
+                                                gfx.DrawPolygon(closedPen, pts);
                                             }
                                             else
                                             {
-                                                gfx.DrawLines(oP, pts);
+                                                gfx.DrawLines(openPen, pts);
                                             }
                                         }
                                     }

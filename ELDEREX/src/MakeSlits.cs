@@ -355,8 +355,8 @@ namespace ELDEREX
                 tempPlane2.Flip();
             }
             var lineExtremities = new List<Line>();
-            var tempIn1 = new List<double>();
-            var tempIn2 = new List<double>();
+            var crossingParams1 = new List<double>();
+            var crossingParams2 = new List<double>();
             if (tempPlane1 != Plane.Unset && tempPlane2 != Plane.Unset)
             {
                 if (Intersection.PlanePlane(tempPlane1, tempPlane2, out Line intersectionLine))
@@ -364,31 +364,31 @@ namespace ELDEREX
                     var events1 = Intersection.CurveLine(curve1, intersectionLine, tolerance, surfaceShift);
                     foreach (var event1 in events1)
                     {
-                        tempIn1.Add(event1.ParameterB);
+                        crossingParams1.Add(event1.ParameterB);
                     }
                     var events2 = Intersection.CurveLine(curve2, intersectionLine, tolerance, surfaceShift);
                     if (events2.Count > 0)
                     {
                         foreach (var event2 in events2)
                         {
-                            tempIn2.Add(event2.ParameterB);
+                            crossingParams2.Add(event2.ParameterB);
                         }
-                        tempIn1.Sort();
-                        tempIn2.Sort();
-                        if (tempIn1.Count >= 2 && tempIn2.Count >= 2)
+                        crossingParams1.Sort();
+                        crossingParams2.Sort();
+                        if (crossingParams1.Count >= 2 && crossingParams2.Count >= 2)
                         {
                             // Consecutive crossings are paired (0-1, 2-3, ...) as entry and exit
                             // spans. An odd last crossing is ignored.
-                            for (int i = 0; i < tempIn1.Count - 1; i = i + 2)
+                            for (int i = 0; i < crossingParams1.Count - 1; i = i + 2)
                             {
-                                for (int j = 0; j < tempIn2.Count - 1; j = j + 2)
+                                for (int j = 0; j < crossingParams2.Count - 1; j = j + 2)
                                 {
-                                    var interval1 = new Interval(tempIn1[i], tempIn1[i + 1]);
+                                    var interval1 = new Interval(crossingParams1[i], crossingParams1[i + 1]);
                                     if (interval1.IsDecreasing)
                                         interval1.Swap();
                                     var point11 = intersectionLine.PointAt(interval1.T0);
                                     var point12 = intersectionLine.PointAt(interval1.T1);
-                                    var interval2 = new Interval(tempIn2[j], tempIn2[j + 1]);
+                                    var interval2 = new Interval(crossingParams2[j], crossingParams2[j + 1]);
                                     if (interval2.IsDecreasing)
                                         interval2.Swap();
                                     var point21 = intersectionLine.PointAt(interval2.T0);

@@ -119,13 +119,13 @@ namespace ELDEREX
             // The root has no parent and edge -1, so it marks only its face.
             LDFace face = new LDFace(M, choice, -1, null, ref Visited_Edges, ref Visited_Faces);
             Faces.Add(face);
-            int yy = 0;
+            int stepCount = 0;
             // Each step either extends from the current face or backtracks to an ancestor. The
             // loop stops once every face is in the tree, or after 200000 steps. That step cap ends
             // the loop when some faces can never be reached from the start face.
             do
             {
-                yy++;
+                stepCount++;
                 LDFace newFace = NextFace(face, M, ref Visited_Edges, ref Visited_Faces, dr);
                 if (newFace == null)//si impasse on revient en arrière
                 {
@@ -137,7 +137,7 @@ namespace ELDEREX
                     Faces.Add(face);
                 }
             }
-            while (yy < 200000 && Faces.Count < M.Faces.Count);
+            while (stepCount < 200000 && Faces.Count < M.Faces.Count);
 
             List<Line> RemovedLines = new List<Line>();
 

@@ -520,7 +520,7 @@ namespace ELDEREX
                 List<Curve> cutters = new List<Curve>();
                 // This is half the face perimeter and is passed to the tab builders as a size for
                 // each cutter.
-                double hmp = face.BoundaryCurve.GetLength() / 2;
+                double halfPerimeter = face.BoundaryCurve.GetLength() / 2;
                 foreach (EdgeTabs edge in face.Edges)
                 {
                     Curve cutter = null;
@@ -532,15 +532,15 @@ namespace ELDEREX
                     // gets left-edge tabs.
                     if (edge.RightFace == face)
                     {
-                        cutter = tabLengts.GetCurveOnRightEdge(angle, lenght, hmp, true, edge.Number);
+                        cutter = tabLengts.GetCurveOnRightEdge(angle, lenght, halfPerimeter, true, edge.Number);
                     }
                     else if (edge.RightFace == null || edge.LeftFace == null)
                     {
-                        cutter = tabLengts.GetStraigthCurve(hmp, true);
+                        cutter = tabLengts.GetStraigthCurve(halfPerimeter, true);
                     }
                     else
                     {
-                        cutter = tabLengts.GetCurveOnLeftEdge(angle, lenght, hmp, true, edge.Number);
+                        cutter = tabLengts.GetCurveOnLeftEdge(angle, lenght, halfPerimeter, true, edge.Number);
                     }
                     // Cutters are authored in WorldXY and moved onto the edge plane. Their X axis
                     // runs along the edge from the plane origin, and Y lies in the face.

@@ -64,10 +64,10 @@ namespace ELDEREX
             }
 
             //extract unique points
-            CloudUniquePoints3D cldp = new CloudUniquePoints3D(cloudPoints);
+            CloudUniquePoints3D uniqueCloud = new CloudUniquePoints3D(cloudPoints);
             // Points closer than Radius / 100 are merged, so touching curves share a single
             // PointState.
-            List<Point3d> uniquePoints = cldp.GetUniquePointsAndIndexes(Radius / 100).Item1;
+            List<Point3d> uniquePoints = uniqueCloud.GetUniquePointsAndIndexes(Radius / 100).Item1;
 
             for (int i = 0; i < uniquePoints.Count; i++)
             {

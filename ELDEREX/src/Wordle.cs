@@ -300,8 +300,8 @@ namespace ELDEREX
                     Rhino.Geometry.BoundingBox bb = mesh.GetBoundingBox(false);
                     dt_transforms.Add(tfm, path);
                     dt_boolParams.Add(bools, path);
-                    Rhino.Geometry.Point3d vector3d = bb.Center - (bb.Diagonal) / 2;
-                    dt_pointParams.Add((Rhino.Geometry.Point3d)vector3d, path);
+                    Rhino.Geometry.Point3d minCorner = bb.Center - (bb.Diagonal) / 2;
+                    dt_pointParams.Add((Rhino.Geometry.Point3d)minCorner, path);
                 }
             }
 

@@ -231,9 +231,9 @@ namespace ELDEREX.Cloud
         {
             List<Circle> circles = new List<Circle>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                circles.Add(new Circle(bpw.pt, bpw.radius));
+                circles.Add(new Circle(weightedPoint.pt, weightedPoint.radius));
             }
 
             return circles;
@@ -243,9 +243,9 @@ namespace ELDEREX.Cloud
         {
             List<Point3d> points = new List<Point3d>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                points.Add(bpw.pt);
+                points.Add(weightedPoint.pt);
             }
 
             return points;
@@ -255,9 +255,9 @@ namespace ELDEREX.Cloud
         {
             List<Sphere> spheres = new List<Sphere>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                spheres.Add(new Sphere(bpw.pt,bpw.radius));
+                spheres.Add(new Sphere(weightedPoint.pt,weightedPoint.radius));
             }
 
             return spheres;

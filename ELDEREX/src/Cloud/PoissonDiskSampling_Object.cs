@@ -239,9 +239,9 @@ namespace ELDEREX.Cloud
         {
             List<Point3d> points = new List<Point3d>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                points.Add(bpw.Position);
+                points.Add(weightedPoint.Position);
             }
 
             return points;
@@ -251,9 +251,9 @@ namespace ELDEREX.Cloud
         {
             List<Vector3d> normals = new List<Vector3d>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                normals.Add(bpw.Normal);
+                normals.Add(weightedPoint.Normal);
             }
 
             return normals;
@@ -263,9 +263,9 @@ namespace ELDEREX.Cloud
         {
             List<double> radius = new List<double>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                radius.Add(bpw.Radius);
+                radius.Add(weightedPoint.Radius);
             }
 
             return radius;
@@ -275,9 +275,9 @@ namespace ELDEREX.Cloud
         {
             List<Sphere> spheres = new List<Sphere>(wps.Count);
 
-            foreach (var bpw in wps)
+            foreach (var weightedPoint in wps)
             {
-                spheres.Add(new Sphere(bpw.Position, bpw.Radius));
+                spheres.Add(new Sphere(weightedPoint.Position, weightedPoint.Radius));
             }
 
             return spheres;
