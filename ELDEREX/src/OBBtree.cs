@@ -124,7 +124,7 @@ namespace ELDEREX
                 var face = _mesh.Faces[i];
                 // Centroid uses only the first three vertices of the face.
                 Point3d centroid = ((Point3d)_mesh.Vertices[face.A] + (Point3d)_mesh.Vertices[face.B] + (Point3d)_mesh.Vertices[face.C]) / 3.0;
-                double proj = Rhino.Geometry.Vector3d.Multiply((Vector3d)(centroid - obb.Center), axisVec);
+                double proj = Rhino.Geometry.Vector3d.Multiply(centroid - obb.Center, axisVec);
                 centroidsProj.Add((i, proj));
             }
 

@@ -83,7 +83,7 @@ namespace ELDEREX
                 foreach (var s in springs)
                 {
                     Point3d posA = positions[s.A];
-                    Vector3d diff = (Vector3d)(positions[s.B] - posA);
+                    Vector3d diff = positions[s.B] - posA;
                     double currentLength = diff.Length;
                     if (currentLength < 0.000001) continue;
                     diff.Unitize();

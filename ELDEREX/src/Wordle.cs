@@ -301,7 +301,7 @@ namespace ELDEREX
                     dt_transforms.Add(tfm, path);
                     dt_boolParams.Add(bools, path);
                     Rhino.Geometry.Point3d minCorner = bb.Center - (bb.Diagonal) / 2;
-                    dt_pointParams.Add((Rhino.Geometry.Point3d)minCorner, path);
+                    dt_pointParams.Add(minCorner, path);
                 }
             }
 

@@ -190,7 +190,7 @@ namespace VoronoiLib
                 // truncated to an integer before the division. Example: length 55.7 with step 1
                 // gives 55 points, and length 5 with step 1 gives 10.
                 int numberOfPoints = (int)(Math.Max(10, Math.Min(((int)poly.Length) / deltaLength, maxNumberOfPoints)));
-                lst_points_all.AddRange(PrintTools.PolylineDivideByCount(poly, (int)numberOfPoints));
+                lst_points_all.AddRange(PrintTools.PolylineDivideByCount(poly, numberOfPoints));
             }
 
             /* B) Perform Voronoi cells and cut cells with the region */
