@@ -581,7 +581,7 @@ namespace ELDEREX
                     {
                         rs = RevSurface.Create(curve, toLeft, 0, -angle);
                     }
-                    lst_brepOut.Add(((Surface)rs).ToBrep());
+                    lst_brepOut.Add(rs.ToBrep());
                 }
                 else
                 {

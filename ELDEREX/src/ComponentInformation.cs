@@ -110,7 +110,7 @@ namespace ELDEREX
             // never references to its objects.
             using (var doc = new GH_Document())
             {
-                if (!archive.ExtractObject((GH_ISerializable)doc, "Definition"))
+                if (!archive.ExtractObject(doc, "Definition"))
                 {
                     throw new Exception("Failed to extract Definition from archive.");
                 }

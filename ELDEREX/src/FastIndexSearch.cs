@@ -110,8 +110,8 @@ namespace ELDEREX
 			{
 				// Bucket count chosen so a step is no wider than the smallest gap: range 0..10
 				// with minDelta 0.5 gives 20, hence n_steps 21, capped by n_max.
-				double length = minDelta > 1E-12 ? (xmax-xmin) / minDelta : (double)n_max;
-				length = Math.Min((double)n_max, length );
+				double length = minDelta > 1E-12 ? (xmax-xmin) / minDelta : n_max;
+				length = Math.Min(n_max, length );
 				
 				// Le +1 c'est pour que le tableau ne soit pas vide par défaut
 				n_steps = 1 + (int)(length);

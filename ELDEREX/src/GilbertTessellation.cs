@@ -215,7 +215,7 @@ namespace ELDEREX
                     {
                         // Each step rotates the running vector by 2PI/nrot, so after nrot-1 steps
                         // the rays are evenly spaced, e.g. 4 rays 90 degrees apart.
-                        v.Rotate(Math.PI * 2 / (double)nrot, n);
+                        v.Rotate(Math.PI * 2 / nrot, n);
                         curves.Add(gp.GeodesicCurve(p, v));
                     }
                 }

@@ -93,7 +93,7 @@ namespace ELDEREX
                 List<Point3d> pts = new List<Point3d>();
                 // decal shifts the cell by half a column on alternate rows. EvaluatePoint wraps u
                 // across the seam, so cells at the edge close around it.
-                u = (double)i * du + (double)decal * du;
+                u = i * du + decal * du;
                 if (orientSideAlongSeam)
                 {
                     pts.Add(EvaluatePointXY(surface, u + du / 2.0, zCenter + dzCenterSummit / 2.0, seamOnU));
@@ -143,7 +143,7 @@ namespace ELDEREX
             for (int i = 0; i < n; i++)
             {
                 List<Point3d> pts = new List<Point3d>();
-                u = (double)i * du + (double)decal * du;
+                u = i * du + decal * du;
                 double zCenter = z;
                 if (orientSideAlongSeam)
                 {
@@ -233,7 +233,7 @@ namespace ELDEREX
             double V;
             for (int i = 0; i < n; i++)
             {
-                u = (double)i * du + (double)decal * du;
+                u = i * du + decal * du;
                 if (seamOnU)
                 {
                     U = u;

@@ -276,7 +276,7 @@ namespace ELDEREX
             ScaleY = ScaleX;
 
             Width = widthToScale;
-            Height = (int)(Width * ((double)img_bitmap.Height / (double)img_bitmap.Width));
+            Height = (int)(Width * ((double)img_bitmap.Height / img_bitmap.Width));
             Bitmap source_bitmap = img_bitmap;
             img_bitmap = new Bitmap(source_bitmap, Width, Height);
             source_bitmap.Dispose();

@@ -201,7 +201,7 @@ namespace ELDEREX
 
             //New Width and Height  
             Bitmap newImage = new Bitmap(newWidth, newHeight);
-            Graphics g = Graphics.FromImage((Image)newImage);
+            Graphics g = Graphics.FromImage(newImage);
 
             // Maintain high quality during resize
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
@@ -271,7 +271,7 @@ namespace ELDEREX
 
             //New Width and Height  
             Bitmap newImage = new Bitmap(newWidth, newHeight);
-            Graphics g = Graphics.FromImage((Image)newImage);
+            Graphics g = Graphics.FromImage(newImage);
 
             // Maintain high quality during resize
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
@@ -302,9 +302,9 @@ namespace ELDEREX
             float nPercentH = 0;
 
             //Calulate  width with new desired size  
-            nPercentW = ((float)size.Width / (float)sourceWidth);
+            nPercentW = ((float)size.Width / sourceWidth);
             //Calculate height with new desired size  
-            nPercentH = ((float)size.Height / (float)sourceHeight);
+            nPercentH = ((float)size.Height / sourceHeight);
             // Takes the smaller ratio so the image fits inside the size with its aspect ratio
             // kept. The result can be smaller than the size on one axis.
             if (nPercentH < nPercentW)
@@ -321,7 +321,7 @@ namespace ELDEREX
             int destHeight = (int)(sourceHeight * nPercent);
 
             Bitmap newImage = new Bitmap(destWidth, destHeight);
-            Graphics g = Graphics.FromImage((Image)newImage);
+            Graphics g = Graphics.FromImage(newImage);
 
             // Maintain high quality during resize
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;

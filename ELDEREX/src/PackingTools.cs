@@ -102,8 +102,8 @@ namespace ELDEREX
 
                         // Moves the scaled minimum corner to the cell origin; centring adds half
                         // the unused cell width, where the scaled width is Diagonal.X / max.
-                        double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - (bbox.Diagonal.X / max)) / 2;
-                        double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - (bbox.Diagonal.Y / max)) / 2;
+                        double transX = j * nX - bbox.Corner(true, true, true).X + centered * (nX - (bbox.Diagonal.X / max)) / 2;
+                        double transY = i * nY - bbox.Corner(true, true, true).Y + centered * (nY - (bbox.Diagonal.Y / max)) / 2;
                         double transZ = -bbox.Corner(true, true, true).Z;
                         Transform translation = Transform.Translation(new Vector3d(transX, transY, transZ));
                         // Composition applies right to left: unit scaling first, then the cell
@@ -187,8 +187,8 @@ namespace ELDEREX
                         nXobtained = Math.Max(j + 1, nXobtained);
                         nYobtained = Math.Max(i + 1, nYobtained);
                         BoundingBox bbox = dt_boundingBoxes.Branch(index)[0];
-                        double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
-                        double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
+                        double transX = j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
+                        double transY = i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
                         double transZ = -bbox.Corner(true, true, true).Z;
                         Transform transform = Transform.Translation(new Vector3d(transX, transY, transZ));
                         out_dt_transforms.Add(transform, dt_boundingBoxes.Path(index));
@@ -257,8 +257,8 @@ namespace ELDEREX
                     if (index < arg_dt_geometries.BranchCount)
                     {
                         BoundingBox bbox = dt_boundingBoxes.Branch(index)[0];
-                        double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
-                        double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
+                        double transX = j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
+                        double transY = i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
                         double transZ = -bbox.Corner(true, true, true).Z;
                         Transform transform = Transform.Translation(new Vector3d(transX, transY, transZ));
                         out_dt_transforms.Add(transform, dt_boundingBoxes.Path(index));
@@ -313,8 +313,8 @@ namespace ELDEREX
                     if (index < arg_lst_geometries.Count)
                     {
                         BoundingBox bbox = lst_boundingBoxes[index];
-                        double transX = (double)j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
-                        double transY = (double)i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
+                        double transX = j * nX - bbox.Corner(true, true, true).X + centered * (nX - bbox.Diagonal.X) / 2;
+                        double transY = i * nY - bbox.Corner(true, true, true).Y + centered * (nY - bbox.Diagonal.Y) / 2;
                         double transZ = -bbox.Corner(true, true, true).Z;
                         Transform transform = Transform.Translation(new Vector3d(transX, transY, transZ));
                         // A transform is added for every slot, but geometry only for non-null

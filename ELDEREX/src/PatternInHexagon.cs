@@ -100,7 +100,7 @@ namespace ELDEREX
                     // vector A --> center
                     var v = center - hexagonPolyline[j];
                     // division point
-                    var ptgen = hexagonPolyline[j] + (v * (double)(i) / (nDivisions - 1));
+                    var ptgen = hexagonPolyline[j] + (v * i / (nDivisions - 1));
                     // set results
                     pts.Add(ptgen);
                     pts_totaux.Add(ptgen);

@@ -72,7 +72,7 @@ namespace ELDEREX
                     // The fraction eases from its start value towards 0.5 as i nears nRecursions;
                     // with fraction 0.1, power 2 and i = nRecursions / 2 it is 0.1 + 0.4 × 0.25 =
                     // 0.2. Larger power keeps it low for longer.
-                    fraction_ = fraction + (0.5 - fraction) * Math.Pow((double)i / (double)nRecursions, power);
+                    fraction_ = fraction + (0.5 - fraction) * Math.Pow((double)i / nRecursions, power);
                 }
                 // Each step shifts the previous result, not the original, so corners walk around
                 // and the copies spiral inwards.

@@ -151,7 +151,7 @@ namespace ELDEREX
         {
             // Example: a 200x100 image gives aspect 2, so requesting width 0 and height 5 yields a
             // width of 10.
-            double aspect = (double)_image.Width / (double)_image.Height;
+            double aspect = (double)_image.Width / _image.Height;
 
             // Scenario 1: Both are 0 -> Throw Error
             if (reqWidth <= 0 && reqHeight <= 0)

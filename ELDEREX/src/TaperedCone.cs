@@ -26,9 +26,9 @@ namespace ELDEREX
             // with spacing 3 gives 4 segments and 5 points.
             for (int i = 0; i <= pointCount; i++)
             {
-                var point = line.PointAt((double)i / (double)pointCount);
+                var point = line.PointAt((double)i / pointCount);
                 res.Add(point);
-                lst_radiuses.Add(MathTools.ConicFunction(radius1, radius2, (double)i / (double)pointCount, power));
+                lst_radiuses.Add(MathTools.ConicFunction(radius1, radius2, (double)i / pointCount, power));
             }
 
             return res;
