@@ -36,8 +36,7 @@ namespace ELDEREX
             if (rebuilt == null) return rawSurface;
 
             // 3. Kontrollpunkt-Optimierung
-            NurbsSurface optimized = OptimizeControlPoints(rebuilt, meshA, iterations, dampingFactor);
-            return optimized;
+            return OptimizeControlPoints(rebuilt, meshA, iterations, dampingFactor);
         }
 
         /// <summary>

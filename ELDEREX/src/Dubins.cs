@@ -64,10 +64,7 @@ namespace ELDEREX
             }
 
             // The legs share endpoints, so joining merges consecutive legs into continuous curves.
-            List<Curve> dubCurvesJoined = Curve.JoinCurves(dubCurves).ToList();
-
-
-            return dubCurvesJoined;
+            return Curve.JoinCurves(dubCurves).ToList();
         }
 
         /// <summary>
@@ -426,8 +423,7 @@ namespace ELDEREX
             vertDir.Unitize();
             // The centre sits one radius to the right, so the circle passes through p and is
             // tangent to v there.
-            Circle b = new Circle(Plane.WorldXY, p + (vertDir * radius), radius);
-            return b;
+            return new Circle(Plane.WorldXY, p + (vertDir * radius), radius);
         }
 
         // Calculates the circle on the left side of a directed point with an up direction that is on the XY plane.
@@ -440,8 +436,7 @@ namespace ELDEREX
             Vector3d vertDir = Vector3d.CrossProduct(v, Vector3d.ZAxis);
             vertDir.Unitize();
             // Subtracting the same right-hand offset puts the centre one radius to the left of p.
-            Circle a = new Circle(Plane.WorldXY, p - (vertDir * radius), radius);
-            return a;
+            return new Circle(Plane.WorldXY, p - (vertDir * radius), radius);
         }
     }
 }

@@ -102,12 +102,10 @@ namespace ELDEREX
         public override Vector3d Force(Point3d pt)
         {
 
-            Vector3d resultVector = InverseDistanceWeighting.InverseDistanceWeighting_Vectors(
+            return InverseDistanceWeighting.InverseDistanceWeighting_Vectors(
                 lst_pts,
                 lst_vectors,
                 power,pt);
-            
-            return resultVector;
         }
     }
     public sealed class InverseDistanceWeightingFieldMaxDistance : GH_FieldElement

@@ -831,8 +831,7 @@ namespace ELDEREX
         public static GH_Mesh ConvertToGHCurve(Mesh mesh)
         {
             // Wraps the given mesh in place, with no conversion step.
-            GH_Mesh gh_mesh = new GH_Mesh(mesh);
-            return gh_mesh;
+            return new GH_Mesh(mesh);
         }
 
         /// <summary>

@@ -63,13 +63,11 @@ namespace ELDEREX
             // Splitting along the longest box axis keeps children compact.
             var (leftIndices, rightIndices) = SplitTriangles(triIndices, obb, axis);
 
-            var node = new OBBNode(obb, triIndices)
+            return new OBBNode(obb, triIndices)
             {
                 Left = BuildRecursive(leftIndices, depth + 1),
                 Right = BuildRecursive(rightIndices, depth + 1)
             };
-
-            return node;
         }
 
         private Box ComputeOBBForTriangles(List<int> triIndices)

@@ -195,9 +195,7 @@ namespace ELDEREX
                 lines.Add(line.ToNurbsCurve());
             }
 
-            var result = CurveTools.TrimWithRegion(lines, pl.ToPolylineCurve(), tolerance).Item1;
-
-            return result;
+            return CurveTools.TrimWithRegion(lines, pl.ToPolylineCurve(), tolerance).Item1;
         }
 
         /// <summary>

@@ -856,8 +856,7 @@ namespace ELDEREX
             }
 
             // Sinon, on en crée un nouveau.
-            var newEdge = new EdgeTabs(start, end);
-            return newEdge;
+            return new EdgeTabs(start, end);
         }
 
         /// <summary>
@@ -865,8 +864,7 @@ namespace ELDEREX
         /// </summary>
         public Line GetEdgeAsLine()
         {
-            var line = new Line(Start.Position, End.Position);
-            return line;
+            return new Line(Start.Position, End.Position);
         }
         /// <summary>
         /// Retourne la ligne de l'edge, orientée depuis le vertex donné.
@@ -1079,8 +1077,7 @@ namespace ELDEREX
         /// </summary>
         public Line GetOrientationAsLine(double lengthOfLine)
         {
-            var line = new Line(Center, Center + (Plane.ZAxis * lengthOfLine));
-            return line;
+            return new Line(Center, Center + (Plane.ZAxis * lengthOfLine));
         }
 
         public override string ToString()

@@ -1782,8 +1782,7 @@ namespace ELDEREX
         {
             double pt1 = polyline.ClosestParameter(arg_proximityPoint);
             double pt2 = WalkPositiveOnPolylineParameter(polyline, pt1, arg_distance);
-            Interval interval = new Interval(pt1, pt2);
-            return interval;
+            return new Interval(pt1, pt2);
         }
         public static Point3d WalkOnPolyline(Polyline polyline, Point3d arg_proximityPoint, double arg_distance)
         {

@@ -563,8 +563,7 @@ namespace ELDEREX
             Vector3d uvVectorV = GetVectorUV(tab_vectorsOnVertice[this.IndexVertex3], argMesh.Normals[this.IndexVertex3]);
 
 
-            Point3d pointUVLast1 = GetNextPointUV(uvPoint, uvVector0, uvVectorU, uvVectorV, out out_lst_points3d, out out_lastPoint3D, nSteps, stepSize);
-            return pointUVLast1;
+            return GetNextPointUV(uvPoint, uvVector0, uvVectorU, uvVectorV, out out_lst_points3d, out out_lastPoint3D, nSteps, stepSize);
 
 
         }

@@ -1010,8 +1010,7 @@ namespace ELDEREX
                 }
             }
             // u and v stay 0 when the segment is parallel.
-            var outValue = new Point3d_UV(u, v, outPoint);
-            return outValue;
+            return new Point3d_UV(u, v, outPoint);
         }
 
         /// <summary>
@@ -1080,8 +1079,7 @@ namespace ELDEREX
 
         public Plane GetPlane()
         {
-            var plane = new Plane(Point1, Normal);
-            return plane;
+            return new Plane(Point1, Normal);
         }
 
         /// <summary>

@@ -224,8 +224,7 @@ namespace ELDEREX.Cloud
         {
             double distance = pw.pt.DistanceTo(this.pt);
             double targetDistance = pw.radius + this.radius;
-            double factor = (distance - targetDistance) / (targetDistance);
-            return factor;
+            return (distance - targetDistance) / (targetDistance);
         }
         public static List<Circle> GetListCircles(List<WeightedPoint> wps)
         {

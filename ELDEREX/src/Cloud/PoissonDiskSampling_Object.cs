@@ -231,8 +231,7 @@ namespace ELDEREX.Cloud
         {
             double distance = pw.Position.DistanceTo(this.Position);
             double targetDistance = pw.Radius + this.Radius;
-            double factor = (distance - targetDistance) / targetDistance;
-            return factor;
+            return (distance - targetDistance) / targetDistance;
         }
      
         public static List<Point3d> GetListPoint3D(List<WeightedPointOriented> wps)

@@ -606,9 +606,7 @@ namespace VoronoiLib
             // A radius tolerance of 0 applies no slack to the Delaunay circle test.
             double RADIUS_TOLERANCE = 0.0; // Radius tolerance 
             List<Grasshopper.Kernel.Geometry.Delaunay.Face> _triangles = new List<Grasshopper.Kernel.Geometry.Delaunay.Face>();
-            var delaunay_mesh = Grasshopper.Kernel.Geometry.Delaunay.Solver.Solve_Mesh(Node2_List, RADIUS_TOLERANCE, ref _triangles); // here the Delaunay is performed 
-
-            return delaunay_mesh;
+            return Grasshopper.Kernel.Geometry.Delaunay.Solver.Solve_Mesh(Node2_List, RADIUS_TOLERANCE, ref _triangles); // here the Delaunay is performed 
         }
         public static List<Polyline> GetVoronoiCells(List<Point3d> lst_points)
         {
