@@ -301,7 +301,7 @@ namespace ELDEREX
 			}
 			// Duplicate abscissas return the left ordinate instead of dividing by zero. Otherwise
 			// x 0,2 and y 10,20 give 12.5 at x = 0.5.
-			if ( Math.Abs(tab_abcissas[index+1] - tab_abcissas[index]) < 1E-12 )
+			if ( Math.Abs(tab_abcissas[index+1] - tab_abcissas[index]) < GUtil.g_EPS )
 			{
 				result = tab_ordinates[index];
 			}
@@ -338,7 +338,7 @@ namespace ELDEREX
 				// Obtain the index corresponding to the abscissa in the table, and the index+1 making the interval
 				// between the index and index+1 containing the abscissa
 				int index = fastIndexSearch.GetIndex(arg_abcissa);
-				if ( Math.Abs(this.tab_abcissas[index + 1] - this.tab_abcissas[index]) < 1E-12 )
+				if ( Math.Abs(this.tab_abcissas[index + 1] - this.tab_abcissas[index]) < GUtil.g_EPS )
 				{
 					result = this.tab_ordinates[index];
 				}
@@ -384,7 +384,7 @@ namespace ELDEREX
 				// A ratio of exactly 0.5 picks the left ordinate: abscissas 0,2,4 at x = 1 return
 				// the first value.
 				double ratio;
-				if ( Math.Abs(tab_abcissas[index+1]-tab_abcissas[index]) < 1E-12 )
+				if ( Math.Abs(tab_abcissas[index+1]-tab_abcissas[index]) < GUtil.g_EPS )
 					ratio = 0;
 				else
 					ratio = (arg_abcissa - tab_abcissas[ index ]) / (tab_abcissas[ index + 1 ] - tab_abcissas[ index ]);
@@ -480,7 +480,7 @@ namespace ELDEREX
 			// intermediate variable is between 0.0 and 1.0
 			// if abcissas [ index ] == abcissas[index+1] no data interpolation possible
 			double ratio;
-			if ( Math.Abs( tab_abcissas[ index + 1 ] - tab_abcissas[ index ] ) < 1E-12 )
+			if ( Math.Abs( tab_abcissas[ index + 1 ] - tab_abcissas[ index ] ) < GUtil.g_EPS )
 				
 				ratio = 0.0;
 			else
@@ -510,7 +510,7 @@ namespace ELDEREX
 			// preferrable to have a crash rather than computing negative numbers
 			
 			// if abcissas [ index ] == abcissas[index+1] no data interpolation possible
-			if ( Math.Abs( tab_abcissas[ index + 1 ] - tab_abcissas[ index ] ) < 1E-12 )
+			if ( Math.Abs( tab_abcissas[ index + 1 ] - tab_abcissas[ index ] ) < GUtil.g_EPS )
 				ratio = 0.0;
 			else
 				ratio = ( arg_abcissa - tab_abcissas[ index ] ) / ( tab_abcissas[ index + 1 ] - tab_abcissas[ index ] );
@@ -619,7 +619,7 @@ namespace ELDEREX
 					return (double.NaN);
 
 				// Determine if the index matches the arg_x. This dramatically improves performance issues when arg_x is in tab_abcissas
-				bool x_coincide = Math.Abs( arg_x - tab_abcissas[index] ) < 1E-12; 
+				bool x_coincide = Math.Abs( arg_x - tab_abcissas[index] ) < GUtil.g_EPS; 
 
 				if ( index == len - 1 && x_coincide )
 				{
@@ -656,11 +656,11 @@ namespace ELDEREX
 				// narrower than 1E-12.
 				double deltaX = this.tab_abcissas[ 1 ] - this.tab_abcissas[ 0 ];
 				double deltaY = this.tab_ordinates[ 1 ] - this.tab_ordinates[ 0 ];
-				if ( Math.Abs( deltaX ) > 1E-12 )
+				if ( Math.Abs( deltaX ) > GUtil.g_EPS )
 					this.derivativeMin = deltaY / deltaX;
 				deltaX = this.tab_abcissas[ this.tab_abcissas.Length - 1 ] - this.tab_abcissas[ this.tab_abcissas.Length - 2 ];
 				deltaY = this.tab_ordinates[ this.tab_abcissas.Length - 1 ] - this.tab_ordinates[ this.tab_abcissas.Length - 2 ];
-				if ( Math.Abs( deltaX ) > 1E-12 )
+				if ( Math.Abs( deltaX ) > GUtil.g_EPS )
 					this.derivativeMax = deltaY / deltaX;
 			}
 			
