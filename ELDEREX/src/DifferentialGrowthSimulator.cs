@@ -7,7 +7,7 @@ namespace ELDEREX
 {
     /// <summary>
     /// Simulates growth of a polyline using differential growth with spring insertion.
-    /// Supports bending forces, syncerosis (targetThickness) and endpoint fixation.
+    /// Supports bending forces, a minimum strand thickness (TargetThickness) and endpoint fixation.
     /// </summary>
     public class DifferentialGrowthSimulator
     {
@@ -25,7 +25,7 @@ namespace ELDEREX
         public double BendingStiffness = 0.6; // Strength of straightening force
         public double RepulsionStrength = 1.2; // Strength of non-neighbor repulsion
         
-        public double TargetThickness = 1.0;  // Target syncerosis (minimum thickness of strand)
+        public double TargetThickness = 1.0;  // Target thickness (minimum thickness of strand)
         public double RepulsionCutoff = 2.5;  // Multiplier for repulsion cutoff relative to target thickness
         
         public int SkipNeighbors = 4;         // Skip local bending neighbors in repulsion calculation
