@@ -64,22 +64,22 @@ namespace Nautilus
             Component = this;
             GrasshopperDocument = OnPingDocument();
 
-            int dex = 5;
+            int sortInputIndex = 5;
             // With no source wired into the sort input, a sort selector is attached to it so the
             // user gets a pick list.
-            if (Component.Params.Input[dex].SourceCount == 0) { InputTools.SelectSortType(ref Component, ref GrasshopperDocument, dex, 11); }
+            if (Component.Params.Input[sortInputIndex].SourceCount == 0) { InputTools.SelectSortType(ref Component, ref GrasshopperDocument, sortInputIndex, 11); }
             int sort_type = 0;
-            DA.GetData(dex, ref sort_type);
+            DA.GetData(sortInputIndex, ref sort_type);
 
-            IGH_Goo ghb = null;
+            IGH_Goo imageGoo = null;
 
             // Without an image nothing is computed and every output stays empty.
-            if (!DA.GetData(0, ref ghb)) { return; }
+            if (!DA.GetData(0, ref imageGoo)) { return; }
             System.Drawing.Image image = null;
             string error = null;
             // The image may come as a path, an image or a mesh; any conversion failure is reported
             // as an error and stops the solve.
-            if (!Tools.ObjectToImage(ghb, ref image, ref error)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error); return; }
+            if (!Tools.ObjectToImage(imageGoo, ref image, ref error)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error); return; }
 
             double nRb = 1e-3;
             DA.GetData(1, ref nRb);

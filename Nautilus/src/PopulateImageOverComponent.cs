@@ -58,15 +58,15 @@ namespace Nautilus
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            IGH_Goo ghb = null;
+            IGH_Goo imageGoo = null;
 
             // Without an image nothing is computed and every output stays empty.
-            if (!DA.GetData(0, ref ghb)) { return; }
+            if (!DA.GetData(0, ref imageGoo)) { return; }
             System.Drawing.Image image = null;
             string error = null;
             // The image may come as a path, an image or a mesh; any conversion failure is reported
             // as an error and stops the solve.
-            if (!Tools.ObjectToImage(ghb, ref image, ref error)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error); return; }
+            if (!Tools.ObjectToImage(imageGoo, ref image, ref error)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error); return; }
 
             double nRb = 1e-3;
             DA.GetData(1, ref nRb);

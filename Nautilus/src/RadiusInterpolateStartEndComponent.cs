@@ -58,12 +58,12 @@ namespace Nautilus
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            List<Curve> cu = new List<Curve>();
-            if (!DA.GetDataList(0, cu))
+            List<Curve> inputCurves = new List<Curve>();
+            if (!DA.GetDataList(0, inputCurves))
                 return;
 
             List<Curve> curves = new List<Curve>();
-            foreach (Curve c in cu)
+            foreach (Curve c in inputCurves)
             {
                 // Null and invalid curves are dropped, so the per-curve lists below are matched to
                 // the filtered curve order.
@@ -95,14 +95,14 @@ namespace Nautilus
                 for (int i = 0; i < curves.Count; i++)
                     eP.Add(last);
             }
-            List<double> aA = new List<double>();
-            if (!DA.GetDataList(3, aA))
-                aA.Add(1.0);
-            if (aA.Count < curves.Count)
+            List<double> alphas = new List<double>();
+            if (!DA.GetDataList(3, alphas))
+                alphas.Add(1.0);
+            if (alphas.Count < curves.Count)
             {
-                double last = aA[aA.Count - 1];
+                double last = alphas[alphas.Count - 1];
                 for (int i = 0; i < curves.Count; i++)
-                    aA.Add(last);
+                    alphas.Add(last);
             }
             double d = 0.1;
             DA.GetData(4, ref d);
@@ -113,7 +113,7 @@ namespace Nautilus
 
             // Item1, Item2 and Item3 are the centres, the radius at each point and the alpha at
             // each point, in the same order as the outputs.
-            var res = TreeRadius.RadiusesStartEnd(curves, sP, eP, aA, d, n, s);
+            var res = TreeRadius.RadiusesStartEnd(curves, sP, eP, alphas, d, n, s);
         
             DA.SetDataList(0, res.Item1);
             DA.SetDataList(1, res.Item2);

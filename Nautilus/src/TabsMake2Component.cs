@@ -183,7 +183,7 @@ namespace Nautilus
             
             // The polygon object gets a hundredth of the tolerance, so 0.01 becomes 0.0001, while
             // GetTab* below is given the tolerance unchanged.
-            PlanarPolygonWithTabs pwt = new PlanarPolygonWithTabs(inputCurves, tolerance / 100.0);
+            PlanarPolygonWithTabs polygonWithTabs = new PlanarPolygonWithTabs(inputCurves, tolerance / 100.0);
 
 
             // Orient 1 or 2 reorients all the curves consistently and builds the polygon again
@@ -201,18 +201,18 @@ namespace Nautilus
                     reorient2.Add(curve);
                 }
 
-                pwt = new PlanarPolygonWithTabs(reorient2, tolerance / 100.0);
+                polygonWithTabs = new PlanarPolygonWithTabs(reorient2, tolerance / 100.0);
             }
 
 
             Tuple<DataTree<Curve>, DataTree<Plane>, DataTree<Curve>> res = null;
             if (bUsingUnion)
             {
-                res = pwt.GetTabedUsingUnion(tabsMake, tolerance, bClipper, addCutters, boolean, addCornerTabs);
+                res = polygonWithTabs.GetTabedUsingUnion(tabsMake, tolerance, bClipper, addCutters, boolean, addCornerTabs);
             }
             else
             {
-                res = pwt.GetTabed(tabsMake, tolerance, bClipper, boolean);
+                res = polygonWithTabs.GetTabed(tabsMake, tolerance, bClipper, boolean);
             }
 
             // Output order differs from tuple order: Item3 holds the cutting curves for output 1,

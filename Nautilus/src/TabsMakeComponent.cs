@@ -102,16 +102,16 @@ namespace Nautilus
 
             // The polygon object gets a hundredth of the tolerance, and the joint methods get it
             // unchanged.
-            PlanarPolygonWithTabs pwt = new PlanarPolygonWithTabs(inputCurves, tolerance / 100.0);
+            PlanarPolygonWithTabs polygonWithTabs = new PlanarPolygonWithTabs(inputCurves, tolerance / 100.0);
             Tuple<DataTree<Curve>, DataTree<Plane>, DataTree<Curve>> res = null;
             if (bUsingCurves)
             {
                 // Corner tabs are always off in this component.
-                res = pwt.GetTabedUsingUnion(tabsMake, tolerance, bClipper, addCutters, boolean, false);
+                res = polygonWithTabs.GetTabedUsingUnion(tabsMake, tolerance, bClipper, addCutters, boolean, false);
             }
             else
             {
-                res = pwt.GetTabed(tabsMake, tolerance, bClipper, boolean);
+                res = polygonWithTabs.GetTabed(tabsMake, tolerance, bClipper, boolean);
             }
 
             // Item3 holds the negative curves and goes to output 1; Item2 holds the planes and

@@ -112,13 +112,13 @@ namespace Nautilus
             List<double> Rs = new List<double>();
             List<double> Re = new List<double>();
 
-            DataTree<int> npp = rt.Item2;
+            DataTree<int> curveEndPointIndexes = rt.Item2;
             // Branch i of the curve-point tree is indexed as [start, end] of curves[i], so that
             // tree must follow the filtered curve order.
             for (int i = 0; i < curves.Count; i++)
             {
-                Rs.Add(rt.Item5[npp.Branch(i)[0]]);
-                Re.Add(rt.Item5[npp.Branch(i)[1]]);
+                Rs.Add(rt.Item5[curveEndPointIndexes.Branch(i)[0]]);
+                Re.Add(rt.Item5[curveEndPointIndexes.Branch(i)[1]]);
             }
 
             DA.SetDataList(0, curves);

@@ -151,9 +151,9 @@ namespace Nautilus
 
 
 
-            DataTree<Curve> fg = new DataTree<Curve>();
-            DataTree<Point3d> frivets = new DataTree<Point3d>();
-            DataTree<Point3d> fpts = new DataTree<Point3d>();
+            DataTree<Curve> flatCurves = new DataTree<Curve>();
+            DataTree<Point3d> flatRivets = new DataTree<Point3d>();
+            DataTree<Point3d> flatPoints = new DataTree<Point3d>();
 
 
             // Read before PerformUnroll; each mesh here is listed with its flattened counterpart
@@ -163,12 +163,12 @@ namespace Nautilus
 
             // PerformUnroll fills the three trees; they are flattened into lists, so their branch
             // structure does not reach the outputs.
-            var meshUnrolled = meshUnroller.PerformUnroll(fg, frivets,fpts);
+            var meshUnrolled = meshUnroller.PerformUnroll(flatCurves, flatRivets,flatPoints);
             DA.SetDataList(1, meshUnrolled);
 
-            DA.SetDataList(2, fg.AllData());
-            DA.SetDataList(3, frivets.AllData());
-            DA.SetDataList(4, fpts.AllData());
+            DA.SetDataList(2, flatCurves.AllData());
+            DA.SetDataList(3, flatRivets.AllData());
+            DA.SetDataList(4, flatPoints.AllData());
 
             DA.SetData(5, isSelfIntersecting);
         }

@@ -150,10 +150,10 @@ namespace Nautilus
 
 
 
-            DataTree<Rhino.Geometry.Curve> fg = new DataTree<Rhino.Geometry.Curve>();
-            DataTree<Rhino.Geometry.Plane> fpln = new DataTree<Rhino.Geometry.Plane>();
-            DataTree<Rhino.Geometry.Point3d> fpts = new DataTree<Rhino.Geometry.Point3d>();
-            DataTree<Rhino.Geometry.Point3d> frivets = new DataTree<Rhino.Geometry.Point3d>();
+            DataTree<Rhino.Geometry.Curve> flatCurves = new DataTree<Rhino.Geometry.Curve>();
+            DataTree<Rhino.Geometry.Plane> flatPlanes = new DataTree<Rhino.Geometry.Plane>();
+            DataTree<Rhino.Geometry.Point3d> flatPoints = new DataTree<Rhino.Geometry.Point3d>();
+            DataTree<Rhino.Geometry.Point3d> flatRivets = new DataTree<Rhino.Geometry.Point3d>();
 
             
 
@@ -161,22 +161,22 @@ namespace Nautilus
 
                 DA.SetDataList(0, flatFrom);
 
-            // This first pass fills the planes in fpln, and its meshes are replaced by those of
+            // This first pass fills the planes in flatPlanes, and its meshes are replaced by those of
             // the second call.
-            var meshUnrolled = meshUnroller.PerformUnroll(fg, fpln, maximumDistance);
+            var meshUnrolled = meshUnroller.PerformUnroll(flatCurves, flatPlanes, maximumDistance);
 
 
-            // The second pass adds to the same fg tree, and it fills fpts and frivets. frivets is
+            // The second pass adds to the same flatCurves tree, and it fills flatPoints and flatRivets. flatRivets is
             // never output.
-            meshUnrolled = meshUnroller.PerformUnroll(fg, frivets, fpts);
+            meshUnrolled = meshUnroller.PerformUnroll(flatCurves, flatRivets, flatPoints);
 
             DA.SetDataList(1, meshUnrolled);
 
-            // fg receives curves from both passes, so these curves can appear twice.
-            DA.SetDataList(2, fg.AllData());
-            // fpln comes only from the first pass, and fpts only from the second.
-            DA.SetDataList(3, fpln.AllData());
-            DA.SetDataList(4, fpts.AllData());
+            // flatCurves receives curves from both passes, so these curves can appear twice.
+            DA.SetDataList(2, flatCurves.AllData());
+            // flatPlanes comes only from the first pass, and flatPoints only from the second.
+            DA.SetDataList(3, flatPlanes.AllData());
+            DA.SetDataList(4, flatPoints.AllData());
 
             DA.SetData(5, isSelfIntersecting);
 

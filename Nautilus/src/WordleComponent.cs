@@ -66,20 +66,20 @@ namespace Nautilus
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
 
-            List<IGH_GeometricGoo> ghb = new List<IGH_GeometricGoo>();
+            List<IGH_GeometricGoo> geometryGoos = new List<IGH_GeometricGoo>();
             List<Mesh> meshes_in_input = new List<Mesh>();
             // Without any objects nothing is computed.
-            if (!DA.GetDataList(0, ghb)) { return; }
-            int[] indexes_in_output = new int[ghb.Count];
+            if (!DA.GetDataList(0, geometryGoos)) { return; }
+            int[] indexes_in_output = new int[geometryGoos.Count];
             List<int> index_filtered_meshes = new List<int>();
             int splittercurves = 0;
-            for (int i = 0; i < ghb.Count; i++)
+            for (int i = 0; i < geometryGoos.Count; i++)
             {
                 // Objects that cannot be turned into a mesh keep -1 here and are left out of the
                 // nesting.
                 indexes_in_output[i] = -1;
                 Mesh mesh_candidate = null;
-                if (Grasshopper.Kernel.GH_Convert.ToMesh(ghb[i], ref mesh_candidate, Grasshopper.Kernel.GH_Conversion.Both))
+                if (Grasshopper.Kernel.GH_Convert.ToMesh(geometryGoos[i], ref mesh_candidate, Grasshopper.Kernel.GH_Conversion.Both))
                 {
                     // Each convertible object gets the next index among the kept meshes, so kept
                     // meshes stay in input order.
@@ -119,11 +119,11 @@ namespace Nautilus
 
             int seed = 1;
             DA.GetData(4, ref seed);
-            int ntry = 100000000;
-            DA.GetData(5, ref ntry);
+            int tryCount = 100000000;
+            DA.GetData(5, ref tryCount);
             // The try count is clamped to [1, 100000000], so zero or a negative value becomes a
             // single try.
-            ntry = Math.Min(100000000, Math.Max(1, ntry));
+            tryCount = Math.Min(100000000, Math.Max(1, tryCount));
             int nDiv = 800;
             DA.GetData(6, ref nDiv);
             // The pixel count is clamped to [10, 2000]; for example 5 becomes 10 and 5000 becomes
@@ -137,7 +137,7 @@ namespace Nautilus
             stopWatch.Start();
             // The result holds the placement points, the index of each placed kept mesh, and the
             // pixel positions, in that order.
-            Tuple<List<Point3d>, List<int>, List<Point3d>> results = ELDEREX.Wordle.WordleNesting(meshes_in_input, mesh, ntry, ranpmc_value, ranobj_value, seed, nDiv);
+            Tuple<List<Point3d>, List<int>, List<Point3d>> results = ELDEREX.Wordle.WordleNesting(meshes_in_input, mesh, tryCount, ranpmc_value, ranobj_value, seed, nDiv);
             List<int> index_from_wordle = results.Item2;
             List<int> out_index = new List<int>();
             for (int i = 0; i < index_from_wordle.Count; i++)

@@ -68,10 +68,10 @@ namespace Nautilus
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
 
-            GH_Structure<IGH_GeometricGoo> ghb;
+            GH_Structure<IGH_GeometricGoo> geometryGoos;
             // Without an object tree nothing is computed.
-            if (!DA.GetDataTree(0, out ghb)) { return; }
-            Grasshopper.DataTree<IGH_GeometricGoo> geometries_ = ELDEREX.GrasshopperTools.GH_Structure_GeometricGoo_to_DataTree(ghb);
+            if (!DA.GetDataTree(0, out geometryGoos)) { return; }
+            Grasshopper.DataTree<IGH_GeometricGoo> geometries_ = ELDEREX.GrasshopperTools.GH_Structure_GeometricGoo_to_DataTree(geometryGoos);
             Grasshopper.DataTree<Mesh> meshes = new Grasshopper.DataTree<Mesh>();
             for (int i = 0; i < geometries_.BranchCount; i++)
             {
@@ -123,11 +123,11 @@ namespace Nautilus
 
             int seed = 1;
             DA.GetData(4, ref seed);
-            int ntry = 100000000;
-            DA.GetData(5, ref ntry);
+            int tryCount = 100000000;
+            DA.GetData(5, ref tryCount);
             // The try count is clamped to [1, 100000000], so zero or a negative value becomes a
             // single try.
-            ntry = Math.Min(100000000, Math.Max(1, ntry));
+            tryCount = Math.Min(100000000, Math.Max(1, tryCount));
             int nDiv = 800;
             DA.GetData(6, ref nDiv);
             // The pixel count is clamped to [10, 2000]; for example 5 becomes 10 and 5000 becomes
@@ -146,7 +146,7 @@ namespace Nautilus
 
             // The result holds the placement points, the branch index and the index within the
             // branch of each placement, then the pixel positions; the fifth list is not used here.
-            Tuple<List<Point3d>, List<int>, List<int>, List<Point3d>, List<int>> results = ELDEREX.Wordle.WordleNesting(meshes, mesh, field, ntry, ranpmc_value, ranobj_value, seed, nDiv);
+            Tuple<List<Point3d>, List<int>, List<int>, List<Point3d>, List<int>> results = ELDEREX.Wordle.WordleNesting(meshes, mesh, field, tryCount, ranpmc_value, ranobj_value, seed, nDiv);
             stopWatch.Stop();
             ts = stopWatch.Elapsed;
             final_msg = final_msg + "\nTime taken for calculation h:m:s: : " + ts.ToString("m\\:ss\\.fff");

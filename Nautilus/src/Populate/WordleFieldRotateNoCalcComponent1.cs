@@ -161,10 +161,10 @@ namespace Nautilus.Populate
             int Seed = 1;
             DA.GetData(5, ref Seed);
 
-            int Trys = 100000000;
-            DA.GetData(6, ref Trys);
+            int tryCount = 100000000;
+            DA.GetData(6, ref tryCount);
             // Held to [1, 100 000 000] to match the range stated in the input description.
-            Trys = Math.Min(100000000, Math.Max(1, Trys));
+            tryCount = Math.Min(100000000, Math.Max(1, tryCount));
 
             int divDens = 800;
 
@@ -185,7 +185,7 @@ namespace Nautilus.Populate
             messageTime = "Time taken for inputs h:m:s:: " + elapsed_time.ToString(@"m\:ss\.fff");
             timer1.Start();
 
-            var output = Wordle.WordleNesting(ObjectRotatedTree, SheetM, goo, Trys, RndPlace, RndObj, Seed, divDens);
+            var output = Wordle.WordleNesting(ObjectRotatedTree, SheetM, goo, tryCount, RndPlace, RndObj, Seed, divDens);
 
             timer1.Stop();
             elapsed_time = timer1.Elapsed;
