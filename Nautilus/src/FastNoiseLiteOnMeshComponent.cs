@@ -126,7 +126,7 @@ namespace Nautilus
 
                 // List entries are in the same order as the switch cases below, so the picked
                 // index maps directly to the enum.
-                InputTools.List(ref Component, ref GrasshopperDocument, (int) i_NoiseType, 11, list);
+                InputTools.List(ref Component, ref GrasshopperDocument, i_NoiseType, 11, list);
             }
 
             DA.GetData(i_NoiseType, ref index_NoiseType);
@@ -137,7 +137,7 @@ namespace Nautilus
             if (Component.Params.Input[i_Rotation].SourceCount == 0)
             {
                 var list = new List<string> {"None", "ImproveXYPlanes", "ImproveXZPlanes"};
-                InputTools.List(ref Component, ref GrasshopperDocument, (int) i_Rotation, 11, list);
+                InputTools.List(ref Component, ref GrasshopperDocument, i_Rotation, 11, list);
             }
 
             DA.GetData(i_Rotation, ref index_Rotation);
@@ -147,7 +147,7 @@ namespace Nautilus
             int i_Frequency = 3;
             if (Component.Params.Input[i_Frequency].SourceCount == 0)
             {
-                InputTools.Scroller(ref Component, ref GrasshopperDocument, (int) i_Frequency, 11,
+                InputTools.Scroller(ref Component, ref GrasshopperDocument, i_Frequency, 11,
                     w: 6, h: 6, number: 0.1);
             }
 
@@ -161,7 +161,7 @@ namespace Nautilus
                 // Only four fractal types are offered in the list; cases 4 and 5 of the switch are
                 // reachable only by wiring an integer.
                 var list = new List<string> {"FractalType.None", "FractalType.FBm", "FractalType.PingPong", "FractalType.Ridged"};
-                InputTools.List(ref Component, ref GrasshopperDocument, (int) i_FractalType, 11, list);
+                InputTools.List(ref Component, ref GrasshopperDocument, i_FractalType, 11, list);
                 
             }
 
@@ -172,7 +172,7 @@ namespace Nautilus
             int i_octaveCount = 5;
             if (Component.Params.Input[i_octaveCount].SourceCount == 0)
             {
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_octaveCount, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_octaveCount, 11,
                     low: 1, high: 12, _decimalCountSlider: 0,
                     value: 1);
             }
@@ -183,7 +183,7 @@ namespace Nautilus
             double lacunarity = 1;
             int i_lacunarity = 6;
             if (Component.Params.Input[i_lacunarity].SourceCount == 0)
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_lacunarity, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_lacunarity, 11,
                     low: 0, high: 10, _decimalCountSlider: 2,
                     value: 1);
             DA.GetData(i_lacunarity, ref lacunarity);
@@ -192,7 +192,7 @@ namespace Nautilus
             double gain = 0.5;
             int i_gain = 7;
             if (Component.Params.Input[i_gain].SourceCount == 0)
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_gain, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_gain, 11,
                     low: 0, high: 1, _decimalCountSlider: 2,
                     value: 0.5);
             DA.GetData(i_gain, ref gain);
@@ -201,7 +201,7 @@ namespace Nautilus
             double fractalWeightedStrength = 0.5;
             int i_fractalWeightedStrength = 8;
             if (Component.Params.Input[i_fractalWeightedStrength].SourceCount == 0)
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_fractalWeightedStrength, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_fractalWeightedStrength, 11,
                     low: 0, high: 1, _decimalCountSlider: 2,
                     value: 0.5);
             DA.GetData(i_fractalWeightedStrength, ref fractalWeightedStrength);
@@ -210,7 +210,7 @@ namespace Nautilus
             double fractalPingPongStrength = 0.5;
             int i_fractalPingPongStrength = 9;
             if (Component.Params.Input[i_fractalPingPongStrength].SourceCount == 0)
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_fractalPingPongStrength, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_fractalPingPongStrength, 11,
                     low: 0, high: 10, _decimalCountSlider: 2,
                     value: 1);
             DA.GetData(i_fractalPingPongStrength, ref fractalPingPongStrength);
@@ -222,7 +222,7 @@ namespace Nautilus
             {
                 // Display labels only; selection is by index, so the leading spaces do not matter.
                 var list = new List<string> {" Euclidean", "EuclideanSq", "Hybrid", "Manhattan"};
-                InputTools.List(ref Component, ref GrasshopperDocument, (int) i_CD, 11, list);
+                InputTools.List(ref Component, ref GrasshopperDocument, i_CD, 11, list);
             }
 
             DA.GetData(i_CD, ref index_CD);
@@ -237,7 +237,7 @@ namespace Nautilus
                     " CellValue", "Distance", "Distance2", "Distance2Add", "Distance2Div", "Distance2Mul",
                     "Distance2Su"
                 };
-                InputTools.List(ref Component, ref GrasshopperDocument, (int) i_CellReturn, 11, list);
+                InputTools.List(ref Component, ref GrasshopperDocument, i_CellReturn, 11, list);
             }
 
             DA.GetData(i_CellReturn, ref index_CellReturn);
@@ -246,7 +246,7 @@ namespace Nautilus
             double cellularJitter = 0.5;
             int i_cellularJitter = 12;
             if (Component.Params.Input[i_cellularJitter].SourceCount == 0)
-                InputTools.Slider(ref Component, ref GrasshopperDocument, (int) i_cellularJitter, 11,
+                InputTools.Slider(ref Component, ref GrasshopperDocument, i_cellularJitter, 11,
                     low: 0, high: 1, _decimalCountSlider: 2,
                     value: 0.5);
             DA.GetData(i_cellularJitter, ref cellularJitter);
@@ -256,7 +256,7 @@ namespace Nautilus
             int i_invert = 13;
             if (Component.Params.Input[i_invert].SourceCount == 0)
             {
-                InputTools.ToggleButton(ref Component, ref GrasshopperDocument, (int) i_invert, 11, false);
+                InputTools.ToggleButton(ref Component, ref GrasshopperDocument, i_invert, 11, false);
             }
 
             DA.GetData(i_invert, ref invert);

@@ -46,7 +46,7 @@ namespace Nautilus
             int lengths = list_names.Length;
             for (int i = 0; i < lengths; i++)
             {
-                fontFamilies.Add((string)(list_names[i].Name));
+                fontFamilies.Add(list_names[i].Name);
             }
 
            

@@ -40,7 +40,7 @@ namespace Nautilus.Populate
             pManager.AddIntegerParameter("N", "Number", "If number of points not Zero, ,the  tool will try to output the numbver of points", GH_ParamAccess.item, 0);
 
             pManager.AddIntegerParameter("limit", "limit", "Maximum number of points, you can augment it but it could be long!", GH_ParamAccess.item, 100000);
-            pManager.AddIntegerParameter("coeff", "coeff", "coeff [1? 100@] TO REMOVE", GH_ParamAccess.item, (int)30);
+            pManager.AddIntegerParameter("coeff", "coeff", "coeff [1? 100@] TO REMOVE", GH_ParamAccess.item, 30);
 
 
         }
