@@ -131,7 +131,7 @@ namespace Nautilus
                 for (int s_idx = 0; s_idx < samples; s_idx++)
                 {
                     // 3.1 Positional Height Parameter
-                    double t = (double)s_idx / (double)(samples - 1);
+                    double t = (double)s_idx / (samples - 1);
                     // With samples = 50 and height = 100, s_idx = 49 gives t = 1, so the last
                     // point sits at the top of the slat.
                     Point3d sample_loc = start_pt + z_dir * (t * height);

@@ -216,7 +216,7 @@ namespace Nautilus
 
                 for (int j = 0; j < samplesHeight; j++)
                 {
-                    double heightFraction = (double)j / (double)(samplesHeight - 1);
+                    double heightFraction = (double)j / (samplesHeight - 1);
                     double currentZ = heightFraction * slatHeight;
 
                     Point3d centerPt = slat.BasePt + verticalZ * currentZ;

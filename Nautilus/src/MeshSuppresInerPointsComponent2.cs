@@ -78,7 +78,7 @@ namespace Nautilus
 
             Mesh newMesh = SurfaceProjectedRemesher.RemeshWithoutInnerPoints(meshToProcess, resultSurface);
             // Orientation is taken from the main mesh; the argument 5 is passed through unchanged.
-            MeshTools.OrientMesh((GeometryBase)originalMesh, ref newMesh, 5);
+            MeshTools.OrientMesh(originalMesh, ref newMesh, 5);
       
 
             // Falls back to the unchanged input mesh when remeshing yields null.

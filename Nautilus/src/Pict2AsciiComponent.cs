@@ -93,7 +93,7 @@ namespace Nautilus
             // Width is scaled to exactly `pixels` columns, and height is scaled by the same factor
             // times `ratio`. For example, a 1000×800 image with pixels 200 and ratio 0.5 becomes
             // 200×80.
-            float fResize = (float)pixels / (float)img.Width;
+            float fResize = (float)pixels / img.Width;
             Bitmap bmp = new Bitmap(ImageTools.ResizeImage(img, fResize, fResize * (float)ratio));
             #endregion
 

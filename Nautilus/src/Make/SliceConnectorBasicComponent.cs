@@ -94,12 +94,11 @@ namespace Nautilus.Make
             SliceConnectorBasic sc = new SliceConnectorBasic(width, slotWidth, thickness, sheetThickness, sheetDistance, offsetInSheet);
             DA.SetData(0, sc);
 
-            // The casts to SliceConnector use the base-type versions of these methods.
-            DA.SetDataList(1, ((SliceConnector)sc).GetCurve2D());
+            DA.SetDataList(1, sc.GetCurve2D());
             // The 3D preview is placed on World XY; ConnectedSlices places it on each hole plane
             // instead.
-            DA.SetDataList(2, ((SliceConnector)sc).GetObject3D(Rhino.Geometry.Plane.WorldXY));
-            DA.SetDataList(3, ((SliceConnector)sc).GetHole2D());
+            DA.SetDataList(2, sc.GetObject3D(Rhino.Geometry.Plane.WorldXY));
+            DA.SetDataList(3, sc.GetHole2D());
         }
 
 

@@ -66,8 +66,8 @@ namespace Nautilus.MeshMake
             pManager.AddMeshParameter("Cap Lower", "Cl", "Lower Cap (hidden), just useful for Marching Cubes and no Capping", GH_ParamAccess.item);
             pManager.AddMeshParameter("Cap Upper", "Cu", "Upper Cap (hidden), just useful for Marching Cubes and no Capping", GH_ParamAccess.item);
             
-            (pManager as GH_ParamManager).HideParameter(1);
-            (pManager as GH_ParamManager).HideParameter(2);
+            pManager.HideParameter(1);
+            pManager.HideParameter(2);
         }
 
         /// <summary>            

@@ -232,7 +232,7 @@ namespace Nautilus.Populate
 
                 // Splits the flat index back into object and rotation, e.g. 11 with nRotation 4
                 // gives object 2 and rotation 3.
-                int IndexO = (int)Math.Floor((double)M_i / (double)nRotation);
+                int IndexO = (int)Math.Floor((double)M_i / nRotation);
                 int IndexR = M_i % nRotation;
 
                 Indexs.Add(IndexO);
