@@ -112,9 +112,7 @@ namespace Nautilus.FieldScalar
         private double scalarFieldEvaluator(Point3d pt)
         {
 
-            double delta = op.EvaluateFractalNoiseBlender(pt, scale, time, details, roughness, interval);
-           
-            return delta;
+            return op.EvaluateFractalNoiseBlender(pt, scale, time, details, roughness, interval);
         }
 
 
