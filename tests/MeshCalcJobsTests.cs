@@ -8,7 +8,7 @@ using static Tests.Jobs;
 
 namespace Tests
 {
-    /// <summary>The MeshCalc and CurveOnMesh jobs (issue 16) on small meshes made here.</summary>
+    /// <summary>The MeshCalc and CurveOnMesh jobs on small meshes made here.</summary>
     public class MeshCalcJobsTests
     {
         /// A box 2 x 4 x 1 floating one unit above the 4 x 4 grid, over x in [0, 2].

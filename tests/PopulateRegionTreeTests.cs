@@ -12,7 +12,7 @@ using static Tests.Jobs;
 
 namespace Tests
 {
-    /// <summary>The Populate, Pattern, Regions, Surface, Spiral and Tree jobs (issue 17).</summary>
+    /// <summary>The Populate, Pattern, Regions, Surface, Spiral and Tree jobs.</summary>
     public class PopulateRegionTreeTests
     {
         static Mesh Sheet(double w, double h, int n) => Mesh.CreateFromPlane(Plane.WorldXY, new Interval(0, w), new Interval(0, h), n, n);
