@@ -144,7 +144,6 @@ namespace Nautilus.Make
             bb = geomMesh.GetBoundingBox(pln1, out box);
 
             var corners = box.GetCorners();
-            var pt2 = corners[0];
             var pt1 = corners[4];
 
 
