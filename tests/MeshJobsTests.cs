@@ -378,7 +378,14 @@ namespace Tests
             Assert.Equal(16, m.Faces.QuadCount); // one quad per face corner
             Box(m, 0, 0, 0, 2, 2, 0);
             Assert.Empty(Jobs.Run("Mesh Split on Edges", "Mesh", Grid(2), "UseEdge", All("true", 3)).Out(0));
+            // A loose first vertex shifts the topology indices by one; the split stays the same.
+            Mesh loose = Shifted(Grid(2));
+            Assert.Equal(Sorted(m), Sorted(Jobs.Run("Mesh Split on Edges", "Mesh", loose, "UseEdge", All("true", 12), "Ratio", "0.5").Out<Mesh>(0)));
         }
+
+        static Mesh Shifted(Mesh m) { var s = new Mesh(); s.Vertices.Add(0, 0, 0); s.Append(m); return s; }
+
+        static List<Point3d> Sorted(Mesh m) => m.Vertices.Select(v => new Point3d(System.Math.Round(v.X, 6), System.Math.Round(v.Y, 6), System.Math.Round(v.Z, 6))).OrderBy(p => p.X).ThenBy(p => p.Y).ThenBy(p => p.Z).ToList();
 
         [Theory]
         [InlineData("Mesh Valley on Edges")]
@@ -390,6 +397,9 @@ namespace Tests
             Box(m, 0, 0, -0.5, 2, 2, 0); // valleys sunk to the depth
             Assert.Equal(component.EndsWith("Round") ? 4 : 3, c.Out(1).Cast<int>().Distinct().Count());
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
+            if (component.EndsWith("Round")) return; // it takes triangles only
+            Assert.Equal(Sorted(Jobs.Run(component, "Mesh", Grid(2), "UseEdge", All("true", 12), "Depth", "-0.5").Out<Mesh>(0)),
+                Sorted(Jobs.Run(component, "Mesh", Shifted(Grid(2)), "UseEdge", All("true", 12), "Depth", "-0.5").Out<Mesh>(0)));
         }
 
         [Fact]
@@ -425,6 +435,8 @@ namespace Tests
             Assert.Equal(16, mats.Count);
             Assert.NotEqual(mats[0], mats[15]);
             Assert.Equal(16, c.Out(0).Cast<Mesh>().Sum(m => m.Faces.Count));
+            // A seed farther than 100 from the mesh is left out.
+            Assert.Equal(mats, Jobs.Run("Cluster Mesh Extended", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0|500,0,0").Out(1).Cast<int>());
             var g = Jobs.Run("Cluster Mesh", "Mesh", Grid(4), "Seeds", "0,0,0|4,4,0");
             Assert.Equal(2, g.Out(1).Count);
             Assert.Equal(16, g.Out(1).Cast<Mesh>().Sum(m => m.Faces.Count));

@@ -44,7 +44,7 @@ namespace ELDEREX
                 vertices.Add(mesh.Faces[i].A);
                 vertices.Add(mesh.Faces[i].B);
                 vertices.Add(mesh.Faces[i].C);
-                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.TopologyVertices.TopologyVertexIndex(mesh.Faces[i].D)); }
+                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.Faces[i].D); }
                 Vector3d normalSum = Vector3d.Zero;
                 int numberOfEdges = 0;
                 for (int j = 0; j < vertices.Count; j++)
@@ -140,7 +140,7 @@ namespace ELDEREX
                 vertices.Add(mesh.Faces[i].A);
                 vertices.Add(mesh.Faces[i].B);
                 vertices.Add(mesh.Faces[i].C);
-                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.TopologyVertices.TopologyVertexIndex(mesh.Faces[i].D)); }
+                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.Faces[i].D); }
                 Vector3d normalSum = Vector3d.Zero;
                 int numberOfEdgesChamfered = 0;
                 double chamferTransitionRatio = 0;
@@ -766,7 +766,7 @@ namespace ELDEREX
                 vertices.Add(mesh.Faces[i].A);
                 vertices.Add(mesh.Faces[i].B);
                 vertices.Add(mesh.Faces[i].C);
-                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.TopologyVertices.TopologyVertexIndex(mesh.Faces[i].D)); }
+                if (mesh.Faces[i].IsQuad) { vertices.Add(mesh.Faces[i].D); }
                 Vector3d normalSum = Vector3d.Zero;
                 int numberOfEdges = 0;
                 double onValleyRatio = 0;
@@ -826,8 +826,8 @@ namespace ELDEREX
                     dualMesh.Vertices.Add(pC1);
                     dualMesh.Vertices.Add(pC2);
                     dualMesh.Vertices.Add(pC3);
-                    dualMesh.Faces.AddFace(new MeshFace(initialV + 2, initialV + 4, initialV + 8, initialV + 4));
-                    dualMesh.Faces.AddFace(new MeshFace(initialV + 4, initialV + 8, initialV + 9, initialV + 6));
+                    dualMesh.Faces.AddFace(new MeshFace(initialV + 1, initialV + 4, initialV + 5, initialV + 2));
+                    dualMesh.Faces.AddFace(new MeshFace(initialV + 2, initialV + 5, initialV + 6, initialV + 3));
 
                 }
             }
