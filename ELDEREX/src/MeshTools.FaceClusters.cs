@@ -1064,7 +1064,7 @@ namespace ELDEREX
                     {
                         // A point counts only when the mesh lies within a distance of 100 of it.
                         var mPoint = mesh.ClosestMeshPoint(pt, 100); // Distance max de 100
-                        tree.Add(mPoint.FaceIndex, pth);
+                        if (mPoint != null) tree.Add(mPoint.FaceIndex, pth);
                     }
                     c++;
                 }
@@ -1079,7 +1079,7 @@ namespace ELDEREX
                         if (((IGH_Goo)p).CastTo(out Point3d pt))
                         {
                             var mPoint = mesh.ClosestMeshPoint(pt, 100); // Distance max de 100
-                            tree.Add(mPoint.FaceIndex, pth);
+                            if (mPoint != null) tree.Add(mPoint.FaceIndex, pth);
                         }
                     }
                 }
