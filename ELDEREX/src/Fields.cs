@@ -98,9 +98,7 @@ namespace ELDEREX
             double fh = (noise.EvaluateFractalNoiseBlender(pt + vy, scale, time, details, roughness) - f) / step;
             double fi = (noise.EvaluateFractalNoiseBlender(pt + vz, scale, time, details, roughness) - f) / step;
             double fj = (noise.EvaluateFractalNoiseBlender(pt + vx, scale, time, details, roughness) - f) / step;
-            // The components are placed in the order (y-slope, z-slope, x-slope), not (x, y, z);
-            // reordering this changes the field direction.
-            return new Vector3d(fh, fi, fj);
+            return new Vector3d(fj, fh, fi);
         }
     }
 
