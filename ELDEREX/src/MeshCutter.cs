@@ -187,9 +187,8 @@ namespace ELDEREX
 			if (arg_departurePoint != Point3d.Unset)
 				departure = MainMesh.ClosestMeshPoint (arg_departurePoint, dMax);
 
-			// meanSize is declared outside the loop and is never reset, so each segment adds onto
-			// the total of every earlier segment. Example: segment times 2 then 3 give meanSize 2
-			// and then 5, and durationTime goes 2 then 7.
+			// meanSize is the time of the current segment; it is reset for each one, so segment
+			// times 2 then 3 give durationTime 2 then 5.
 			double meanSize=0;
 			if (departure != null)
 			{
@@ -224,6 +223,7 @@ namespace ELDEREX
 							previousPtXYZ = tr.GetPoint3dfromUV (nextPtUV);
 							if (previousPtXYZ.DistanceTo (previousPoint) > Epsilon)
 							{
+								meanSize = 0;
 								if (pts.Count > 1)
 								{
 									Vector3d vecStart = MeshTools.VectorOnMesh(MainMesh, tab_vectorsOnVertices, pts[0]);
