@@ -286,8 +286,8 @@ namespace ELDEREX
             double nY = 0.0;
             foreach (GeometryBase item in arg_lst_geometries)
             {
-                // A null item throws here even though the placement loop below checks for null.
-                BoundingBox bbox = item.GetBoundingBox(true);
+                // A null item takes an empty box; the placement loop below skips it.
+                BoundingBox bbox = item == null ? BoundingBox.Empty : item.GetBoundingBox(true);
                 lst_boundingBoxes.Add(bbox);
                 nX = Math.Max(nX, bbox.Diagonal.X);
                 nY = Math.Max(nY, bbox.Diagonal.Y);
