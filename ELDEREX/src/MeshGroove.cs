@@ -236,8 +236,9 @@ namespace ELDEREX {
                                                 countIndex + ki * 2 + 1);
                 }
             }
-            // Welding merges the separately added edge points shared by neighbouring faces.
-            meshOut.Weld(0);
+            // Welding at any angle merges the separately added edge points shared by neighbouring
+            // faces.
+            meshOut.Weld(Math.PI);
             meshOut.RebuildNormals();
             return meshOut;
         }
@@ -307,7 +308,7 @@ namespace ELDEREX {
                                                 countIndex + ki * 2 + 1);
                 }
             }
-            meshOut.Weld(0);
+            meshOut.Weld(Math.PI);
             meshOut.RebuildNormals();
             return meshOut;
         }
