@@ -93,9 +93,8 @@ namespace ELDEREX
                         double new_B = tab_B[i_vertex, id_temp_A];
                         double new_C = tab_C[i_vertex, id_temp_A];
 
-                        // The vertex's own value is added to its neighbours' values, but the sum
-                        // is divided only by the neighbour count. With 4 neighbours, the total of
-                        // 5 values is divided by 4. A vertex with no neighbours is divided by 1.
+                        // The vertex's own value is averaged with its neighbours' values. With 4
+                        // neighbours, the total of 5 values is divided by 5.
                         for (int k = 0; k < VertexVertex.Branch(i_vertex).Count; k++)
                         {
                             new_A += tab_A[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
@@ -103,9 +102,9 @@ namespace ELDEREX
                             new_C += tab_C[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
                         }
 
-                        new_A /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
-                        new_B /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
-                        new_C /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_A /= VertexVertex.Branch(i_vertex).Count + 1;
+                        new_B /= VertexVertex.Branch(i_vertex).Count + 1;
+                        new_C /= VertexVertex.Branch(i_vertex).Count + 1;
 
                         // Each channel grows by its own value times (next channel minus the
                         // previous one) in the cycle A→B→C→A, then is clamped to 0..1. For
@@ -159,9 +158,9 @@ namespace ELDEREX
                             new_C += tab_C[VertexVertex.Branch(i_vertex).ElementAt(k), id_temp_A];
                         }
 
-                        new_A /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
-                        new_B /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
-                        new_C /= Math.Max(1, VertexVertex.Branch(i_vertex).Count);
+                        new_A /= VertexVertex.Branch(i_vertex).Count + 1;
+                        new_B /= VertexVertex.Branch(i_vertex).Count + 1;
+                        new_C /= VertexVertex.Branch(i_vertex).Count + 1;
 
                         tab_A[i_vertex, id_temp_B] = MathTools.Clamp((new_A + (new_A * (new_B - new_C))), 0, 1);
                         tab_B[i_vertex, id_temp_B] = MathTools.Clamp((new_B + (new_B * (new_C - new_A))), 0, 1);
