@@ -620,7 +620,7 @@ namespace ELDEREX
             Brep[] joinedBreps = Brep.JoinBreps(cuttedBreps, tolerance);
 
             var finalBreps = new List<Brep>();
-            if (joinedBreps != null)
+            if (joinedBreps != null && joinedBreps.Length > 0)
             {
                 finalBreps.AddRange(joinedBreps.ToList());
             }
@@ -628,7 +628,7 @@ namespace ELDEREX
                 finalBreps.AddRange(lst_breps);
 
             // Naked edges above the ground mark holes left after the lower pieces were chosen.
-            var Bounds = joinedBreps[0].DuplicateNakedEdgeCurves(true,true);
+            var Bounds = finalBreps[0].DuplicateNakedEdgeCurves(true,true);
             var possibleNake = new List<Curve>();
             foreach (var curve in Bounds)
             {
@@ -670,7 +670,7 @@ namespace ELDEREX
             joinedBreps = Brep.JoinBreps(finalBreps, tolerance);
 
             var finalBrepsToReturn = new List<Brep>();
-            foreach (var b in joinedBreps)
+            foreach (var b in joinedBreps ?? finalBreps.ToArray())
             {
                 if (mergeCoplanarFaces)
                     b.MergeCoplanarFaces(tolerance);
