@@ -113,10 +113,9 @@ namespace ELDEREX
                 // The normalised height, 0 to 1 inside domainHeight, picks an item of the branch.
                 // Example: 4 items and height 0.6 give floor(2.4) = 2.
                 int indexMesh = (int)Math.Floor(bigMeshIndexArray[ixS, iyS] * dt_pointParams.Branch(meshIndex).Count);
-                // A height exactly at the top of the domain gives Count, so it is pulled back to
-                // the last item.
-                if (indexMesh == dt_pointParams.Branch(meshIndex).Count)
-                    indexMesh = dt_pointParams.Branch(meshIndex).Count - 1;
+                // A height at or above the top of the domain gives Count or more, and one below it
+                // a negative index, so it is pulled back to the first or last item.
+                indexMesh = Math.Max(0, Math.Min(indexMesh, dt_pointParams.Branch(meshIndex).Count - 1));
                 // Keeps the index below the largest branch count.
                 indexMesh = indexMesh % numberOfRotations;
 
