@@ -415,7 +415,9 @@ namespace Nautilus.FieldScalar
                     break;
             }
             noise.SetFractalWeightedStrength((float)fractalWeightedStrength);
-            // Output values are remapped into the target interval, [0, 1] by default.
+            // Output values are remapped into the target interval, [0, 1] by default; Invert
+            // maps them onto it from its end.
+            if (invert) target = new Interval(target.T1, target.T0);
             noise.SetIntervalOut(target);
             // The delegate is bound to this generator instance.
             Func<Point3d, double> scalarField = noise.GetNoisePoint3d;
