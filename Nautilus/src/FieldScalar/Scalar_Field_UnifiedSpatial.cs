@@ -295,11 +295,11 @@ namespace Nautilus.FieldScalar
                         }
                     });
 
-                    // Without unitizing, a missing second site leaves v2 at double.MaxValue, so
-                    // the result becomes very large.
-                    if (!unitize) return (v2 - v1) * 0.5;
+                    // Fewer than two sites within reach give the far value: 1 when unitized, else
+                    // maxRadius, the cap that the sphere distance uses too.
+                    if (v2 == double.MaxValue) return unitize ? 1.0 : maxRadius;
 
-                    if (v2 == double.MaxValue) return 1.0; // Single site clipped by maxRadius
+                    if (!unitize) return (v2 - v1) * 0.5;
 
                     double denom = Math.Abs(v2) + Math.Abs(v1);
                     if (denom < 1e-9) return 0.0; // Point exactly on boundary or zero weights
