@@ -65,9 +65,10 @@ namespace Tests
             Assert.True(Near(Box(click.Out(3)[0]), -1.55, -0.55, 0, 1.55, 0.55, 0));
             Assert.Equal(1, Box(click.Out(2)[0]).Diagonal.Y, 6);
             var both = Jobs.Run("ConnectorClic");
-            for (int i = 1; i <= 4; i++) Assert.Single(both.Out(i));
+            for (int i = 1; i <= 3; i++) Assert.Single(both.Out(i));
             Assert.True(((Curve)both.Out(1)[0]).IsClosed);
-            Assert.True(Near(Box(both.Out(4)[0]), -3, -101.5, 0, 3, 1.5, 0));
+            // The click-only outline goes to the last output, the one for a single connector.
+            Assert.True(Near(Box(both.Out(5)[0]), -3, -101.5, 0, 3, 1.5, 0));
         }
 
         [Fact]
@@ -344,7 +345,7 @@ namespace Tests
             Assert.Equal(l0.Count, l1.Count);
             for (int i = 0; i < l0.Count; i++) Assert.Equal(l0[i], l1[i], 3);
             Assert.False(c.Out<bool>(5));
-            var curve = c.Out<Curve>(2);
+            var curve = (Curve)Assert.Single(c.Out(2)); // once, though the unroll runs twice for the planes
             Assert.Equal(10, curve.GetLength(), 3);
             Assert.True(curve.GetBoundingBox(true).Diagonal.Z < 1e-6);
             var q = c.Out<Point3d>(4);

@@ -40,7 +40,8 @@ namespace Nautilus.Make
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             // Output indexes 0 to 5 must match the SetData calls in SolveInstance. Outputs 1, 4
-            // and 5 share names and nicknames and are told apart only by position.
+            // and 5 share names and nicknames and are told apart only by position; output 4 is
+            // never set.
             pManager.AddGenericParameter("Connector", "Connector", "Click and Basic connector", GH_ParamAccess.item);
             pManager.AddCurveParameter("Connector 2D", "C 2D", " Connector Click & Basic in 2D", GH_ParamAccess.list);
             pManager.AddBrepParameter("Connector 3D", "C 3D", " Connector in 3D", GH_ParamAccess.list);
@@ -88,8 +89,7 @@ namespace Nautilus.Make
             DA.SetDataList(1, connectorVersion.GetCurve2D());
             DA.SetDataList(2, connectorVersion.GetObject3D(Plane.WorldXY));
             DA.SetDataList(3, connectorVersion.GetHole2D());
-            // Output 5 is registered but never set in this method, so it stays empty.
-            DA.SetDataList(4, connector.GetCurve2D());
+            DA.SetDataList(5, connector.GetCurve2D());
         }
 
         protected override System.Drawing.Bitmap Icon => Resources.NewComponent;
