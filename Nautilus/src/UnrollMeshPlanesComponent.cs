@@ -166,13 +166,12 @@ namespace Nautilus
             var meshUnrolled = meshUnroller.PerformUnroll(flatCurves, flatPlanes, maximumDistance);
 
 
-            // The second pass adds to the same flatCurves tree, and it fills flatPoints and flatRivets. flatRivets is
-            // never output.
-            meshUnrolled = meshUnroller.PerformUnroll(flatCurves, flatRivets, flatPoints);
+            // The second pass fills flatPoints and flatRivets; its curves repeat the first pass's,
+            // so they go to a tree of their own. flatRivets is never output.
+            meshUnrolled = meshUnroller.PerformUnroll(new DataTree<Rhino.Geometry.Curve>(), flatRivets, flatPoints);
 
             DA.SetDataList(1, meshUnrolled);
 
-            // flatCurves receives curves from both passes, so these curves can appear twice.
             DA.SetDataList(2, flatCurves.AllData());
             // flatPlanes comes only from the first pass, and flatPoints only from the second.
             DA.SetDataList(3, flatPlanes.AllData());
