@@ -182,6 +182,14 @@ namespace Tests
         }
 
         [Fact]
+        public void UnifiedSpatialWithoutUnitizeGivesTheRadiusOutOfReach()
+        {
+            var c = Jobs.Run("CsSDF", "S", "0,0,0;10,0,0", "Field Type", "1", "AMR", "false", "MR", "2", "Unitize", "false");
+            // One site within reach, then none.
+            Assert.Equal(new[] { 2.0, 2.0 }, Evaluate(c, P(1), P(50)));
+        }
+
+        [Fact]
         public void UnifiedSpatialFrontierNeedsTwoSites()
         {
             var c = Jobs.Run("CsSDF", "S", "0,0,0");
@@ -199,6 +207,9 @@ namespace Tests
             Assert.NotEqual(a, Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "2", "Target", "2,5"), pts));
             // The Rotation 3d input reaches the generator.
             Assert.NotEqual(a, Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "1", "Target", "2,5", "R", "0"), pts));
+            // Invert mirrors each value within the target.
+            var inverted = Evaluate(Jobs.Run("FastNoiseLiteSF", "Seed", "1", "Target", "2,5", "Invert", "true"), pts);
+            for (int i = 0; i < pts.Length; i++) Assert.Equal(7 - a[i], inverted[i], 9);
         }
 
         [Fact]
