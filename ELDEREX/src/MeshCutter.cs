@@ -678,15 +678,15 @@ namespace ELDEREX
 					var vec2 = cp2 - Triangles[lst_faces[1]].GetCenter();
 					
 					// A negative dot product means the face drains away from the edge. Both
-					// negative gives a valley and both non-negative gives a ridge. Mixed signs are
+					// negative gives a ridge and both non-negative gives a valley. Mixed signs are
 					// neither.
 					double d1 = vec1*Triangles[lst_faces[0]].DrainDirection;
 					double d2 = vec2*Triangles[lst_faces[1]].DrainDirection;
 					if (d1 < 0 && d2 < 0)
-						valleys.Add (l);
+						ridges.Add (l);
 						
 					if (d1 >= 0 && d2 >= 0)
-						ridges.Add (l);
+						valleys.Add (l);
 				}
 			}
 			return new Tuple<List<Line>, List<Line>> (ridges, valleys);
