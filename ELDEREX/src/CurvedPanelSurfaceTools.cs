@@ -60,8 +60,7 @@ namespace ELDEREX
                 double[] greU = new double[countU];
                 double[] greV = new double[countV];
 
-                // Greville X and Y coordinates are used as if they were parameters along U and V.
-                // This only lines up with u and v when the surface parameters track world X and Y.
+                // The Greville points are 2-D parameter points: X is the u and Y the v parameter.
                 for (int i = 0; i < countU; i++) greU[i] = refined.Points.GetGrevillePoint(i, 0).X;
                 for (int j = 0; j < countV; j++) greV[j] = refined.Points.GetGrevillePoint(0, j).Y;
 
