@@ -397,9 +397,11 @@ namespace Tests
             Box(m, 0, 0, -0.5, 2, 2, 0); // valleys sunk to the depth
             Assert.Equal(component.EndsWith("Round") ? 4 : 3, c.Out(1).Cast<int>().Distinct().Count());
             Assert.Contains("Licence < 1 => Component will output partial results", c.Errors());
-            if (component.EndsWith("Round")) return; // it takes triangles only
-            Assert.Equal(Sorted(Jobs.Run(component, "Mesh", Grid(2), "UseEdge", All("true", 12), "Depth", "-0.5").Out<Mesh>(0)),
-                Sorted(Jobs.Run(component, "Mesh", Shifted(Grid(2)), "UseEdge", All("true", 12), "Depth", "-0.5").Out<Mesh>(0)));
+            // A loose first vertex shifts the topology indices by one; the valleys stay the same.
+            Mesh plain = component.EndsWith("Round") ? Tris(2) : Grid(2), shifted = Shifted(plain);
+            string flags = All("true", plain.TopologyEdges.Count);
+            Assert.Equal(Sorted(Jobs.Run(component, "Mesh", plain, "UseEdge", flags, "Depth", "-0.5").Out<Mesh>(0)),
+                Sorted(Jobs.Run(component, "Mesh", shifted, "UseEdge", flags, "Depth", "-0.5").Out<Mesh>(0)));
         }
 
         [Fact]

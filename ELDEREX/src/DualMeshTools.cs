@@ -401,11 +401,10 @@ namespace ELDEREX
             int initIndex = mesh.Faces[faceNumber].A;
             int initIndex1 = mesh.Faces[faceNumber].B;
             int initIndex2 = mesh.Faces[faceNumber].C;
-            int[] localIndex = mesh.TopologyVertices.MeshVertexIndices(initIndex);
-            int[] localIndex1 = mesh.TopologyVertices.MeshVertexIndices(initIndex1);
-            int[] localIndex2 = mesh.TopologyVertices.MeshVertexIndices(initIndex2);
-            // Face vertex indices are mapped to topology vertices before edges are looked up. Only
-            // the first element of each MeshVertexIndices array is used.
+            int[] localIndex = { mesh.TopologyVertices.TopologyVertexIndex(initIndex) };
+            int[] localIndex1 = { mesh.TopologyVertices.TopologyVertexIndex(initIndex1) };
+            int[] localIndex2 = { mesh.TopologyVertices.TopologyVertexIndex(initIndex2) };
+            // Face vertex indices are mapped to topology vertices before edges are looked up.
             int edgeIndex = mesh.TopologyEdges.GetEdgeIndex(localIndex[0], localIndex1[0]);
             int edgeIndex1 = mesh.TopologyEdges.GetEdgeIndex(localIndex[0], localIndex2[0]);
             int edgeIndex2 = mesh.TopologyEdges.GetEdgeIndex(localIndex1[0], localIndex2[0]);
@@ -630,9 +629,9 @@ namespace ELDEREX
             int initIndex = mesh.Faces[faceNumber].A;
             int initIndex1 = mesh.Faces[faceNumber].B;
             int initIndex2 = mesh.Faces[faceNumber].C;
-            int[] localIndex = mesh.TopologyVertices.MeshVertexIndices(initIndex);
-            int[] localIndex1 = mesh.TopologyVertices.MeshVertexIndices(initIndex1);
-            int[] localIndex2 = mesh.TopologyVertices.MeshVertexIndices(initIndex2);
+            int[] localIndex = { mesh.TopologyVertices.TopologyVertexIndex(initIndex) };
+            int[] localIndex1 = { mesh.TopologyVertices.TopologyVertexIndex(initIndex1) };
+            int[] localIndex2 = { mesh.TopologyVertices.TopologyVertexIndex(initIndex2) };
 
             int edgeIndex = mesh.TopologyEdges.GetEdgeIndex(localIndex[0], localIndex1[0]);
             int edgeIndex1 = mesh.TopologyEdges.GetEdgeIndex(localIndex[0], localIndex2[0]);
