@@ -274,6 +274,9 @@ namespace Tests
             // A curve in XY: y read along x.
             var line = Jobs.Run("EvalFunc", "F(x)", new object[] { new LineCurve(P(0), P(10, 20)) }, "X values", "5");
             Near(10, (double)line.Out(0)[0], 1e-6);
+            // The same line drawn toward decreasing X.
+            var back = Jobs.Run("EvalFunc", "F(x)", new object[] { new LineCurve(P(10, 20), P(0)) }, "X values", "5");
+            Near(10, (double)back.Out(0)[0], 1e-6);
         }
 
         [Fact]

@@ -101,6 +101,8 @@ namespace ELDEREX
                 gh_curve.DivideByCount(n, true, out var res);
                 if (res != null && res.Length > 0)
                 {
+                    // A curve drawn toward decreasing X is read from its other end.
+                    if (res[res.Length - 1].X < res[0].X) Array.Reverse(res);
                     var prev_x = res[0].X;
                     xs.Add(res[0].X);
                     ys.Add(res[0].Y);
