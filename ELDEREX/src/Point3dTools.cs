@@ -439,10 +439,9 @@ namespace ELDEREX
                     if (points.Count >= 2)
                     {
                         int counter = 0;
-                        // The loop cap of 1000 bounds the work, so at most about 1000 points are
-                        // emitted. Longer inputs stop early, and the remaining tail is not
-                        // appended.
-                        while (k < points.Count - 1 && counter < 1000)
+                        // Each pass moves the anchor on by at least one point, so the cap of one
+                        // pass per point never cuts the tail off; the last point is always kept.
+                        while (k < points.Count - 1 && counter < points.Count)
                         {
                             int lastSafeJ = k + 1;
 
