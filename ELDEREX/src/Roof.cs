@@ -272,9 +272,11 @@ namespace ELDEREX
                 List<Polyline> dupLines = new List<Polyline>();
                 foreach (var polyline in polylines)
                 {
-                    // Polyline is a class, so this transforms the caller's polylines in place.
-                    polyline.Transform(transform);
-                    dupLines.Add(polyline);
+                    // Polyline is a class, so a copy is transformed and the caller's polylines
+                    // stay as they were.
+                    var dupLine = new Polyline(polyline);
+                    dupLine.Transform(transform);
+                    dupLines.Add(dupLine);
 
                 }
 
