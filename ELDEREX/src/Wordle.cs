@@ -278,7 +278,7 @@ namespace ELDEREX
             Grasshopper.DataTree<Rhino.Geometry.Point3d> dt_pointParams = new Grasshopper.DataTree<Rhino.Geometry.Point3d>();
             Grasshopper.DataTree<Rhino.Geometry.Transform> dt_transforms = new Grasshopper.DataTree<Rhino.Geometry.Transform>();
             
-            // Each mesh may be placed at most once. A flag is set when it is used.
+            // Each mesh may be placed at most once. A flag is set when it is used or given up.
             bool[] tab_isGeometryTaken = new bool[meshes.Count]; //all are false
 
             // rotating the geomtries
@@ -319,6 +319,7 @@ namespace ELDEREX
             int pointIndex = 0; //0 
             int meshIndex = 0;  //0
             bool tookGeo = false;
+            int misses = 0;
             for (int i = 0; i < numOfRuns; i++)
             {
                 // find a point 
@@ -359,6 +360,10 @@ namespace ELDEREX
                     }
                     tookGeo = false;
                 }
+                // A mesh that has failed as many times as there are free points is given up, so
+                // the sequential choice moves on to the next one.
+                misses = tookGeo ? 0 : misses + 1;
+                if (!randomMesh && misses >= picturePoints.Count) { tab_isGeometryTaken[meshIndex] = true; tookGeo = true; misses = 0; }
             }
             return new Tuple<List<Rhino.Geometry.Point3d>, List<Rhino.Geometry.Transform>, List<int>, List<Rhino.Geometry.Point3d>>(points_output, transforms_output, ints_indexMesh_output, GetPoints(boolsBig, bigMesh, piexlSize));
         }
